@@ -1,0 +1,47 @@
+using UnityEngine;
+
+public class TitleScreenButtonsHandler : MonoSingleton<TitleScreenButtonsHandler>
+{
+    public GameObject loadAvailableButtonsGo;
+    public GameObject loadUnaivalableButtonsGo;
+    public UIGameProgress loadGameProgress;
+
+    public TitleScreenDeleteGameButton deleteGameButton;
+    public TitleScreenNewGameButton newGameButton;
+
+    public TitleScreenPlayButton playButton;
+
+    public AbstractMenuButton FocusButton => playButton;
+
+    public void ReturnToInitialState()
+    {
+        Initialise();
+    }
+
+    public void Initialise()
+    {
+        playButton.ReenableButtons();
+        
+        ShowLoadUnavailableButtons();
+    }
+
+    void HideAll()
+    {
+        loadUnaivalableButtonsGo.SetActive(false);
+    }
+
+    public void ShowLoadAvailableButtons()
+    {
+        HideAll();
+
+        HighScore loadedGameStats = Game.I.highScoreHandler.LoadGameProgress(-1);
+        loadGameProgress.SetProgress(loadedGameStats);
+    }
+
+    public void ShowLoadUnavailableButtons()
+    {
+        HideAll();
+        
+        loadUnaivalableButtonsGo.SetActive(true);
+    }
+}

@@ -1,0 +1,14 @@
+using Cat.Localization;
+using Cat.Localization.LocTables;
+using Cat.Utils;
+using Cat.Utils.Extensions;
+
+public class SendStatsButton : AbstractMenuButton
+{
+    public override void PerformLogic(bool isOn)
+    {
+        ShortMessageGUI.AddMessage(LocalizationEngine.GetText(nameof(LocBattle.msg_sending_stats)), "mail", null, false);
+        
+        MonoSingleton<HistoryHelper>.I.SaveHistory(true);
+    }
+}

@@ -1,0 +1,32 @@
+using Cat.GameLoop;
+using EasyCharacterMovement;
+using I2.Loc;
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using static Game;
+using static GameEvents;
+using System;
+
+
+public class ActionButton : AbstractMenuButton
+{
+    public Action action;
+    public MessagePanel messageToClose;
+    public bool closeConfirmation;
+
+    public override void Awake()
+    {
+        base.Awake();
+        isEnabledDuringPause = true;
+    }
+
+    public override void PerformLogic(bool isOn)
+    {
+        if (closeConfirmation) messageToClose = ConfirmationMessage.I;
+        if (messageToClose != null) messageToClose.CloseMessage(false);
+        if (isToggleable) TogglePressed();
+        action?.Invoke();
+    }
+}

@@ -1,0 +1,28 @@
+using Cat.GameLoop;
+using EasyCharacterMovement;
+using I2.Loc;
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using static Game;
+using static GameEvents;
+
+
+public class ChangelogMenuButton : AbstractMenuButton
+{
+    public bool mainMenu;
+    
+    public ChangelogMessage message => ChangelogMessage.I;
+
+    public override void Awake()
+    {
+        if (mainMenu) isEnabledDuringPause = true;
+        base.Awake();
+    }
+
+    public override void PerformLogic(bool isOn)
+    {
+        message.OpenMenu();
+    }
+}

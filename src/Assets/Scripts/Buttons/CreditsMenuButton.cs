@@ -1,0 +1,24 @@
+using Cat.GameLoop;
+using EasyCharacterMovement;
+using I2.Loc;
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using static Game;
+using static GameEvents;
+
+
+public class CreditsMenuButton : AbstractMenuButton
+{
+    public override void Awake()
+    {
+        isEnabledDuringPause = true;
+        base.Awake();
+    }
+
+    public override void PerformLogic(bool isOn)
+    {
+        I.cameraIntroController.MoveToCredits();
+    }
+}

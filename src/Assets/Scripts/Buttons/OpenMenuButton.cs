@@ -1,0 +1,21 @@
+using Cat.GameLoop;
+using EasyCharacterMovement;
+using I2.Loc;
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using static Game;
+using static GameEvents;
+using static MonoExtensions;
+
+
+public class OpenMenuButton : AbstractMenuButton
+{
+    public MessagePanel panel;
+
+    public override void PerformLogic(bool isOn)
+    {
+        panel.OpenMenu();
+    }
+}

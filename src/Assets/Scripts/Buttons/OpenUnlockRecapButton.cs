@@ -1,0 +1,20 @@
+using Cat.GameLoop;
+using EasyCharacterMovement;
+using I2.Loc;
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using static Game;
+using static GameEvents;
+using static MonoExtensions;
+
+
+public class OpenUnlockRecapButton : AbstractMenuButton
+{
+    public override void PerformLogic(bool isOn)
+    {
+        if (UnlocksRecapMenu.I.messagePanel == null) UnlocksRecapMenu.I.messagePanel = UnlocksRecapMenu.I.GetComponent<MessagePanel>();
+        UnlocksRecapMenu.I.messagePanel.OpenMenu();
+    }
+}

@@ -1,0 +1,28 @@
+using Cat.GameLoop;
+using EasyCharacterMovement;
+using I2.Loc;
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using static Game;
+using static GameEvents;
+
+
+public class OptionsMenuButton : AbstractMenuButton
+{
+    public bool mainMenu;
+    
+    public OptionsMessage optionsMessage => OptionsMessage.I;
+
+    public override void Awake()
+    {
+        if (mainMenu) isEnabledDuringPause = true;
+        base.Awake();
+    }
+
+    public override void PerformLogic(bool isOn)
+    {
+        optionsMessage.OpenMenu();
+    }
+}

@@ -1,0 +1,18 @@
+using Cat.GameLoop;
+using EasyCharacterMovement;
+using I2.Loc;
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using static Game;
+using static GameEvents;
+
+
+public class RetryMenuButton : AbstractMenuButton
+{
+    public override void PerformLogic(bool isOn)
+    {
+        I.startGameController.RetryGame();
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class EditModeResetter : MonoBehaviour
+{
+}

@@ -1,0 +1,20 @@
+using Cat.GameLoop;
+using EasyCharacterMovement;
+using I2.Loc;
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using static Game;
+using static GameEvents;
+using Cat.Localization;
+
+
+public class GiveUpMenuButton : AbstractMenuButton
+{
+    public override void PerformLogic(bool isOn)
+    {
+        I.confirmationMessage.PoseQuestion(
+            LocalizationEngine.GetText("question_giveup"), I.GratitiousEndGame, null, false, "", false, 0, false, "", "");
+    }
+}

@@ -1,0 +1,27 @@
+using Cat.GameLoop;
+using EasyCharacterMovement;
+using I2.Loc;
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using static GameEvents;
+
+
+public class MoveMessageMenuButton : AbstractMenuButton
+{
+    public MessagePanel message;
+    public bool moveUp;
+
+    public override void Awake()
+    {
+        base.Awake();
+        isEnabledDuringPause = true;
+    }
+
+    public override void PerformLogic(bool isOn)
+    {
+        if (moveUp) message.PushUp();
+        else message.PushDown();
+    }
+}

@@ -1,0 +1,15 @@
+using Gley.LocalizationSystem;
+using UnityEngine;
+
+public class OnHoverTooltip : OnHoverTooltipKey
+{
+}
+
+public class OnHoverTooltipKey : OhTooltip
+{
+}
+
+public class OnHoverTooltipText : OhTooltip
+{
+    
+}

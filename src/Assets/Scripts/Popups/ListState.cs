@@ -1,0 +1,4 @@
+public class ListState
+{
+    public int CurrentIndex;
+}

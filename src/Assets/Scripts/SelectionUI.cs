@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SelectionUI : GameWorldElement
+{
+	public SpriteRenderer SR;
+}

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using Utils;
+
+public class MetaDefsHandler : MonoSingleton<MetaDefsHandler>
+{
+    List<MetaDefinition> allDefs;
+
+    public void Initialise()
+    {
+        allDefs = DataLoader.LoadAllMetaDefinitions(false);
+    }
+
+    public int NMetaDefs => allDefs.Count;
+
+    public List<MetaDefinition> GetAllMetaDefs()
+    {
+        return new List<MetaDefinition>(allDefs);
+    }
+}

@@ -1,0 +1,24 @@
+using Cat.GameLoop;
+using EasyCharacterMovement;
+using I2.Loc;
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using static Game;
+using static GameEvents;
+using Cat.Localization;
+
+public class TitleScreenMenuButton : AbstractMenuButton
+{
+    public override void PerformLogic(bool isOn)
+    {
+        if (I.IsPhase(GamePhase.END)) I.ReturnToMain(false);
+        else I.confirmationMessage.PoseQuestion(LocalizationEngine.GetText("question_totitle_ingame"), ReturnToMain, null, false, "", false, 0, false, "", "");
+    }
+    
+    private void ReturnToMain()
+    {
+        I.ReturnToMain();
+    }
+}

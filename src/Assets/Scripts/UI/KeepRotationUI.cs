@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class KeepRotationUI : AbstractVisualKeeper
+{
+    void LateUpdate()
+    {
+        transform.eulerAngles = Vector3.zero;
+    }
+}

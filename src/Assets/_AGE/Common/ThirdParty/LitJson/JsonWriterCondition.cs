@@ -1,0 +1,11 @@
+namespace LitJsonStomt
+{
+    internal enum Condition
+    {
+        InArray,
+        InObject,
+        NotAProperty,
+        Property,
+        Value
+    }
+}

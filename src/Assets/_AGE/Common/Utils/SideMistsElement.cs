@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum SideMistsPosition 
+{
+	Forward,
+	Back,
+	Hidden
+}

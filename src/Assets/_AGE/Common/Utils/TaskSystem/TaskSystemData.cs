@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public enum TaskEffectType
+{
+    Nothing,
+    ChangeTerrain,
+    RemoveTerrainAddition,
+    RestoreTerrain,
+    CustomAction,
+    TransformTerrain
+}

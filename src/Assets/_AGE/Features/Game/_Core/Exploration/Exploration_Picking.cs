@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Age.Exploration
+{
+    public enum ExplorationPhase
+    {
+        Selection,
+        InProgress,
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum PoolGenerationPhase
+{
+    Editor,
+    Game,
+    Map
+
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+public enum PredictionType
+{
+    Risk,
+    Destiny,
+    Boss,
+    Minor,
+    Circumstantial,
+    Apocalyptic,
+    ApocalypticMini
+}

@@ -1,0 +1,7 @@
+using Newtonsoft.Json;
+
+using UnityEngine;
+
+namespace Age
+{
+}

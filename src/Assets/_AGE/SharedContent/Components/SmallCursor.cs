@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public enum SmallCursorType
+{
+    Agepedia, Pulse, Question 
+}

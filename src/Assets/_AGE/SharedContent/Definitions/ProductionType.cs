@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public enum ProductionType
+{
+    Products,
+    Creatures,
+    Scales,
+    Machines,
+    ElderTraits,
+    Task
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class FXThunderStrikeParams : EventLogicParams
+{
+    public bool randomPosition;
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class FXTornadoParams : FXBasicParticlesParams
+{
+    public int tornadoSize = 1;
+}

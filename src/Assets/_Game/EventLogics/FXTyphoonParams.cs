@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class FXTyphoonParams : FXBasicParticlesParams
+{
+    public int toDirection = 1;
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class FXWaterWaveParams : EventLogicParams
+{
+    public int maxHeight;
+    public bool withWhale;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu]
+public class RuleDefinition : GameElementDefinition
+{
+    public override GameDefinitionType DefType => GameDefinitionType.RuleDefinition;
+}

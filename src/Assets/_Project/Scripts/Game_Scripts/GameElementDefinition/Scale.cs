@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class ScaleBonus
+{
+    public ScaleDefinition scale;
+    public int bonus;
+}

@@ -1,0 +1,13 @@
+using Amplitude.Extensions;
+using UnityEngine;
+
+public class UIExtraDetails : MonoBehaviour
+{
+    [SerializeField]
+    public InfoContainerUI Info;
+
+    void Awake()
+    {
+        gameObject.SetActiveFast(false);
+    }
+}

@@ -1,0 +1,5 @@
+using System.Runtime.CompilerServices;
+
+using Newtonsoft.Json;
+
+using UnityEngine;

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class BigScaleStateUI : MonoBehaviour
+{
+	public Transform attackPivotTr;
+	public Transform defensePivotTr;
+}

@@ -1,0 +1,6 @@
+public class InteractableUIFocusGroup : InputFocusGroupUI<InteractableUIElement>
+{
+    protected override bool ConsiderInList(InteractableUIElement item) {
+        return item.CanInteract();
+    }
+}

@@ -1,0 +1,4 @@
+public class OptionUIFocusGroup : InputFocusGroupUI<OptionUI>
+{
+
+}

@@ -1,0 +1,4 @@
+public class ResearchFocusGroup : InputFocusGroupUI<ResearchTreeInfoHover>
+{
+
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class FXWindSideParams : FXBasicParticlesParams
+{
+    public Direction sourceDirection = Direction.E;
+}

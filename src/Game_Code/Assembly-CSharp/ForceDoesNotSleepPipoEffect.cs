@@ -1,0 +1,6 @@
+public class ForceDoesNotSleepPipoEffect : PipoEventEffect {
+
+	public override EffectType EffectType {
+		get { return EffectType.NONE; }
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FXOnTerrainFountainParams : FXBasicParticlesParams
+{
+    public Sprite sprite;
+}

@@ -1,0 +1,5 @@
+public class FXRainParams : FXBasicParticlesParams
+{
+    public bool withThunders;
+    public bool withLightnings;
+}

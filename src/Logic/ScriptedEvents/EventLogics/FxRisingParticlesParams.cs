@@ -1,0 +1,4 @@
+public class FXRisingParticlesParams : FXBasicParticlesParams
+{
+    public bool rising;
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+/// <summary>
+/// Interrupt an ongoing particle FX.
+/// </summary>
+public class StopFXMiniAnimation : AbstractMiniAnimation
+{
+    protected override IEnumerator AnimateAllCO(List<Creature> creatures,
+        List<GameWorldElement> targets, SSGAData data)
+    {
+        var eventLogic = GetComponentInParent<EventLogic>();
+        for (int i = 0; i < creatures.Count; i++)
+        {
+            eventLogic.RemoveAppearanceFX();
+        }
+        yield return null;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class RepeatableSideActionLogic : SideActionLogic
+{
+    public override bool IsRepeatable()
+    {
+        return true;
+    }
+}

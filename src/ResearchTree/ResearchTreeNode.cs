@@ -1,0 +1,6 @@
+public abstract class ResearchTreeNode
+{
+    protected ResearchTreeNode()
+    {
+    }
+}

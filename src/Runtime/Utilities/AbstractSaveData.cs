@@ -1,0 +1,10 @@
+public abstract class AbstractSaveData
+{
+	protected virtual ISaveSystem SS
+	{
+		get
+		{
+			return Game.I.saveSystemGame;
+		}
+	}
+}

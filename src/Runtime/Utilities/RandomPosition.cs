@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class RandomPosition : MonoBehaviour
+{
+	void Start ()
+	{
+		Vector3 screenPos = Vector3.zero;
+		screenPos.x = CRandom.I.FloatRangeCosmetic() * Game.I.MainCamera.pixelWidth;
+		screenPos.y = CRandom.I.FloatRangeCosmetic() * Game.I.MainCamera.pixelHeight;
+
+		Vector3 worldPos = Game.I.MainCamera.ScreenToWorldPoint(screenPos);
+
+		transform.position = ViewGrid.Align(worldPos, true);
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class BuildingCreatorWorkPivot : MonoBehaviour
+{
+    public AnimChoice[] anims;
+    public float stayTime;
+}

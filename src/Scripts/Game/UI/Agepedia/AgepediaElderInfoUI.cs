@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class AgepediaElderInfoUI : AgepediaCustomInfoUI
+{
+    public void SetDefinition(ElderDefinition elderDef)
+    {
+    }
+}

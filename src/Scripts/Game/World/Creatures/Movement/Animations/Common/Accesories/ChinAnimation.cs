@@ -1,0 +1,7 @@
+using CatCross.Scripts.Utils.CustomRandom;
+using UnityEngine;
+
+public class ChinAnimation : HairAnimation
+{
+    protected override int y_offset => -1;
+}

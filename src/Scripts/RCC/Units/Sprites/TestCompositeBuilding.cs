@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class TestCompositeBuilding : MonoBehaviour {
+
+	public BuildingDefinition bDef;
+
+	void OnEnable() {
+		var b = GetComponent<BuildingSpriteFeedback>();
+		b.LoadDefinitionSprites(bDef, 0);
+	}
+}

@@ -1,0 +1,4 @@
+using UnityEngine;
+
+public class BuildingsFeedbackContainer : MonoSingleton<BuildingsFeedbackContainer> {
+}

@@ -1,0 +1,4 @@
+public class ResearchSubTreeNode : ResearchTreeNode
+{
+    public ResearchTreeNode[] nodes;
+}

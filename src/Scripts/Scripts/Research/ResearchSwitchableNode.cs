@@ -1,0 +1,5 @@
+public class ResearchSwitchableNode : ResearchTreeNode
+{
+    public ResearchTreeNode[] nodes;
+
+}

@@ -1,0 +1,8 @@
+public enum GEDSeenState {
+	Examined,
+	Encountered,
+	Unlocked,
+	UnlockedAtEnd,
+
+	NONE = 10,
+};

@@ -1,0 +1,7 @@
+public class SkipButton : AbstractMenuButton
+{
+    public override void PerformLogic(bool isOn)
+    {
+        Game.I.tutorialController.ActionSkipTutorial();
+    }
+}

@@ -1,0 +1,8 @@
+public enum ColorState {
+	Default,
+	Good,
+	Bad,
+	Disabled,
+	Enabled,
+	GrayedOut,
+};

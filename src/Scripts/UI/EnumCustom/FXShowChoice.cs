@@ -1,0 +1,9 @@
+public enum FXShowChoice {
+	Global,
+	FirstTarget,
+	InMiddle,
+	InMiddleY,
+	OnePerTarget,
+    OnSharedTarget,
+	FirstCreature,
+};

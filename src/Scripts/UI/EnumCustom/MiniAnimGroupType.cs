@@ -1,0 +1,5 @@
+public enum MiniAnimGroupType {
+	Global,
+	AllTogether,
+	OncePerTarget,
+};

@@ -1,0 +1,6 @@
+using Cat;
+
+public class ActionButtonFocusGroup : InputFocusGroupUI<ActionButton>
+{
+
+}

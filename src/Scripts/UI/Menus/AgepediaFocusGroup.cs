@@ -1,0 +1,5 @@
+using Cat;
+
+public class AgepediaFocusGroup : InputFocusGroupUI<ActivateAgepedia>
+{
+}

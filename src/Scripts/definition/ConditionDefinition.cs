@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum ConditionType
+{
+	BuiltBuilding,
+	AnimalInVillage,
+	TraitInPips,
+	JobInPips
+}

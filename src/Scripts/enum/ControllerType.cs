@@ -1,0 +1,6 @@
+public enum ControllerType {
+	Xbox,
+	Joycon,
+	PlayStation,
+	Steam,
+}

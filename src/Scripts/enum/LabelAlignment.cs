@@ -1,0 +1,5 @@
+public enum LabelAlignment {
+	Good,
+	Neutral,
+	Bad,
+}

@@ -1,0 +1,16 @@
+public enum LanguageID {
+	English,
+	Italian,
+	French,
+	German,
+	Spanish,
+	Latam,
+	Dutch,
+	Polish,
+	Chinese,
+	Japanese,
+	Brazilian,
+	Russian,
+	Korean,
+	Thai,
+}

@@ -1,0 +1,4 @@
+public enum FirstPlayStatus {
+	Empty,
+	AnalyticsCheck,
+};

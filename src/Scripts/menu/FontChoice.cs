@@ -1,0 +1,5 @@
+public enum FontChoice {
+    Default,
+    Accessible,
+    OpenDyslexic,
+};

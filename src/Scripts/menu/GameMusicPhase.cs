@@ -1,0 +1,6 @@
+public enum GameMusicPhase {
+	PlayingClip,
+	FirstSilence,
+	PauseClip,
+	SecondSilence,
+};

@@ -1,0 +1,9 @@
+public enum GameSpeedChoice
+{
+	FASTEST,
+	FAST,
+	NORMAL,
+	SLOW,
+	SLOWEST,
+	MAX,
+};

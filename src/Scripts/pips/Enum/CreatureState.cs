@@ -1,0 +1,5 @@
+public enum CreatureState {
+	Normal,
+	Dead,
+	Busy,
+};

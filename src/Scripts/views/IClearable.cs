@@ -1,0 +1,9 @@
+using TMPro;
+
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+
+public interface IClearable {
+	void Clear();
+};

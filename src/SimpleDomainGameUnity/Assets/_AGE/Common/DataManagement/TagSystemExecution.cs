@@ -1,0 +1,18 @@
+using System;
+
+using UnityEngine;
+
+using System.Runtime.CompilerServices;
+using Assets.Code.Utils;
+
+
+
+//Rules: dates do not have extra letters or punctual characters
+//if prefixed anything else than numbers... not valid
+
+public enum TagLinkType
+{
+    Self,
+    Connection,
+    Action,
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Moments
+{
+    public enum RecorderState
+    {
+        Recording,
+        Paused,
+        PreProcessing
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+
+
+public enum RoadEdgeType
+{
+    Road,
+    Border,
+    Wall
+}
+
+public enum TerrainEdgeType
+{
+    None,
+    Water,
+    Hole,
+    Abyss,
+    High
+}

@@ -1,0 +1,1 @@
+public enum SfxType { Voice, Sfx, UI, Jingle }

@@ -1,0 +1,13 @@
+public class EndGameButton : AbstractMenuButton
+{
+    public override void Awake()
+    {
+        base.Awake();
+        isEnabledDuringPause = true;
+    }
+
+    public override void PerformLogic(bool isOn)
+    {
+        Game.I.GratitiousEndGame();
+    }
+}

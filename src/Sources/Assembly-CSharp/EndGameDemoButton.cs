@@ -1,0 +1,13 @@
+public class EndDemoGameButton : AbstractMenuButton
+{
+    public override void Awake()
+    {
+        base.Awake();
+        isEnabledDuringPause = true;
+    }
+
+    public override void PerformLogic(bool isOn)
+    {
+        Game.I.GratitiousEndGame(true);
+    }
+}

@@ -1,0 +1,16 @@
+using System.Collections;
+using Cat;
+
+using UnityEngine;
+
+public class PauseCreatureMiniAnimation : AbstractMiniAnimation
+{
+    protected override IEnumerator AnimateAllCO(System.Collections.Generic.List<Creature> creatures, System.Collections.Generic.List<GameWorldElement> targets, SSGAData data)
+    {
+        foreach (var c in creatures)
+        {
+            c.PauseAllLogic();
+        }
+        yield return null;
+    }
+}
