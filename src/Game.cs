@@ -1,13 +1,9 @@
 using System;
-using Cat.Input;
-using Cat.Language;
 using Cat.Localization;
-using Cat.Versioning;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using AppAdvisory.BalanceDataSystem;
 using Age;
 using Age.Exploration;
 using TMPro;

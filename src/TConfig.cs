@@ -1,7 +1,6 @@
 using Cat.Localization;
 using DG;
 using DG.Util;
-using IF;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Collections;

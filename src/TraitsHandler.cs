@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UI.Common;
 using UnityEngine;
 
 public class TraitsHandler : MonoBehaviour

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using MyBox;
 using UnityEngine;
 using EnumUtils = Cat.EnumUtils;
 using static CSVUtils;

@@ -1,4 +1,3 @@
-using I2.Loc;
 using UnityEngine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -91,29 +90,6 @@ public partial class CSVAssetInterpreter
         RELATED_DEF,
     }
 
-    private enum VIP_LABEL
-    {
-        NAME,
-        SORT,
-        DESCRIPTION,
-        APPEARING,
-        LOGIC,
-        VISUALS,
-        EXPANSION,
-        HOUSING,
-        CAN_WORK,
-        SCALE_VALUE,
-        SCALE_TYPE,
-        BUILDING,
-        ACTION,
-        TRAITS,
-        UNIQUE,
-        ALIGNMENT,
-        RELATED_SCALE,
-        EVENTS,
-        MECHANIC
-    }
-
     private enum ELDER_LABEL
     {
         KEY,
@@ -142,21 +118,5 @@ public partial class CSVAssetInterpreter
         EXPANSION
     }
 
-    private enum RACE_LABEL
-    {
-        KEY,
-        NAME,
-        UID,
-        DESCRIPTION,
-        PROS,
-        CONS,
-        EXPANSION,
-        NO_REPRODUCTION,
-        NO_RACEMIX,
-        NO_HOUSING,
-        NO_FOOD,
-        NO_DEATH,
-        MODIFIERS
-    }
 
 }

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BribeTo;
-using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
-using BgAssets;
 using Cat;
 
 

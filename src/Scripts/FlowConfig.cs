@@ -1,4 +1,3 @@
-using Homebrew;
 using UnityEngine;
 
 public class FlowConfig : MonoBehaviour

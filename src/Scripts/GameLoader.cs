@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Cat.Localization;
-using DarkTonic.MasterAudio;
-using SparksMirror;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

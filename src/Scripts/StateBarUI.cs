@@ -1,4 +1,3 @@
-using Cat.Utils.Extensions;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Cat;
 using Cat.Localization;
-using Cat.SharedData;
 using Newtonsoft.Json;
-using TotS.Data;
 using UnityEngine;
 using UnityEngine.UI;
 

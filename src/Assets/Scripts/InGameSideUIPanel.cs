@@ -1,4 +1,3 @@
-using Cat.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Cat.Localization;
-using Gley.LocalizationSystem;
 using static EditorUtilities;
 using static StaticInput;
 using static StringExtensions;

@@ -1,4 +1,3 @@
-using Gley.LocalizationSystem;
 using UnityEngine;
 
 public class OnHoverTooltip : OnHoverTooltipKey

@@ -1,5 +1,3 @@
-using Cat.GameLoop;
-using EasyCharacterMovement;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -5,11 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Cat;
-using Cat.Audio;
-using CleverCrow.Fluid.Utilities.Reflection;
-using Enums;
-using Helpers;
-using I2.Loc;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Cat.Localization;
-using Cat.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
 using System;

@@ -1,6 +1,4 @@
 using Cat;
-using DontTouchTheSpikes;
-using NaughtyAttributes;
 using Newtonsoft.Json;
 using System.Collections;
 using System.Collections.Generic;

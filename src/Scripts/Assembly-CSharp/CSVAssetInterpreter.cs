@@ -2,12 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using ECS;
-using Helpers;
-using ExtensionMethods;
 using Cat;
-using Enums;
-using Sim;
 using Debug = Cat.Debug;
 
 

@@ -1,5 +1,4 @@
 using System;
-using Serialization;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,11 +1,8 @@
 using Cat;
-using I2.Loc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Void;
-using Void.Destiny;
 
 public partial class EventController : MonoBehaviour, IClearable, ISaveable
 {

@@ -1,5 +1,4 @@
 using Cat;
-using SaveSystem;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using HyperCard;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections;
-using Cat.UI.Pages;
 using UnityEngine;
 
 public class SmallPredictionBattleUI : HidingMenuHandler

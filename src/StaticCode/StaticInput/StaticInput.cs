@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using DG.Util;
 using UnityEngine;
 using UnityEngine.Assertions;
-using UnityEngine.Scripting;
 using UnityEngine.SceneManagement;
 
 public class StaticInput : MonoBehaviour

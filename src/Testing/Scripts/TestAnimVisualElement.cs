@@ -1,5 +1,4 @@
 using System.Collections;
-using Shapes;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,11 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Cat.Localization;
-using DG.Tweening;
-using Spine.Unity;
 using UnityEngine;
-using UnityEngine.U2D;
-using UnityEngine.Rendering;
 using UnityEngine.Serialization;
 using static UnityEngine.UI.Image;
 

@@ -1,4 +1,3 @@
-using Cat.Utils.Extensions;
 using UnityEngine;
 using DG;
 using DG.Util;

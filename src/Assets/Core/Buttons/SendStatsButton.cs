@@ -1,7 +1,4 @@
 using Cat.Localization;
-using Cat.Localization.LocTables;
-using Cat.Utils;
-using Cat.Utils.Extensions;
 
 public class SendStatsButton : AbstractMenuButton
 {

@@ -1,4 +1,3 @@
-using Cat.Utils.Extensions;
 using UnityEngine;
 
 public class StartExplorationButton : AbstractMenuButton

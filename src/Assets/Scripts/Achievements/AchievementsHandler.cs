@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Good.Platforms;
 using Cat.Localization;
-using Cat.PipoPlatform;
 using UnityEngine;
 using UnityEngine.Analytics;
 

@@ -1,10 +1,6 @@
-using Cat.GameLoop;
-using EasyCharacterMovement;
-using I2.Loc;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.InputSystem;
 using static Game;
 using static GameEvents;
 

@@ -1,4 +1,3 @@
-using I2.Loc;
 using Cat;
 using UnityEngine;
 using System;

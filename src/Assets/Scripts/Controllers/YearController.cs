@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using Cat.Localization;
-using I2.Loc;
-using Cat.Tools;
 
 /// <summary>
 /// All Controllers manage specific data to increase reusability between games

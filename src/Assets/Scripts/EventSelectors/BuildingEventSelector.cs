@@ -1,4 +1,3 @@
-using EventLogics.Buildings;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Assets.Scripts.Utilities;
 using Cat.Localization;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using HarmonySettings;
 using Cat;
 
 public class CreaturesRecapMenu : MonoSingleton<CreaturesRecapMenu>

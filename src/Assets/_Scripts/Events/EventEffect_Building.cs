@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Cat;
-using Dordevan;
 using UnityEngine;
 using UnityEngine.UI;
 

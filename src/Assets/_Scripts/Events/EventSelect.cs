@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cat;
-using Dordevan;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,18 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Cat.Audio;
-using Cat.DispatchSystem;
-using Cat.GameCamera;
 using Cat.Localization;
-using Cat.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using strange.extensions.signal.impl;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
 {
@@ -585,14 +579,12 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
     }
     #endregion
 
-    public enum OccupySlotType { Default, ConveyorOut, Inner }
-
     public int OccupyPosSlot(OccupySlotType slotType)
     {
         bool[] slots = null;
         switch (slotType)
         {
-            case OccupySlotType.Default:
+            case OccupySlotType.Front:
                 slots = occupiedPosSlotIndices;
                 break;
             case OccupySlotType.Inner:
@@ -621,7 +613,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
 
         switch (slotType)
         {
-            case OccupySlotType.Default:
+            case OccupySlotType.Front:
                 slots = occupiedPosSlotIndices;
                 break;
             case OccupySlotType.Inner:

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 public class BuildingDefinition : GameElementDefinition {
     [Header("Types")] public BuildingType buildingType1;

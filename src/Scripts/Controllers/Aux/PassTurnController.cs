@@ -1,10 +1,8 @@
 using Age.Creature;
 using Age.Exploration;
 
-using Cat.Audio;
 using Cat.Localization;
 
-using I2.Loc;
 
 using System;
 using System.Collections;

@@ -1,8 +1,6 @@
-using Pixelplacement;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using UnityR;
 
 [ExecuteInEditMode]
 public class ManualResUI : MonoBehaviour

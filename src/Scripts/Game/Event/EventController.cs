@@ -3,11 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Cat;
-using Cat.Sanmopai;
-using Cat.UserData;
-using Core.Character;
-using Core.Narrative;
-using DG.Tweening;
 using UnityEngine;
 
 public partial class EventController : MonoBehaviour, IClearable, ISaveable

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Sirenix.Utilities;
 using System.Linq;
 using Cat;
 using Debug = UnityEngine.Debug;

@@ -1,5 +1,4 @@
 using Cat;
-using Cat.Recorders;
 
 public class CreatureInputFocusGroup : InputFocusGroup<Creature>
 {

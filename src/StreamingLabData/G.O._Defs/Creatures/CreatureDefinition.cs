@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using TraitsXation;
 
 public class CreatureDefinition : GameElementDefinition
 {

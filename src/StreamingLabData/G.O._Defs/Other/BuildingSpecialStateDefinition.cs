@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using TraitsXation;
 
 [CreateAssetMenu]
 public class BuildingSpecialStateDefinition : GameElementDefinition

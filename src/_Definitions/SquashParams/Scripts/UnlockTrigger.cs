@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Cat.Localization;
-using PolyAndCode.UI;
 using UnityEngine;
 
 [System.Serializable]

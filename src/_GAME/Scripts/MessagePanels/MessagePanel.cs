@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Cat;
-using Services.AudioService;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

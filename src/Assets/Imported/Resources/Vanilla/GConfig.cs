@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Homebrew;
 
 public class GConfig : MonoBehaviour
 {

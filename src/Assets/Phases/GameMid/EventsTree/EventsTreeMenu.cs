@@ -1,5 +1,4 @@
 using Cat.Localization;
-using DG.Tweening;
 using System;
 using System.Collections;
 using System.Collections.Generic;

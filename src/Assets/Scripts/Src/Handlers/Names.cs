@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Cat.Audio;
 using Cat.Localization;
 using UnityEngine;
-using Utils;
 
 public class NamesHandler : MonoBehaviour
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Utils;
-using Utils.StringExtension;
 
 public class ObjectPoolsHandler : MonoBehaviour
 {

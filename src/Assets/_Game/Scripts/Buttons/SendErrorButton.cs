@@ -1,6 +1,4 @@
 using Cat.Localization;
-using Cat.Localization.LocTables;
-using Cat.Utils.Extensions;
 
 public class SendErrorButton : AbstractMenuButton
 {

@@ -1,4 +1,3 @@
-using Amplitude.Extensions;
 using Cat;
 using UnityEngine.UI;
 using UnityEngine;

@@ -2,8 +2,6 @@ using System;
 using Cat.Localization;
 using UnityEngine;
 using UnityEngine.UI;
-using Amplitude;
-using Amplitude.Extensions;
 
 public class TurnUI : GameUIElement
 {

@@ -1,6 +1,5 @@
 using Cat.Localization;
 using Cat;
-using Amplitude.Extensions;
 
 public class UIDifficulty : GameUIElement
 {

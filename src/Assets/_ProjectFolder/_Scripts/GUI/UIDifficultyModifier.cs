@@ -1,4 +1,3 @@
-using Amplitude.Extensions;
 using UnityEngine.UI;
 
 public class UIDifficultyModifier : GameUIElement

@@ -1,4 +1,3 @@
-using Amplitude.Extensions;
 using UnityEngine;
 
 public class UIExtraDetails : MonoBehaviour

@@ -1,5 +1,3 @@
-using Amplitude;
-using Amplitude.Extensions;
 using Cat;
 using Cat.Localization;
 using UnityEngine;

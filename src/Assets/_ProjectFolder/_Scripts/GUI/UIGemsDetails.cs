@@ -1,5 +1,3 @@
-using Amplitude;
-using Amplitude.Extensions;
 using Cat.Localization;
 using Cat;
 using UnityEngine;

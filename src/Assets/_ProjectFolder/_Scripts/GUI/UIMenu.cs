@@ -1,12 +1,8 @@
 using System;
-using Amplitude;
-using Amplitude.UI;
-using Amplitude.Xtension;
 using Cat;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
-using Amplitude.Extensions;
 
 public class UIMenu : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Amplitude.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

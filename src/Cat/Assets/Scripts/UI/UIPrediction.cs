@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Cat.Localization;
-using Strategy;
 using UnityEngine;
 using UnityEngine.UI;
 

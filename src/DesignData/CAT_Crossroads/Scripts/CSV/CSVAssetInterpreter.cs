@@ -67,8 +67,6 @@ public partial class CSVAssetInterpreter
 	static float scalechange_value_2 = 0f ;
 	static bool scaleBonus_2 = false;
 
-	static bool generatingLabels = false;
-	static string traitGenerationPath = "";
 
 	public static void ParseDefSelector( GameDefSelector selector, string type, string name )
 	{

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityToolbag;
 
 public class LogoTweenController : MonoBehaviour {
     public float introToLoopDelay = 4f;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using NCatGame;
 using UnityEngine;
 using Random = UnityEngine.Random;
 #pragma warning disable 0618

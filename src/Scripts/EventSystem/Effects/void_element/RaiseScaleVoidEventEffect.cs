@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Cat.Localization;
-using Cat.EventSystem;
 using System.Collections;
 
 public class RaiseScaleVoidEventEffect : VoidEventEffect, IRiseScaleEffect

@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using Gameplay;
 using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;

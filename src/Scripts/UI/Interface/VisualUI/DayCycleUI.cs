@@ -4,11 +4,3 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-public enum DayCyclePhase {
-	Morning,
-	Afternoon,
-	Night,
-	PostMidNight,
-
-	COUNT,
-}

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Cat.Localization;
-using JetBrains.Annotations;
 using Object = UnityEngine.Object;
 
 

@@ -1,10 +1,8 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using DarkTonic.MasterAudio;
 using TMPro;
 
-using Age.UI.Punchy.Core;
 
 /// <summary>
 /// Scale is passed in from prediction

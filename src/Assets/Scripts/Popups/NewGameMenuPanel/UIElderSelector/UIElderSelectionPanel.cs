@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Data;
 using UnityEngine;
 
 public class UIElderSelectionPanel : MonoBehaviour, IScrollElementUpDown

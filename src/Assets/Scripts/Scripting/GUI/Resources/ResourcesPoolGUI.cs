@@ -5,7 +5,6 @@ using System.Linq;
 using Cat;
 using Cat.Localization;
 using UnityEngine;
-using UnityToolbag;
 using Debug = Cat.Debug;
 
 public class ResourcesPoolGui : HidingMenuHandler

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityToolbag;
 
 public class TweenSequencer : MonoBehaviour {
     [Reorderable]

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityToolbag;
 
 [Serializable]
 public class TweenSlot {

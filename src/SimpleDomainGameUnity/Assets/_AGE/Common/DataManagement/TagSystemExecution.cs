@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 
 using System.Runtime.CompilerServices;
-using Assets.Code.Utils;
 
 
 

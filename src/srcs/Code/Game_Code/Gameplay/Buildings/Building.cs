@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cat;
 using Cat.Localization;
-using TwoPS;
 using UnityEngine;
 
 public partial class Building : GameWorldElement, IGameplayElement, ISSTarget

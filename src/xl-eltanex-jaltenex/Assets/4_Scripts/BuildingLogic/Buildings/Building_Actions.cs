@@ -1,5 +1,4 @@
 using Cat;
-using Cat.MapGeneration;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Cat.Localization;
 using UnityEngine;
 using Cat;
-using Screens;
 
 public class CreditsMenu : MessagePanel
 {

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Age.GalaxyMap;
 using Cat.Localization;
 using Cat;
-using I2.Loc;
 using Debug = Cat.Debug;
 
 [Serializable]

@@ -2,10 +2,6 @@
 using System;
 using System.Collections;
 using System.Linq;
-using CatCross.Scripts.Utils.CustomRandom;
-using CatCross.Scripts.Utils.Extensions;
-using CatCross.Scripts.Utilities;
-using CatCross.Scripts.Utilities.Geometry;
 using UnityEngine;
 
 public class WorkAtBuildingMovement : MovementBehaviour

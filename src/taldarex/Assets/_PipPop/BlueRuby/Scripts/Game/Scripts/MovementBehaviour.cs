@@ -2,15 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using IgnoranceAwaits.GameEvents;
 using UnityEngine;
-using Balance;
-using IgnoranceAwaits.SimpleFSM;
 using LitJson;
-using NaughtyAttributes;
-using Quests.Conditions;
-using RainbowAssets.Utils;
-using Sirenix.OdinInspector;
 using TMPro;
 using UnityEngine.Serialization;
 

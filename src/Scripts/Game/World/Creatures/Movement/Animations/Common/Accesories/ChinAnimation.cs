@@ -1,4 +1,3 @@
-using CatCross.Scripts.Utils.CustomRandom;
 using UnityEngine;
 
 public class ChinAnimation : HairAnimation

@@ -1,0 +1,15 @@
+using Xunit;
+
+public class SaveFileTests
+{
+    [Fact]
+    public void EncryptDecrypt_HidesTheTextAndGivesItBack()
+    {
+        string text = "{\"turn\":12,\"village\":\"Pips\"}";
+
+        string hidden = EncryptorDecryptor.EncryptDecrypt(text);
+
+        Assert.NotEqual(text, hidden);
+        Assert.Equal(text, EncryptorDecryptor.EncryptDecrypt(hidden));
+    }
+}
