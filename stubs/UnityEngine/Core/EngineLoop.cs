@@ -1,0 +1,220 @@
+// Stand-in for the Unity engine (UnityEngine): the player loop that Unity runs and that the host (player/) calls
+// here, one Frame at a time: Start, Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, then the
+// destroys asked for during the frame. Not a Unity API: the host's side of the engine.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public static class EngineLoop
+    {
+        /// <summary>The time a frame takes, in seconds.</summary>
+        public static float FrameStep = 1f / 60f;
+
+        static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        static readonly List<Coroutine> coroutines = new List<Coroutine>();
+        static readonly List<(Object obj, float time)> destroys = new List<(Object, float)>();
+        static readonly List<Invocation> invokes = new List<Invocation>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
+
+        class Invocation { public MonoBehaviour owner; public string method; public float time; public float repeat; }
+
+        /// <summary>True once Application.Quit was called: the host stops its loop.</summary>
+        public static bool QuitRequested { get; internal set; }
+
+        internal static void Register(MonoBehaviour b) { behaviours.Add(b); }
+
+        // ---- Messages ------------------------------------------------------------------------------------------------
+
+        internal static MethodInfo FindMethod(Type type, string name, int parameterCount)
+        {
+            var key = (type, name, parameterCount);
+            if (methods.TryGetValue(key, out var found)) return found;
+            MethodInfo m = null;
+            for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
+                m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == parameterCount && !x.IsGenericMethodDefinition);
+            return methods[key] = m;
+        }
+
+        /// <summary>Calls a message such as "Awake" on a behaviour, if its class has it; an exception is logged, as
+        /// Unity does, and the loop goes on. A message that returns IEnumerator (Start) runs as a coroutine.</summary>
+        internal static void Send(Object target, string message)
+        {
+            MethodInfo m = FindMethod(target.GetType(), message, 0);
+            if (m == null) return;
+            try
+            {
+                object result = m.Invoke(target, null);
+                if (result is IEnumerator routine && target is MonoBehaviour b && b.isActiveAndEnabled) b.StartCoroutine(routine);
+            }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+        }
+
+        /// <summary>Sends a message to every live, active behaviour (OnApplicationQuit, ...).</summary>
+        public static void SendToAll(string message)
+        {
+            foreach (var b in behaviours.ToArray())
+                if (!b.m_Destroyed && b.gameObject != null && b.gameObject.activeInHierarchy) Send(b, message);
+        }
+
+        // ---- Frame ---------------------------------------------------------------------------------------------------
+
+        /// <summary>Runs one frame of the player loop.</summary>
+        public static void Frame() { Frame(FrameStep); }
+        public static void Frame(float step)
+        {
+            Time.unscaledDeltaTime = step;
+            Time.deltaTime = Math.Min(step, Time.maximumDeltaTime) * Time.timeScale;
+            Time.unscaledTime += step;
+            Time.realtimeSinceStartup += step;
+            Time.time += Time.deltaTime;
+            Time.timeSinceLevelLoad += Time.deltaTime;
+            Time.frameCount++;
+
+            behaviours.RemoveAll(b => b.m_Destroyed);
+            var order = behaviours.OrderBy(ExecutionOrder).ToArray();
+            foreach (var b in order)
+                if (!b.m_Started && IsRunning(b)) { b.m_Started = true; Send(b, "Start"); }
+            foreach (var b in order) if (b.m_Started && IsRunning(b)) Send(b, "FixedUpdate");
+            foreach (var b in order) if (b.m_Started && IsRunning(b)) Send(b, "Update");
+            RunInvokes();
+            ResumeCoroutines(false);
+            foreach (var b in order) if (b.m_Started && IsRunning(b)) Send(b, "LateUpdate");
+            ResumeCoroutines(true);
+            RunDestroys();
+        }
+
+        /// <summary>Runs frames until the condition holds or the count is reached; returns whether it holds.</summary>
+        public static bool RunUntil(Func<bool> condition, int maxFrames)
+        {
+            for (int i = 0; i < maxFrames && !condition(); i++) Frame();
+            return condition();
+        }
+
+        static bool IsRunning(MonoBehaviour b) { return !b.m_Destroyed && b.m_Enabled && b.m_Awoken && b.gameObject.activeInHierarchy; }
+
+        static int ExecutionOrder(MonoBehaviour b)
+        {
+            var attr = (DefaultExecutionOrder)Attribute.GetCustomAttribute(b.GetType(), typeof(DefaultExecutionOrder), true);
+            return attr?.order ?? 0;
+        }
+
+        /// <summary>Forgets every object and resets Time: a new, empty world (for a new run or a test).</summary>
+        public static void Reset()
+        {
+            foreach (var go in Object.live.OfType<GameObject>().Where(g => g.transform.parent is null).ToList()) Object.DestroyImmediate(go);
+            Object.live.Clear();
+            behaviours.Clear(); coroutines.Clear(); destroys.Clear(); invokes.Clear();
+            Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0f;
+            Time.frameCount = 0;
+            Time.timeScale = 1f;
+            QuitRequested = false;
+        }
+
+        // ---- Destroy -------------------------------------------------------------------------------------------------
+
+        internal static void ScheduleDestroy(Object obj, float time) { destroys.Add((obj, time)); }
+
+        static void RunDestroys()
+        {
+            var due = destroys.Where(d => d.time <= Time.time).ToList();
+            destroys.RemoveAll(d => d.time <= Time.time);
+            foreach (var d in due) Object.DestroyImmediate(d.obj);
+        }
+
+        // ---- Coroutines ----------------------------------------------------------------------------------------------
+
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        {
+            var c = new Coroutine { owner = owner, root = routine, methodName = methodName };
+            c.stack.Push(routine);
+            coroutines.Add(c);
+            Step(c);
+            return c;
+        }
+
+        internal static void StopCoroutines(MonoBehaviour owner, Func<Coroutine, bool> which)
+        {
+            foreach (var c in coroutines.Where(c => c.owner == (object)owner && which(c)).ToList()) { c.done = true; coroutines.Remove(c); }
+        }
+
+        /// <summary>Runs the coroutine until it yields something to wait for, or ends.</summary>
+        static void Step(Coroutine c)
+        {
+            c.waitingFor = null;
+            while (!c.done && c.stack.Count > 0)
+            {
+                IEnumerator top = c.stack.Peek();
+                bool more;
+                try { more = top.MoveNext(); }
+                catch (Exception e) { Debug.LogException(e); Finish(c); return; }
+                if (!more) { c.stack.Pop(); continue; }
+                if (top is CustomYieldInstruction) { c.waitingFor = null; return; }
+                object y = top.Current;
+                if (y is IEnumerator nested) { c.stack.Push(nested); continue; }
+                c.waitingFor = y;
+                if (y is WaitForSeconds w) c.resumeTime = Time.time + w.m_Seconds;
+                if (y is Coroutine other && other.done) continue;
+                if (y is AsyncOperation op && op.isDone) continue;
+                return;
+            }
+            Finish(c);
+        }
+
+        static void Finish(Coroutine c) { c.done = true; coroutines.Remove(c); }
+
+        static bool Ready(Coroutine c, bool atEndOfFrame)
+        {
+            object y = c.waitingFor;
+            if (y is WaitForEndOfFrame) return atEndOfFrame;
+            if (atEndOfFrame) return false;
+            if (y is WaitForSeconds) return Time.time >= c.resumeTime;
+            if (y is Coroutine other) return other.done;
+            if (y is AsyncOperation op) return op.isDone;
+            return true;
+        }
+
+        static void ResumeCoroutines(bool atEndOfFrame)
+        {
+            foreach (var c in coroutines.ToArray())
+            {
+                if (c.done || c.owner.m_Destroyed || !c.owner.gameObject.activeInHierarchy) continue;
+                if (Ready(c, atEndOfFrame)) Step(c);
+            }
+        }
+
+        // ---- Invoke --------------------------------------------------------------------------------------------------
+
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+        {
+            invokes.Add(new Invocation { owner = owner, method = method, time = Time.time + time, repeat = repeat });
+        }
+
+        internal static void CancelInvokes(MonoBehaviour owner, string method)
+        {
+            invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
+        }
+
+        internal static bool IsInvoking(MonoBehaviour owner, string method)
+        {
+            return invokes.Any(i => i.owner == (object)owner && (method == null || i.method == method));
+        }
+
+        static void RunInvokes()
+        {
+            foreach (var i in invokes.Where(i => i.time <= Time.time).ToList())
+            {
+                if (i.owner.m_Destroyed) { invokes.Remove(i); continue; }
+                if (i.repeat > 0f) i.time += i.repeat; else invokes.Remove(i);
+                MethodInfo m = FindMethod(i.owner.GetType(), i.method, 0);
+                if (m == null) { Debug.LogError("Trying to Invoke method: " + i.owner.GetType().Name + "." + i.method + " couldn't be called."); continue; }
+                try { m.Invoke(i.owner, null); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            }
+        }
+    }
+}
