@@ -16,14 +16,14 @@ public class AddResourceTraitEventEffect : VoidEventEffect {
 
     public override IEnumerator Perform(List<VoidGameElement> targets) {
         foreach (var res in resFilters.GetFromAll()) {
-            res.AddDynamicTrait(new DynamicTraits.ParameterizedTrait(trait, parameters));
+            res.AddDynamicTrait(new ParameterizedTrait(trait, parameters));
         }
         yield return null;
     }
 
     public override void Revert(List<VoidGameElement> targets) {
         foreach (var res in resFilters.GetFromAll()) {
-            res.RemoveDynamicTrait(new DynamicTraits.ParameterizedTrait(trait, parameters));
+            res.RemoveDynamicTrait(new ParameterizedTrait(trait, parameters));
         }    
     }
 }

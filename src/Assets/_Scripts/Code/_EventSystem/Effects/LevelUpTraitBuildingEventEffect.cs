@@ -17,7 +17,7 @@ public abstract class LevelUpTraitEventEffect<T> : EventEffect<T> {
         return base.FilterTargets(targets).LWhere(b => ExtractTraits(b).NonZero());
     }
 
-    public List<TraitPair> ExtractTraits(T target) {
+    public List<DynamicTraits.TraitPair> ExtractTraits(T target) {
         var traits = ((IGameplayElement)target).DynamicTraits.Pairs.Where(x => x.ptr.IsParametric).ToList();
         if (allowedTraits.HasElements()) {
             traits.RemoveWhere(x => !allowedTraits.Contains(x.ptr.trait));

@@ -1,0 +1,3 @@
+public class AttractsEvents_BuildingTrait : BuildingTrait
+{
+}

@@ -1,0 +1,3 @@
+public class BuildTime_BuildingTrait : BuildingTrait
+{
+}

@@ -1,0 +1,3 @@
+public class BuildableOnTerrain_BuildingTrait : BuildingTrait
+{
+}

@@ -1,0 +1,3 @@
+public class ClumpBonus_BuildingTrait : BuildingTrait
+{
+}

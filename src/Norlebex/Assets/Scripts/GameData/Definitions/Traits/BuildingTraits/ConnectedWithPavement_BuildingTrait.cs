@@ -1,0 +1,3 @@
+public class ConnectedWithPavement_BuildingTrait : BuildingTrait
+{
+}

@@ -1,0 +1,3 @@
+public class CreatureWelcoming_BuildingTrait : BuildingTrait
+{
+}

@@ -1,0 +1,3 @@
+public class CropRefill_BuildingTrait : BuildingTrait
+{
+}

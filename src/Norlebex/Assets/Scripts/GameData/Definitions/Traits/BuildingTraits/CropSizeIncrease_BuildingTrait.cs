@@ -1,0 +1,3 @@
+public class CropSizeIncrease_BuildingTrait : BuildingTrait
+{
+}

@@ -1,0 +1,3 @@
+public class CustomAction_BuildingTrait : BuildingTrait
+{
+}

@@ -1,0 +1,3 @@
+public class DamageModifier_BuildingTrait : BuildingTrait
+{
+}

@@ -1,0 +1,3 @@
+public class FasterAnimalGrowth_BuildingTrait : BuildingTrait
+{
+}

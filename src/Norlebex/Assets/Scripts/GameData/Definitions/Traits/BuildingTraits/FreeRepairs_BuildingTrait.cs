@@ -1,0 +1,3 @@
+public class FreeRepairs_BuildingTrait : BuildingTrait
+{
+}

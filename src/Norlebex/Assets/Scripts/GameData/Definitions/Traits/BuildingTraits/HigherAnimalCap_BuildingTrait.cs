@@ -1,0 +1,3 @@
+public class HigherAnimalCap_BuildingTrait : BuildingTrait
+{
+}

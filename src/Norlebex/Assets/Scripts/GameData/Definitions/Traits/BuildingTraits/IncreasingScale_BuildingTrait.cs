@@ -1,0 +1,3 @@
+public class IncreasingScale_BuildingTrait : BuildingTrait
+{
+}

@@ -1,0 +1,3 @@
+public class PipWelcoming_BuildingTrait : BuildingTrait
+{
+}

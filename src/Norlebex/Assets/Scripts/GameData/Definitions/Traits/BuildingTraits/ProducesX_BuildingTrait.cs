@@ -1,0 +1,3 @@
+public class ProducesX_BuildingTrait : BuildingTrait
+{
+}

@@ -1,0 +1,3 @@
+public class RemoveTerrain_BuildingTrait : BuildingTrait
+{
+}

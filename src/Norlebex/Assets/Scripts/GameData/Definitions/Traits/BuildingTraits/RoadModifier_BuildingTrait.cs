@@ -1,0 +1,3 @@
+public class RoadModifier_BuildingTrait : BuildingTrait
+{
+}

@@ -1,0 +1,3 @@
+public class ScienceCostReduction_BuildingTrait : BuildingTrait
+{
+}

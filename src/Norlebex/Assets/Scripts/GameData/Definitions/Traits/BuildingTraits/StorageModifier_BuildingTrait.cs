@@ -1,0 +1,3 @@
+public class StorageModifier_BuildingTrait : BuildingTrait
+{
+}

@@ -1,0 +1,3 @@
+public class Tagging_BuildingTrait : BuildingTrait
+{
+}

@@ -1,0 +1,3 @@
+public class AttractsEvent_AnyTrait : CreatureTrait
+{
+}

@@ -1,0 +1,3 @@
+public class BonusProduction_CreatureTrait : CreatureTrait
+{
+}

@@ -1,0 +1,3 @@
+public class DeadlyOnArrival_CSSTrait : CreatureTrait
+{
+}

@@ -1,0 +1,3 @@
+public class Duration_CSSTrait : CreatureTrait
+{
+}

@@ -1,0 +1,3 @@
+public class EatsMore_CreatureTrait : CreatureTrait
+{
+}

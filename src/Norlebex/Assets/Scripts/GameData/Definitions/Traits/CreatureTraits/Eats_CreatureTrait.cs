@@ -1,0 +1,3 @@
+public class Eats_CreatureTrait : CreatureTrait
+{
+}

@@ -1,0 +1,3 @@
+public class MiddleCanWork_CreatureTrait : CreatureTrait
+{
+}

@@ -1,0 +1,3 @@
+public class NoDeathMalus_CreatureTrait : CreatureTrait
+{
+}

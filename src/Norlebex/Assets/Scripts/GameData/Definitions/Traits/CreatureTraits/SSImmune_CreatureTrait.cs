@@ -1,0 +1,3 @@
+public class SSImmune_CreatureTrait : CreatureTrait
+{
+}

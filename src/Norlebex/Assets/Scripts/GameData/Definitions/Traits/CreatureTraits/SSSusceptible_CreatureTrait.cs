@@ -1,0 +1,3 @@
+public class SSSusceptible_CreatureTrait : CreatureTrait
+{
+}

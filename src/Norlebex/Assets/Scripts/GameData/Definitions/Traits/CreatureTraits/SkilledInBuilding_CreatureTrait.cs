@@ -1,0 +1,3 @@
+public class SkilledInBuilding_CreatureTrait : CreatureTrait
+{
+}

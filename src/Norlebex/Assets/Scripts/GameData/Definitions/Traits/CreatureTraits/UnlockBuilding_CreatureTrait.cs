@@ -1,0 +1,3 @@
+public class UnlockBuilding_CreatureTrait : CreatureTrait
+{
+}

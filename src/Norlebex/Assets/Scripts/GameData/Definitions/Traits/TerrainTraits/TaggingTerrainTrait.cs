@@ -1,0 +1,3 @@
+public class TaggingTerrainTrait : TerrainTrait
+{
+}

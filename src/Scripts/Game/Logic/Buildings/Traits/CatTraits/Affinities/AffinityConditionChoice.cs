@@ -1,0 +1,7 @@
+public enum AffinityConditionChoice
+{
+	Full,
+	AtLeastOne,
+	Raw,
+	AllMustMatch = Full,
+}

@@ -1,0 +1,10 @@
+public enum AffinityEffectChoice
+{
+	Undefined,
+	SingleBonus,
+	MultiBonus,
+	SingleMalus,
+	FullOrZero,
+	ParametricBonus,
+	Depleting,
+}
