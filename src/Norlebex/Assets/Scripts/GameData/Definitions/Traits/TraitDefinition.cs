@@ -55,6 +55,7 @@ public class TraitDefinition : GameElementDefinition
     public virtual float CustomShownValue { get { return Value; } }
     public virtual bool ShowCrossOnTarget { get { return false; } }
     public virtual int ProbabilityBonus { get { return 0; } }
+    public virtual bool IsAttractingOrRepelling { get { return false; } }
     #endregion
 
     #region Texts

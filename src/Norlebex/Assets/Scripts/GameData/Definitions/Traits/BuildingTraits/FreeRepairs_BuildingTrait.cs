@@ -1,3 +1,9 @@
+// Global: repairs cost nothing
 public class FreeRepairs_BuildingTrait : BuildingTrait
 {
+    public int bonus = 1;
+
+    public override int Value => bonus;
+    public override bool VisualizedOnTerrain => false;
+    public override string EffectName => "freerepairs";
 }

@@ -1,3 +1,9 @@
+// Global: shortens professions' training
 public class TrainTime_BuildingTrait : BuildingTrait
 {
+    public int bonus = 1;
+
+    public override int Value => bonus;
+    public override bool VisualizedOnTerrain => false;
+    public override string EffectName => "traintime";
 }
