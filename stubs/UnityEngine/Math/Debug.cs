@@ -20,20 +20,20 @@ namespace UnityEngine
         static void Exc(Exception e) => Write(LogType.Exception, e == null ? null : e.GetType().Name + ": " + e.Message, e?.StackTrace ?? "");
 
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, object context) => Write(LogType.Log, message);
+        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, object context) => Write(LogType.Warning, message);
+        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, object context) => Write(LogType.Error, message);
+        public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Exc(exception);
-        public static void LogException(Exception exception, object context) => Exc(exception);
+        public static void LogException(Exception exception, Object context) => Exc(exception);
 
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, ""); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-        public static void Assert(bool condition, object message, object context) { if (!condition) Write(LogType.Assert, message); }
+        public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, message); }
 
         public static void Break() { }
         public static void DrawLine(Vector3 start, Vector3 end) { }
