@@ -150,7 +150,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             GameObject clone = sourceGo.CloneHierarchy(map);
             clone.m_Name = sourceGo.m_Name + "(Clone)";
-            foreach (var pair in map) Serialization.CopyFields(pair.Key, pair.Value, map);
+            foreach (var pair in map) FieldCloner.CopyFields(pair.Key, pair.Value, map);
             if (parent != null) clone.transform.SetParentSilently(parent, worldSpace);
             place?.Invoke(clone.transform);
             if (clone.activeInHierarchy) clone.ActivateHierarchy();
@@ -162,7 +162,7 @@ namespace UnityEngine
 
     /// <summary>Copies what Unity serializes (public and [SerializeField] fields) from an original to its clone,
     /// pointing references inside the cloned hierarchy at their clones.</summary>
-    internal static class Serialization
+    internal static class FieldCloner
     {
         static readonly Dictionary<Type, FieldInfo[]> fieldsByType = new Dictionary<Type, FieldInfo[]>();
 
