@@ -29,7 +29,8 @@ namespace UnityEngine
             if (asset is null) throw new ArgumentNullException(nameof(asset));
             string key = Key(resourcesPath);
             if (string.IsNullOrEmpty(asset.name)) asset.name = key.Substring(key.LastIndexOf('/') + 1);
-            if (asset is GameObject go) go.m_SceneHandle = SceneManagement.SceneManager.AssetHandle;
+            GameObject go = asset as GameObject ?? (asset as Component)?.gameObject;
+            if (!(go is null)) go.transform.root.gameObject.m_SceneHandle = SceneManagement.SceneManager.AssetHandle;
             if (!entries.Any(e => e.Key == key && ReferenceEquals(e.Value, asset))) entries.Add(new KeyValuePair<string, Object>(key, asset));
         }
 
