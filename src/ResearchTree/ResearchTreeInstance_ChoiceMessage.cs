@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 public class ResearchTreeInstance_ChoiceMessage : BaseResearchTreeInstance

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Util;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
 
 public class StaticInput : MonoBehaviour

@@ -113,6 +113,8 @@ namespace UnityEngine
             Time.frameCount = 0;
             Time.timeScale = 1f;
             QuitRequested = false;
+            SceneManagement.SceneRegistry.ResetLoaded();
+            InputHost.Reset();
         }
 
         // ---- Destroy -------------------------------------------------------------------------------------------------

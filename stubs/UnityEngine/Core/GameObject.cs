@@ -34,9 +34,15 @@ namespace UnityEngine
         public bool CompareTag(string tag) { return this.tag == tag; }
 
         public bool activeSelf { get { return m_ActiveSelf; } }
+        /// <summary>A prefab (registered as an asset) is in no scene: it and its children are never active in the hierarchy.</summary>
         public bool activeInHierarchy
         {
-            get { return !m_Destroyed && m_ActiveSelf && (m_Transform.parent is null || m_Transform.parent.gameObject.activeInHierarchy); }
+            get
+            {
+                if (m_Destroyed || !m_ActiveSelf) return false;
+                if (m_Transform.parent is null) return m_SceneHandle != SceneManagement.SceneManager.AssetHandle;
+                return m_Transform.parent.gameObject.activeInHierarchy;
+            }
         }
 
         public void SetActive(bool value)

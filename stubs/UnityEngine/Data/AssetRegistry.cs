@@ -30,7 +30,13 @@ namespace UnityEngine
             string key = Key(resourcesPath);
             if (string.IsNullOrEmpty(asset.name)) asset.name = key.Substring(key.LastIndexOf('/') + 1);
             GameObject go = asset as GameObject ?? (asset as Component)?.gameObject;
-            if (!(go is null)) go.transform.root.gameObject.m_SceneHandle = SceneManagement.SceneManager.AssetHandle;
+            if (!(go is null))
+            {
+                GameObject root = go.transform.root.gameObject;
+                bool wasActive = root.activeInHierarchy;
+                root.m_SceneHandle = SceneManagement.SceneManager.AssetHandle;
+                if (wasActive) root.DeactivateHierarchy();
+            }
             if (!entries.Any(e => e.Key == key && ReferenceEquals(e.Value, asset))) entries.Add(new KeyValuePair<string, Object>(key, asset));
         }
 

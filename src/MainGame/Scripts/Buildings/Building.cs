@@ -6,7 +6,6 @@ using Cat.Localization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 
 public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
