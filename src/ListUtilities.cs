@@ -16,6 +16,9 @@ public static class ListUtilities
     public static bool IsNotNull<T>(IEnumerable<T> list)
         => list != null;
 
+    public static bool NonZero<T>(this ICollection<T> list)
+        => list != null && list.Count > 0;
+
     public static bool FastAny<T>(this ICollection<T> list)
         => list != null && list.Count > 0;
 

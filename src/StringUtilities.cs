@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 
 public static class StringUtilities
@@ -13,6 +14,12 @@ public static class StringUtilities
             words[i] = words[i].Capitalize();
         return string.Join(" ", words);
     }
+
+    /// <summary>
+    /// The enum value named by the string (case ignored)
+    /// </summary>
+    public static T Parse<T>(this string s) where T : struct, Enum
+        => (T)Enum.Parse(typeof(T), s.Trim(), true);
 
     /// <summary>
     /// With an explicit sign: +3, -3, 0

@@ -2,6 +2,9 @@ using UnityEngine;
 
 public static class TransformUtils
 {
+    public static T As<T>(this Component t) where T : Component
+        => t as T;
+
     public static void SetX(this Transform t, float v)
     {
         Vector3 v3 = t.position;

@@ -4,6 +4,8 @@ public static class VectorExtensions
 {
     public static Vector2 Rotate(this Vector2 v, float degrees)
          => Quaternion.Euler(0, 0, degrees) * v;
+    public static Vector3 ToV3(this Vector2 v)
+         => new Vector3(v.x, v.y, 0f);
     public static Vector3 Rotate2D(this Vector3 v, float degrees)
          => Quaternion.Euler(0, 0, degrees) * v;
     public static Vector3 LerpUnclamped(Vector3 v1, Vector3 v2, float t)

@@ -51,7 +51,7 @@ public static class UIUtils
         return RectTransformUtility.WorldToScreenPoint(uiCamera, rectTr.position);
     }
 
-    public static bool ScreenPointInRectTr(RectTransform rectTr, Vector2 screenPoint)
+    public static bool ScreenPointInRectTr(this RectTransform rectTr, Vector2 screenPoint)
     {
         SetupCameras();
         return RectTransformUtility.RectangleContainsScreenPoint(rectTr, screenPoint, uiCamera);

@@ -37,7 +37,7 @@ public class FXBasicParticles : ParameterizedFX
         if (pars.material != null)
         {
             ps.GetComponent<ParticleSystemRenderer>().material = pars.material;
-            ps.AutoFixParticlesSize();
+            ParticlesUtilities.AutoFixParticlesSize(ps);
         }
 
         var emission = ps.emission;

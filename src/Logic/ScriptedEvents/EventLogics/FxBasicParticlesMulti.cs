@@ -29,7 +29,7 @@ public class FXBasicParticlesMulti : ParameterizedFX
             if (pars.material != null)
             {
                 ps.GetComponent<ParticleSystemRenderer>().material = pars.material;
-                ps.AutoFixParticlesSize();
+                ParticlesUtilities.AutoFixParticlesSize(ps);
             }
 
             var emission = ps.emission;
