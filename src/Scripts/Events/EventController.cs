@@ -41,7 +41,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
         var riskTurnCounter = 0;
         var infraEventIndex = 0;
         var turnsOfFirsts = new List<int>();
-        if (Cat.GameCutscenesHandler.SEPARATE_FIRST_EVENT_FROM_PROPHECY)
+        if (GameCutscenesHandler.SEPARATE_FIRST_EVENT_FROM_PROPHECY)
         {
             var extraTurns = GConfig.I.TurnsOfFirstBootstrapAfterProphecy;
             if (Game.I.elderDefinitionHandler.IsCurrent(ElderID.Santa))
