@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's UI module (UnityEngine.RectTransformUtility): screen points against RectTransforms.
-// A screen point becomes a ray from the camera (with no camera, as for a ScreenSpaceOverlay canvas, screen = world
+// A screen point becomes a ray through the camera (with no camera, as for a ScreenSpaceOverlay canvas, screen = world
 // x, y), met with the rectangle's plane.
 namespace UnityEngine
 {
@@ -12,22 +12,25 @@ namespace UnityEngine
             return new Vector2(p.x, p.y);
         }
 
-        public static Ray ScreenPointToRay(Camera cam, Vector2 screenPos)
+        /// <summary>The ray through a screen point: from the camera's ScreenToWorldPoint at two depths, or with no
+        /// camera straight along +z.</summary>
+        static void ScreenRay(Camera cam, Vector2 screenPos, out Vector3 origin, out Vector3 direction)
         {
-            if (cam != null) return cam.ScreenPointToRay(new Vector3(screenPos.x, screenPos.y, 0f));
-            return new Ray(new Vector3(screenPos.x, screenPos.y, -100f), new Vector3(0f, 0f, 1f));
+            if (cam == null) { origin = new Vector3(screenPos.x, screenPos.y, -100f); direction = new Vector3(0f, 0f, 1f); return; }
+            origin = cam.ScreenToWorldPoint(new Vector3(screenPos.x, screenPos.y, 1f));
+            direction = cam.ScreenToWorldPoint(new Vector3(screenPos.x, screenPos.y, 2f)) - origin;
         }
 
         public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
         {
             worldPoint = Vector3.zero;
-            Ray ray = ScreenPointToRay(cam, screenPoint);
+            ScreenRay(cam, screenPoint, out Vector3 rayOrigin, out Vector3 rayDirection);
             Vector3 normal = rect.rotation * new Vector3(0f, 0f, -1f), origin = rect.position;
-            float along = Vector3.Dot(ray.direction, normal);
+            float along = Vector3.Dot(rayDirection, normal);
             if (Mathf.Approximately(along, 0f)) return false;
-            float distance = Vector3.Dot(origin - ray.origin, normal) / along;
+            float distance = Vector3.Dot(origin - rayOrigin, normal) / along;
             if (distance < 0f) return false;
-            worldPoint = ray.origin + ray.direction * distance;
+            worldPoint = rayOrigin + rayDirection * distance;
             return true;
         }
 
