@@ -42,15 +42,10 @@ namespace UnityEngine.UI
         public float alphaHitTestMinimumThreshold { get { return m_AlphaHitTestMinimumThreshold; } set { m_AlphaHitTestMinimumThreshold = value; } }
         public float pixelsPerUnitMultiplier { get { return m_PixelsPerUnitMultiplier; } set { m_PixelsPerUnitMultiplier = Mathf.Max(0.01f, value); } }
 
-        /// <summary>Sprite pixels per canvas unit (the canvas's reference is 100 pixels per unit).</summary>
+        /// <summary>Sprite pixels per canvas unit (against the canvas's default reference of 100 pixels per unit).</summary>
         public float pixelsPerUnit
         {
-            get
-            {
-                var s = activeSprite;
-                var c = canvas;
-                return (s != null ? s.pixelsPerUnit : 100f) / (c != null ? c.referencePixelsPerUnit : 100f) * m_PixelsPerUnitMultiplier;
-            }
+            get { var s = activeSprite; return (s != null ? s.pixelsPerUnit : 100f) / 100f * m_PixelsPerUnitMultiplier; }
         }
 
         public override Texture mainTexture
