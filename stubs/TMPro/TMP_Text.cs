@@ -1,18 +1,19 @@
-// Stand-in for TextMesh Pro (TMPro): TMP_Text, the base of TMP's text components (a MaskableGraphic in TMP; a
-// MonoBehaviour here, as src/ never uses it as a Graphic). Its settings are kept in serialized fields, so
-// Instantiate copies them; nothing is drawn. Sizes come from a plain metric: every character advances
-// CharWidth × font size, every line is LineHeight × font size; lines break at '\n' and, with word wrapping, at the
-// last space before the rectangle's inner width (rect less margins). Rich-text tags are stripped (<br> is a line
-// break, <sprite...> one visible character), "\n" written as two characters is a line break as in TMP.
-// ForceMeshUpdate (or reading textInfo after a change) lays the characters out into textInfo, with 4 vertices
-// (BL, TL, TR, BR) and 4 colours per visible character, so callers that move or recolour characters find them.
+// Stand-in for TextMesh Pro (TMPro): TMP_Text, the base of TMP's text components, a UI MaskableGraphic. Its
+// settings are kept in serialized fields, so Instantiate copies them; nothing is drawn. Sizes come from a plain
+// metric: every character advances CharWidth × font size, every line is LineHeight × font size; lines break at
+// '\n' and, with word wrapping, at the last space before the rectangle's inner width (rect less margins).
+// Rich-text tags are stripped (<br> is a line break, <sprite...> one visible character), "\n" written as two
+// characters is a line break as in TMP. ForceMeshUpdate (or reading textInfo after a change) lays the characters
+// out into textInfo, with 4 vertices (BL, TL, TR, BR) and 4 colours per visible character, so callers that move
+// or recolour characters find them.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace TMPro
 {
-    public abstract class TMP_Text : MonoBehaviour
+    public abstract class TMP_Text : MaskableGraphic
     {
         public const float CharWidth = 0.5f, LineHeight = 1.2f;
 
@@ -34,7 +35,7 @@ namespace TMPro
 
         public virtual string text { get { return m_text; } set { Set(ref m_text, value); } }
         public TMP_FontAsset font { get { return m_fontAsset; } set { Set(ref m_fontAsset, value); } }
-        public virtual Color color { get { return m_fontColor; } set { m_fontColor = value; } }
+        public override Color color { get { return m_fontColor; } set { m_fontColor = value; } }
         /// <summary>The size in use: with auto-sizing, the largest size between min and max whose text fits the rectangle.</summary>
         public float fontSize { get { return m_enableAutoSizing ? AutoSize() : m_fontSize; } set { Set(ref m_fontSize, value); } }
         public float fontSizeMin { get { return m_fontSizeMin; } set { Set(ref m_fontSizeMin, value); } }
