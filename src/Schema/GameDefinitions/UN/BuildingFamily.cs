@@ -1,0 +1,8 @@
+public enum BuildingFamily
+{
+    None,
+    Dwelling,
+    Production,
+    Utility,
+    Task
+}

@@ -1,0 +1,5 @@
+public enum BuildingSpecialCategory
+{
+    None,
+    Plant
+}
