@@ -425,7 +425,7 @@ public partial class CSVAssetInterpreter
 				{
 					list4.Add(mechanic_dict.SafeGet("Mechanic_VIPs".ToLower()));
 					EventEffect obj2 = componentsInChildren2.FirstOrDefault((EventEffect x) => x is SetVIPEffect);
-					VIPDefinition vipDef = (obj2 as SetVIPEffect).vipDefinition;
+					VipDefinition vipDef = (obj2 as SetVIPEffect).vipDefinition;
 					if (vipDef != null)
 					{
 						if (!vipDef.MatchesExpansions)
@@ -442,7 +442,7 @@ public partial class CSVAssetInterpreter
 				if (componentsInChildren.Any((EventSelector x) => x is PipoEventSelector))
 				{
 					EventSelector selector = componentsInChildren.FirstOrDefault((EventSelector x) => x is PipoEventSelector);
-					VIPDefinition vipDef2 = (selector as PipoEventSelector).pipSelectionFilters.vipDefinition;
+					VipDefinition vipDef2 = (selector as PipoEventSelector).pipSelectionFilters.vipDefinition;
 					if (vipDef2 != null)
 					{
 						if (!vipDef2.MatchesExpansions)
