@@ -70,6 +70,8 @@ public class ParameterizedTrait : IGEDFeedback
         return trait.GetPrettyName(parameters, forceNoColor);
     }
 
+    string IGEDFeedback.GetPrettyName(bool forceNoColor) => GetPrettyName(forceNoColor);
+
     public string GetDescription()
     {
         return trait.GetDescription(parameters);

@@ -1,0 +1,6 @@
+namespace PCG
+{
+	public class MersenneTwister
+	{
+	}
+}
