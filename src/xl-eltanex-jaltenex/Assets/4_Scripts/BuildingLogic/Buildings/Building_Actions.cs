@@ -475,8 +475,8 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget {
 	}
 
 	public bool HasProductionBlocked(bool pop) {
-		for (int i = 0; i < base.SSComponent.SpecialStates.Count; i++) {
-			BuildingSpecialStateLogic bLogic = base.SSComponent.SpecialStates[i];
+		for (int i = 0; i < SSComponent.SpecialStates.Count; i++) {
+			BuildingSpecialStateLogic bLogic = SSComponent.SpecialStates[i];
 			if (bLogic.bssDef.productionBlocked) {
 				if (pop) EH.I.Pop("bss_blocking", new string[] { bLogic.bssDef.GetPrettyName() });
 				return true;
