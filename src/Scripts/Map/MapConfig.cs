@@ -1,6 +1,8 @@
-using System;
+using System.Collections.Generic;
 
-[Serializable]
+/// <summary> How a new map is laid out: the clumps of terrain it may get. </summary>
+[System.Serializable]
 public class MapConfig
 {
+    public List<MapClumpConfig> clumps = new List<MapClumpConfig>();
 }
