@@ -1,5 +1,4 @@
 using System.Collections;
-using TouchKit;
 using UnityEngine;
 
 public class CameraZoomer : GameVisualElement

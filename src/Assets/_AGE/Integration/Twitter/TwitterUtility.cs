@@ -3,8 +3,6 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using Newtonsoft.Json;
-using MiniJSON = Twitter.MiniJSON;
-using StreamJsonUtility = Twitter.StreamJsonUtility;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 
