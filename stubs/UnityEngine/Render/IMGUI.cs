@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): the immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin,
-// GUIContent) that src's OnGUI debug panels call. Nothing is drawn and nothing is clicked: buttons return false,
-// sliders and fields return the value they were given; styles keep their settings.
+// GUIContent, Event) that src's OnGUI debug panels call. Nothing is drawn and no GUI event is sent (Event.current
+// is null): buttons return false, sliders and fields return the value they were given; styles keep their settings.
 namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
@@ -53,6 +53,25 @@ namespace UnityEngine
         public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
         public GUIContent(Texture image) { this.image = image; }
         public static GUIContent none { get { return new GUIContent(); } }
+    }
+
+    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Used = 12, Ignore = 11 }
+
+    public sealed class Event
+    {
+        public static Event current { get; set; }
+        public EventType type { get; set; } = EventType.Ignore;
+        public Vector2 mousePosition { get; set; }
+        public Vector2 delta { get; set; }
+        public int button { get; set; }
+        public int clickCount { get; set; }
+        public char character { get; set; }
+        public bool shift { get; set; }
+        public bool control { get; set; }
+        public bool alt { get; set; }
+        public bool isMouse { get { return type <= EventType.MouseDrag; } }
+        public bool isKey { get { return type == EventType.KeyDown || type == EventType.KeyUp; } }
+        public void Use() { type = EventType.Used; }
     }
 
     public sealed class GUILayoutOption { internal GUILayoutOption() { } }
