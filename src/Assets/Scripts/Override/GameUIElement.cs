@@ -1,0 +1,154 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.UI;
+
+// Base of the interface elements: a rect placed by its anchored position, shown and hidden by its game object,
+// with the small pulse and squash feedbacks the UI plays on its images.
+public class GameUIElement : GameElement
+{
+    public bool verbose;
+    public bool ignoreInputBlocking;
+    public bool isClickable = true;
+
+    protected RectTransform uiRectTr;
+    protected Vector3 idlePosition;
+    protected bool hidden;
+
+    private Ref<RectTransform> rectTrRef;
+
+    public RectTransform RectTr
+    {
+        get
+        {
+            if (!rectTrRef.isSet)
+            {
+                rectTrRef.Set(uiRectTr != null ? uiRectTr : GetComponent<RectTransform>());
+            }
+            return rectTrRef.reference;
+        }
+    }
+
+    public virtual void Awake()
+    {
+        if (uiRectTr == null)
+        {
+            uiRectTr = GetComponent<RectTransform>();
+        }
+    }
+
+    #region Visibility
+    public virtual void Show()
+    {
+        hidden = false;
+        gameObject.SetActive(true);
+    }
+
+    public void Show(bool choice)
+    {
+        if (choice) Show();
+        else Hide();
+    }
+
+    public virtual void Hide()
+    {
+        hidden = true;
+        gameObject.SetActive(false);
+    }
+
+    public bool IsHidden()
+    {
+        return !gameObject.activeInHierarchy;
+    }
+
+    public bool IsShown()
+    {
+        return !IsHidden();
+    }
+
+    public virtual bool CanInteract()
+    {
+        return isClickable && isActiveAndEnabled;
+    }
+
+    public void SetClickable(bool choice = true)
+    {
+        isClickable = choice;
+    }
+    #endregion
+
+    #region Position
+    public Vector2 GetAnchoredPos()
+    {
+        return RectTr != null ? RectTr.anchoredPosition : (Vector2)transform.localPosition;
+    }
+
+    public void InitIdlePosition(Vector3 p)
+    {
+        SetIdlePosition(p);
+        SetPos(p, false);
+    }
+
+    public void SetIdlePosition(Vector3 p)
+    {
+        idlePosition = p;
+    }
+
+    public void SetPos(Vector3 p, bool moving = true)
+    {
+        if (RectTr != null) RectTr.anchoredPosition3D = p;
+        else transform.localPosition = p;
+    }
+
+    public void SetLocalPos(Vector3 p, bool moving = true)
+    {
+        transform.localPosition = p;
+    }
+    #endregion
+
+    #region Feedback
+    public IEnumerator PulseMaterialCO(Image image, PulseColor color, PulseColor endColor, float period, int nPulses, bool resetAtEnd = false)
+    {
+        if (image == null) yield break;
+        if (period <= 0) period = GConfig.I.floatPopPulsePeriod;
+        Material original = image.material;
+        Material pulse = Game.I.materialHelper.GetPulseMaterial(color);
+        Material end = endColor == PulseColor.NONE ? original : Game.I.materialHelper.GetPulseMaterial(endColor);
+        float half = period / (2f * Mathf.Max(1, nPulses));
+        for (int i = 0; i < nPulses; i++)
+        {
+            image.material = pulse;
+            yield return new WaitForSeconds(half);
+            image.material = end;
+            yield return new WaitForSeconds(half);
+        }
+        image.material = resetAtEnd ? original : end;
+    }
+
+    public void ResetPulseMaterial(Image image)
+    {
+        if (image != null) image.material = null;
+    }
+
+    public void SquashIt(Image image, Image other = null)
+    {
+        if (isActiveAndEnabled) StartCoroutine(SquashItCO(image, other));
+    }
+
+    /// <summary>Squashes the images (wider and flatter) and springs them back to their scale.</summary>
+    public IEnumerator SquashItCO(Image image, Image other = null, bool squashSelf = true)
+    {
+        var trs = new[] { image != null ? image.transform : null, other != null ? other.transform : null, squashSelf ? transform : null };
+        var scales = new Vector3[trs.Length];
+        for (int i = 0; i < trs.Length; i++) if (trs[i] != null) scales[i] = trs[i].localScale;
+        float period = GConfig.I.floatPopPulsePeriod * 0.5f;
+        for (float t = 0; t < 1f; t += Time.deltaTime / period)
+        {
+            float k = Mathf.Sin(t * Mathf.PI) * 0.25f;
+            for (int i = 0; i < trs.Length; i++)
+                if (trs[i] != null) trs[i].localScale = Vector3.Scale(scales[i], new Vector3(1f + k, 1f - k, 1f));
+            yield return null;
+        }
+        for (int i = 0; i < trs.Length; i++) if (trs[i] != null) trs[i].localScale = scales[i];
+    }
+    #endregion
+}
