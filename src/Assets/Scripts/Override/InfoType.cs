@@ -1,0 +1,5 @@
+public enum InfoType
+{
+    Name,
+    Description
+}
