@@ -29,7 +29,14 @@ namespace UnityEngine
             if (asset is null) throw new ArgumentNullException(nameof(asset));
             string key = Key(resourcesPath);
             if (string.IsNullOrEmpty(asset.name)) asset.name = key.Substring(key.LastIndexOf('/') + 1);
-            if (asset is GameObject go) go.m_SceneHandle = SceneManagement.SceneManager.AssetHandle;
+            GameObject go = asset as GameObject ?? (asset as Component)?.gameObject;
+            if (!(go is null))
+            {
+                GameObject root = go.transform.root.gameObject;
+                bool wasActive = root.activeInHierarchy;
+                root.m_SceneHandle = SceneManagement.SceneManager.AssetHandle;
+                if (wasActive) root.DeactivateHierarchy();
+            }
             if (!entries.Any(e => e.Key == key && ReferenceEquals(e.Value, asset))) entries.Add(new KeyValuePair<string, Object>(key, asset));
         }
 
