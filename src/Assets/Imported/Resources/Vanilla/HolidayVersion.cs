@@ -1,0 +1,5 @@
+public enum HolidayVersion
+{
+    Base,
+    Halloween,
+}
