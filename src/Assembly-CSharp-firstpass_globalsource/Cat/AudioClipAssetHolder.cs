@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class AudioClipAssetHolder : LoadableAssetHolder<AudioClip>
+{
+}
