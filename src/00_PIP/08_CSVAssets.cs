@@ -2,11 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using EnumUtils = Cat.EnumUtils;
-using static CSVUtils;
-using static CSVAssetHelper;
 
-using IOUtility = Cat.IOUtility;
-using StringMerger = Cat.StringMerger;
 
 // Generation of assets from csv files
 public partial class CSVAssetInterpreter

@@ -1,3 +1,4 @@
+using Cat;
 using System;
 using System.Linq;
 using UnityEngine;

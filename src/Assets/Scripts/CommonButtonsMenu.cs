@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using static MonoExtensions;
 using static IconsMono;
-using static SelectableExtensions;
 using static Game;
 using static StaticInput;
 

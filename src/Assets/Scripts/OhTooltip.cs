@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Cat.Localization;
-using static EditorUtilities;
 using static StaticInput;
 using static StringExtensions;
 using static MonoExtensions;
@@ -13,7 +12,6 @@ using static GameUIElement;
 using static IGEDFeedback;
 using static LayerExtensions;
 using static LayerMasks;
-using static RectTransformExtensions;
 using static Game;
 using static InputFocusGroupNonGeneric;
 

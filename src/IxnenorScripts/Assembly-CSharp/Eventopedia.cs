@@ -1,3 +1,4 @@
+using Cat;
 using Cat.Localization;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using static System.Math;
-using static Cat.Template.ImplementationUtils;
 
 /// <summary>
 /// Handles the state, evolution and distribution of resources in placed buildings.
