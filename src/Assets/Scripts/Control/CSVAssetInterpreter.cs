@@ -579,15 +579,15 @@ public partial class CSVAssetInterpreter
 						}
 					}
 				}
-				if (!eventDefinition2.IsBoon && componentsInChildren2.Any((EventEffect x) => x is DestroyCreatureEffect))
+				if (!eventDefinition2.IsBoon && componentsInChildren2.Any((EventEffect x) => x is DisappearCreatureEffect))
 				{
 					list4.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Definitions".ToLower()));
 				}
-				if (!eventDefinition2.IsBoon && componentsInChildren2.Any((EventEffect x) => x is GiveTraitEffect))
+				if (!eventDefinition2.IsBoon && componentsInChildren2.Any((EventEffect x) => x is AddDefinitionTraitEventEffect))
 				{
 					list4.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Definitions".ToLower()));
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is SetTraitEffect))
+				if (componentsInChildren2.Any((EventEffect x) => x is AddBuildingTraitEventEffect || x is AddCreatureTraitEventEffect || x is AddPipoTraitEventEffect))
 				{
 					list4.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Instances".ToLower()));
 				}
@@ -683,7 +683,7 @@ public partial class CSVAssetInterpreter
 						}
 					}
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is SetQuirkEffect))
+				if (componentsInChildren2.Any((EventEffect x) => x is AddCreatureTraitEventEffect))
 				{
 					list4.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Quirks".ToLower()));
 				}
