@@ -38,11 +38,3 @@ public class PredictionSaveData
     public int[] targetUIDs;
     public HitResult[] HitResults;
 }
-
-// What one effect of the arrived event did (EventController.RegisterNValue / RegisterNTargetsHit)
-[Serializable]
-public class HitResult
-{
-    public int NValue;
-    public int NTargetsHit;
-}
