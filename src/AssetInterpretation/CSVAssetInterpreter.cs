@@ -124,7 +124,7 @@ public partial class CSVAssetInterpreter
 
             EventDefinition eventDef = isIndividualParsing ? specificEvent : event_dict[eventLocKey];
 
-            __EventLogicFactory eventLogicFactory = EventController.LoadEventLogicPrefab(eventDef);
+            EventLogic eventLogicFactory = EventController.LoadEventLogicPrefab(eventDef);
             EventLogic eventLogic = eventLogicFactory.GetComponent<EventLogic>();
             GameObject eventLogicInstanceGo = eventLogic.gameObject;
 
