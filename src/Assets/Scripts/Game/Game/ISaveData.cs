@@ -1,0 +1,4 @@
+// The serializable state of one ISaveable, written through ISaveSystem.SetSerialized.
+public interface ISaveData
+{
+}

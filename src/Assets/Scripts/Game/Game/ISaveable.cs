@@ -1,0 +1,5 @@
+// Something whose state is kept in an ISaveData between sessions.
+public interface ISaveable
+{
+    ISaveData SaveData { get; }
+}

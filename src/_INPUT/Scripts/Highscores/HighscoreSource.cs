@@ -1,0 +1,7 @@
+// Whose scores a leaderboard shows.
+public enum HighscoreSource
+{
+    Personal,
+    Friends,
+    Global,
+}
