@@ -50,7 +50,7 @@ public class InputEnabler : MonoBehaviour
         }
     }
 
-    public bool IsOpen(InputLayer layer)
+    private bool IsOpen(InputLayer layer)
     {
         return layer == InputLayer.GAME || (openCounts.TryGetValue(layer, out int n) && n > 0);
     }
@@ -92,7 +92,7 @@ public class InputEnabler : MonoBehaviour
         }
     }
 
-    public InputLayer CurrentOpenHighestInputLayer()
+    private InputLayer CurrentOpenHighestInputLayer()
     {
         for (InputLayer layer = InputLayer.LOADING; layer > InputLayer.GAME; layer--)
         {
