@@ -22,7 +22,7 @@ public class ClickAnywhereActions : MonoBehaviour
         if (!hasClosedSomething)
         {
 
-            if (StaticInput.InputDown(GameInput.pause) && InputEnabler.Instance.CurrentOpenHighestLayer() == GlobalInputLayer.Gameflow)
+            if (StaticInput.InputDown(GameInput.pause) && InputEnabler.Instance.CurrentOpenHighestLayer() == InputEnabler.InputLayer.GAME)
             {
                 pauseMenu.OpenMenu(false);
             }

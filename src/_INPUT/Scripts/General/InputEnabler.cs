@@ -1,15 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The input layers by name outside InputEnabler: same layers, same order as InputEnabler.InputLayer.
-public enum GlobalInputLayer
-{
-    Gameflow,
-    FrontCover,
-    Tutorial,
-    Loading,
-}
-
 /// <summary>
 /// Which input layers are open: a layer takes the input from every layer below it while it is open.
 /// Layers open and close by count, so two panels opening the same layer keep it open until both close.
@@ -92,7 +83,7 @@ public class InputEnabler : MonoBehaviour
         }
     }
 
-    private InputLayer CurrentOpenHighestInputLayer()
+    public InputLayer CurrentOpenHighestLayer()
     {
         for (InputLayer layer = InputLayer.LOADING; layer > InputLayer.GAME; layer--)
         {
@@ -101,15 +92,10 @@ public class InputEnabler : MonoBehaviour
         return InputLayer.GAME;
     }
 
-    public GlobalInputLayer CurrentOpenHighestLayer()
-    {
-        return (GlobalInputLayer)CurrentOpenHighestInputLayer();
-    }
-
     // True when no layer above this one is open.
     public bool CanInteract(InputLayer layer)
     {
-        return CurrentOpenHighestInputLayer() <= layer;
+        return CurrentOpenHighestLayer() <= layer;
     }
 
     public bool CanInteractInGame => CanInteract(InputLayer.GAME);

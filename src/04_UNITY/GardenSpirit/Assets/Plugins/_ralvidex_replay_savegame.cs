@@ -352,7 +352,7 @@ public class SaveGameData : AbstractSaveData
     public void PreSave()
     {
         Game.I.WorldPosForSaving = Game.I.WorldPos;
-        HashSet<Creature> creatures = Game.I.creaturesHandler.GetAllCreatures();
+        List<Creature> creatures = Game.I.creaturesHandler.GetAllCreatures();
         foreach (Creature creature in creatures)
         {
             if (creature == null)

@@ -325,7 +325,7 @@ public class EventsTreeMenu : MonoBehaviour
     float PadY(float v)
     {
         float fYSpanPerTurn = 1;
-        if (MonoSingleton<GameSpeedHandler>.II.CurrentSpeedChoice <= GameSpeedHandler.SpeedChoice.Slowest)
+        if (MonoSingleton<GameSpeedHandler>.II.CurrentSpeedChoice <= GameSpeedChoice.SLOWEST)
         {
             fYSpanPerTurn = 2f; //if slow speed, show twice as much per turn so things are less crammed in.
         }

@@ -123,7 +123,7 @@ public class UIUnlockMechanic : GameUIElement
 
     public void Update()
     {
-        if (StaticInput.CurrentInputSystem == StaticInput.InputSystem.MKB)
+        if (StaticInput.CurrentInputSystem == InputSystem.MKB)
             return;
         
         if (Game.I.UnlocksMenu.FocusGroup.Current != this)

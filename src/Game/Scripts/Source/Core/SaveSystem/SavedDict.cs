@@ -21,8 +21,8 @@ public class SavedDict<K, V> : AbstractSaveData {
 	}
 	
 	//note: typed value Type cannot change
-	public SavedDict(string k, bool _useGame = true) {
-		this.useGame = _useGame;
+	public SavedDict(string k, bool saveInBitMask = true) {
+		this.useGame = saveInBitMask;
 		this.k = k;
 	}
 
