@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 // What the EventController saves whole ("EventController_SaveData"): apocalypse state and event tags
 [Serializable]
-public class EventControllerSaveData
+public class EventControllerSaveData : ISaveData
 {
     public bool apocalypseArrived;
     public bool apocalypseFinished;

@@ -2,7 +2,7 @@ using System;
 
 // What an EventPrediction saves (EventPredictionData writes it whole)
 [Serializable]
-public class PredictionSaveData
+public class PredictionSaveData : ISaveData
 {
     public int UID;
     public int clID;
