@@ -157,7 +157,9 @@ public class Grid : MonoSingleton<Grid>
         var s = new SelectionShape();
         switch (type)
         {
-            case SelectionGridTypeEnum.X: return s.Add(1, 0).Add(-1, 0).Add(0, 1).Add(0, -1);
+            case SelectionGridTypeEnum.X:
+            case SelectionGridTypeEnum.Plus:
+            case SelectionGridTypeEnum.Cross: return s.Add(1, 0).Add(-1, 0).Add(0, 1).Add(0, -1);
             case SelectionGridTypeEnum.X_Self: return s.Add(0, 0).Add(1, 0).Add(-1, 0).Add(0, 1).Add(0, -1);
             case SelectionGridTypeEnum.slf: return s.Add(0, 0);
             case SelectionGridTypeEnum.LR: return s.Add(-1, 0).Add(1, 0);
@@ -175,7 +177,8 @@ public class Grid : MonoSingleton<Grid>
             case SelectionGridTypeEnum.X_All: return Ring(s, 1, true);
             case SelectionGridTypeEnum.G: return Ring(s, 2, false);
             case SelectionGridTypeEnum.Man1: return Manhattan(s, 1);
-            case SelectionGridTypeEnum.Man2: return Manhattan(s, 2);
+            case SelectionGridTypeEnum.Man2:
+            case SelectionGridTypeEnum.Repetidas: return Manhattan(s, 2);
             case SelectionGridTypeEnum.Man3: return Manhattan(s, 3);
             case SelectionGridTypeEnum.Man4: return Manhattan(s, 4);
         }

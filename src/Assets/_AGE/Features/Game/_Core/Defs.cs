@@ -22,7 +22,10 @@ public enum SelectionGridTypeEnum
     Man2,
     Man1,
     Man3,
-    Man4
+    Man4,
+    Plus,
+    Cross,
+    Repetidas
 }
 
 public struct SelectionResult
