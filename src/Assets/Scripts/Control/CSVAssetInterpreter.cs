@@ -425,7 +425,7 @@ public partial class CSVAssetInterpreter
 				{
 					list4.Add(mechanic_dict.SafeGet("Mechanic_VIPs".ToLower()));
 					EventEffect obj2 = componentsInChildren2.FirstOrDefault((EventEffect x) => x is SetVIPEffect);
-					VIPDefinition vipDef = (obj2 as SetVIPEffect).vipDefinition;
+					VipDefinition vipDef = (obj2 as SetVIPEffect).vipDefinition;
 					if (vipDef != null)
 					{
 						if (!vipDef.MatchesExpansions)
@@ -442,7 +442,7 @@ public partial class CSVAssetInterpreter
 				if (componentsInChildren.Any((EventSelector x) => x is PipoEventSelector))
 				{
 					EventSelector selector = componentsInChildren.FirstOrDefault((EventSelector x) => x is PipoEventSelector);
-					VIPDefinition vipDef2 = (selector as PipoEventSelector).pipSelectionFilters.vipDefinition;
+					VipDefinition vipDef2 = (selector as PipoEventSelector).pipSelectionFilters.vipDefinition;
 					if (vipDef2 != null)
 					{
 						if (!vipDef2.MatchesExpansions)
@@ -579,15 +579,15 @@ public partial class CSVAssetInterpreter
 						}
 					}
 				}
-				if (!eventDefinition2.IsBoon && componentsInChildren2.Any((EventEffect x) => x is DestroyCreatureEffect))
+				if (!eventDefinition2.IsBoon && componentsInChildren2.Any((EventEffect x) => x is DisappearCreatureEffect))
 				{
 					list4.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Definitions".ToLower()));
 				}
-				if (!eventDefinition2.IsBoon && componentsInChildren2.Any((EventEffect x) => x is GiveTraitEffect))
+				if (!eventDefinition2.IsBoon && componentsInChildren2.Any((EventEffect x) => x is AddDefinitionTraitEventEffect))
 				{
 					list4.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Definitions".ToLower()));
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is SetTraitEffect))
+				if (componentsInChildren2.Any((EventEffect x) => x is AddBuildingTraitEventEffect || x is AddCreatureTraitEventEffect || x is AddPipoTraitEventEffect))
 				{
 					list4.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Instances".ToLower()));
 				}
@@ -683,7 +683,7 @@ public partial class CSVAssetInterpreter
 						}
 					}
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is SetQuirkEffect))
+				if (componentsInChildren2.Any((EventEffect x) => x is AddCreatureTraitEventEffect))
 				{
 					list4.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Quirks".ToLower()));
 				}
