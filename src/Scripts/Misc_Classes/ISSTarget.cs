@@ -3,4 +3,9 @@
 /// </summary>
 public interface ISSTarget
 {
+    void AddSpecialStateNotification(BuildingSpecialStateLogic ss);
+    void RemoveSpecialStateNotification(BuildingSpecialStateLogic ss);
+    void RefreshSSEffects();
+    void RefreshFeedback();
+    void Damage(int damagePerTurn, DamageType damageType);
 }
