@@ -15,32 +15,25 @@ public class IntroAreaController : MonoBehaviour
     public float transitionPeriod = 0.5f;
 
     private MessagePanel currentPanel;
-    private Coroutine transition;
+    private int transitionId;
 
     /// <summary> Closes the panel shown, scrolls the sea in the direction (-1 up, 1 down) and opens the new panel. </summary>
     public IEnumerator TransitionToCO(int direction, MessagePanel panel)
     {
-        if (transition != null) StopCoroutine(transition);
-        transition = StartCoroutine(TransitionCO(direction, panel));
-        yield return transition;
-    }
-
-    private IEnumerator TransitionCO(int direction, MessagePanel panel)
-    {
+        int id = ++transitionId;
         if (currentPanel != null && currentPanel != panel && currentPanel.IsOpen) currentPanel.CloseMessage(false);
         currentPanel = panel;
         if (seaArea != null) seaArea.StartMoving(direction);
         yield return new WaitForSeconds(transitionPeriod);
+        if (id != transitionId) yield break; // a later transition, or a forced panel, took over
         if (seaArea != null) seaArea.StopMoving(direction);
         if (panel != null && !panel.IsOpen) panel.OpenMenu();
-        transition = null;
     }
 
     /// <summary> Stops any transition and makes the panel the one shown. </summary>
     public void StopAndForcePanel(MessagePanel panel)
     {
-        if (transition != null) StopCoroutine(transition);
-        transition = null;
+        transitionId++;
         if (seaArea != null) seaArea.StopMoving(0);
         if (currentPanel != null && currentPanel != panel && currentPanel.IsOpen) currentPanel.CloseMessage(false);
         currentPanel = panel;
