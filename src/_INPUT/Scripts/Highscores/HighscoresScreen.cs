@@ -204,7 +204,7 @@ public class HighscoresScreen : MessagePanel
         }
 
         base.CloseMessage(forceClear);
-        if (Game.I.gamePhase == GamePhase.Lobby) Game.I.musicController.SetLounge(false);
+        if (Game.I.gamePhase == Game.GamePhase.INTRO) Game.I.musicController.SetLounge(false);
     }
     #endregion
 

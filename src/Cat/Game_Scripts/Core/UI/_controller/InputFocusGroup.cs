@@ -85,7 +85,7 @@ public class InputFocusGroup<T> : InputFocusGroupNonGeneric where T : MonoBehavi
 
 		StaticInput.SwitchToActionSetHandle(ActionHandle);
 
-		if (StaticInput.CurrentInputSystem == InputSystemType.MOUSE_INPUT)
+		if (StaticInput.CurrentInputSystem == InputSystem.Mouse)
 			return;
 
 
@@ -168,7 +168,7 @@ public class InputFocusGroup<T> : InputFocusGroupNonGeneric where T : MonoBehavi
 	}
 
 	private void FocusOn(T btn, bool _manualFocus = false) {
-		if (StaticInput.CurrentInputSystem == InputSystemType.MOUSE_INPUT)
+		if (StaticInput.CurrentInputSystem == InputSystem.Mouse)
 			return;
 
 		focusControlsCursor = true;
@@ -277,7 +277,7 @@ public class InputFocusGroup<T> : InputFocusGroupNonGeneric where T : MonoBehavi
 		if (FocusGroupStatics.PauseFocusUpdate) return;
 		if (FocusGroupStatics.InSpecialFocus && !IgnoreSpecialFocus) return;
 
-		if (StaticInput.CurrentInputSystem == InputSystemType.MOUSE_INPUT)
+		if (StaticInput.CurrentInputSystem == InputSystem.Mouse)
 			return;
 
 		if (connectedScrollRect != null) {

@@ -40,7 +40,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
             if (pop)
             {
                 var traitForError = definition.traitForError;
-                BuildingSpecialStateLogic first = SSComponent.SpecialStates.First((BuildingSpecialStateLogic o) => o.bssDef.part == SpecialConstructionPart.Production);
+                BuildingSpecialStateLogic first = SSComponent.SpecialStates.First((BuildingSpecialStateLogic o) => o.bssDef.productionBlocked);
 
                 if (traitForError != null && first.bssDef.showBlockingTraitOnError)
                 {
