@@ -118,7 +118,7 @@ public class UnlockMessage : MessagePanel
         if (unlock.def.DefType == GameDefinitionType.MechanicDefinition)
         {
             var mechUIT = (unlock.def as MechanicDefinition).UnlockingIconType;
-            if (mechUIT == GameDefinitionType.Event)
+            if (mechUIT == GameDefinitionType.EventDefinition)
             {
                 infoTextUI.Text = LocalizationEngine.GetText("unlock_memory_eventgroup_info");
             }

@@ -539,7 +539,7 @@ public class CreaturesHandler : MonoBehaviour, IClearable {
         }
         foreach (T c in creatures) {
             if (correctOnlyIfFree)
-                c.Pulse(c.Free ? PulseType.Good : PulseType.Bad);
+                c.Pulse(c.Free ? PulseType.Correct : PulseType.Error);
             else
                 c.Pulse(pulseType);
             if (infoToo) c.PulseInfo();

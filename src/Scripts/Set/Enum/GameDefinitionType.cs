@@ -54,4 +54,5 @@ public enum GameExpansion {
     Races,
 	Manure,
     EventsUpdate,
+    MYTHS,
 };
