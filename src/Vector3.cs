@@ -15,6 +15,8 @@ public static class VectorExtensions
         => v.x.Inside(xMin, xMax) && v.y.Inside(yMin, yMax);
     public static bool Inside(this Vector3 v, float xMin, float xMax, float yMin, float yMax, float zMin, float zMax)
         => v.x.Inside(xMin, xMax) && v.y.Inside(yMin, yMax) && v.z.Inside(zMin, zMax);
+    public static float DistanceSquared2D(this Vector3 p1, Vector3 p2)
+        => MathController.DistanceSquared2D(p1, p2);
     public static bool Inside(this float v, float min, float max)
         => v >= min && v <= max;
 }

@@ -110,7 +110,7 @@ public static class UIUtils
         Vector3 mousePos = Input.mousePosition;
         return rect.Contains(mousePos);
     }
-    public static Vector3 UIWorldToGameWorld(Vector3 uiWorldPos)
+    public static Vector3 UIWorldToGameWorld(this Vector3 uiWorldPos)
     {
         Vector3 pos = UIToWorldPoint(WorldToUIPoint(uiWorldPos, true, false, worldCamera), false, true, worldCamera);
         pos.z = 0;

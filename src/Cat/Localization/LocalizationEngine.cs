@@ -54,7 +54,7 @@ namespace Cat.Localization
                 texts[key.Trim()] = row;
             }
 
-            currentLanguage = Math.Max(0, current == null ? 0 : languages.FindIndex(l => l.Equals(current, StringComparison.OrdinalIgnoreCase)));
+            currentLanguage = System.Math.Max(0, current == null ? 0 : languages.FindIndex(l => l.Equals(current, StringComparison.OrdinalIgnoreCase)));
         }
 
         private static void EnsureLoaded()

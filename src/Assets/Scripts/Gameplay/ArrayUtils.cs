@@ -11,4 +11,10 @@ public static class ArrayUtils
         Array.Resize(ref array, n + 1);
         array[n] = element;
     }
+
+    /// <summary>
+    /// Whether the array holds the element (a null array holds nothing)
+    /// </summary>
+    public static bool SafeContains<T>(this T[] array, T element)
+        => array != null && Array.IndexOf(array, element) >= 0;
 }

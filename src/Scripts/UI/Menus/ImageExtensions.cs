@@ -11,4 +11,12 @@ public static class ImageExtensions
         if (image.sprite != sprite)
             image.sprite = sprite;
     }
+
+    /// <summary>
+    /// Sizes the image to its sprite's pixel size
+    /// </summary>
+    public static void ForceNativeSize(this Image image)
+    {
+        image.SetNativeSize();
+    }
 }

@@ -56,7 +56,7 @@ public static class ColorHelper
         return c32.a == 255 ? $"#{c32.r:x2}{c32.g:x2}{c32.b:x2}" : $"#{c32.r:x2}{c32.g:x2}{c32.b:x2}{c32.a:x2}";
     }
 
-    public static string HTMLColor(string txt, string hex) => $"<color={hex}>{txt}</color>";
+    public static string HTMLColor(this string txt, string hex) => $"<color={hex}>{txt}</color>";
 
     public static string Colorize(this string txt, Color color) => HTMLColor(txt, ToHex(color));
 

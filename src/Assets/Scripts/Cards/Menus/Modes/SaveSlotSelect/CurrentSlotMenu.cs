@@ -1,5 +1,6 @@
 using System;
 using Cat;
+using Cat.Localization;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -54,7 +55,7 @@ public class CurrentSlotMenu : MessagePanel
                 return;
             someActionPerformed = true;
             Game.I.confirmationMessage.PoseQuestion(
-                "question_reset_tutorial".Localized(),
+                "question_reset_tutorial".Localize(),
                 CommitResetTutorial, () => { someActionPerformed = false; }, false
             );
         };
