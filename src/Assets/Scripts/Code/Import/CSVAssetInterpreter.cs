@@ -1,3 +1,4 @@
+using Cat;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
