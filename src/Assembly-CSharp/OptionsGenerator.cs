@@ -1,4 +1,4 @@
-using Cat;
+using EnumUtils = Cat.EnumUtils;
 using Cat.Localization;
 using System;
 using System.Collections;

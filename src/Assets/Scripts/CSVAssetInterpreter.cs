@@ -1,4 +1,4 @@
-using Cat;
+using EnumUtils = Cat.EnumUtils;
 using System;
 using System.Linq;
 using UnityEngine;
