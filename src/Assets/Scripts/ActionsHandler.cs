@@ -296,7 +296,7 @@ public class Action_Upgrade : ActionLogic
 
 public static class ActionUtils
 {
-    public static bool IsBuildAction(WorkAction action)
+    public static bool IsBuildAction(this WorkAction action)
     {
         switch (action)
         {
@@ -370,19 +370,6 @@ public class ActionChoice
         param = 0;
         customIcon = null;
         remainingTurns = 0;
-        paused = false;
-    }
-
-    public void AssignAction(WorkAction _action, int _param = 0, Sprite _customIcon = null, int turnsRequired = 0)
-    {
-        if (VERBOSE_ASSIGN_ACTIONS)
-        {
-            UnityEngine.Debug.Log($"ASSIGN ACTION {_action} NO GED");
-        }
-        action = _action;
-        param = _param;
-        customIcon = _customIcon;
-        remainingTurns = turnsRequired;
         paused = false;
     }
 

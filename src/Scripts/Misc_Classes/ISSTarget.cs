@@ -3,4 +3,9 @@
 /// </summary>
 public interface ISSTarget
 {
+    void Damage(int damagePerTurn, DamageType damageType);
+    void RefreshSSEffects();
+    void RefreshFeedback();
+    void AddSpecialStateNotification(BuildingSpecialStateLogic ss);
+    void RemoveSpecialStateNotification(BuildingSpecialStateLogic ss);
 }

@@ -403,8 +403,8 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         if (added)
         {
 
-            int turnsRemaining = fromPicking && action.Action != WorkAction.Use ? actionLogic.Cost(picking: true).Turns : 0;
-            ActionChoice.AssignAction(action.Action, action.Param, specificDefinition, turnsRemaining: turnsRemaining);
+            int turnsRemaining = fromPicking && action.Action != WorkAction.Use ? actionLogic.Cost(withAdditionalCosts: true).Turns : 0;
+            ActionChoice.AssignAction(action.Action, action.Param, specificDefinition, turnsRequired: turnsRemaining);
             Game.I.resourcesPoolGui.UpdateModificationsDueToBuilding(this, false);
 
             FeedbackGetWorkers(action.Action, action.Param, getElder);

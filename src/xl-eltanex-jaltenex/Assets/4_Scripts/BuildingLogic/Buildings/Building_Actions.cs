@@ -756,11 +756,28 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget {
 		} else if (feedback.HasSpecialActionAnim(action)) {
 			isAnimatingAction = true;
 			if (PERFORM_ACTION_VERBOSE) Debug.LogError($"[Action] AnimateActionCO {action} {name}");
-			StartCoroutine(AnimateActionCO(() => feedback.SpecialActionAnimationCO(action), () => ApplyActionCO(action, param, actionFunc)));
+			StartCoroutine(AnimateActionCO(() => feedback.EnterSpecialActionCO(action), () => ApplyActionCO(action, param, actionFunc)));
 		} else {
 			ApplyActionCO(action, param, actionFunc);
 		}
 	}
+	// After the player's input (PlayerInputCO), the building shows the action starting
+	private IEnumerator MoveInputCO(WorkAction action, int param) {
+		if (feedback.HasSpecialActionAnim(action)) yield return feedback.EnterSpecialActionCO(action);
+	}
+
+	// The booked workers take the action: its choice is kept, actionFunc starts it (pays), the workers go there
+	private void ApplyActionCO(WorkAction action, int param, Action actionFunc) {
+		ActionLogic actionLogic = ActionLogicFor(action, param);
+		actionLogic.Assign(ActionChoice);
+		AddBookedWorkers();
+		actionFunc();
+		FeedbackGetWorkers(action, param);
+		UpdateActivationFeedback();
+		Game.I.specialCreatureActionLibrary.AssignToSpecialAction(this, action, actionLogic.WorkerAndTargetCreatures.ToArray(), null, actionLogic.UseGenericActionKey);
+		Game.I.resourcesPoolGui.UpdateModificationsDueToBuilding(this, false);
+	}
+
 	protected bool PerformBasicAction(WorkAction action, int param, Action actionFunc, int nWorkers = 1) {
 		int prodTurns = action == WorkAction.Plant ? ActionLogicFor(action, param).Cost().Turns : 0;
 		ActionAssignment assignment = new ActionAssignment(action, param);
