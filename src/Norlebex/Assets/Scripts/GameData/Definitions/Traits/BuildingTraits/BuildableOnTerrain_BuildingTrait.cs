@@ -2,7 +2,7 @@
 public class BuildableOnTerrain_BuildingTrait : BuildingTrait
 {
     public TerrainSelectionFilters terrainFilters;
-    public BuildingTask Task;
+    public BuildingDefinition Task;
     public TerrainDefinition Pavement;
 
     public override bool isMasked => true;
