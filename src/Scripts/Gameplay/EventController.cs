@@ -23,7 +23,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 		}
 		
 		for (int b = 0; b < Game.I.buildingsHandler.currentBuildings.Count; b++) {
-			BuildingLogic bl = Game.I.buildingsHandler.currentBuildings[b];
+			Building bl = Game.I.buildingsHandler.currentBuildings[b];
 			List<ParameterizedTrait> buildingLogicTraitsToCheck = bl.GatherAllBuildingTraits();
 			for (int t = 0; t < buildingLogicTraitsToCheck.Count; t++) {
 				ParameterizedTrait def = buildingLogicTraitsToCheck[t];
