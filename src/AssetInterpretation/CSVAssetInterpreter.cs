@@ -294,7 +294,7 @@ public partial class CSVAssetInterpreter
                     hasBuildingConstraint.SkipAgepedia = !StringExtensions.IsNullOrEmpty(hasBuildingConstraint.buildingFilters.onlyTagged);
                     break;
                 case "elder":
-                    var hasElderConstraint = eventLogicInstance.transform.GetOrAddComponent<HasElderEventConstraint>();
+                    var hasElderConstraint = eventLogicInstance.transform.GetOrAddComponent<ElderEventConstraint>();
                     hasElderConstraint.elderDef = elder_dict.SafeGet("elder_" + eventConstraintValue);
 
                     wantedConstraints.Add(hasElderConstraint);
