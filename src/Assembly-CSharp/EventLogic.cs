@@ -119,7 +119,7 @@ public abstract class EventLogic : MonoBehaviour
         if (calcChance >= 1) {
             return true;
         }
-        return CRandom.I.Roll(calcChance);
+        return CRandom.I.RollControlled(calcChance);
     }
 
     // Prepares execution, an activates the selectors. Then performs the checks.

@@ -148,7 +148,7 @@ public abstract class EventEffect : MonoBehaviour
 
     public bool ShouldExecuteAtAppearance()
     {
-        return Timing == EventEffectTiming.IMMEDIATE || Timing == EventEffectTiming.ALL_TURNS;
+        return Timing == EventEffectTiming.START || Timing == EventEffectTiming.ALL_TURNS;
     }
 
     public bool ShouldExecuteAtEachTurn()

@@ -66,7 +66,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 			LogTestingError(e, "NO EVENT LOGIC");
 			return null;
 		}
-		if (eventLogic.PrepareAndCheckExecution(out text))
+		if (eventLogic.PrepareAndCheckExecution(out text, false))
 		{
 			eventLogic.PrepareAnimation();
 			DLog("Prepared event: " + e.name);
@@ -269,7 +269,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 		for (int iLogic = 0; iLogic < tmpCurrentActiveEventLogics.Count; iLogic++)
 		{
 			EventLogic logic = tmpCurrentActiveEventLogics[iLogic];
-			if (logic.Continuous && logic.CheckContinuousExecution() && logic.PrepareAndCheckExecution(out var _, canCheckCounterProductive: true))
+			if (logic.Continuous && logic.CheckContinuousExecution() && logic.PrepareAndCheckExecution(out var _, true))
 			{
 				yield return logic.ContinuousEachTurnAnimationCO();
 			}
