@@ -647,7 +647,7 @@ public class TConfig : MonoBehaviour
     System.Collections.IEnumerator TestEventPredictionCO()
     {
         Debug.Log("TESTING event prediction " + testEvent.name);
-        var prediction = new EventPrediction(1, testEvent);
+        var prediction = new EventPrediction(1, testEvent, PredictionType.Risk);
         var eC = Game.I.eventController;
         yield return eC.DirectAddNewPredictionCO(prediction);
     }

@@ -698,14 +698,14 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 		{
 			TConfig.I.useTestEventNextTurn = false;
 
-			EventPrediction ep = new EventPrediction(1, TConfig.I.testEvent);
+			EventPrediction ep = new EventPrediction(1, TConfig.I.testEvent, PredictionType.Risk);
 			ForceInsertNewEventPrediction(ep);
 		}
 
 		if (HasSomeForcedDebugEvents())
 		{
 			Cat.Debug.LogError($"Adding debug event: {forcedDebugEvents[forcedDebugEventSequentialIndex].name}");
-			nextPredictionsList.Add(new EventPrediction(1, forcedDebugEvents[forcedDebugEventSequentialIndex]));
+			nextPredictionsList.Add(new EventPrediction(1, forcedDebugEvents[forcedDebugEventSequentialIndex], PredictionType.Risk));
 			forcedDebugEventSequentialIndex++;
 		}
 

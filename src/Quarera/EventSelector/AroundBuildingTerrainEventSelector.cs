@@ -7,6 +7,7 @@ public class AroundBuildingTerrainEventSelector : TerrainEventSelector
     [UnityEngine.Header("Focus")]
     public int localRadius = 1;
     public bool selfToo = true;
+    [System.NonSerialized] public UnityEngine.Vector3 midPosition; // where the last selection is centred
 
     private List<Building> GetFocusBuildings()
     {
@@ -25,6 +26,7 @@ public class AroundBuildingTerrainEventSelector : TerrainEventSelector
         }
 
         Building focus = focusBuildings.ChooseOne();
+        midPosition = focus.Terrain.transform.position;
         List<Cell> list = EventSelectorHelper.SelectAroundCell(focus.Terrain.cell, localRadius, selfToo);
         if (list.Count == 0)
         {
