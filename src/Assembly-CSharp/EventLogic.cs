@@ -9,7 +9,7 @@ using UnityEngine;
 [Serializable]
 public abstract class EventLogic : MonoBehaviour
 {
-    EventDuration eventDuration = null;
+    EventDuration eventDuration;
 
     public EventPrediction Prediction;
     public EventDefinition eventDefinition = null;
