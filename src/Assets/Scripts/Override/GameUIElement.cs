@@ -4,10 +4,9 @@ using UnityEngine.UI;
 
 // Base of the interface elements: a rect placed by its anchored position, shown and hidden by its game object,
 // with the small pulse and squash feedbacks the UI plays on its images.
-public class GameUIElement : GameElement
+public class GameUIElement : GameVisualElement
 {
     public bool verbose;
-    public bool ignoreInputBlocking;
     public bool isClickable = true;
 
     protected RectTransform uiRectTr;
@@ -37,10 +36,16 @@ public class GameUIElement : GameElement
     }
 
     #region Visibility
-    public virtual void Show()
+    /// <summary>An element turned on by its game object (not through Show) is shown too.</summary>
+    protected virtual void OnEnable()
     {
         hidden = false;
-        gameObject.SetActive(true);
+    }
+
+    public override void Show()
+    {
+        hidden = false;
+        base.Show();
     }
 
     public void Show(bool choice)
@@ -49,13 +54,13 @@ public class GameUIElement : GameElement
         else Hide();
     }
 
-    public virtual void Hide()
+    public override void Hide()
     {
         hidden = true;
-        gameObject.SetActive(false);
+        base.Hide();
     }
 
-    public bool IsHidden()
+    public override bool IsHidden()
     {
         return !gameObject.activeInHierarchy;
     }
@@ -65,7 +70,7 @@ public class GameUIElement : GameElement
         return !IsHidden();
     }
 
-    public virtual bool CanInteract()
+    public override bool CanInteract()
     {
         return isClickable && isActiveAndEnabled;
     }
@@ -93,15 +98,10 @@ public class GameUIElement : GameElement
         idlePosition = p;
     }
 
-    public void SetPos(Vector3 p, bool moving = true)
+    public override void SetPos(Vector3 p, bool moving = false)
     {
         if (RectTr != null) RectTr.anchoredPosition3D = p;
         else transform.localPosition = p;
-    }
-
-    public void SetLocalPos(Vector3 p, bool moving = true)
-    {
-        transform.localPosition = p;
     }
     #endregion
 
