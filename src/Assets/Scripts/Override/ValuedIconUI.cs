@@ -15,6 +15,7 @@ public class ValuedIconUI : InteractableUIElement
     public Image dataBgImageUI;
     public TextUI textUI;
     public TextUI secondTextUI;
+    public ActionButton actionButton;
     public bool useSpecificSpriteIfPossible = true;
     public int mainWidthWithPrefix;
 
@@ -96,6 +97,7 @@ public class ValuedIconUI : InteractableUIElement
     public void Assign(Sprite sprite, ToggledInt value, LocKey text = default, LocKey tooltip = default)
     {
         SetIcon(sprite);
+        if (iconUI != null) iconUI.enabled = sprite != null;
         if (iconUI2 != null) iconUI2.enabled = false;
         if (text.Exists) SetText(text.Text);
         else if (value.toggled) SetNumber(value.value);
