@@ -6,11 +6,15 @@ public abstract class AbstractMenuButton : InteractableUIElement
 {
     public bool isEnabledDuringPause;
     public bool isOneShot;
+    public TextUI textUINew;
 
     protected bool _isEnabled = true;
     private bool oneShotUsed;
 
-    public abstract void PerformLogic(bool isOn);
+    /// <summary>The button's own logic; buttons whose click is wired on their Button's listeners have none.</summary>
+    public virtual void PerformLogic(bool isOn)
+    {
+    }
 
     public override void Activate()
     {
