@@ -21,6 +21,8 @@ public class HidingMenuHandler : InteractableUIElement
     protected bool _isEnabled = true;
     protected bool shownPinned;
     protected bool autoControlIsBlockingAnimation;
+    /// <summary>Whether the pointer is over the menu.</summary>
+    protected bool entered;
 
     private HidingMenuPhase currentPhase = HidingMenuPhase.HINTED;
     private bool manualControl = true;
@@ -90,6 +92,8 @@ public class HidingMenuHandler : InteractableUIElement
         }
     }
     #endregion
+
+    public bool IsMoving => moveCO != null;
 
     #region Phases
     public bool IsPhase(HidingMenuPhase phase)
@@ -219,12 +223,14 @@ public class HidingMenuHandler : InteractableUIElement
     public override void Enter()
     {
         base.Enter();
+        entered = true;
         if (manualControl && IsPhase(HidingMenuPhase.HINTED)) SetPhaseShown();
     }
 
     public override void Exit()
     {
         base.Exit();
+        entered = false;
         if (manualControl && !shownPinned && IsPhase(HidingMenuPhase.SHOWN)) SetPhaseHinted();
     }
     #endregion

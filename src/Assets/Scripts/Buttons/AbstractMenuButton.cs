@@ -7,6 +7,10 @@ public abstract class AbstractMenuButton : InteractableUIElement
     public bool isEnabledDuringPause;
     public bool isOneShot;
     public TextUI textUINew;
+    /// <summary>The state a toggle button starts from (set by the buttons that toggle).</summary>
+    protected bool isOn;
+    /// <summary>Set while the menu of the button sets itself up: presses then are not the player's.</summary>
+    public bool isInitialising;
 
     protected bool _isEnabled = true;
     private bool oneShotUsed;

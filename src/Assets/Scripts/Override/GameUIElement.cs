@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
@@ -8,6 +9,8 @@ public class GameUIElement : GameVisualElement
 {
     public bool verbose;
     public bool isClickable = true;
+    /// <summary>The input layer the element opens while it is open (messages take the input from the layers below).</summary>
+    public InputEnabler.InputLayer uiInputLayer = InputEnabler.InputLayer.FRONT_COVER;
 
     protected RectTransform uiRectTr;
     protected Vector3 idlePosition;
@@ -104,6 +107,22 @@ public class GameUIElement : GameVisualElement
         else transform.localPosition = p;
     }
     #endregion
+
+    public T GetOrAddComponent<T>() where T : Component
+    {
+        return gameObject.GetOrAddComponent<T>();
+    }
+
+    /// <summary>Runs onStep with the curve's value (0 to 1) every frame for the period.</summary>
+    public IEnumerator FromTo(float period, Action<float> onStep, AnimationCurve curve = null)
+    {
+        for (float t = 0; t < 1f; t += period > 0 ? Time.deltaTime / period : 1f)
+        {
+            onStep(curve != null ? curve.Evaluate(t) : t);
+            yield return null;
+        }
+        onStep(curve != null ? curve.Evaluate(1f) : 1f);
+    }
 
     #region Feedback
     public IEnumerator PulseMaterialCO(Image image, PulseColor color, PulseColor endColor, float period, int nPulses, bool resetAtEnd = false)

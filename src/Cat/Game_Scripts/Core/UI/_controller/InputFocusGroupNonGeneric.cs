@@ -15,6 +15,9 @@ public abstract class InputFocusGroupNonGeneric : MonoBehaviour
 	/// <summary>Lets this group move while a tutorial's special focus blocks the others.</summary>
 	public bool IgnoreSpecialFocus;
 
+	/// <summary>A paused group keeps its focus but doesn't move it.</summary>
+	public bool paused;
+
 	public virtual StaticInput.ActionSetHandle ActionHandle => StaticInput.ActionSetHandle.MenuControls;
 
 	public abstract void StartFocusing();
