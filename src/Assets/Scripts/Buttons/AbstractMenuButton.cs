@@ -6,11 +6,19 @@ public abstract class AbstractMenuButton : InteractableUIElement
 {
     public bool isEnabledDuringPause;
     public bool isOneShot;
+    public TextUI textUINew;
+    /// <summary>The state a toggle button starts from (set by the buttons that toggle).</summary>
+    protected bool isOn;
+    /// <summary>Set while the menu of the button sets itself up: presses then are not the player's.</summary>
+    public bool isInitialising;
 
     protected bool _isEnabled = true;
     private bool oneShotUsed;
 
-    public abstract void PerformLogic(bool isOn);
+    /// <summary>The button's own logic; buttons whose click is wired on their Button's listeners have none.</summary>
+    public virtual void PerformLogic(bool isOn)
+    {
+    }
 
     public override void Activate()
     {

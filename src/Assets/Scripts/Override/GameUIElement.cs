@@ -1,14 +1,16 @@
+using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
 // Base of the interface elements: a rect placed by its anchored position, shown and hidden by its game object,
 // with the small pulse and squash feedbacks the UI plays on its images.
-public class GameUIElement : GameElement
+public class GameUIElement : GameVisualElement
 {
     public bool verbose;
-    public bool ignoreInputBlocking;
     public bool isClickable = true;
+    /// <summary>The input layer the element opens while it is open (messages take the input from the layers below).</summary>
+    public InputEnabler.InputLayer uiInputLayer = InputEnabler.InputLayer.FRONT_COVER;
 
     protected RectTransform uiRectTr;
     protected Vector3 idlePosition;
@@ -37,10 +39,16 @@ public class GameUIElement : GameElement
     }
 
     #region Visibility
-    public virtual void Show()
+    /// <summary>An element turned on by its game object (not through Show) is shown too.</summary>
+    protected virtual void OnEnable()
     {
         hidden = false;
-        gameObject.SetActive(true);
+    }
+
+    public override void Show()
+    {
+        hidden = false;
+        base.Show();
     }
 
     public void Show(bool choice)
@@ -49,13 +57,13 @@ public class GameUIElement : GameElement
         else Hide();
     }
 
-    public virtual void Hide()
+    public override void Hide()
     {
         hidden = true;
-        gameObject.SetActive(false);
+        base.Hide();
     }
 
-    public bool IsHidden()
+    public override bool IsHidden()
     {
         return !gameObject.activeInHierarchy;
     }
@@ -65,7 +73,7 @@ public class GameUIElement : GameElement
         return !IsHidden();
     }
 
-    public virtual bool CanInteract()
+    public override bool CanInteract()
     {
         return isClickable && isActiveAndEnabled;
     }
@@ -93,17 +101,28 @@ public class GameUIElement : GameElement
         idlePosition = p;
     }
 
-    public void SetPos(Vector3 p, bool moving = true)
+    public override void SetPos(Vector3 p, bool moving = false)
     {
         if (RectTr != null) RectTr.anchoredPosition3D = p;
         else transform.localPosition = p;
     }
-
-    public void SetLocalPos(Vector3 p, bool moving = true)
-    {
-        transform.localPosition = p;
-    }
     #endregion
+
+    public T GetOrAddComponent<T>() where T : Component
+    {
+        return gameObject.GetOrAddComponent<T>();
+    }
+
+    /// <summary>Runs onStep with the curve's value (0 to 1) every frame for the period.</summary>
+    public IEnumerator FromTo(float period, Action<float> onStep, AnimationCurve curve = null)
+    {
+        for (float t = 0; t < 1f; t += period > 0 ? Time.deltaTime / period : 1f)
+        {
+            onStep(curve != null ? curve.Evaluate(t) : t);
+            yield return null;
+        }
+        onStep(curve != null ? curve.Evaluate(1f) : 1f);
+    }
 
     #region Feedback
     public IEnumerator PulseMaterialCO(Image image, PulseColor color, PulseColor endColor, float period, int nPulses, bool resetAtEnd = false)
