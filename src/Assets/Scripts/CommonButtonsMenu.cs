@@ -2,7 +2,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using static MonoExtensions;
-using static IconsMono;
 using static Game;
 using static StaticInput;
 
