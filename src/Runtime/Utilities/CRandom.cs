@@ -70,7 +70,7 @@ public sealed class CRandom
 		callCount = 0;
 	}
 
-	public int Int(int maxValue, bool controlled)
+	public int Int(int maxValue, bool controlled = true)
 	{
 		return Int(0, maxValue, controlled);
 	}
@@ -87,7 +87,7 @@ public sealed class CRandom
 	{
 		return Int(minValue, maxValue, false);
 	}
-	public int Int(int minValue, int maxValue, bool controlled)
+	public int Int(int minValue, int maxValue, bool controlled = true)
 	{
 		if (controlled)
 		{
@@ -105,7 +105,7 @@ public sealed class CRandom
 	{
 		return Float(-1.0f, 1.0f, false);
 	}
-	public float Float(bool controlled)
+	public float Float(bool controlled = true)
 	{
 		if (controlled)
 		{
@@ -120,7 +120,7 @@ public sealed class CRandom
 	{
 		return Float(min, max, false);
 	}
-	public float Float(float min, float max, bool controlled)
+	public float Float(float min, float max, bool controlled = true)
 	{
 		if (controlled)
 		{
@@ -134,12 +134,12 @@ public sealed class CRandom
 	{
 		return Roll(threshold, true);
 	}
-	public bool RollCosmetic(float threshold)
+	public bool RollCosmetic(float threshold = 0.5f)
 	{
 		return Roll(threshold, false);
 	}
 
-	public bool Roll(float threshold, bool controlled)
+	public bool Roll(float threshold, bool controlled = true)
 	{
 		return Float(0.0f, 1.0f, controlled) <= threshold;
 	}

@@ -5,7 +5,7 @@ using UnityEngine;
 
 public static class RandomUtilities
 {
-	public static List<int> RouletteSelectNonRepeating(int n_choose, int n_max, bool controlled)
+	public static List<int> RouletteSelectNonRepeating(int n_choose, int n_max, bool controlled = true)
 	{
 		List<int> list = new List<int>(n_choose);
 
@@ -40,7 +40,7 @@ public static class RandomUtilities
 		return list;
 	}
 
-	public static List<int> RouletteSelectNonRepeating(int n_choose, List<int> in_valid_indices, bool controlled)
+	public static List<int> RouletteSelectNonRepeating(int n_choose, List<int> in_valid_indices, bool controlled = true)
 	{
 		List<int> listMax = new List<int>(in_valid_indices);
 		List<int> list = new List<int>(n_choose);
@@ -61,7 +61,7 @@ public static class RandomUtilities
 		return list;
 	}
 
-	public static List<T> RouletteSelectNonRepeating<T>(int n_choose, List<T> in_list, bool controlled, bool allowLess = false)
+	public static List<T> RouletteSelectNonRepeating<T>(int n_choose, List<T> in_list, bool controlled = true, bool allowLess = false)
 	{
 		if(n_choose > in_list.Count)
 		{
@@ -97,7 +97,7 @@ public static class RandomUtilities
 	/// </summary>
 	/// <param name="list">The list from which to select</param>
 	/// <param name="controlled">Should we use a CRandom</param>
-	public static T ChooseOne<T>(this List<T> list, bool controlled)
+	public static T ChooseOne<T>(this List<T> list, bool controlled = true)
 	{
 		if(list.Count > 0)
 		{
@@ -106,7 +106,7 @@ public static class RandomUtilities
 		return default(T);
 	}
 
-	public static T ChooseOne<T>(this T[] list, bool controlled)
+	public static T ChooseOne<T>(this T[] list, bool controlled = true)
 	{
 		if(list.Length > 0)
 		{
@@ -114,7 +114,7 @@ public static class RandomUtilities
 		}
 		return default(T);
 	}
-	public static T ChooseOne<T>(this ICollection<T> list, bool controlled)
+	public static T ChooseOne<T>(this ICollection<T> list, bool controlled = true)
 	{
 		bool nonEmpty = false;
 		foreach(T t in list)
@@ -130,7 +130,7 @@ public static class RandomUtilities
 		return list.ElementAt(CRandom.I.Int(list.Count, controlled));
 	}
 
-	public static T ChooseOne<T>(this IEnumerable<T> list, bool controlled)
+	public static T ChooseOne<T>(this IEnumerable<T> list, bool controlled = true)
 	{
 		bool nonEmpty = false;
 		foreach(T t in list)
@@ -149,7 +149,7 @@ public static class RandomUtilities
 	/// <summary>
 	/// Expects there to be at least one nonzero weight
 	/// </summary>
-	public static T WeightedSelect<T>(T[] choices, float[] weights, bool controlled)
+	public static T WeightedSelect<T>(T[] choices, float[] weights, bool controlled = true)
 	{
 		float totalWeight = 0;
 
@@ -186,7 +186,7 @@ public static class RandomUtilities
 		return default(T);
 	}
 
-	public static T WeightedSelect<T>(IEnumerable<T> choices, Func<T, float> weightFunction, bool controlled)
+	public static T WeightedSelect<T>(IEnumerable<T> choices, Func<T, float> weightFunction, bool controlled = true)
 	{
 		float totalWeight = 0;
 

@@ -499,7 +499,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 			return 0;
 		}
 		int result = 0;
-		switch (CRandom.I.Float(signed: true))
+		switch (CRandom.I.Float(true))
 		{
 		case <= 0.5f:
 			result = 0;
