@@ -2620,7 +2620,7 @@ public class Game : MonoBehaviour
         ReturnToMain(false, true);
     }
 
-    public void ReturnToMain(bool tryToSave, bool goToSlot)
+    public void ReturnToMain(bool tryToSave = true, bool goToSlot = false)
     {
 
         ClearPauseMenus();

@@ -491,7 +491,7 @@ public class Pipo : Worker
 			COUNT_nJobsAssigned++;
 			if (COUNT_nJobsAssigned >= 3)
 			{
-				Game.I.instructionsHandler.UnlockHint("Jobs_untrain", ignoreAll: false);
+				Game.I.instructionsHandler.UnlockHint("Jobs_untrain", silentUnlock: false);
 			}
 		}
 		jobDefinition.SetEncountered();
@@ -551,7 +551,7 @@ public class Pipo : Worker
 	{
 		if (!ObjectUtils.IsNull(hatSpriteRenderer))
 		{
-			hatSpriteRenderer.SetActive(state: true);
+			hatSpriteRenderer.SetActive(choice: true);
 			hatSpriteRenderer.sprite = sprite;
 			bool flag = sprite != null && sprite != SpritesHandler.Instance.emptySprite;
 			hairAnimation_NoHat.SetShown(!flag);
@@ -576,7 +576,7 @@ public class Pipo : Worker
 				job = forcedToolJobDef;
 			}
 			Sprite sprite = ((bool)job ? job.toolSprite : null);
-			toolSpriteRenderer.SetActive(state: true);
+			toolSpriteRenderer.SetActive(choice: true);
 			toolSpriteRenderer.sprite = sprite;
 			toolAnimation.SetToolFor(job);
 			toolJobDef = job;
@@ -829,7 +829,7 @@ public class Pipo : Worker
 		switch (id)
 		{
 		case AnimChoice.Scared:
-			transportedResourcesSRS[0].SetActive(state: false);
+			transportedResourcesSRS[0].SetActive(choice: false);
 			HideTool();
 			break;
 		default:
@@ -837,10 +837,10 @@ public class Pipo : Worker
 			{
 				ShowTool();
 			}
-			transportedResourcesSRS[0].SetActive(state: false);
+			transportedResourcesSRS[0].SetActive(choice: false);
 			break;
 		case AnimChoice.Transport:
-			transportedResourcesSRS[0].SetActive(state: true);
+			transportedResourcesSRS[0].SetActive(choice: true);
 			break;
 		}
 	}

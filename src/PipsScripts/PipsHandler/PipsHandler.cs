@@ -209,13 +209,13 @@ public class PipsHandler : MonoSingleton<PipsHandler>, IClearable
         {
             if (!p.ClassDefinition.unlockedFromStart)
             {
-                Game.I.instructionsHandler.UnlockHint("Classes_intro", skipWait: false);
-                Game.I.instructionsHandler.UnlockHint("Jobs_classes", skipWait: false);
+                Game.I.instructionsHandler.UnlockHint("Classes_intro", silentUnlock: false);
+                Game.I.instructionsHandler.UnlockHint("Jobs_classes", silentUnlock: false);
             }
 
             if (p.IsVip)
             {
-                Game.I.instructionsHandler.UnlockHint("Vips", skipWait: false);
+                Game.I.instructionsHandler.UnlockHint("Vips", silentUnlock: false);
             }
         }
     }
@@ -620,7 +620,7 @@ public class PipsHandler : MonoSingleton<PipsHandler>, IClearable
         
         return pip;
     }
-    public Pipo SpawnNewPip(bool useElderRace)
+    public Pipo SpawnNewPip(bool useElderRace = true)
     {
         RaceDefinition randomRace = null;
         if (useElderRace)

@@ -843,7 +843,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         feedback.UpdateActivationFeedback();
     }
 
-    public override void PlaceHere(GameObject go, bool reparent)
+    public override void PlaceHere(GameObject go, bool reparent = false)
     {
         Terrain.PlaceHere(go, reparent);
 

@@ -109,7 +109,7 @@ public partial class CSVAssetInterpreter
 				{
 					eventDefinition2.mergedWithEventID = 0;
 				}
-				eventDefinition2.IsMergedInSelectionOnly = ParseBool(array[i, 15], defaultIsTrue: true);
+				eventDefinition2.IsMergedInSelectionOnly = ParseBool(array[i, 15], dashIsFalse: true);
 				eventDefinition2.shownInAgepedia = true;
 				eventDefinition2.expansion = gameExpansion;
 				if (GConfig.I.enableNobles && eventDefinition2.expansion == GameExpansion.NOBLES)
@@ -295,13 +295,13 @@ public partial class CSVAssetInterpreter
 				{
 					eventDefinition2.FateSeeded = false;
 				}
-				eventDefinition2.CanBeBoss = ParseBool(array[i, 11], defaultIsTrue: true);
+				eventDefinition2.CanBeBoss = ParseBool(array[i, 11], dashIsFalse: true);
 				if (eventDefinition2.Nature == EventNature.ScaleFlow && eventDefinition2.CanBeBoss)
 				{
 					UnityEngine.Debug.LogError(eventDefinition2.name + " should NOT be boss since it is a ScaleFlow!");
 				}
 				eventDefinition2.BossExclusive = array[i, 11] == "E";
-				eventDefinition2.CanBeReckoning = ParseBool(array[i, 12], defaultIsTrue: true);
+				eventDefinition2.CanBeReckoning = ParseBool(array[i, 12], dashIsFalse: true);
 				eventDefinition2.PrevTagRequired = array[i, 75] == "TAG";
 				if (array[i, 75] == "REL")
 				{

@@ -2737,7 +2737,7 @@ public class Creature: GameWorldElement, ISaveable, IGameplayElement {
 		}
 	}
 
-	public override void PlaceHere(GameObject go, bool reparent) {
+	public override void PlaceHere(GameObject go, bool reparent = false) {
 		if(reparent) AppendAsChild(go);
 		else PositionHere(go.transform);
 	}

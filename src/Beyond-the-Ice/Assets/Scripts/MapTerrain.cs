@@ -518,7 +518,7 @@ public class MapTerrain : GameWorldElement, ITerrainSelectable, IGameplayElement
             go.transform.position = backPoint;
     }
 
-    public override void PlaceHere(GameObject go, bool reparent)
+    public override void PlaceHere(GameObject go, bool reparent = false)
     {
         PlaceObjectHere(go, 0, reparent);
         go.transform.position += Vector3.forward * (GameVisualElement.CONTINUOUS_ALIGN_TO_VIEW ? -0.2f : -1);

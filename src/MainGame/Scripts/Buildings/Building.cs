@@ -196,7 +196,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
 
     #region pip workers
 
-    public bool CanWorkHere(Pipo pipo, WorkAction workAction, int param = 0)
+    public bool CanWorkHere(Pipo pipo, WorkAction workAction = WorkAction.Use, int param = 0)
     {
         var actionLogic = ActionLogicFor(workAction, param);
 

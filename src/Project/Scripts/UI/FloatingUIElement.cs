@@ -10,7 +10,7 @@ public class FloatingUIElement : GameUIElement {
         SetPos(pUI, moving);
         latestWorldPos = transform.position;
     }
-    public void SetPosFromWorld(Vector3 pWorld, bool moving) {
+    public void SetPosFromWorld(Vector3 pWorld, bool moving = true) {
         SetPosFromUI(GetUIPosFromWorldPos(pWorld), moving);
     }
     public void SetPosFromTransform(Transform tr, bool moving) {

@@ -1362,9 +1362,9 @@ public class PassTurnController : MonoBehaviour, IClearable
 
         // Findding candidate events for the Boon event
         var boonResultingEvents = Game.I.eventController.ChooseNewEvents( eventPrediction.eventClass, EventNature.Lucky,
-            includeCorruptedEvents: false, emptyInventoryOnly: false, mustBeForced: false,
-            scalesWithOneBalance: null, mustFitForSure: true, nChoice: nBoons,
-            forPredictionType: eventPrediction.PredictionType, currentEventPrediction: eventPrediction );
+            ignoreConstraints: false, ignoreDelta: false, ignoreExcluded: false,
+            previousEvent: null, mustFindIt: true, nEvents: nBoons,
+            predictionType: eventPrediction.PredictionType, customPred: eventPrediction );
 
         foreach ( var boonEvent in boonResultingEvents )
             foreach ( var boonEffect in boonEvent.EventLogicPrefab.GetComponentsInChildren<AddDefinitionTraitEventEffect>() )

@@ -467,13 +467,13 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 			eventClass = eventPrediction.ScaleDef.eventClass;
 			global::Cat.Debug.Log("Adding this ANY event underneath " + eventClass.name);
 		}
-		list = ChooseNewEvents(eventClass, eventPrediction.nature, ignoreConstraints: false, isSimulation: false, onlyIdeal: false, null, checkApprearability: !num, nEvents, "", null, eventPrediction.saveData.StrengthMod, eventPrediction.saveData.ChainDepth, eventPrediction.PredictionType, considerSideEffect: false, eventPrediction);
+		list = ChooseNewEvents(eventClass, eventPrediction.nature, ignoreConstraints: false, ignoreDelta: false, ignoreExcluded: false, null, mustFindIt: !num, nEvents, "", null, eventPrediction.saveData.StrengthMod, eventPrediction.saveData.ChainDepth, eventPrediction.PredictionType, forcedFated: false, eventPrediction);
 		if (num && ListUtilities.IsEmpty(list) || list.All((EventDefinition x) => x != null && x.isFake))
 		{
 			if (ListUtilities.IsEmpty(list) || list.All((EventDefinition x) => x.isFake))
 			{
 				DLog("Fallback to Risk");
-				list = ChooseNewEvents(eventPrediction.eventClass, EventNature.Risk, ignoreConstraints: false, isSimulation: false, onlyIdeal: false, null, checkApprearability: true, nEvents, "", null, 0, 0, eventPrediction.PredictionType, considerSideEffect: false);
+				list = ChooseNewEvents(eventPrediction.eventClass, EventNature.Risk, ignoreConstraints: false, ignoreDelta: false, ignoreExcluded: false, null, mustFindIt: true, nEvents, "", null, 0, 0, eventPrediction.PredictionType, forcedFated: false);
 			}
 		}
 		return list;
@@ -516,7 +516,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 
 	public bool CanChooseNext(EventDefinition eDef, bool ignoreConstraints)
 	{
-		ChooseNewEvents(eDef.GetMainClass(), eDef.Nature, ignoreConstraints, isSimulation: false, onlyIdeal: false, null, checkApprearability: true, 1, "", null, 0, 0, PredictionType.Risk, considerSideEffect: false);
+		ChooseNewEvents(eDef.GetMainClass(), eDef.Nature, ignoreConstraints, ignoreDelta: false, ignoreExcluded: false, null, mustFindIt: true, 1, "", null, 0, 0, PredictionType.Risk, forcedFated: false);
 		return lastPapableEvents.Contains(eDef);
 	}
 
@@ -530,7 +530,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 		if (TestLuckySubstitution())
 		{
 			global::Cat.Debug.Log("We triggered a LUCKY substitution!");
-			EventDefinition eventDefinition = ChooseNewEvents(previousEvent.GetMainClass(), EventNature.Lucky, ignoreConstraints: false, isSimulation: false, onlyIdeal: false, previousEvent, checkApprearability: false, 1, chosenChoicePath, eventsToAvoid, 0, 0, PredictionType.Risk, considerSideEffect: false)[0];
+			EventDefinition eventDefinition = ChooseNewEvents(previousEvent.GetMainClass(), EventNature.Lucky, ignoreConstraints: false, ignoreDelta: false, ignoreExcluded: false, previousEvent, mustFindIt: false, 1, chosenChoicePath, eventsToAvoid, 0, 0, PredictionType.Risk, forcedFated: false)[0];
 			if (!eventDefinition.isFake)
 			{
 				return eventDefinition;
@@ -559,6 +559,6 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 		{
 			eventNature = EventNature.Deadly;
 		}
-		return ChooseNewEvents(eventClass, eventNature, ignoreConstraints: false, isSimulation: false, onlyIdeal: false, previousEvent, checkApprearability: false, 1, chosenChoicePath, eventsToAvoid, 0, depth, PredictionType.Risk, considerSideEffect: false)[0];
+		return ChooseNewEvents(eventClass, eventNature, ignoreConstraints: false, ignoreDelta: false, ignoreExcluded: false, previousEvent, mustFindIt: false, 1, chosenChoicePath, eventsToAvoid, 0, depth, PredictionType.Risk, forcedFated: false)[0];
 	}
 }

@@ -544,7 +544,7 @@ public class ScalesHandler : MonoBehaviour, IClearable {
         return scaleBalances[scale].saveData.temporaryValue;
     }
 
-    public float GetTotGemValue(ScaleDefinition scale, bool asProduction) {
+    public float GetTotGemValue(ScaleDefinition scale, bool asProduction = false) {
         return GetTotGemValue(scale, true, asProduction, false);
     }
 

@@ -516,7 +516,7 @@ public class UIPrediction : InteractableUIElement, IUIPrediction
     public static int MaxLevelFor(ScaleDefinition scaleDef)
     {
         var danger = (int) Game.I.scalesHandler.GetTotGemValue(scaleDef);
-        var threat = (int) Game.I.scalesHandler.GetTotGemValue(scaleDef, promise: true);
+        var threat = (int) Game.I.scalesHandler.GetTotGemValue(scaleDef, asProduction: true);
         return Mathf.Min(EventDefinition.DangerToEquivalentStrength(danger + threat), Config.MAX_THREAT_FOR_STRENGTH - 1);
     }
 

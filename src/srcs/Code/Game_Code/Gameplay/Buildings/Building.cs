@@ -869,7 +869,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         ActCorrect(0.05f);
     }
 
-    public void CheckTaskCompletion(bool add, BuildingDefinition taskDef)
+    public void CheckTaskCompletion(bool started, BuildingDefinition taskDef)
     {
         if (this.saveData.actionChoice.remainingTurns > 1)
         {

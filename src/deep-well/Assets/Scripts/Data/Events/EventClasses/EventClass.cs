@@ -234,7 +234,7 @@ public class EventClassChooser
             else
             {
                 float currentGems = Game.I.scalesHandler.GetTotGemValue(eventClass.scale);
-                float gemsRemaining = Game.I.scalesHandler.GetTotGemValue(eventClass.scale, takeAway: true);
+                float gemsRemaining = Game.I.scalesHandler.GetTotGemValue(eventClass.scale, asProduction: true);
 
                 chance = (currentGems - gemsRemaining - GConfig.I.CircumstantialPredictionEmptyAt) / (GConfig.I.CircumstantialPredictionFullAt - GConfig.I.CircumstantialPredictionEmptyAt);
                 if (chance < 0)
