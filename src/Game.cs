@@ -1468,7 +1468,7 @@ public class Game : MonoBehaviour
     public IEnumerator InitialisePostLoad()
     {
 
-        resourcesHandler.ResetResourcesDaily(ignoreModifiers: true);
+        resourcesHandler.ResetResourcesDaily(loading: true);
 
         yield return mapController.InitialisePostLoad();
         I.BuildingPlacementHandler.RefreshBorders(false);
@@ -1797,7 +1797,7 @@ public class Game : MonoBehaviour
         }
     }
 
-    public void StartNewDay(bool firstTurn)
+    public void StartNewDay(bool firstTurn = false)
     {
         gamePhase = GamePhase.STARTING_DAY;
         dayTime = DayTime.Turn;
@@ -2486,7 +2486,7 @@ public class Game : MonoBehaviour
         eventGui.ShowYouWinMessage();
     }
 
-    public void DeleteGame(bool fromMenu)
+    public void DeleteGame(bool fromMenu = true)
     {
         StartCoroutine(DeleteGameCO(fromMenu));
     }

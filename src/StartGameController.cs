@@ -264,7 +264,7 @@ public class StartGameController : MonoBehaviour
 	private IEnumerator LoadGame_ImmediateCO(bool checkSaveProfile = true)
 	{
 		yield return gameController.ClearGame(false, false);
-		yield return gameController.StartGame_OffScreenPhase(directLoading:true, checkSaveProfile:checkSaveProfile);
+		yield return gameController.StartGame_OffScreenPhase(loadFromData:true, checkSaveProfile:checkSaveProfile);
 
 		if (gameController.hadLoadBug)
 		{

@@ -124,7 +124,7 @@ public abstract class EventLogic : MonoBehaviour
 
     // Prepares execution, an activates the selectors. Then performs the checks.
     // Both the Prepare of the event and the Activation of the selector changes the internal state.
-    public bool PrepareAndCheckExecution(out string errorStr, bool continuousState) {
+    public bool PrepareAndCheckExecution(out string errorStr, bool continuousState = false) {
         PrepareExecution();
         ActivateSelectors(continuousState, false);
         return CheckExecution(out errorStr, continuousState);

@@ -197,7 +197,7 @@ public class CameraIntroController : MonoSingleton<CameraIntroController> {
     public void MoveToLogo(bool withDelay = true){
         MoveToPhase(CameraIntroController.IntroPhase.LOGO, withDelay);
     }
-    public void MoveToTitle(bool goUp, bool withDelay = false){
+    public void MoveToTitle(bool goUp = false, bool withDelay = false){
 
         Game.I.HideAlwaysActiveMenus();
         if (currentMoveToPhase == IntroPhase.TITLE) return;
@@ -210,13 +210,13 @@ public class CameraIntroController : MonoSingleton<CameraIntroController> {
         MoveToPhase(CameraIntroController.IntroPhase.TITLE, withDelay);
 
     }
-    public void MoveToNewGame(bool goUp, bool withDelay = false) {
+    public void MoveToNewGame(bool goUp = false, bool withDelay = false) {
 
         StartCoroutine(introAreaController.TransitionToCO(goUp ? -1 : 1, newGamePanel));
         MoveToPhase(CameraIntroController.IntroPhase.NEWGAME, withDelay);
     }
 
-    public void MoveTo_SaveSlots(bool goUp, bool withDelay = false) {
+    public void MoveTo_SaveSlots(bool goUp = false, bool withDelay = false) {
 
         if (!GConfig.I.enableMultipleProfiles) {
             if (!goUp)
@@ -230,13 +230,13 @@ public class CameraIntroController : MonoSingleton<CameraIntroController> {
         MoveToPhase(CameraIntroController.IntroPhase.SaveSlots, withDelay);
     }
 
-    public void MoveTo_CurrentGameSlot(bool goUp, bool withDelay = false) {
+    public void MoveTo_CurrentGameSlot(bool goUp = false, bool withDelay = false) {
 
         StartCoroutine(introAreaController.TransitionToCO(goUp ? -1 : 1, currentGameSlotPanel));
         MoveToPhase(CameraIntroController.IntroPhase.CurrentGameSlot, withDelay);
     }
 
-    public void MoveToCredits(bool goUp, bool withDelay = false) {
+    public void MoveToCredits(bool goUp = false, bool withDelay = false) {
         StartCoroutine(introAreaController.TransitionToCO(goUp ? -1 : 1, creditsPanel));
         MoveToPhase(CameraIntroController.IntroPhase.CREDITS, withDelay);
     }

@@ -509,7 +509,7 @@ public class UIScaleBalance : InteractableUIElement
     return true;
   }
 
-  public void PulseClassImageUI(PulseColor pulseColor, int nPulses)
+  public void PulseClassImageUI(PulseColor pulseColor, int nPulses = 1)
   {
     this.CheckVisibleEnabling();
     if (!this.classImageUI.isActiveAndEnabled)

@@ -235,7 +235,7 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
         var eventDef = BootstrapEventDef;
 
         // Triggering our all-bootstrap event!
-        StartCoroutine(Game.I.eventController.AddAndForceEventCO(eventDef, overridePrediction: true, withAnim: withAnim, predictionType: PredictionType.Destiny));
+        StartCoroutine(Game.I.eventController.AddAndForceEventCO(eventDef, addPredictionToo: true, withAnim: withAnim, predType: PredictionType.Destiny));
         Game.I.scalesHandlerGUI.GetUIScaleBalance(eventDef.GetMainClass().scale).CheckVisibleEnabling(true);
 
         yield break;
@@ -1323,7 +1323,7 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
         yield return ShowCutMessage(pipTalkingTutorialInstance, data.Page(), eldered: true, talkingAnim: AnimChoice.Yeah, talkingSeq: 0);
 
         yield return ShowCutMessage(elderTalkingTutorialInstance, data.Page(), eldered: true, talkingAnim: AnimChoice.Yell);
-        yield return Game.I.EventsTreeMenu.AnimateEntranceCO(appear: true);
+        yield return Game.I.EventsTreeMenu.AnimateEntranceCO(true);
         yield return Game.I.EventsTreeMenu.AnimatePopStuffIn();
 
         yield return ShowCutMessage(elderTalkingTutorialInstance, data.Page(), eldered: true, talkingAnim: AnimChoice.Think);

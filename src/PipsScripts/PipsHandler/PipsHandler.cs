@@ -260,7 +260,7 @@ public class PipsHandler : MonoSingleton<PipsHandler>, IClearable
 
 
 
-    public List<Pipo> GetAllDeadPips(DeathType deathType)
+    public List<Pipo> GetAllDeadPips(DeathType deathType = DeathType.Death)
     {
         return allPips.LWhere(p => p.IsDead(deathType));
     }

@@ -1061,7 +1061,7 @@ public class StaticInput : MonoBehaviour
         }
     }
 
-    public static float ScrollAxisDelta(bool useY)
+    public static float ScrollAxisDelta(bool useY = true)
     {
         var v = InputAxis(GameInput.scrollAxis, useY);
         var dual = InputDualAxis(GameInput.AnalogScroll_Joystick);

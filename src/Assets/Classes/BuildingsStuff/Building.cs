@@ -498,7 +498,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         return definition.IsProfessional;
     }
 
-    public IEnumerator TryAdvanceActionCompletion(int nTurns)
+    public IEnumerator TryAdvanceActionCompletion(int nTurns = 1)
     {
         if (!ActionChoice.HasParametricAction())
         {

@@ -147,7 +147,7 @@ public class ResourcesHandler : MonoBehaviour, IClearable
         return null;
     }
 
-    public ResourceType GetRandomResourceTypeFromCurrent(bool considerDynamics)
+    public ResourceType GetRandomResourceTypeFromCurrent(bool considerDynamics = false)
     {
         List<ResourceType> list = new List<ResourceType>();
         foreach (KeyValuePair<int, ResourcesContainer> keyValuePair in resourceContainers)
@@ -386,7 +386,7 @@ public class ResourcesHandler : MonoBehaviour, IClearable
         }
     }
 
-    public void ResetResourcesDaily(bool loading)
+    public void ResetResourcesDaily(bool loading = false)
     {
         foreach (ResourcesContainer container in resourceContainers.Values)
         {
@@ -506,7 +506,7 @@ public class ResourcesHandler : MonoBehaviour, IClearable
         return GetTotalValueForTrait(trait) >= amount;
     }
 
-    public bool Has(ResourceType _type, int amount)
+    public bool Has(ResourceType _type, int amount = 1)
     {
         ResourceType juxtType;
         if (HasJuxtaposing(_type, out juxtType))

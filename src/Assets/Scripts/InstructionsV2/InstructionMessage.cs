@@ -43,7 +43,7 @@ public class InstructionMessage : MessagePanel
         return Game.I.instructionsHandler.GetInstructionWarned(UUID);
     }
 
-    public void SetWarned(bool choice)
+    public void SetWarned(bool choice = true)
     {
         Game.I.instructionsHandler.SetInstructionWarned(UUID, choice);
     }
@@ -53,7 +53,7 @@ public class InstructionMessage : MessagePanel
         return Game.I.instructionsHandler.GetInstructionShown(UUID);
     }
 
-    public void SetShown(bool choice)
+    public void SetShown(bool choice = true)
     {
         Game.I.instructionsHandler.SetInstructionShown(UUID, choice);
     }

@@ -31,7 +31,7 @@ public class SSGAData
         return selectedCreatures.ToJoinedString("", "", ", ");
     }
 
-    public void PlaySFX(AudioClipContainer sfx, bool loopUntilEnd)
+    public void PlaySFX(AudioClipContainer sfx, bool loopUntilEnd = false)
     {
         if (sfx == null || sfx.clip == null)
         {

@@ -15,7 +15,7 @@ public abstract class SpecialFX : MonoBehaviour
         }
     }
 
-    public void CleanDestroy(bool instant)
+    public void CleanDestroy(bool instant = false)
     {
         SpecialFXHandler.CleanDestroyFX(this, instant);
     }

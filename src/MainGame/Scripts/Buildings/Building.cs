@@ -129,7 +129,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
     }
     #endregion
 
-    public ResourceType GetOutputResourceType(int seqIndex)
+    public ResourceType GetOutputResourceType(int seqIndex = 0)
     {
         if (!definition.HasAnyOutputResources())
             return null;
@@ -473,7 +473,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         return base.transform.position + (Vector3)ViewGrid.PixelToWorld(definition.entranceOffset);
     }
 
-    public Vector3 GetWaitFrontPosition(int slotIndex)
+    public Vector3 GetWaitFrontPosition(int slotIndex = 0)
     {
         return base.transform.position + (Vector3)ViewGrid.PixelToWorld(GConfig.I.waitFrontPosition + GConfig.I.waitFrontSlotDelta * slotIndex);
     }
@@ -488,7 +488,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         return base.transform.position + (Vector3)ViewGrid.PixelToWorld(GConfig.I.wipFrontPosition + GConfig.I.wipFrontSlotDelta * slotIndex);
     }
 
-    public Vector3 GetMidFrontPosition(int slotIndex)
+    public Vector3 GetMidFrontPosition(int slotIndex = 0)
     {
         return base.transform.position + (Vector3)ViewGrid.PixelToWorld(GConfig.I.midFrontPosition + GConfig.I.midFrontSlotDelta * slotIndex);
     }

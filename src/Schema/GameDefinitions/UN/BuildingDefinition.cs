@@ -404,7 +404,7 @@ public class BuildingDefinition : GameElementDefinition {
         return AvailableResourceExchangesList.Item[exchangeId].inputResources;
     }
 
-    public Resource[] OutputResources(int exchangeId, bool forView = false) {
+    public Resource[] OutputResources(int exchangeId = 0, bool forView = false) {
         if (forView && HasInfoExchange)
             return AvailableInfoExchangesList.Item[exchangeId].outputResources;
         if (NAvailableResourceExchanges == 0)

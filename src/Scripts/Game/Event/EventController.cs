@@ -76,7 +76,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 		return null;
 	}
 
-	public IEnumerator AddAndForceEventCO(EventDefinition eDef, bool addPredictionToo, bool withAnim = true, PredictionType predType = PredictionType.Risk)
+	public IEnumerator AddAndForceEventCO(EventDefinition eDef, bool addPredictionToo = false, bool withAnim = true, PredictionType predType = PredictionType.Risk)
 	{
 		EventPrediction pred = new EventPrediction(0, eDef, predType);
 		if (addPredictionToo)
@@ -269,7 +269,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 		for (int iLogic = 0; iLogic < tmpCurrentActiveEventLogics.Count; iLogic++)
 		{
 			EventLogic logic = tmpCurrentActiveEventLogics[iLogic];
-			if (logic.Continuous && logic.CheckContinuousExecution() && logic.PrepareAndCheckExecution(out var _, canCheckCounterProductive: true))
+			if (logic.Continuous && logic.CheckContinuousExecution() && logic.PrepareAndCheckExecution(out var _, continuousState: true))
 			{
 				yield return logic.ContinuousEachTurnAnimationCO();
 			}
@@ -514,7 +514,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 		return result;
 	}
 
-	public bool CanChooseNext(EventDefinition eDef, bool ignoreConstraints)
+	public bool CanChooseNext(EventDefinition eDef, bool ignoreConstraints = false)
 	{
 		ChooseNewEvents(eDef.GetMainClass(), eDef.Nature, ignoreConstraints, ignoreDelta: false, ignoreExcluded: false, null, mustFindIt: true, 1, "", null, 0, 0, PredictionType.Risk, forcedFated: false);
 		return lastPapableEvents.Contains(eDef);

@@ -937,7 +937,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         }
     }
 
-    public IEnumerator AnimateWipAdvancingCO(float period, bool isRepair)
+    public IEnumerator AnimateWipAdvancingCO(float period, bool isRepair = false)
     {
         isWipAdvancing = true;
 
@@ -976,7 +976,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
             PlaceHere(fx.gameObject, true);
         }
 
-        yield return feedback.buildingSpriteFeedback.AnimateToTargetBuildingStageCO(WipStagePeriod, definition.MaxBuildingStages);
+        yield return feedback.AnimateToTargetBuildingStageCO(WipStagePeriod, definition.MaxBuildingStages);
     }
 
     private void Explode()

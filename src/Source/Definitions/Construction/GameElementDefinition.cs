@@ -248,7 +248,7 @@ public abstract class GameElementDefinition : ScriptableObject, IGEDFeedback
     
     public void AdvanceSeenStateTo(GEDSeenState seenState) => Game.I.PlayerProfileData.AdvanceSeenStateTo(this, seenState);
 
-    public bool CanUnlock(bool skipTrigger)
+    public bool CanUnlock(bool skipTrigger = false)
     {
         if (neverUnlock == true)
         {

@@ -170,7 +170,7 @@ public class SaveGameData : AbstractSaveData
     /// a GameControllers (re)initialization.
     /// Connects data to the GameController objects being initialized.
     /// </summary>
-    public IEnumerator Load(Game gameController, Ref<bool> loadCompleted)
+    public IEnumerator Load(Game gameController, Ref<bool> loadCompleted = default)
     {
         CurrentlyLoading = true;
 

@@ -881,7 +881,7 @@ public class EventsTreeMenu : MonoBehaviour
 
     public bool ShowNextPage { set => showNextPageToo = true; }
 
-    public IEnumerator AnimateEntranceCO(bool _showNextPageToo, bool _showAllPages = false, bool _popStuffIn = false)
+    public IEnumerator AnimateEntranceCO(bool _showNextPageToo = true, bool _showAllPages = false, bool _popStuffIn = false)
     {
         if (!initialised)
         {

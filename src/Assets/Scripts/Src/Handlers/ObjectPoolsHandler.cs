@@ -116,7 +116,7 @@ public class ObjectPoolsHandler : MonoBehaviour
         return pool;
     }
 
-    public ObjectPool GetOrGeneratePool(GameObject prefab, int capacityStep, PoolGenerationPhase phase)
+    public ObjectPool GetOrGeneratePool(GameObject prefab, int capacityStep = 10, PoolGenerationPhase phase = PoolGenerationPhase.Game)
     {
         ObjectPool pool;
         if (!pools_keys.Contains(prefab))

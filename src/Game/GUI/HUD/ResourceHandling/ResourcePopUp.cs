@@ -245,7 +245,7 @@ public class ResourcePopUp : ValuedIconUI
 		SetText(t);
 	}
 
-	public void ConnectResourceToAgepedia(ResourceType rType, InfoType infoType)
+	public void ConnectResourceToAgepedia(ResourceType rType, InfoType infoType = InfoType.Name)
 	{
 		if (rType.IsTraitOrClass)
 		{

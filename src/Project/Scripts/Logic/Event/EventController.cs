@@ -243,7 +243,7 @@ public partial class EventController:MonoBehaviour, IClearable, ISaveable
 		return event_;
 	}
 
-	public List<EventDefinition> GetAllEventDefinitions_FixedToo(bool noAlloc)
+	public List<EventDefinition> GetAllEventDefinitions_FixedToo(bool noAlloc = false)
 	{
 		if (noAlloc)
 		{
@@ -484,8 +484,8 @@ public partial class EventController:MonoBehaviour, IClearable, ISaveable
 		}
 	}
 
-	public void Initialise(CRandom _cRandom, ScalesHandler _scalesHandler, ArrivedEventUI _eventGui,
-		UIPredictionsList predictionsListGui,bool testing=false)
+	public void Initialise(CRandom _cRandom, ScalesHandler _scalesHandler, ArrivedEventUI _eventGui = null,
+		UIPredictionsList predictionsListGui = null,bool testing=false)
 	{
 		cRandom = _cRandom;
 		arrivedEventGUI = _eventGui;

@@ -46,7 +46,7 @@ public class UIEventDetails : InteractableUIElement
     }
 
     public static void SetEffects(EventPrediction ePred, TextUI nameTextUI , TextUI choiceNameTextUI,
-        EventDurationUI eventDurationUI, EffectRecapUI effectRecapUI, bool showResult)
+        EventDurationUI eventDurationUI, EffectRecapUI effectRecapUI, bool showResult = false)
     {
         EventDefinition evt = ePred.Event;
         EventLogic elogic = null;

@@ -16,7 +16,7 @@ public class EffectRecapUI : GameUIElement {
 	private Ref<ActivateAgepedia> _agepedia;
 	private Ref<InfoContainerUI> InfoContainerUI;
 
-	public void SetEffectsFromEvent(EventDefinition eventDef, bool showResult, bool showResultInChoice = false, EventPrediction prediction = null) {
+	public void SetEffectsFromEvent(EventDefinition eventDef, bool showResult = false, bool showResultInChoice = false, EventPrediction prediction = null) {
 		EventLogic eLogic = EventController.LoadEventLogicPrefab(eventDef);
 		SetEffectsFromEventLogic(eLogic, showResult, showResultInChoice, prediction);
 	}
@@ -42,7 +42,7 @@ public class EffectRecapUI : GameUIElement {
 
 	}
 
-	public void SetEffectsFromChoice(EventChoice eventChoice, bool known, bool showResult, bool showResultInChoice, EventPrediction prediction = null) {
+	public void SetEffectsFromChoice(EventChoice eventChoice, bool known, bool showResult, bool showResultInChoice = false, EventPrediction prediction = null) {
 		if (eventChoice.Mystery && !known) {
 			SetUnknownEffects();
 			return;

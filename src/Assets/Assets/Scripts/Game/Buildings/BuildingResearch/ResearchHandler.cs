@@ -1083,7 +1083,7 @@ public class ResearchHandler : MonoBehaviour, IClearable
     }
 
 
-    public void RefreshPaths(bool newGame)
+    public void RefreshPaths(bool newGame = false)
     {
         if (newGame)
         {
@@ -1388,7 +1388,7 @@ public class ResearchHandler : MonoBehaviour, IClearable
 
     public Dictionary<ResourceType, bool> couldProduceResourceKnowledgeCache = new Dictionary<ResourceType, bool>();
     public Dictionary<ResourceType, bool> couldProduceResourceCurrentCache = new Dictionary<ResourceType, bool>();
-    public bool CouldProduceResource(ResourceType resType, bool withCurrentBuildings)
+    public bool CouldProduceResource(ResourceType resType, bool withCurrentBuildings = false)
     {
         if (withCurrentBuildings)
         {

@@ -60,6 +60,6 @@ public class CreditsMenu : MessagePanel
 
     private void Back()
     {
-        Game.I.cameraIntroController.MoveToTitle(skipAnimation: false);
+        Game.I.cameraIntroController.MoveToTitle();
     }
 }

@@ -126,7 +126,7 @@ public class CurrentSlotMenu : MessagePanel
         if (someActionPerformed)
             return;
         someActionPerformed = true;
-        Game.I.cameraIntroController.MoveTo_SaveSlots(skipAnimation: false);
+        Game.I.cameraIntroController.MoveTo_SaveSlots();
     }
 
     void Play()

@@ -301,7 +301,7 @@ public class MovementBehaviour : MonoBehaviour
 		}
 	}
 	
-	protected IEnumerator IN_TravelToWipOfBuildingCO(MovementBehaviourContext _context, Building b, int slotIndex)
+	protected IEnumerator IN_TravelToWipOfBuildingCO(MovementBehaviourContext _context, Building b, int slotIndex = 0)
 	{
 		yield return In_TravelToWorldPointCO(_context, b.GetWIPFrontPosition(slotIndex));
 	}
