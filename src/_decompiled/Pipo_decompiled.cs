@@ -335,7 +335,7 @@ public class Pipo : Worker
 		base.HideGraphics();
 		foreach (PipDetailAnimation detailAnimation in detailAnimations)
 		{
-			detailAnimation.ShowGraphics(value: false);
+			detailAnimation.ShowGraphics(choice: false);
 		}
 		foreach (SpriteRenderer transportedResourcesSR in transportedResourcesSRS)
 		{
@@ -348,7 +348,7 @@ public class Pipo : Worker
 		base.ShowGraphics();
 		foreach (PipDetailAnimation detailAnimation in detailAnimations)
 		{
-			detailAnimation.ShowGraphics(value: true);
+			detailAnimation.ShowGraphics(choice: true);
 		}
 		foreach (SpriteRenderer transportedResourcesSR in transportedResourcesSRS)
 		{

@@ -37,7 +37,7 @@ public class AppearAtPosMiniAnimation : AbstractMiniAnimation
                 break;
             case AppearChoice.Dwelling:
                 var dwelling = Game.I.buildingsHandler.GetRandomPipDwelling(
-                    onlyCompleted: true);
+                    builtOnly: true);
 
                 data.selectedBuildings = new List<Building> { dwelling };
 

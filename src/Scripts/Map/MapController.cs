@@ -2112,7 +2112,7 @@ public class MapController : MonoBehaviour, IClearable, ISaveable
             for (int j = fromY; j < toY; j++)
             {
                 MapTerrain terrain = terrains[i, j];
-                terrain.SetTerrainDefinition(def, isAddition: true);
+                terrain.SetTerrainDefinition(def, addition: true);
             }
         }
     }

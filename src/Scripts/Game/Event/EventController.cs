@@ -316,7 +316,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 				return eventDefinition2;
 			}
 		}
-		global::Cat.Debug.Assert(condition: false, "Cannot find an Event named " + name);
+		global::Cat.Debug.Assert(check: false, "Cannot find an Event named " + name);
 		return null;
 	}
 

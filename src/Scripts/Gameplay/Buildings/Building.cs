@@ -404,7 +404,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         {
 
             int turnsRemaining = fromPicking && action.Action != WorkAction.Use ? actionLogic.Cost(picking: true).Turns : 0;
-            ActionChoice.AssignAction(action.Action, action.Param, specificDefinition, turnsRemaining: turnsRemaining);
+            ActionChoice.AssignAction(action.Action, action.Param, specificDefinition, turnsRequired: turnsRemaining);
             Game.I.resourcesPoolGui.UpdateModificationsDueToBuilding(this, false);
 
             FeedbackGetWorkers(action.Action, action.Param, getElder);

@@ -130,7 +130,7 @@ public class BuildingData : AbstractSaveData
 		{
 			var bssd = buildingSpecialStateDatas[i];
 
-			if (b.AddSpecialState(Game.I.specialStatesHandler.GetBSSByDefID(bssd.DefID), isLoad: true))
+			if (b.AddSpecialState(Game.I.specialStatesHandler.GetBSSByDefID(bssd.DefID), loading: true))
 				bssd.GetValues(b.GetSpecialState(k++));
 			else
 				Debug.LogWarning($"Could not add BSS  {bssd.DefID}");
@@ -153,7 +153,7 @@ public class BuildingData : AbstractSaveData
 			b.saveData.CurrentHitPoints = Mathf.Max(b.saveData.CurrentHitPoints, 1);
 		}
 
-		b.Terrain.RepositionBuilding(b, b.definition, saveData.placeOffX, saveData.placeOffY, isLoad: true);
+		b.Terrain.RepositionBuilding(b, b.definition, saveData.placeOffX, saveData.placeOffY, loading: true);
 
 		b.RefreshPostLoad();
 	}

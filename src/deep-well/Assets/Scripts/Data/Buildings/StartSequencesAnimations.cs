@@ -168,7 +168,7 @@ public partial class StartSequenceGeneralAnimation : EventAnimation
         for (int iSFX = 0; iSFX < data.playedSFXToStop.Count; iSFX++)
         {
             AudioClip clip = data.playedSFXToStop[iSFX];
-            Game.I.audioController.Stop(clip.name, sfxType: SfxType.Sfx);
+            Game.I.audioController.Stop(clip.name, type: SfxType.Sfx);
         }
         data.playedSFXToStop.Clear();
 
@@ -252,7 +252,7 @@ public partial class StartSequenceGeneralAnimation : EventAnimation
                 for (int iSFX = 0; iSFX < data.playedSFXToStopAtRevert.Count; iSFX++)
                 {
                     AudioClip clip = data.playedSFXToStopAtRevert[iSFX];
-                    Game.I.audioController.Stop(clip.name, sfxType: SfxType.Sfx);
+                    Game.I.audioController.Stop(clip.name, type: SfxType.Sfx);
                 }
                 data.playedSFXToStopAtRevert.Clear();
             }
