@@ -40,7 +40,7 @@ public static class RandomUtilities
 		return list;
 	}
 
-	public static List<int> RouletteSelectNonRepeating(int n_choose, List<int> in_valid_indices, bool controlled)
+	public static List<int> RouletteSelectNonRepeating(int n_choose, List<int> in_valid_indices, bool controlled = true)
 	{
 		List<int> listMax = new List<int>(in_valid_indices);
 		List<int> list = new List<int>(n_choose);
@@ -149,7 +149,7 @@ public static class RandomUtilities
 	/// <summary>
 	/// Expects there to be at least one nonzero weight
 	/// </summary>
-	public static T WeightedSelect<T>(T[] choices, float[] weights, bool controlled)
+	public static T WeightedSelect<T>(T[] choices, float[] weights, bool controlled = true)
 	{
 		float totalWeight = 0;
 
@@ -186,7 +186,7 @@ public static class RandomUtilities
 		return default(T);
 	}
 
-	public static T WeightedSelect<T>(IEnumerable<T> choices, Func<T, float> weightFunction, bool controlled)
+	public static T WeightedSelect<T>(IEnumerable<T> choices, Func<T, float> weightFunction, bool controlled = true)
 	{
 		float totalWeight = 0;
 
