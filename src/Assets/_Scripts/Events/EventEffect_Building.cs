@@ -5,6 +5,7 @@ using System.Linq;
 using Cat;
 using UnityEngine;
 using UnityEngine.UI;
+using Debug = Cat.Debug;
 
 
 

@@ -3,6 +3,7 @@ using System.Collections;
 using Cat;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using Debug = Cat.Debug;
 
 public class MessagePanel : GameUIElement
 {

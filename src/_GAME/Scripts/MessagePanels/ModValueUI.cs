@@ -1,6 +1,7 @@
 using Cat;
 using System;
 using UnityEngine;
+using Math = System.Math;
 
 public class ModValueUI : GameUIElement
 {

@@ -4,6 +4,7 @@ using Cat.Localization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Debug = Cat.Debug;
 
 public class NewGameMenu : MessagePanel
 {

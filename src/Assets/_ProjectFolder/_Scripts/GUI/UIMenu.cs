@@ -3,6 +3,7 @@ using Cat;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
+using Math = System.Math;
 
 public class UIMenu : MonoBehaviour
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using Cat;
 using Cat.Localization;
 using UnityEngine;
+using Debug = Cat.Debug;
 
 public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
 {

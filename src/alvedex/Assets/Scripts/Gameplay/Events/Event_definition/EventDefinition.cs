@@ -5,6 +5,7 @@ using UnityEngine;
 using Cat.Localization;
 using Cat;
 using Debug = Cat.Debug;
+using Math = System.Math;
 
 [Serializable]
 public class EventDefinition : GameElementDefinition
