@@ -415,7 +415,7 @@ public class TutorialInstance : MonoBehaviour
 
         this.message.ControllerIconUI.Input = GameInput.accept;
         this.message.ControllerIconUI.alwaysShow = false;
-        if(this.RequiredInput != GameInput.none)
+        if(this.RequiredInput != GameInput.NONE)
         {
             this.message.ControllerIconUI.Input = this.RequiredInput;
             this.message.ControllerIconUI.alwaysShow = true;

@@ -81,6 +81,7 @@ public enum GameInput
     specialMenuAction = 57,
 
     COUNT = 60,
+    END_ENUM = COUNT,
 }
 
 public enum GameVar

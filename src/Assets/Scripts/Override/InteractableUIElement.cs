@@ -79,13 +79,13 @@ public class InteractableUIElement : GameUIElement, IPointerEnterHandler, IPoint
                 ActivateHold();
             }
         }
-        if (mainActionKeyActivatesThis || skipKeyActivatesThis || noKeyActivatesThis || GameInput != GameInput.None)
+        if (mainActionKeyActivatesThis || skipKeyActivatesThis || noKeyActivatesThis || GameInput != GameInput.NONE)
         {
             if (FocusGroupStatics.InSpecialFocus && !ignoreInputBlocking)
             {
                 return;
             }
-            if (GameInput != GameInput.None && StaticInput.IsKeyValidForSystem(GameInput, StaticInput.CurrentInputSystem))
+            if (GameInput != GameInput.NONE && StaticInput.IsKeyValidForSystem(GameInput, StaticInput.CurrentInputSystem))
             {
                 if (CanInteract())
                 {
