@@ -1857,7 +1857,7 @@ public class Game : MonoBehaviour
         if (TConfig.I.JumpToNextNonRiskNextTurn)
         {
             TConfig.I.JumpToNextNonRiskNextTurn = false;
-            TConfig.I.forcedJumpDay = eventController.nextPredictionsList.Where(x => (x.Boss || x.nature == EventNature.Season || x.nature == EventNature.NoPrediction) && !x.IsPassed()).MinBy(x => x.PredictedArrivalTurn).PredictedArrivalTurn - 2;
+            TConfig.I.forcedJumpDay = eventController.nextPredictionsList.Where(x => (x.Boss || x.nature == EventNature.Season || x.nature == EventNature.None) && !x.IsPassed()).MinBy(x => x.PredictedArrivalTurn).PredictedArrivalTurn - 2;
             TConfig.I.JumpToThisDayNextTurn = true;
         }
 

@@ -400,7 +400,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 			var possiblePrediction = new EventPrediction(ep.turnsBeforeArrival, ep.eventClass, ep.nature, PredictionType.Risk);
 			possiblePrediction.Event = ev;
 			// If we end up without an event, we use the default nature
-			possiblePrediction.nature = ev != null ? ev.Nature : EventNature.Default;
+			possiblePrediction.nature = ev != null ? ev.Nature : default(EventNature);
 
 			returnList.Add(possiblePrediction);
 		}

@@ -204,7 +204,7 @@ public class UIPredictionsList : MonoBehaviour, IUIPredictionsList
             {
                 Game.I.instructionsHandler.UnlockHint("SeasonEvents");
             }
-            if (ep.IncomingNature == EventNature.Doom)
+            if (ep.IncomingNature == EventNature.ScaleFlow)
             {
                 Game.I.instructionsHandler.UnlockHint("DoomEvents");
             }

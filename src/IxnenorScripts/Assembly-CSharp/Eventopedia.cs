@@ -562,7 +562,7 @@ public class Eventopedia : MessagePanel, IScrollElementUpDown
             return 11;
         if (e.AgepediaNature == EventNature.Deadly)
             return 10;
-        if (e.Nature == EventNature.Danger)
+        if (e.Nature == EventNature.ScaleFlow)
             return 2;
         if (e.Nature == EventNature.Risk)
             return 3;

@@ -20,6 +20,8 @@ public enum EventNature
     Boss = 11,
 
     Deadly = 12,
+
+    None = 1000,
 }
 
 public enum EventOutcome

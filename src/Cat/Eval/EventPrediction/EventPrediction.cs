@@ -182,7 +182,7 @@ public class EventPrediction
         {
             if (Boss)
                 return GConfig.BossPredictionTurns;
-            if (EventController.SEPARATE_OMENS && IncomingNature == EventNature.Omen)
+            if (EventController.SEPARATE_OMENS && IncomingNature == EventNature.ScaleFlow)
                 return GConfig.OmenPredictionTurns;
             return GConfig.PredictionTurns;
         }
@@ -275,7 +275,7 @@ public class EventPrediction
         {
             return SpritesHandler.Instance.GetGeneralIcon("nature_" + IncomingNature.ToString().ToLower() + "_2x");
         }
-        if (IncomingNature == EventNature.Omen)
+        if (IncomingNature == EventNature.ScaleFlow)
         {
             return SpritesHandler.Instance.GetGeneralIcon("nature_" + IncomingNature.ToString().ToLower() + "_2x");
         }
@@ -290,7 +290,7 @@ public class EventPrediction
         {
             return SpritesHandler.Instance.GetGeneralIcon("nature_" + IncomingNature.ToString().ToLower());
         }
-        if (IncomingNature == EventNature.Omen)
+        if (IncomingNature == EventNature.ScaleFlow)
         {
             return SpritesHandler.Instance.GetGeneralIcon("nature_" + IncomingNature.ToString().ToLower());
         }
@@ -543,7 +543,7 @@ public class EventPrediction
         if (PredictedAlsoTheEvent())
             return Event.IsPreventable;
 
-        if (nature == EventNature.Omen)
+        if (nature == EventNature.ScaleFlow)
             return false; //omens cannot be prevented
 
         if (IsApocalyptic())
@@ -601,7 +601,7 @@ public class EventPrediction
             if (this.PredictionType == PredictionType.ApocalypticMini) return false;
             if (this.PredictionType == PredictionType.Apocalyptic) return false;
             if (this.PredictionType == PredictionType.Minor) return false;
-            if (IncomingNature == EventNature.Omen) return false;
+            if (IncomingNature == EventNature.ScaleFlow) return false;
             if (!IsPreventable()) return false;
 
             return nature == EventNature.Deadly;

@@ -420,7 +420,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 						}
 						else if (nature == EventNature.ToBe)
 						{
-							if (_evaluatedEvent.Nature == EventNature.Flow)
+							if (_evaluatedEvent.Nature == EventNature.ScaleFlow)
 							{
 								if (verboseChoices)
 								{
@@ -471,7 +471,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 
 				#region current flow not to be chained
 				
-				if (isNext && _evaluatedEvent.Nature == EventNature.Flow)
+				if (isNext && _evaluatedEvent.Nature == EventNature.ScaleFlow)
 				{
 					if (verboseChoices)
 					{

@@ -554,7 +554,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 		}
 		int previousDepth2 = previousDepth + 1;
 		int depth = ((previousEvent.Nature != EventNature.Season) ? previousDepth2 : 0);
-		EventNature eventNature = (ALWAYS_FATED_ONLY ? EventNature.Fated : EventNature.ScaleFlow);
+		EventNature eventNature = (ALWAYS_FATED_ONLY ? EventNature.ToBe : EventNature.ScaleFlow);
 		if (currentEventNature == EventNature.Deadly)
 		{
 			eventNature = EventNature.Deadly;

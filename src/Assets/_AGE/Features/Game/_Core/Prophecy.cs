@@ -9,5 +9,6 @@ public enum PredictionType
     Minor,
     Circumstantial,
     Apocalyptic,
-    ApocalypticMini
+    ApocalypticMini,
+    Omen
 }
