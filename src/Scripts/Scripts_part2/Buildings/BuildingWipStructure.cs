@@ -53,8 +53,8 @@ public class BuildingWipStructure : MonoBehaviour {
 
     public IEnumerator AnimateEnterSpecialCO(WorkAction workAction) {
         switch (workAction) {
-            case WorkAction.RescueFromMummyfication:
-            case WorkAction.Cure:
+            case WorkAction.CureCSS:
+            case WorkAction.CureBSS:
                 yield return AnimateFill(structure_SpecialStateCuring, structure_SpecialStateCuring_Back);
                 break;
         }
@@ -62,8 +62,8 @@ public class BuildingWipStructure : MonoBehaviour {
 
     public IEnumerator AnimateExitSpecialCO(WorkAction workAction) {
         switch (workAction) {
-            case WorkAction.RescueFromMummyfication:
-            case WorkAction.Cure:
+            case WorkAction.CureCSS:
+            case WorkAction.CureBSS:
                 yield return AnimateClear(structure_SpecialStateCuring, structure_SpecialStateCuring_Back);
                 break;
         }

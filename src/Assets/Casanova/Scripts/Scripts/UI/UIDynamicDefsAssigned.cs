@@ -178,7 +178,7 @@ public class UIDynamicDefsAssigned : HidingMenuHandler
                     AssignedDefsInfo.feedbackListUI.UIItems.Last().actionButton
                         .GetOrAddComponent<OhTooltip>().key = "tp2_untrainprofession_creature";
                 }
-                if (pip.workAction != WorkAction.NoAction)
+                if (pip.workAction != WorkAction.NONE)
                 {
                     if (pip.workAction != WorkAction.Use)
                     {

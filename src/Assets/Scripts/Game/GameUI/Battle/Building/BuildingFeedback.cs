@@ -1697,7 +1697,7 @@ public class BuildingFeedback : GameUIElement
         }
 
         toBeShownDict[inResourcesContainerPopUp] = doShow;
-        SetInResourcePopUpsColorState(isGiven ? ColorState.Given : ColorState.Blocked);
+        SetInResourcePopUpsColorState(isGiven ? ColorState.Enabled : ColorState.GrayedOut);
     }
     void CheckShowOutput(bool doShow, bool showOnlyMax = false)
     {
@@ -1735,11 +1735,11 @@ public class BuildingFeedback : GameUIElement
             {
                 if (!GConfig.I.easierScalesMechanics && !GConfig.I.scalesLikeProducts && building.IsOfProductionType(ProductionType.Scales))
                 {
-                    SetOutResourcePopUpsColorState(building.HasReachedMaxProductionStage() ? ColorState.Ready : ColorState.Blocked);
+                    SetOutResourcePopUpsColorState(building.HasReachedMaxProductionStage() ? ColorState.Enabled : ColorState.GrayedOut);
                 }
                 else
                 {
-                    SetOutResourcePopUpsColorState(building.Activated ? ColorState.Enabled : ColorState.Blocked);
+                    SetOutResourcePopUpsColorState(building.Activated ? ColorState.Enabled : ColorState.GrayedOut);
                 }
             }
 
@@ -1793,7 +1793,7 @@ public class BuildingFeedback : GameUIElement
             Debug.LogError($"SET FORCED DATA {building.name} {data.actionChoice.action}.{data.actionChoice.param}");
         }
 
-        if (data.actionChoice.action == WorkAction.Use || data.actionChoice.action == WorkAction.None)
+        if (data.actionChoice.action == WorkAction.Use || data.actionChoice.action == WorkAction.NONE)
         {
             ShowProduction(true);
             planningInfo.UnsetForcedData();
