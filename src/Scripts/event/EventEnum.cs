@@ -130,6 +130,11 @@ public enum EffectType
 
     TagAdd,
 
+    TerrainUnlock,
+    ResearchUnlock,
+    PipRename,
+    EventTrigger,
+
     NONE = 1000,
 };
 

@@ -108,7 +108,7 @@ public class EffectRecapUI : GameUIElement {
 			}
 
 			if (showResult2 && showResultInChoice) { // choice result: only some types show result
-				showResult2 = eventEffect.EffectType == EffectType.RemovePip || eventEffect.EffectType == EffectType.ResourceRemove;
+				showResult2 = eventEffect.EffectType == EffectType.PipExile || eventEffect.EffectType == EffectType.ResourceRemove;
 			}
 
 			if (Game.I.eventController.ApocalypseIsOn && showResult && eventEffect.IsScaleEffect) {
@@ -189,7 +189,7 @@ public class EffectRecapUI : GameUIElement {
 		int effectValue = Mathf.Abs(eventEffect.GetEffectValueUI(showResult));
 		Sprite effectIcon = GetEffectIcon(eventEffect);
 		Sprite innerIcon = GetInnerIcon(eventEffect);
-		if (eventEffect.EffectType == EffectType.RemovePip || eventEffect.EffectType == EffectType.ResourceRemove) { // Swap icons around
+		if (eventEffect.EffectType == EffectType.PipExile || eventEffect.EffectType == EffectType.ResourceRemove) { // Swap icons around
 			Sprite temp = innerIcon;
 			innerIcon = effectIcon;
 			effectIcon = temp;
@@ -206,7 +206,7 @@ public class EffectRecapUI : GameUIElement {
 		}
 
 		string[] pars = eventEffect.TooltipParams;
-		if (showResult && (eventEffect.EffectType == EffectType.RemovePip || eventEffect.EffectType == EffectType.ResourceRemove)) { // Resource remove also needs to worry about satisfaction points adapting its amount, unlike resource add
+		if (showResult && (eventEffect.EffectType == EffectType.PipExile || eventEffect.EffectType == EffectType.ResourceRemove)) { // Resource remove also needs to worry about satisfaction points adapting its amount, unlike resource add
 			pars[0] = selectionResult.TargetsText; // set actual count
 		}
 		if (!showResult && eventEffect.IsMergeSource && !eventEffect.IsMergedInSelectionOnly && eventEffect.MergedTooltipParams != null) {
