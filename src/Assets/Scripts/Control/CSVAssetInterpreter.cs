@@ -658,11 +658,11 @@ public partial class CSVAssetInterpreter
 					TagLinkType tagLinkType = (componentsInChildren2.FirstOrDefault((EventEffect x) => x is RemoveTagEffect) as RemoveTagEffect).linkType;
 					switch (tagLinkType)
 					{
-					case TagLinkType.Specific:
+					case TagLinkType.Self:
 						list4.Add(mechanic_dict.SafeGet("Mechanic_CreatureTags".ToLower()));
 						break;
-					case TagLinkType.FromCardDefinition:
-					case TagLinkType.FromScrollDefinition:
+					case TagLinkType.Connection:
+					case TagLinkType.Action:
 						list4.Add(mechanic_dict.SafeGet("Mechanic_CreatureConnections".ToLower()));
 						break;
 					}

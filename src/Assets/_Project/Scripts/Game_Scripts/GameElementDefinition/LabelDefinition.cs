@@ -19,9 +19,9 @@ public class LabelDefinition : GameElementDefinition
 
     public override Sprite SpecificIcon => TagLinkType switch
     {
-        TagLinkType.OnSite => SpritesHandler.Instance.GetGeneralIcon("label"),
-        TagLinkType.OutSite => SpritesHandler.Instance.GetGeneralIcon("connection"),
-        TagLinkType.Both => SpritesHandler.Instance.GetGeneralIcon("connection"),
+        TagLinkType.Self => SpritesHandler.Instance.GetGeneralIcon("label"),
+        TagLinkType.Connection => SpritesHandler.Instance.GetGeneralIcon("connection"),
+        TagLinkType.Action => SpritesHandler.Instance.GetGeneralIcon("connection"),
         _ => throw new ArgumentOutOfRangeException()
     };
 

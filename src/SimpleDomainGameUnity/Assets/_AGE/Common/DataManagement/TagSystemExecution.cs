@@ -14,4 +14,6 @@ public enum TagLinkType
     Self,
     Connection,
     Action,
+    Colony,
+    NONE,
 }
