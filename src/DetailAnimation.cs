@@ -250,7 +250,7 @@ public abstract class PipDetailAnimation : MonoBehaviour
         detailTransform.localPosition = pCache;
     }
 
-    private Direction currentDir = Direction.DOWN;
+    private Direction currentDir = Direction.S;
     private bool currentMirror = false;
 
     private void SetRotDirection(Direction dir, bool mirror)

@@ -1208,7 +1208,7 @@ public class Pipo : Worker
 			Game.I.audioController.Play(tr.position, morphDef.countsAsCreature.voiceSfx, ActualVoicePitch, 0f, randomPitch: false, fadeIn: false, 1f, spatialized, SfxType.UI);
 			return;
 		}
-		if (bType == SpeakBalloonType.None)
+		if (bType == SpeakBalloonType.none)
 		{
 			return;
 		}

@@ -19,7 +19,7 @@ public class KillPipoEffect : PipoEventEffect {
 		for ( int i = 0; i < targets.Count; i++ ) {
 			Pipo target = targets[i];
 
-			target.Kill( bloody, NotificationType.Default, withCorpse, withSpirit, DeathType.Unknown, null, specialDeath, GetComponentInParent<EventLogic>().eventDefinition.GetPrettyName( true ), null, falling );
+			target.Kill( bloody, NotificationType.death_event, withCorpse, withSpirit, DeathType.Death, null, specialDeath, GetComponentInParent<EventLogic>().eventDefinition.GetPrettyName( true ), null, falling );
 
 			TotActionValue += -target.ActionValue;
 		}

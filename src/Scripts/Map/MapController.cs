@@ -2012,7 +2012,7 @@ public class MapController : MonoBehaviour, IClearable, ISaveable
     private void AddEdge(MapTerrain terrain, Direction dir, string edgeDirection,
         TerrainEdgeType edgeType, float depthDelta = 0)
     {
-        if (edgeType == TerrainEdgeType.Null) return; // there is no edge on this kind of tile
+        if (edgeType == TerrainEdgeType.None) return; // there is no edge on this kind of tile
 
         edgePrefabDict.TryAdd(edgeType, new Dictionary<string, GameObject>());
         GameObject prefab;

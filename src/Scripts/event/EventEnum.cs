@@ -48,6 +48,7 @@ public enum EventChainType
     Logical,
     Organization,
     Constraint,
+    None,
 };
 
 public enum EventTimingType

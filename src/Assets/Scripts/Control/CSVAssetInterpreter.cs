@@ -417,7 +417,7 @@ public partial class CSVAssetInterpreter
 					}
 				}
 				bool flag2 = false;
-				if (eventDefinition2.traits.Any((EventTrait x) => x.eventTag == EventTag.VIP))
+				if (eventDefinition2.traits.Any((EventTrait x) => x.eventTag == EventTag.Vip))
 				{
 					list4.Add(mechanic_dict.SafeGet("Mechanic_VIPs".ToLower()));
 				}

@@ -596,7 +596,7 @@ public class TestEventTree : MonoBehaviour
 			if ((bool)logic)
 			{
 				// instantiate new scales
-				FlowType flow_type = chosenEventDef.Duration == EventDuration.Temporary ? FlowType.TEMPORARY : FlowType.LONGLASTING;
+				FlowType flow_type = chosenEventDef.Duration == EventDuration.Temporary ? FlowType.Temp : FlowType.Flow;
 				foreach (var scale in logic.GetComponentsInChildren<RaiseScaleVoidEventEffect>())
 				{
 					scalesHandler.Increase(scale.ScaleDef, scale.ScaleValue, flow_type);

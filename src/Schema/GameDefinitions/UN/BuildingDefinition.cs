@@ -216,12 +216,12 @@ public class BuildingDefinition : GameElementDefinition {
         !UnlockingMechanic.IsUniqueVersionAvailable();
 
     public bool IsTask() {
-        return taskEffectType != TaskEffectType.None;
+        return taskEffectType != TaskEffectType.Nothing;
     }
 
     public bool IsPipDwelling() {
         if (IsTask()) return false;
-        return buildingType2 == BuildingType2.Dwelling_PipsMiddle || buildingType2 == BuildingType2.None
+        return buildingType2 == BuildingType2.Dwelling_PipsMiddle || buildingType2 == BuildingType2.Dwelling_PipsBasic
                || buildingType2 == BuildingType2.Dwelling_PipsNoble
                || buildingType2 == BuildingType2.Dwelling_PipsPoor || buildingType2 == BuildingType2.Dwelling_Center;
     }

@@ -626,7 +626,7 @@ public class PassTurnController : MonoBehaviour, IClearable
             bool ranchCompleted = false;
             foreach ( var b in Game.I.buildingsHandler.AllBuildings() )
             {
-                if ( b.definition.buildingType2 == BuildingType.Ranch && b.IsBuilt )
+                if ( b.definition.buildingType2 == BuildingType2.Dwelling_PipsBasic && b.IsBuilt )
                 {
                     ranchCompleted = true;
                     break;

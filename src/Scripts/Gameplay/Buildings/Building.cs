@@ -154,7 +154,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
             return;
         }
 
-        if (damageType == DamageType.Natural)
+        if (damageType == DamageType.Physical)
         {
             int dR = modifiersDict[ModifierType.Damage_Resistance];
             damagePerTurn -= dR;

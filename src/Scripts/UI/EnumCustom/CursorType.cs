@@ -12,4 +12,5 @@ public enum CursorType {
 	HAND_CONTROLLER,
     DEFAULT_FORCEREMOVAL,
 	NONE,
+	INTERACT_SPEC,
 };

@@ -834,7 +834,7 @@ public class GConfig : MonoBehaviour
     public float manyFloatsSpawnDelay_attackScales = 0.15f;
     public float floatTravelSpeed_PlayTurn = 1.0f;
     public float floatTravelSpeed_StartTurn = 1.0f;
-    public enum VoidScalePopChoice { EventGUI, Random, Elder, Prediction }
+    public enum VoidScalePopChoice { EventGUI, Random, Elder, Prediction, None }
     public VoidScalePopChoice voidScalePopChoice = VoidScalePopChoice.Elder;
 
     [Header("UI - Time")]

@@ -677,7 +677,7 @@ public class BuildingDwelling : Building {
 			childCreature.SetVillagePos(posBetween);
 			childCreature.Do_Idle();
 			childCreature.SpeakShort(
-				CRandom.I.RollCosmetic(0.5f) ? SpeakBalloonType.Ticket_Good : SpeakBalloonType.Emote_Angry_Mad);
+				CRandom.I.RollCosmetic(0.5f) ? SpeakBalloonType.happy : SpeakBalloonType.angry);
 			childCreature.AssignHome(this);
 		} else {
 			childCreature = SpawnChildCreature();

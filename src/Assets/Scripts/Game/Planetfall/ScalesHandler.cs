@@ -582,7 +582,7 @@ public class ScalesHandler : MonoBehaviour, IClearable {
     
 
     public int GetDifficultyProducedGems(ScaleDefinition scale, bool forLowering) {
-        if (VersionChecker.GameUniqueVersion >= 103 && Game.I.difficultyHandler.GetCurrentDifficultyChoice() >= DifficultyChoice.HARD_2) {
+        if (VersionChecker.GameUniqueVersion >= 103 && Game.I.difficultyHandler.GetCurrentDifficultyChoice() >= DifficultyChoice.HARDER) {
             return 0; //since hard-2 and later, IT DOESN'T APPLY VIA GEMS anymore!
         }
         int totNonDifficulty = GetTotProducedGemValueBeforeDifficulty(scale, forLowering, true, true);

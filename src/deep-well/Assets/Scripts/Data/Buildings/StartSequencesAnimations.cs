@@ -111,7 +111,7 @@ public partial class StartSequenceGeneralAnimation : EventAnimation
         else
         {
             var minis = minisGo != null ? minisGo.GetComponentsInChildren<AbstractMiniAnimation>() : GetComponentsInChildren<AbstractMiniAnimation>();
-            if (CurrentTiming == EventTimingType.Normal)
+            if (CurrentTiming == EventTimingType.Appearance)
             {
                 for (int i = 0; i < minis.Length; i++)
                 {

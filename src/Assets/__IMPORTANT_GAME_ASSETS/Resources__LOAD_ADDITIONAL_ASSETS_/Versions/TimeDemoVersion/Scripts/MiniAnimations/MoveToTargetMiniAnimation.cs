@@ -42,7 +42,7 @@ public class MoveToTargetMiniAnimation : AbstractMiniAnimation
         {
             for (int iC = 0; iC < creatures.Count; iC++)
             {
-                creatures[iC].Do_TravelTowardsTransform(target, forcedSpeed >= 0 ? forcedSpeed : PipSpeedChoice.Speed_Slow);
+                creatures[iC].Do_TravelTowardsTransform(target, forcedSpeed >= 0 ? forcedSpeed : PipSpeedChoice.Walk);
             }
         }
 
