@@ -777,7 +777,7 @@ public partial class CSVAssetInterpreter
             var allResearchTiers = Resources.LoadAll<ResearchTier>("ResearchTiers");
 
             // first list all produced resources and note the first building tier producing them
-            var allResType = resource_dict.Values.Where((def) => def.IsNormal()).ToList();
+            var allResType = resource_dict.Values.Where((def) => def.IsGoods()).ToList();
             var resNeedsProduction = (new Dictionary<ResourceType, int>());
 
             foreach (var rType in allResType)

@@ -240,7 +240,7 @@ public partial class CSVAssetInterpreter
                 t.explainSpriteB = LoadSprite(string.Format("Trait_Event_{0}", t.eventTrait.eventTag));
             }
             
-            bool isInvert = (t.effectChoice == AffinityEvent_BuildingTrait.EffectChoice.ExtremeInvert) && t.inverted;
+            bool isInvert = (t.effectChoice == AffinityEffectChoice.FullOrZero) && t.inverted;
             t.showCross = isInvert;
             t.showValue = !isInvert;
 

@@ -29,7 +29,7 @@ public static class MovementHelper
 		}
 
 		// Introduce a slight variation of 1px
-		currentRadius += CRandom.I.IntCosmetic(-2, 2)*ViewGrid.PIXEL_SIZE;
+		currentRadius += CRandom.I.IntCosmetic(-2, 2)*ViewGrid.PIXEL;
 
 		currentAngle = currentAngle / 180.0f * Mathf.PI;
 		return new Vector3(Mathf.Cos(currentAngle), Mathf.Sin(currentAngle) ,0) * currentRadius;
@@ -51,7 +51,7 @@ public static class MovementHelper
 	{
 		get
 		{
-			return ViewGrid.PIXEL_SIZE*GConfig.I.PipsAroundRadius;
+			return ViewGrid.PIXEL*GConfig.I.PipsAroundRadius;
 		}
 	}
 

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.Events): UnityEvent and UnityAction. Only runtime listeners (added by
 // code) exist here; they are not serialized, so Instantiate gives a clone an event without them, as Unity does.
+// The persistent (editor-set) listeners are none: their count is 0.
 using System;
 using System.Collections.Generic;
 
@@ -22,6 +23,11 @@ namespace UnityEngine.Events
         protected Delegate[] Calls() { return m_Calls.ToArray(); }
 
         public void RemoveAllListeners() { m_Calls.Clear(); }
+
+        // Persistent listeners are the ones set in the editor; none exist here.
+        public int GetPersistentEventCount() { return 0; }
+        public UnityEngine.Object GetPersistentTarget(int index) { return null; }
+        public string GetPersistentMethodName(int index) { return string.Empty; }
     }
 
     [Serializable]

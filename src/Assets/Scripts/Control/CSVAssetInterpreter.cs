@@ -717,7 +717,7 @@ public partial class CSVAssetInterpreter
 				if (eventDefinition2.Mechanics.HasElements())
 				{
 					eventDefinition2.unlockedFromStart = false;
-					AddToMechanic(eventDefinition2.Mechanics.MaxBy((MechanicDefinition x) => x.index), eventDefinition2);
+					AddToMechanic(eventDefinition2.Mechanics.MaxBy((MechanicDefinition x) => x.AutoSort), eventDefinition2);
 				}
 				else
 				{

@@ -243,6 +243,7 @@ public class YearControllerData : ScriptableObject
 
             public List<SeasonData>             seasonDatas;
 
+            public Season CurrentSeason { get {return currentSeason;} }
             public bool InHotSeason { get {return IsHotSeason(currentSeason);} }
             public bool InColdSeason { get {return !InHotSeason;} }
 

@@ -46,7 +46,7 @@ public class TravelAroundPointMovement : MovementBehaviour
 
 		if(overridenSpan > 0)
 		{
-			scaleSlotPos = ViewGrid.PIXEL_SIZE*overridenSpan;
+			scaleSlotPos = ViewGrid.PIXEL*overridenSpan;
 		}
 
 		finalWorldPos = Vector3.zero;

@@ -6,6 +6,16 @@ using UnityEngine.UI;
 
 public class CreatureDefinition : GameElementDefinition
 {
+    /// <summary>ID of the WildPip creature: a terrain that spawns it brings a wild VIP pip instead</summary>
+    public static int VIP_WILD_PIP_ID
+    {
+        get
+        {
+            CreatureDefinition def = DefinitionsHelper.GetDefinitionByName<CreatureDefinition>("WildPip");
+            return def != null ? def.ID : -1;
+        }
+    }
+
     [Header("Movement")]
     public float moveSpeedMultiplier = 1f;
     public bool flying;

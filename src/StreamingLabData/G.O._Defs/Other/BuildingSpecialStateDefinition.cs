@@ -19,6 +19,7 @@ public class BuildingSpecialStateDefinition : GameElementDefinition
     public ActionCost RemovalCost;
     public JobDefinition jobForRemoval;
     public int testCureTier;
+    public string testCure;
 
     [Header("UX")]
     public bool skipNotification;

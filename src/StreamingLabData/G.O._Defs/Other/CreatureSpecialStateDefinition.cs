@@ -15,6 +15,7 @@ public class CreatureSpecialStateDefinition : GameElementDefinition
     [Header("Curing")]
     public bool Incurable;
     public int testCureTier;
+    public string testCure;
 
     [Header("Event Reaction")]
     public EventTrait clearedByEventTrait;

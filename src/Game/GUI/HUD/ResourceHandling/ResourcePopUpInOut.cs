@@ -9,7 +9,7 @@ public class ResourcePopUpInOut : ResourcePopUp
 
     public void TriggerFitter()
     {
-        TextFitter.paddingWidth = OConfig.Instance.font == OConfig.Fonts.Gyboles ? 5 : 10;
+        TextFitter.paddingWidth = OConfig.Instance.font == FontChoice.Default ? 5 : 10;
 
         TextFitter.Trigger();
     }

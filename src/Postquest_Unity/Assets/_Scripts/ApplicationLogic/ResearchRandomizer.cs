@@ -374,7 +374,7 @@ public class ResearchRandomizer : MonoBehaviour
 
         foreach (var trait in Game.I.elderDefinitionHandler.GetTraitsFast<KnownBuildingsElderTrait>())
         {
-            alreadyKnownBuildings.AddRange(trait.KnownBuildings);
+            alreadyKnownBuildings.AddRange(((KnownBuildingsElderTrait)trait).KnownBuildings);
         }
 
         foreach (var pair in PConfig.I.AdditionalKnownBuildings.Get())

@@ -20,17 +20,17 @@ public class ArrivedEventTextUI : MonoBehaviour
 
         if (OConfig.Instance.IsPolish)
         {
-            if (OConfig.Instance.font == OConfig.Font.PIXEL) textUI.font = SpritesHandler.Instance.UnicodePixelFont;
+            if (OConfig.Instance.font == FontChoice.Default) textUI.font = SpritesHandler.Instance.UnicodePixelFont;
             else textUI.font = SpritesHandler.Instance.AccessibleFont_UNICODE;
         }
         else if (OConfig.Instance.IsChinese)
         {
-            if (OConfig.Instance.font == OConfig.Font.PIXEL) textUI.font = SpritesHandler.Instance.PixelartFont_Chinese;
+            if (OConfig.Instance.font == FontChoice.Default) textUI.font = SpritesHandler.Instance.PixelartFont_Chinese;
             else textUI.font = SpritesHandler.Instance.AccessibleFont_Chinese;
         }
         else if (OConfig.Instance.IsJapanese)
         {
-            if (OConfig.Instance.font == OConfig.Font.PIXEL) textUI.font = SpritesHandler.Instance.PixelartFont_Japanese;
+            if (OConfig.Instance.font == FontChoice.Default) textUI.font = SpritesHandler.Instance.PixelartFont_Japanese;
             else textUI.font = SpritesHandler.Instance.AccessibleFont_Japanese;
         }
         else StartCoroutine(CompleteTextCO());

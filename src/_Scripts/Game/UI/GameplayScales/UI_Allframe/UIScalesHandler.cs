@@ -79,7 +79,7 @@ public class UIScalesHandler : HidingMenuHandler
     public override void Initialise()
     {
         InitIdlePosition(GetAnchoredPos());
-        SetHidingDirection(UIScalesHandler.Direction.N, 300);
+        SetHidingDirection(Direction.N, 300);
         RefreshPosDeltas();
 
         uiScaleBalances = new Dictionary<ScaleDefinition, UIScaleBalance>();
