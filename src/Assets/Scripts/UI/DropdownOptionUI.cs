@@ -1,0 +1,36 @@
+using System;
+using Cat.Localization;
+
+// A choice among the holder's values, shown by its text (locValues, else the text of locValuesKeys, else the value
+// itself); activating it moves to the next value, round.
+public class DropdownOptionUI : OptionUI
+{
+    public TextUI valueText;
+
+    private OptionsStringHolder StringHolder => GetComponent<OptionsStringHolder>();
+    protected override OptionsValueHolder Holder => StringHolder;
+
+    public override void Activate()
+    {
+        var values = StringHolder.values;
+        if (values == null || values.Length == 0) return;
+        int i = Array.IndexOf(values, StringHolder.Value);
+        StringHolder.SetValue(values[(i + 1) % values.Length]);
+        ChangedByPlayer();
+    }
+
+    public override void UpdateDraw()
+    {
+        base.UpdateDraw();
+        if (valueText != null) valueText.Text = ShownText(StringHolder);
+    }
+
+    private static string ShownText(OptionsStringHolder h)
+    {
+        int i = h.values == null ? -1 : Array.IndexOf(h.values, h.Value);
+        if (i < 0) return h.Value;
+        if (h.locValues != null && i < h.locValues.Length) return h.locValues[i];
+        if (h.locValuesKeys != null && i < h.locValuesKeys.Length) return LocalizationEngine.GetText(h.locValuesKeys[i]);
+        return h.values[i];
+    }
+}

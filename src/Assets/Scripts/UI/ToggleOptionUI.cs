@@ -1,0 +1,34 @@
+using UnityEngine.UI;
+
+// An on/off option: its toggle shows the holder's value, and a click (or the focus group's activation) flips it.
+public class ToggleOptionUI : OptionUI
+{
+    public Toggle toggle;
+
+    private OptionsBoolHolder BoolHolder => GetComponent<OptionsBoolHolder>();
+    protected override OptionsValueHolder Holder => BoolHolder;
+
+    public override void Initialise()
+    {
+        toggle.onValueChanged.AddListener(OnToggle);
+        base.Initialise();
+    }
+
+    private void OnToggle(bool on)
+    {
+        if (on == BoolHolder.Value) return;
+        BoolHolder.SetValue(on);
+        ChangedByPlayer();
+    }
+
+    public override void Activate()
+    {
+        toggle.isOn = !toggle.isOn;
+    }
+
+    public override void UpdateDraw()
+    {
+        base.UpdateDraw();
+        toggle.SetIsOnWithoutNotify(BoolHolder.Value);
+    }
+}
