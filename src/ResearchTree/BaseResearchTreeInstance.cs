@@ -1,12 +1,16 @@
+using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
 // Base of the research instances (in the research tree and in the research choice message): a button showing a
 // building definition. Hovering it (or, with CLICK_INSTEAD_OF_HOVER, a first click) makes it the tree's target and
 // shows the definition's information; the click that only showed the information does nothing else (justShownInfo).
+// A research just completed pulses when the tree is next shown (AnimateCompletion), unless a new research clears it.
 public abstract class BaseResearchTreeInstance : AbstractMenuButton
 {
     public static bool CLICK_INSTEAD_OF_HOVER = false;
+    /// <summary>The researches not yet reachable show the unknown sprite instead of their building.</summary>
+    public static bool RESEARCHES_ARE_HIDDEN = false;
 
     [Header("Base references")]
     public Image backgroundImage;
@@ -16,6 +20,7 @@ public abstract class BaseResearchTreeInstance : AbstractMenuButton
 
     protected ResearchTree researchTree;
     protected bool justShownInfo;
+    private bool completionPending;
 
     public abstract BuildingDefinition CurrentDefinition { get; }
 
@@ -57,6 +62,56 @@ public abstract class BaseResearchTreeInstance : AbstractMenuButton
         {
             Game.I.buildingInfo.HideAndDeselect();
         }
+    }
+
+    /// <summary>The tree's target changed: an instance that is no longer it stops showing its information.</summary>
+    public void ChangeTarget(BaseResearchTreeInstance target)
+    {
+        if (target != this)
+        {
+            CheckHideInfo();
+        }
+    }
+
+    /// <summary>Fits the instance to its content (the lists its state shows) after it moved or changed state.</summary>
+    public void RefreshSize()
+    {
+        if (RectTr != null)
+        {
+            LayoutRebuilder.ForceRebuildLayoutImmediate(RectTr);
+        }
+    }
+
+    /// <summary>Marks the research as just completed and pulses it as soon as it is in view.</summary>
+    public void AnimateCompletion()
+    {
+        completionPending = true;
+        CheckAnimation();
+    }
+
+    /// <summary>Plays the completion pulse still waiting, if the instance is in view.</summary>
+    public void CheckAnimation()
+    {
+        if (!completionPending || !isActiveAndEnabled)
+        {
+            return;
+        }
+
+        completionPending = false;
+        StartCoroutine(CompletionCO());
+    }
+
+    private IEnumerator CompletionCO()
+    {
+        SquashIt(buttonImage, backgroundImage);
+        StartCoroutine(PulseMaterialCO(backgroundImage, PulseColor.WHITE, PulseColor.NONE, 0, 2, true));
+        yield return PulseMaterialCO(buttonImage, PulseColor.WHITE, PulseColor.NONE, 0, 2, true);
+    }
+
+    /// <summary>Forgets a completion not yet shown (a new research started).</summary>
+    public void ClearCompletion()
+    {
+        completionPending = false;
     }
 
     private bool IsShowingInfo()
