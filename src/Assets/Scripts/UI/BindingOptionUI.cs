@@ -1,10 +1,11 @@
 using System;
+using System.Linq;
 
 // The key of one game input on one input system: activating it makes the options menu wait for the next key pressed,
 // which it then assigns here. A holder value of 0 means the default key, the one StaticInput holds.
 public class BindingOptionUI : OptionUI
 {
-    public static readonly SharedKey[] allSharedKeys = (SharedKey[])Enum.GetValues(typeof(SharedKey));
+    public static readonly SharedKey[] allSharedKeys = ((SharedKey[])Enum.GetValues(typeof(SharedKey))).Where(k => k != SharedKey.None).ToArray();
 
     public InputSystem InputSystem;
     public GameInput AssignedGameInput;

@@ -1,6 +1,6 @@
 using UnityEngine.UI;
 
-// An on/off option: its toggle shows the holder's value, and a click (or the focus group's activation) flips it.
+// An on/off option: its toggle shows the holder's value, and a click on it (or on the row) flips it.
 public class ToggleOptionUI : OptionUI
 {
     public Toggle toggle;
@@ -21,9 +21,10 @@ public class ToggleOptionUI : OptionUI
         ChangedByPlayer();
     }
 
+    // A toggle on this very object takes the click itself
     public override void Activate()
     {
-        toggle.isOn = !toggle.isOn;
+        if (toggle.gameObject != gameObject) toggle.isOn = !toggle.isOn;
     }
 
     public override void UpdateDraw()
