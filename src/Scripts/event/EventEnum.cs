@@ -20,6 +20,8 @@ public enum EventNature
     Boss = 11,
 
     Deadly = 12,
+
+    None = 1000,
 }
 
 public enum EventOutcome
@@ -46,6 +48,7 @@ public enum EventChainType
     Logical,
     Organization,
     Constraint,
+    None,
 };
 
 public enum EventTimingType
@@ -127,6 +130,11 @@ public enum EffectType
     ScaleChange,
 
     TagAdd,
+
+    TerrainUnlock,
+    ResearchUnlock,
+    PipRename,
+    EventTrigger,
 
     NONE = 1000,
 };
