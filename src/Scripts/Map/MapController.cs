@@ -315,7 +315,7 @@ public class MapController : MonoBehaviour, IClearable, ISaveable
 
         foreach (Building b in Game.I.buildingsHandler.currentBuildings.ToList())
         {
-            b.FinalDestroy(false, doSpecial: false);
+            b.FinalDestroy(false);
         }
 
         yield return RegenerateTerrain(false, true, true);

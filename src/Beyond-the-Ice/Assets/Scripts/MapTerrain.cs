@@ -546,7 +546,7 @@ public class MapTerrain : GameWorldElement, ITerrainSelectable, IGameplayElement
         {
             RestoreHiddenBuilding();
         }
-        Game.I.buildingsHandler.HandleBuildingStatusChange(false, honorific: false);
+        Game.I.buildingsHandler.HandleBuildingStatusChange(false);
     }
 
     public void ActionConfirmHouse()

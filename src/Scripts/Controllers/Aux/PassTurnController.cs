@@ -1355,7 +1355,7 @@ public class PassTurnController : MonoBehaviour, IClearable
 
     public IEnumerator TriggerBoon( int nBoons, EventPrediction eventPrediction, FloatingClassUI floatingClassUI = null )
     {
-        Game.I.scalesHandlerGUI.SetPhaseHidden( false, notify: true, instant: false );
+        Game.I.scalesHandlerGUI.SetPhaseHidden( false );
 
         // Boons are good news!
         eventPrediction.nature = EventNature.Lucky;

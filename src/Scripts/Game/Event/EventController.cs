@@ -167,7 +167,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 				}
 				currentSeasonEventLogic = el;
 			}
-			Game.I.uiPredictionList.SetPhaseHidden(hidden: false, visible: true, showParentIfHidden: false, instantly: false);
+			Game.I.uiPredictionList.SetPhaseHidden(forceHidden: false);
 			yield return StartEventLogicCO(el, performAnimation);
 			latestArrivedEventLogic = el;
 			incomingEventLogic = null;

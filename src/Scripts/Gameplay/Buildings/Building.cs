@@ -100,7 +100,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
 
         if (!clearForReset && triggerRefresh)
         {
-            Game.I.buildingsHandler.HandleBuildingStatusChange(isBuilt: false, isWip: false, isAbandoned: false);
+            Game.I.buildingsHandler.HandleBuildingStatusChange(false, false, false);
         }
 
         Game.I.onStartPhaseGathering -= StartPhaseGathering;

@@ -24,7 +24,7 @@ public class DissipateResourcesEventEffect : VoidEventEffect {
     }
 
     public override IEnumerator Perform(List<VoidGameElement> targets) {
-        Game.I.resourcesPoolGui.SetPhaseShown(show: false);
+        Game.I.resourcesPoolGui.SetPhaseShown(false);
         yield return new WaitForSeconds(2);
         var val = value;
         if (value_percent > 0) {

@@ -417,7 +417,7 @@ public class UIScalesHandler : HidingMenuHandler
         base.Exit();
         if (shownPinned == true)
         {
-            SetPhaseHinted(fullHint: false);
+            SetPhaseHinted();
         }
     }
 

@@ -26,6 +26,6 @@ public class Action_MoveBuilding : ActionLogic
 
 	protected override void _CompletePerform(Building b)
 	{
-		b.FinalDestroy(soundOnComplete: false, animOnDestroy: false, actionOnDestroy: true);
+		b.FinalDestroy();
 	}
 }

@@ -840,7 +840,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget {
 			Game.I.instructionsHandler.UnlockHint("Build_plants");
 		}
 		Game.I.BuildingPlacementHandler.RecomputeDistances(renderVectorFields: false, showNotReachable: false);
-		Game.I.mapController.RefreshReachableBorders(renderBorders: false, renderVectorFields: false, refreshHighlight: true);
+		Game.I.mapController.RefreshReachableBorders(false, false, true);
 	}
 
 	public IEnumerator AnimateActionCO_WithActionLogic(WorkAction workAction, Func<IEnumerator> animCoroutine, Action action) {
