@@ -1193,7 +1193,7 @@ public class Pipo : Worker
 	{
 		if (morphDef != null && morphDef.countsAsCreature != null)
 		{
-			Game.I.audioController.Play(tr.position, morphDef.countsAsCreature.voiceSfx, ActualVoicePitch, 0f, randomPitch: false, fadeIn: false, 1f, spatialized, SfxType.UI);
+			Game.I.audioController.Play(tr.position, morphDef.countsAsCreature.voiceSfx, ActualVoicePitch, 0f, false, false, 1f, spatialized, SfxType.UI);
 		}
 		else
 		{
@@ -1205,7 +1205,7 @@ public class Pipo : Worker
 	{
 		if (morphDef != null && morphDef.countsAsCreature != null)
 		{
-			Game.I.audioController.Play(tr.position, morphDef.countsAsCreature.voiceSfx, ActualVoicePitch, 0f, randomPitch: false, fadeIn: false, 1f, spatialized, SfxType.UI);
+			Game.I.audioController.Play(tr.position, morphDef.countsAsCreature.voiceSfx, ActualVoicePitch, 0f, false, false, 1f, spatialized, SfxType.UI);
 			return;
 		}
 		if (bType == SpeakBalloonType.None)
@@ -1213,7 +1213,7 @@ public class Pipo : Worker
 			return;
 		}
 		AudioID clipName = BalloonPopUp.ToAudio(bType);
-		Game.I.audioController.PlayVoice(definition, clipName, tr.position, ActualVoicePitch, 0f, randomPitch: false, fadeIn: false, 1f, spatialized);
+		Game.I.audioController.PlayVoice(definition, clipName, tr.position, ActualVoicePitch, 0f, false, false, 1f, spatialized);
 	}
 
 	public override void RefreshSSVisuals()

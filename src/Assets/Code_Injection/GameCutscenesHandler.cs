@@ -281,7 +281,7 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
 
         yield return MiniAnim_ZoomFollow(elderList);
 
-        yield return elder.PrepareForAnimationCO(flying: true, vanish: true, appear: false);
+        yield return elder.PrepareForAnimationCO();
         yield return MiniAnim_Animation(elderList, AnimChoice.Oracle, SpeakBalloonType.surprise);
 
         yield return new WaitForSeconds(1f);
@@ -656,7 +656,7 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
         UnityEngine.Debug.Log("CUTSCENE - ProphecyVisionIncoming for prediction " + prediction);
         List<Creature> animCreatures = InitCutscene();
 
-        yield return elder.PrepareForAnimationCO(flying:true);
+        yield return elder.PrepareForAnimationCO();
         
         yield return MiniAnim_ZoomFollow(elderList);
         yield return MiniAnim_Animation(elderList, AnimChoice.Yell, SpeakBalloonType.death);
@@ -698,11 +698,8 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
 
         yield return MiniAnim_Animation(elderList, AnimChoice.Dead, SpeakBalloonType.speechless);
         yield return MiniAnim_Animation(elderList, AnimChoice.Dead, SpeakBalloonType.none, 1f, true);
-        elder.Kill(creditUnlockAchievement: false,
-                   type: NotificationType.NONE,
-                   flush: true,
-                   revive: false,
-                   killType: DeathType.Death);
+        elder.Kill(notificationType: NotificationType.NONE,
+                   deathType: DeathType.Death);
 
         if (!Config.IN_TUTORIAL_SCENE)
         {

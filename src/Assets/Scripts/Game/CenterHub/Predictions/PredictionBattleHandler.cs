@@ -120,7 +120,7 @@ public class PredictionBattleHandler : MonoBehaviour, IPredictionBattleHandler {
 
         if (eventIsPreventable) {
             CLog("Crisis animation");
-            yield return Game.I.CustomEventAnimationsHandler.PerformCustomAnimationCO(sAnim, ssgaDataRef: ssgaDataRef);
+            yield return Game.I.CustomEventAnimationsHandler.PerformCustomAnimationCO(sAnim, dataRef: ssgaDataRef);
         }
 
         // Class flavourness:
@@ -131,14 +131,11 @@ public class PredictionBattleHandler : MonoBehaviour, IPredictionBattleHandler {
             Game.I.CustomEventAnimationsHandler.GetAnimation("war_invasion").GetComponentInChildren<Age.Combat.InvasionMiniAnimation>().invasionData = eventPrediction.Event.invasionData;
 
             // Perform the animation
-            yield return Game.I.CustomEventAnimationsHandler.PerformCustomAnimationCO("war_invasion", ssgaDataRef: ssgaDataRef);
+            yield return Game.I.CustomEventAnimationsHandler.PerformCustomAnimationCO("war_invasion", dataRef: ssgaDataRef);
         }
 
         // Measure arrival strength 3d:
-        eventPrediction.saveData.ArrivalStrength = Game.I.scalesHandler.StrengthMeasuredFromDangerOrThreat(eventPrediction.ScaleDef, eventPrediction,
-            takeFromBalance: false,
-            usePreviewingMods: false
-            );
+        eventPrediction.saveData.ArrivalStrength = Game.I.scalesHandler.StrengthMeasuredFromDangerOrThreat(eventPrediction.ScaleDef, eventPrediction);
         if (EventController.DEBUG_STRENGTH) Debug.Log("[STRENGTH] Incoming event with arrival strength " + (eventPrediction.saveData.ArrivalStrength).ToString());
 
 
@@ -176,9 +173,7 @@ public class PredictionBattleHandler : MonoBehaviour, IPredictionBattleHandler {
                             evDef = Game.I.eventController.ChooseNewEvents(todayEvent.GetMainClass(), EventNature.Lucky, false, false,
                                     false, null, true, 1,"",null,0,0, eventPrediction.PredictionType)[0];
                         }
-                        Game.I.eventController.ReplaceCurrentEventWith(evDef,
-                            spawnFx: eventPrediction.PredictionType == PredictionType.Boss && !GConfig.I.demoEnabled
-                            );
+                        Game.I.eventController.ReplaceCurrentEventWith(evDef);
                         var isLucky = true;
                         Game.I.statisticsHandler.Increment(StatisticType.N_EVENTS_PREVENTED);
                         yield return uiPrediction.EventIsFulfilledCO(isLucky);
@@ -403,10 +398,7 @@ public class PredictionBattleHandler : MonoBehaviour, IPredictionBattleHandler {
         }
 
         if (!eventFulfilled) {
-            eventPrediction.saveData.ArrivalStrength = Game.I.scalesHandler.StrengthMeasuredFromDangerOrThreat(eventPrediction.ScaleDef, eventPrediction,
-                takeFromBalance: !currentEventFulfilled,
-                usePreviewingMods: false
-                );
+            eventPrediction.saveData.ArrivalStrength = Game.I.scalesHandler.StrengthMeasuredFromDangerOrThreat(eventPrediction.ScaleDef, eventPrediction);
             if (EventController.DEBUG_STRENGTH) Debug.Log($"[STRENGTH] Recomputed Good event with arrival strength {eventPrediction.saveData.ArrivalStrength}");
         }
 
@@ -793,8 +785,8 @@ public class PredictionBattleHandler : MonoBehaviour, IPredictionBattleHandler {
 
     public float CurrentChanceBetweenAttackAndDefense(ScaleDefinition scale) {
         // Calculate event prediction success ratio, including next turn gains
-        var totCondPos = ScalesHandler.I.GetGemValue(GemType.Resources, scale, false,0,getRealtimeValue: true);
-        var totCondNeg = ScalesHandler.I.GetGemValue(GemType.Resources, scale, true, 0,getRealtimeValue: true);
+        var totCondPos = ScalesHandler.I.GetGemValue(GemType.Resources, scale, false,0);
+        var totCondNeg = ScalesHandler.I.GetGemValue(GemType.Resources, scale, true, 0);
         int gainRise = (int)Game.I.resourcesHandler.GetNextTurnGain(scale.GetGemForRising());
         int gainLower = (int)Game.I.resourcesHandler.GetNextTurnGain(scale.GetGemForLowering());
         totCondNeg += gainLower;
