@@ -469,7 +469,7 @@ public class TConfig : MonoBehaviour
                         {
                             Cat.Debug.Log("Testing visuals for " + def.name);
 
-                            var b = Game.I.buildingsHandler.InstantBuildBuilding(terrains[tIndex++], def, forceShowVisuals:true);
+                            var b = Game.I.buildingsHandler.InstantBuildBuilding(terrains[tIndex++], def);
                             Game.I.creaturesHandler.SpawnCheatCreatureAt(b, def.jobDefinition).PauseWalking();
                         }
                     }

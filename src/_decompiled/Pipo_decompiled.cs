@@ -450,7 +450,7 @@ public class Pipo : Worker
 	{
 		RemoveItems();
 		SetJob(ClassDefinition.idleJobDef, keepForever: false, forced: true);
-		CleanRemoveFromCurrentAction(implyWorkOver: true);
+		CleanRemoveFromCurrentAction();
 	}
 
 	public void SetJob(JobDefinition newJob, bool keepForever = false, bool forced = false)
@@ -962,9 +962,9 @@ public class Pipo : Worker
 			{
 				if (HasHome())
 				{
-					homeBuilding.RemoveFromHome(this, left: true, ownedByTreasury: true);
+					homeBuilding.RemoveFromHome(this);
 				}
-				RemoveSpecialState(Game.I.specialStatesHandler.HomelessCSS, resetCooldown: false);
+				RemoveSpecialState(Game.I.specialStatesHandler.HomelessCSS);
 			}
 			if (GConfig.I.sendAnalytics)
 			{
@@ -1161,7 +1161,7 @@ public class Pipo : Worker
 		{
 			if (ObjectUtils.IsNull(newHome))
 			{
-				homeBuilding.RemoveFromHome(this, left: true, ownedByTreasury: true);
+				homeBuilding.RemoveFromHome(this);
 			}
 			else
 			{
@@ -1498,7 +1498,7 @@ public class Pipo : Worker
 		{
 			UntrainProfession();
 			onYes?.Trigger();
-		}, null, invertOptions: false, LocalizationEngine.GetText("title_untrain"));
+		}, null, false, LocalizationEngine.GetText("title_untrain"));
 	}
 
 	public void TryDemoteClass(Action onYes = null)
@@ -1506,9 +1506,9 @@ public class Pipo : Worker
 		Game.I.confirmationMessage.PoseQuestion(LocalizationEngine.GetText("question_demote", OwnName()), delegate
 		{
 			SetClass(null);
-			CleanRemoveFromCurrentAction(implyWorkOver: true);
+			CleanRemoveFromCurrentAction();
 			onYes?.Trigger();
-		}, null, invertOptions: false, LocalizationEngine.GetText("title_demote"));
+		}, null, false, LocalizationEngine.GetText("title_demote"));
 	}
 
 	public bool CanCureHimselfFrom(CreatureSpecialStateDefinition cssDef)

@@ -240,7 +240,7 @@ public class Action_Upgrade : ActionLogic
             BuildingDwelling bd = b as BuildingDwelling;
             tmp_creatures = new List<Creature>();
             tmp_creatures.AddRange(bd.GetCreatures());
-            bd.RemoveAllFromHome(fire: false);
+            bd.RemoveAllFromHome();
         }
         DynamicTraits traits = terrain.Building.DynamicTraits;
         var placedIn = terrain.Building.PlacedInsideCreatures.ToArray();

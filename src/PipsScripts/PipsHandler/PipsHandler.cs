@@ -41,7 +41,7 @@ public class PipsHandler : MonoSingleton<PipsHandler>, IClearable
             {
                 if (pipo.IsProfessional)
                 {
-                    pipo.SetHatFor(pipo.jobDefinition, updateBody: false);
+                    pipo.SetHatFor(pipo.jobDefinition);
                 }
             }
         }
@@ -587,7 +587,7 @@ public class PipsHandler : MonoSingleton<PipsHandler>, IClearable
         }
         else if (filters.classDefinition.NotNull())
         {
-            pip.SetClass(filters.classDefinition, null, updateBody: false);
+            pip.SetClass(filters.classDefinition, null);
         }
 
         if (filters.anyRace)
@@ -599,7 +599,7 @@ public class PipsHandler : MonoSingleton<PipsHandler>, IClearable
         if (filters.anyClass)
         {
             ClassDefinition randomClass = RandomUtilities.ChooseOne(DefinitionsHelper.GetAllDefinitions<ClassDefinition>(false));
-            pip.SetClass(randomClass, null, updateBody: false);
+            pip.SetClass(randomClass, null);
         }
         
         if (filters.anyProfession)
@@ -644,7 +644,7 @@ public class PipsHandler : MonoSingleton<PipsHandler>, IClearable
 
         if (!offVillage) // only homeless
         {                // not home isn't ready yet
-            pipo.SetAsHomeless(homeless: true);
+            pipo.SetAsHomeless();
         }
 
         if (child)
@@ -922,23 +922,23 @@ public class PipsHandler : MonoSingleton<PipsHandler>, IClearable
     public static IEnumerator LoadDataCO()
     {
         Pointer<List<MorphDefinition>> ptrMorph = new Pointer<List<MorphDefinition>>();
-        yield return DataLoader.LoadAllMorphDefinitionsCO(ptrMorph, verbose: false, optional: false);
+        yield return DataLoader.LoadAllMorphDefinitionsCO(ptrMorph);
         allMorphDefinitions = ptrMorph.reference;
 
         Pointer<List<JobDefinition>> ptrJob = new Pointer<List<JobDefinition>>();
-        yield return DataLoader.LoadAllJobDefinitionsCO(ptrJob, verbose: false, optional: false);
+        yield return DataLoader.LoadAllJobDefinitionsCO(ptrJob);
         allJobDefinitions = ptrJob.reference;
 
         Pointer<List<VipDefinition>> ptrVIP = new Pointer<List<VipDefinition>>();
-        yield return DataLoader.LoadAllVIPDefinitionsCO(ptrVIP, verbose: false, optional: false);
+        yield return DataLoader.LoadAllVIPDefinitionsCO(ptrVIP);
         allVipDefinitions = ptrVIP.reference;
 
         Pointer<List<ClassDefinition>> ptrClass = new Pointer<List<ClassDefinition>>();
-        yield return DataLoader.LoadAllClassDefinitionsCO(ptrClass, verbose: false, optional: false);
+        yield return DataLoader.LoadAllClassDefinitionsCO(ptrClass);
         allClassDefinitions = ptrClass.reference;
 
         Pointer<List<RaceDefinition>> ptrRace = new Pointer<List<RaceDefinition>>();
-        yield return DataLoader.LoadAllRaceDefinitionsCO(ptrRace, verbose: false, optional: false);
+        yield return DataLoader.LoadAllRaceDefinitionsCO(ptrRace);
         allRacesDefinitions = ptrRace.reference;
     }
     #endregion

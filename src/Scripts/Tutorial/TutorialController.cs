@@ -89,7 +89,7 @@ public class TutorialController : MonoBehaviour, IClearable
         foreach (InitialBuildingPair bPair in BuildingPairs)
         {
             MapTerrain t = Game.I.mapController.GetTerrain(bPair.i + DeltaPlacements.x, bPair.j + DeltaPlacements.y);
-            Game.I.buildingsHandler.InstantBuildBuilding(t, bPair.bDef, 1, overrides: true);
+            Game.I.buildingsHandler.InstantBuildBuilding(t, bPair.bDef, 1, forceBuild: true);
         }
 
         Game.I.resourcesHandler.AddCheatResources(BonusResources);

@@ -82,11 +82,11 @@ public class TravelToBuildingMovement : MovementBehaviour
 		}
 		else if(aroundIt)
 		{
-			yield return IN_GoTowardsBuilding(_context, targetBuilding, tolerance:ViewGrid.PixelToWorld(tolerancePx), isEliptic:aroundIt);
+			yield return IN_GoTowardsBuilding(_context, targetBuilding, tolerance:ViewGrid.PixelToWorld(tolerancePx), aroundIt:aroundIt);
 		}
 		else
 		{
-			yield return IN_GoTowardsBuilding(_context, targetBuilding, tolerance:ViewGrid.PixelToWorld(tolerancePx), isEliptic:false);
+			yield return IN_GoTowardsBuilding(_context, targetBuilding, tolerance:ViewGrid.PixelToWorld(tolerancePx), aroundIt:false);
 		}
 	}
 

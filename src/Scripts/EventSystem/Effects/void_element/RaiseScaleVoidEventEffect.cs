@@ -270,7 +270,7 @@ public class RaiseScaleVoidEventEffect : VoidEventEffect, IRiseScaleEffect
                 for (int i = 0; i < value; i++)
                 {
                     Game.I.scalesHandlerGUI.PopSendAndChangeScaleFromEvent(fromTr, scaleChanges[iScale].scale, 1, 
-                        isIncreasing, FlowType, fastSpawn:true);
+                        isIncreasing, FlowType);
                     yield return new WaitForSeconds(0.1f);
                 }
             }
@@ -294,7 +294,7 @@ public class RaiseScaleVoidEventEffect : VoidEventEffect, IRiseScaleEffect
                 fromPos.y = CRandom.I.Float(Game.I.grid.bottomY, Game.I.grid.topY) * 0.8f;
                 targetTr.position = fromPos;
                 Game.I.scalesHandlerGUI.PopSendAndChangeScaleFromEvent(targetTr, scaleChanges[iScale].scale, 1, 
-                    isIncreasing, FlowType, fastSpawn:true);
+                    isIncreasing, FlowType);
                 yield return new WaitForSeconds(0.1f);
             }
         }

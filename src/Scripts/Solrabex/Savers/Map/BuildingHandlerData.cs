@@ -63,7 +63,7 @@ public class BuildingHandlerData : AbstractSaveData
                 continue;
             }
 
-            Building building = controller.InstantBuildBuildingForLoading(bData.terrainId, bData.saveData.DefID, nInstantlyTransformed: 1, isLoad: true);
+            Building building = controller.InstantBuildBuildingForLoading(bData.terrainId, bData.saveData.DefID);
 
             if (building == null)
             {

@@ -29,6 +29,6 @@ public class Action_UnassignFromCurrent_Creature : ActionLogic
 
 	protected override void _CompletePerform(Building b)
 	{
-		(creature as Pipo).CleanRemoveFromCurrentAction(removeFromTasks: true);
+		(creature as Pipo).CleanRemoveFromCurrentAction();
 	}
 }
