@@ -455,9 +455,10 @@ public class UIPip : MonoBehaviour
 		}
 	}
 
-	public void SetDefinition(CreatureDefinition cDef, bool refreshGraphics = true)
+	public void SetDefinition(CreatureDefinition cDef, bool refreshGraphics = true, bool hinted = false)
 	{
 		CreatureDefinition = cDef;
+		if (hinted) SetHinted(true);
 		if (refreshGraphics)
 		{
 			RefreshGraphics();

@@ -142,7 +142,7 @@ public class CustomAreaPanel : MonoSingleton<CustomAreaPanel>
 
                 uiPip.SetActive(true);
                 uiPip.ResetToDefaultPip();
-                uiPip.SetItemsOf(bDef, instant: false);
+                uiPip.SetItemsOf(bDef);
                 uiPip.transform.localScale = Vector3.one * 2f;
                 uiPip.PlayAnimation( bDef.jobDefinition!=null ? bDef.jobDefinition.workAnim : AnimChoice.Active );
 

@@ -89,7 +89,7 @@ public class UIElderSelectionPanel : MonoBehaviour, IScrollElementUpDown
 
     public void SelectElderItem(ElderDefinition def, bool immediate = false)
     {
-        Game.I.elderDefinitionHandler.SetElderDefinition(def, force: true);
+        Game.I.elderDefinitionHandler.SetElderDefinition(def, selectAtNewGame: true);
 
         RefreshElders();
 

@@ -32,7 +32,7 @@ public class LabelDefinition : GameElementDefinition
         ParameterizableTraitDefinition trait = TagAssignment.Trait;
         if (trait != null)
         {
-            trait.SetUnlocked(val: true);
+            trait.SetUnlocked();
         }
 
         base.SetUnlocked_Internal();
