@@ -336,7 +336,7 @@ public class BuildingDefinition : GameElementDefinition {
         taskEffectType == TaskEffectType.ChangeTerrain || taskEffectType == TaskEffectType.TransformTerrain;
 
     public bool SupportsDweller(Pipo p) {
-        return SpecificPipFilters.MatchesFilter(p, simple: true);
+        return SpecificPipFilters.MatchesFilter(p, targetEverybody: true);
     }
 
     public void RecursiveGetWholeUpgradeChain(HashSet<BuildingDefinition> list) {

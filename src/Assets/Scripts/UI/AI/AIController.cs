@@ -685,7 +685,7 @@ public class AIController : MonoBehaviour {
 		}
 		
 		if (bDef.IsRoadPost) {
-			availableTerrains.RemoveWhere(x => Game.I.mapController.GetNeighbours(x, SelectionGridTypeEnum.X, includeCopies: false, includeNull:false).Cast<MapTerrain>().All(y => y.CanBeReachedWithRoad()));
+			availableTerrains.RemoveWhere(x => Game.I.mapController.GetNeighbours(x, SelectionGridTypeEnum.X).Cast<MapTerrain>().All(y => y.CanBeReachedWithRoad()));
 		}
 		var terrainToBuildOn = availableTerrains.ChooseOne();
 		if (terrainToBuildOn == null) {
@@ -773,7 +773,7 @@ public class AIController : MonoBehaviour {
 						break;
 					case TutorialTrigger.Building_SpecialEffectRemoval: 
 						var b2 = targetTransform.GetComponent<Building>(); 
-						yield return PerformAction(b2, WorkAction.CureBSS, b2.GetSpecialState().bssDef.ID);
+						yield return PerformAction(b2, WorkAction.CureBSS, b2.GetSpecialState(0).bssDef.ID);
 						break;
 					
 					// Rolling

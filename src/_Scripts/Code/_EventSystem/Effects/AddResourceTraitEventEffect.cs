@@ -8,7 +8,7 @@ public class AddResourceTraitEventEffect : VoidEventEffect {
     public int[] parameters;
 
     public override string[] TooltipParams =>
-        new[] { resFilters.GetPrettyName(), trait.GetPrettyName() };
+        new[] { resFilters.GetPrettyName(false), trait.GetPrettyName() };
 
     public override EffectType EffectType => EffectType.NONE;
 

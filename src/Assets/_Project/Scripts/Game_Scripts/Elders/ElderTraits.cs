@@ -190,7 +190,7 @@ public class StartPipsElderTrait : TraitDefinition
 {
     public override string[] GetCustomLocParameters(int[] pars)
     {
-        return new string[] {ListUtilities.ToJoinedString<string>(StartPipSelections.Select((StartPipSelection x) => $"{x.Filters.GetPrettyName(addMarkup: false, shortVersion: true)} x{x.Number}")) };
+        return new string[] {ListUtilities.ToJoinedString<string>(StartPipSelections.Select((StartPipSelection x) => $"{x.Filters.GetPrettyName(forceNoColor: true)} x{x.Number}")) };
     }
 
     public override string EffectName => "el_start_pips";
