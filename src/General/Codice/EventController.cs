@@ -268,7 +268,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
             return true;
         }
 
-        if (IsPredArrivingSoon(scale, deltaDays, withMortal: true, onlyCountIfTurnVisionStarted: false))
+        if (IsPredArrivingSoon(scale, deltaDays))
         {
             if (onlyIfPredictionUIsAreVisible)
             {

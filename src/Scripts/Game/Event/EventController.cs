@@ -404,7 +404,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 			Game.I.uiPredictionList.InsertPassedPrediction(prediction, Game.CurrentDay);
 			return;
 		}
-		AddToPredictionQueue(prediction, full: false, overrideExisting);
+		AddToPredictionQueue(prediction, false, overrideExisting);
 		Game.I.uiPredictionList.ForceInsertNewEventPrediction(prediction);
 	}
 

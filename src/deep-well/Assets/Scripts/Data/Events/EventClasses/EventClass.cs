@@ -51,14 +51,14 @@ public class EventClass : ScriptableObject
         if (getSpriteFromScale)
         {
             int val = Game.I.scalesHandler.ThreatWithBoss(scale, false);
-            return scale.GetGoodScaleForValue(val, isPreventionSprite: true);
+            return scale.GetGoodScaleForValue(val, isSmall: false);
         }
         return spriteLarge;
     }
     public Sprite GetBadSmallClassSprite(int sign)
     {
         if (isAny) return sprite;
-        return scale.GetBadScaleForValue(sign, useSmallerSprite: true);
+        return scale.GetBadScaleForValue(sign, isSmall: true);
     }
     public Sprite GetSmallBadClassSprite()
     {
@@ -145,7 +145,7 @@ public class EventClassChooser
             float chance = GetEventClassChance(eventClass);
             if (Game.I.eventController.ArrivesInVisionRangePlusDelta(eventClass))
                 chance = 0;
-            if (ScalesHandler.I.GetRawValue(eventClass.scale, useColoringOffset: true) == 0)
+            if (ScalesHandler.I.GetRawValue(eventClass.scale) == 0)
                 chance = 0;
             if (classHotness[eventClass.ID] > 0)
                 classHotness[eventClass.ID] -= 1;
