@@ -1905,7 +1905,7 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
         MonoExtensions.SetActiveFast(Game.I.tutorialController.globalSkipButtonGO, true);
 
         IsPlaying = true;
-        Game.I.HideFrontMenus(hideVillage: true);
+        Game.I.HideFrontMenus();
         Game.I.buildingsHandler.RefreshAllBuildingsFeedback();
         Game.I.SetPaused(true);
         return PrepareCreatures(out allPips, out elder, out animGameElements, out elderList);

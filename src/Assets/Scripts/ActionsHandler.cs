@@ -205,7 +205,7 @@ public class Action_Upgrade : ActionLogic
         if(upgradeDefined != null && !building.terrain.HasHiddenBuilding)
         {
             building.actionBuildingDef = upgradeDefined;
-            building.terrain.HideCurrentBuilding(showGhost: true);
+            building.terrain.HideCurrentBuilding();
             Game.I.BuildingPlacementHandler.PrepareBuildingOnTerrain(building.terrain, upgradeDefined);
         }
         return true;

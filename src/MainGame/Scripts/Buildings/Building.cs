@@ -810,7 +810,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         ExitState(this.state);
         this.state = state;
         if (clearAction)
-            ClearAction(forceClearing: false);
+            ClearAction();
         EnterState(state);
 
         if (!Game.I.IsCurrentlyLoading)

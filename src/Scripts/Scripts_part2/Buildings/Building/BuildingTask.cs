@@ -33,7 +33,7 @@ public class BuildingTask {
         }
 
         if (b != null && b.definition.IsTask()) {
-            t.ClearBuilding(percentageRestore: false, bury: false);
+            t.ClearBuilding(false, false);
         }
     }
 }
