@@ -58,7 +58,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget {
 		int step = 1;
 		do {
 			IntHelper.Loop(ref currentExchangeId, step, 0, definition.NAvailableResourceExchanges - 1);
-			ApplyCurrentProductionExchange(false, autoAssignPips: 0);
+			ApplyCurrentProductionExchange(false, 0);
 		} while (!ProducedOutputIsPositive() && currentExchangeId != originalId);
 	}
 

@@ -115,7 +115,7 @@ public class TraitDefinition : GameElementDefinition
     public virtual void FilterMaxHitpoints(ref int v, int[] pars) { }
     public virtual void FilterStartCap(ref int cap, int[] pars) { }
     public virtual float FilterOutputValue(float value, int[] pars) { return value; }
-    public virtual void FilterResourceDelta(ResourceType resType, ref int value, int[] pars) { }
+    public virtual void FilterResourceDelta(ResourceType resType, ref float value, int[] pars) { }
     public virtual void UpdateEating(List<ResourceType> yesFood, List<ResourceType> noFood, int[] pars) { }
 
     public virtual void AddDynamicTo(GameElementDefinition ged, int[] pars) { }
