@@ -406,7 +406,7 @@ public class CameraZoomer : GameVisualElement
                             {
                                 #region Joystick
 
-                                dir.y = StaticInput.InputAxis(GameInput.cameraUp, autoRepeat: true);
+                                dir.y = StaticInput.InputAxis(GameInput.cameraUp);
 
                                 if (Mathf.Abs(dir.y) > analogPanThreshold)
                                 {

@@ -41,7 +41,7 @@ public class UISaveSlot : MonoBehaviour
         if(hasProfile)
         {
             Game.I.PlayerProfileData.ForceSlotAndLoad(this.SlotIndex);
-            Game.I.PlayerProfileData.RetrievePlayerData(retrieveSaveUnlocks: true, tryOnline: false);
+            Game.I.PlayerProfileData.RetrievePlayerData(loadGameDefState: true);
             
             Game.I.unlocksHandler.AssignEncounteredPercentage(this.UIUnlocks);
             

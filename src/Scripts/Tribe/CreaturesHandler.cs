@@ -186,7 +186,7 @@ public class CreaturesHandler : MonoBehaviour, IClearable {
         return SpawnCreature(def, randomSpawnPosition, false, null, offVillage);
     }
 
-    public Creature SpawnCreature(CreatureDefinition def, Vector3 pos, bool isLoading = false, CreatureData data = null, bool offVillage = false) {
+    public Creature SpawnCreature(CreatureDefinition def, Vector3 pos, bool isLoading = false, CreatureData data = null, bool offVillage = false, bool wanders = false) {
         if (def == null) return null;
 
         var isPip = IsPipChild(def) || IsPipWorker(def);
@@ -261,6 +261,7 @@ public class CreaturesHandler : MonoBehaviour, IClearable {
             }
         }
 
+        if (wanders) c.Do_Wander();
         return c;
     }
 

@@ -304,7 +304,7 @@ public class OptionsMessage : MessagePanel
             if (!StaticInput.IsForSystem(kc, currentBindingUI.InputSystem))
                 continue;
 
-            if (!StaticInput.DetectSharedKey(kc, StaticInput.CurrentInputSystem, forceBypassRepeated: true))
+            if (!StaticInput.DetectSharedKey(kc, StaticInput.CurrentInputSystem))
                 continue;
 
             Debug.LogError($"Detected key {kc}");
