@@ -2671,7 +2671,7 @@ public class Game : MonoBehaviour
         StartGatheringStep();
         TryToSaveGame();
 
-        I.musicController.PlayRandomGame(aoTime: -1);
+        I.musicController.PlayRandomGame();
     }
 
     public IEnumerator CheckGameUIToBeEnabledCO()

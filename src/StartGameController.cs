@@ -343,7 +343,7 @@ public class StartGameController : MonoBehaviour
 		isExecuting = false;
 		foreach (Pipo p in Game.I.pipsHandler.GetAllPips())
 			p.Show();
-		yield return Game.I.GameCutscenesHandler.ShowCutMessage(GameCutscenesHandler.CutTarget.None, "reroll2", pointerDown: true);
+		yield return Game.I.GameCutscenesHandler.ShowCutMessage(GameCutscenesHandler.CutTarget.None, "reroll2");
 	}
 
 	public void RetryGame_Immediate()

@@ -2017,7 +2017,7 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
         if (tutorialInstance == this.elderTalkingTutorialInstance)
         {
             Game.I.elder.StopSpeaking();
-            Game.I.elder.SetAnimation(talkingAnim, sequential: false);
+            Game.I.elder.SetAnimation(talkingAnim);
         }
         else if (tutorialInstance == this.pipTalkingTutorialInstance)
         {
@@ -2025,7 +2025,7 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
             {
                 Pipo pip = Game.I.pipsHandler.GetPipForCutscene(talkingSeq);
                 pip.StopSpeaking();
-                pip.SetAnimation(talkingAnim, sequential: false);
+                pip.SetAnimation(talkingAnim);
             }
             catch (Exception e)
             {
