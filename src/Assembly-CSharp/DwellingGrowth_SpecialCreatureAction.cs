@@ -23,7 +23,7 @@ public class DwellingGrowth_SpecialCreatureAction : Building_SpecialCreatureActi
         }
         SpecialFX fx = Game.I.specialFXHandler.SpawnFX(Game.I.specialFXHandler.buildingGrowthActionFX.GetComponent<SpecialFX>());
         Building.PlaceHere(fx.gameObject);
-        Building.Jumps(3f, 2f, 1f);
+        Building.Jumps(3f, 2f, 1f, 1f);
         if (!TConfig.I.FastPassTurn_Animations)
         {
             yield return new WaitForSeconds(3f);

@@ -32,7 +32,7 @@ public class OpenResearchTreeButton : AbstractMenuButton
         iconUI.enabled = false;
 
         buildingCompositeSprite = this.GetOrAddComponentInNewChild<BuildingCompositeSprite>("CompositeSprite");
-        buildingCompositeSprite.LoadDefinition(def);
+        buildingCompositeSprite.LoadDefinition(def, true);
         buildingCompositeSprite.ShowActiveGroup();
         buildingCompositeSprite.Show();
 

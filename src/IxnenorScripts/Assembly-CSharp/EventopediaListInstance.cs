@@ -67,7 +67,7 @@ public class EventopediaListInstance : AbstractMenuButton
             return;
         }
 
-        UIUtils.SetGameDefIcon(gameDefIconUI, ref gameDefIconUI2, ref gameDefIconUI3, definition);
+        UIUtils.SetGameDefIcon(gameDefIconUI, ref gameDefIconUI2, ref gameDefIconUI3, definition, true);
         SetText(definition.GetPrettyName(true));
     }
 

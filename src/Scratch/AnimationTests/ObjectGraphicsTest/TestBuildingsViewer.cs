@@ -53,7 +53,7 @@ public class TestBuildingsViewer : MonoBehaviour {
 
             var bCs = lGo.AddComponent<BuildingCompositeSprite>();
             Debug.Log("Loading building " + bDef.name);
-            bCs.LoadDefinition(bDef);
+            bCs.LoadDefinition(bDef, false);
             bCs.ShowActiveGroup();
 
             foreach (var anim in bCs.GetComponentsInChildren<SpriteSwapAnimation>()) {
