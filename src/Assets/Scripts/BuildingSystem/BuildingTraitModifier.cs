@@ -7,7 +7,7 @@ public class BuildingTraitModifier : TraitsModifier<BuildingTrait>
 		foreach (BuildingTrait trait in traits)
 		{
 			bool _;
-			value = trait.GetOutputResourcesValue(resType, value, buildingDefinition, terrain, out _);
+			value = trait.GetOutputResourcesValue(resType, value, buildingDefinition, terrain, out _, trait.Value, null);
 			if (trait.RequiredForAnyOutputAtAll_CheckBuildable && _ == false) return 0;
 		}
 		return Mathf.RoundToInt(value);

@@ -960,7 +960,7 @@ public class BuildingDefinition : GameElementDefinition {
             if (r.IsWildCreature) {
                 foreach (var t in traits) {
                     if (t is AffinityTerrain_BuildingTrait ake && ake.IsType_Depleting()) {
-                        ake.GetOutputResourcesValue(r.type, 0, this, building.terrain, out var fulfill);
+                        ake.GetOutputResourcesValue(r.type, 0, this, building.terrain, out var fulfill, ake.Value, null);
                         if (!fulfill)
                             return false;
                     }

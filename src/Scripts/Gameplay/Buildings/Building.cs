@@ -1114,7 +1114,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
 
         ReserveOrSpendForAction(definition.BuildAction, BuildCost, () =>
         {
-            Game.I.floatingManager.GetResourcesFromPool(transform, BuildCost);
+            Game.I.floatingManager.GetResourcesFromPool(transform, BuildCost, true);
         });
     }
 
@@ -1182,7 +1182,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
             for (int j = 0; j < resList.Resources.Count; j++)
             {
                 resList.Resources[j].SetToMaximum();
-                feedback.SpendResource(j, resList.Resources[j]);
+                feedback.SpendResource(j, resList.Resources[j], false);
             }
 
             RegisterPendingModifications(resList, Game.I.resourcesPoolGui.PendingTypes);
