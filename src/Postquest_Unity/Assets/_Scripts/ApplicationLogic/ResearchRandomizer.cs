@@ -408,7 +408,7 @@ public class ResearchRandomizer : MonoBehaviour
         {
             foreach (BuildingDefinition def in alreadyKnownBuildings)
             {
-                gameController.researchHandler.EnableKnowledgeOfBuilding(def);
+                gameController.researchHandler.EnableKnowledgeOfBuilding(def, false);
             }
 
             TConfig.I.EnableKnowledgeOfInitialBuildings();
@@ -752,7 +752,7 @@ public class ResearchRandomizer : MonoBehaviour
 
         if(ignoreKnowledge == false)
         {
-            gameController.researchHandler.EnableKnowledgeOfBuilding(buildingDef);
+            gameController.researchHandler.EnableKnowledgeOfBuilding(buildingDef, false);
         }
 
         return result;

@@ -105,7 +105,7 @@ public class BuildingFeedback : GameUIElement
         RefreshWarningPopUp();
 
         followTrUI.SetFollowing(building.transform);
-        planningInfo.SetDefinition(building.definition);
+        planningInfo.SetDefinition(building.definition, true);
 
         buildingSpriteFeedback = building.GetComponent<BuildingSpriteFeedback>();
         buildingSpriteFeedback.Initialise(building);

@@ -434,7 +434,7 @@ namespace Age.Exploration {
             //apply the rare events
             if (returnedKnowledge.returned) {
                 var rndAvBdef = Game.I.researchHandler.GetAllBuildingDefinitionInTiers().LWhere(bDef => !Game.I.researchHandler.HasKnowledgeOf(bDef)).ChooseOne();
-                Game.I.researchHandler.EnableKnowledgeOfBuilding(rndAvBdef);
+                Game.I.researchHandler.EnableKnowledgeOfBuilding(rndAvBdef, true);
                 returnedKnowledge.def = rndAvBdef;
             }
             if (returnedEvent.returned) {
