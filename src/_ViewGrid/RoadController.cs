@@ -258,7 +258,7 @@ public class RoadController : MonoBehaviour, ISaveable
                 }
                 if (ObjectUtils.NotNull(Game.I))
                 {
-                    sTr.position = Game.I.grid.FixPosDepthOnGrid(sTr.position, -60);
+                    sTr.position = Game.I.grid.FixPosDepthOnGrid(sTr.position);
 
                     if (readEdge.edgeData.type == RoadEdgeType.Border)
                     {

@@ -43,7 +43,7 @@ namespace Age.Combat
                     attacker.name = string.Format("C_Attacker_{0}_{1}", unit.vipDef.name, i);
                     attackers.Add(attacker);
 
-                    var outerPoint = grid.GetRandomOuterPoint(invasionData.invasionDir);
+                    var outerPoint = grid.GetRandomGridPoint(invasionData.invasionDir, SpawnLevel.OUTER_BORDER);
                     attacker.SetPos(outerPoint, false);
                     attacker.SetAnimation(AnimChoice.Idle);
                 }

@@ -1881,7 +1881,7 @@ public class Creature: GameWorldElement, ISaveable, IGameplayElement {
     /*================================================================================================*/
     public void PerformCourse(List<MovementBehaviour> course) {
 		if(DEBUG_COURSES) {
-			Debug.LogError(name+" PERFORM COURSE: "+course.ToJoinedString(delimiter:", "));
+			Debug.LogError(name+" PERFORM COURSE: "+course.ToJoinedString(separator:", "));
 		}
 
 		if(currentCourseCo != null) StopCoroutine(currentCourseCo);
@@ -1919,7 +1919,7 @@ public class Creature: GameWorldElement, ISaveable, IGameplayElement {
 	IEnumerator PerformCourseCO(List<MovementBehaviour> course) {
 
 		if(DEBUG_COURSES) {
-			Debug.LogError(name+" COURSE CO: "+course.ToJoinedString(delimiter:", "));
+			Debug.LogError(name+" COURSE CO: "+course.ToJoinedString(separator:", "));
 		}
 
 		while(course.Count > 0) {

@@ -198,7 +198,7 @@ public class FXTerrainLane : ParameterizedFX
             Transform trans;
             trans = creature.transform;
             trans.AssignParent(Game.I.WorldTransform);
-            trans.position = Game.I.grid.FixPosDepthOnGrid(trans.position, 0);
+            trans.position = Game.I.grid.FixPosDepthOnGrid(trans.position);
         }
     }
 
