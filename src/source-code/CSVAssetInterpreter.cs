@@ -906,7 +906,7 @@ public partial class CSVAssetInterpreter
                         if (res.type.isInternal || res.type.IsInformational || res.type.IsWildCreature)
                             continue;
 
-                        if (!allBds.Where((spl) => spl.tierIndex < bDef.tierIndex).Any((spl) => spl.buildingTags.Contains(res.type.ID)))
+                        if (!allBds.Where((spl) => spl.tierIndex < bDef.tierIndex).Any((spl) => spl.CanProduceResourceType(res.type)))
                             nonProducedResources.Add(res.type);
 
                         foreach (var tier in relevantTiers)

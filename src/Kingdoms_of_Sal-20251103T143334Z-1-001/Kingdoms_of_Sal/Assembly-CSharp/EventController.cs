@@ -156,7 +156,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 		// Choose candidates depending on the condition
 		if (isNext)
 		{
-			candidateDefinitions = allEventDefinitions.LWhere(ev => previousEvent.nextEvents.Contains(ev) || ev.HasElements(ev.PrevTags) && ev.PrevTags.Any(t => availablePrevTags.Contains(t)));
+			candidateDefinitions = allEventDefinitions.LWhere(ev => previousEvent.nextEvents.Contains(ev) || ev.PrevTags.HasElements() && ev.PrevTags.Any(t => availablePrevTags.Contains(t)));
 
 			if (chosenClass != null)
 			{

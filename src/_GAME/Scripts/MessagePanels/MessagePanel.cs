@@ -325,7 +325,7 @@ public class MessagePanel : GameUIElement
             while (t <= 1.0) {
                 t += Time.deltaTime / period;
                 float a = GConfig.I.messageDisappearCurve.Evaluate(t);
-                SetPos(p1.LerpUnclamped(p2, a));
+                SetPos(Vector3.LerpUnclamped(p1, p2, a));
                 yield return null;
             }
         }
@@ -368,7 +368,7 @@ public class MessagePanel : GameUIElement
             while (t <= 1.0) {
                 t += Time.deltaTime / period;
                 float a = GConfig.I.messageAppearCurve.Evaluate(t);
-                SetPos(p1.LerpUnclamped(p2, a));
+                SetPos(Vector3.LerpUnclamped(p1, p2, a));
                 if (t > 0.6f && playedAudio == false)
                 {
                     playedAudio = true;
@@ -426,7 +426,7 @@ public class MessagePanel : GameUIElement
         while (t <= 1.0) {
             t += Time.deltaTime / period;
             float a = GConfig.I.messageAppearCurve.Evaluate(t);
-            SetPos(p1.LerpUnclamped(p2, a));
+            SetPos(Vector3.LerpUnclamped(p1, p2, a));
             yield return null;
         }
 
