@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using static MonoExtensions;
 using static Game;
-using static StaticInput;
 
 public class CommonButtonsMenu : HidingMenuHandler
 {

@@ -26,7 +26,7 @@ public class AddDefinitionTraitEventEffect : VoidEventEffect, ITagAssignmentEffe
 		List<VoidGameElement> result = base.FilterTargets(targets);
 		if (this.Selector.TargetFromBuildingSelection && !this.Selector.TargetIsResOutput)
 		{
-			result = ListUtilities.LWhere<VoidGameElement>(result, (VoidGameElement x) => !x.DynamicTraits.Any<ParameterizedTrait>());
+			result = ListUtilities.LWhere<VoidGameElement>(result, (VoidGameElement x) => !x.DynamicTraits.Any());
 		}
 		return result;
 	}
