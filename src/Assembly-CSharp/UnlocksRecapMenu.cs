@@ -83,7 +83,7 @@ public class UnlocksRecapMenu : MonoSingleton<UnlocksRecapMenu>
             }
             else
             {
-                rowsTable[def].headerUI.GetComponent<ValuedIconUI>().Assign(def);
+                rowsTable[def].headerUI.GetComponent<ValuedIconUI>().Assign(def.DefType);
             }
         }
     }
