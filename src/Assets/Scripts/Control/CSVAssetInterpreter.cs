@@ -417,7 +417,7 @@ public partial class CSVAssetInterpreter
 					}
 				}
 				bool flag2 = false;
-				if (eventDefinition2.traits.Any((EventTrait x) => x.eventTag == EventTag.VIP))
+				if (eventDefinition2.traits.Any((EventTrait x) => x.eventTag == EventTag.Vip))
 				{
 					list4.Add(mechanic_dict.SafeGet("Mechanic_VIPs".ToLower()));
 				}
@@ -658,11 +658,11 @@ public partial class CSVAssetInterpreter
 					TagLinkType tagLinkType = (componentsInChildren2.FirstOrDefault((EventEffect x) => x is RemoveTagEffect) as RemoveTagEffect).linkType;
 					switch (tagLinkType)
 					{
-					case TagLinkType.Specific:
+					case TagLinkType.Self:
 						list4.Add(mechanic_dict.SafeGet("Mechanic_CreatureTags".ToLower()));
 						break;
-					case TagLinkType.FromCardDefinition:
-					case TagLinkType.FromScrollDefinition:
+					case TagLinkType.Connection:
+					case TagLinkType.Action:
 						list4.Add(mechanic_dict.SafeGet("Mechanic_CreatureConnections".ToLower()));
 						break;
 					}
@@ -717,7 +717,7 @@ public partial class CSVAssetInterpreter
 				if (eventDefinition2.Mechanics.HasElements())
 				{
 					eventDefinition2.unlockedFromStart = false;
-					AddToMechanic(eventDefinition2.Mechanics.MaxBy((MechanicDefinition x) => x.index), eventDefinition2);
+					AddToMechanic(eventDefinition2.Mechanics.MaxBy((MechanicDefinition x) => x.AutoSort), eventDefinition2);
 				}
 				else
 				{
