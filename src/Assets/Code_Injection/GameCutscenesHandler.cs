@@ -281,7 +281,7 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
 
         yield return MiniAnim_ZoomFollow(elderList);
 
-        yield return elder.PrepareForAnimationCO(flying: true, vanish: true, appear: false);
+        yield return elder.PrepareForAnimationCO();
         yield return MiniAnim_Animation(elderList, AnimChoice.Oracle, SpeakBalloonType.surprise);
 
         yield return new WaitForSeconds(1f);
@@ -656,7 +656,7 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
         UnityEngine.Debug.Log("CUTSCENE - ProphecyVisionIncoming for prediction " + prediction);
         List<Creature> animCreatures = InitCutscene();
 
-        yield return elder.PrepareForAnimationCO(flying:true);
+        yield return elder.PrepareForAnimationCO();
         
         yield return MiniAnim_ZoomFollow(elderList);
         yield return MiniAnim_Animation(elderList, AnimChoice.Yell, SpeakBalloonType.death);
@@ -698,11 +698,8 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
 
         yield return MiniAnim_Animation(elderList, AnimChoice.Dead, SpeakBalloonType.speechless);
         yield return MiniAnim_Animation(elderList, AnimChoice.Dead, SpeakBalloonType.none, 1f, true);
-        elder.Kill(creditUnlockAchievement: false,
-                   type: NotificationType.NONE,
-                   flush: true,
-                   revive: false,
-                   killType: DeathType.Death);
+        elder.Kill(notificationType: NotificationType.NONE,
+                   deathType: DeathType.Death);
 
         if (!Config.IN_TUTORIAL_SCENE)
         {
@@ -1908,7 +1905,7 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
         MonoExtensions.SetActiveFast(Game.I.tutorialController.globalSkipButtonGO, true);
 
         IsPlaying = true;
-        Game.I.HideFrontMenus(hideVillage: true);
+        Game.I.HideFrontMenus();
         Game.I.buildingsHandler.RefreshAllBuildingsFeedback();
         Game.I.SetPaused(true);
         return PrepareCreatures(out allPips, out elder, out animGameElements, out elderList);
@@ -2020,7 +2017,7 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
         if (tutorialInstance == this.elderTalkingTutorialInstance)
         {
             Game.I.elder.StopSpeaking();
-            Game.I.elder.SetAnimation(talkingAnim, sequential: false);
+            Game.I.elder.SetAnimation(talkingAnim);
         }
         else if (tutorialInstance == this.pipTalkingTutorialInstance)
         {
@@ -2028,7 +2025,7 @@ public class GameCutscenesHandler : MonoBehaviour, IClearable
             {
                 Pipo pip = Game.I.pipsHandler.GetPipForCutscene(talkingSeq);
                 pip.StopSpeaking();
-                pip.SetAnimation(talkingAnim, sequential: false);
+                pip.SetAnimation(talkingAnim);
             }
             catch (Exception e)
             {

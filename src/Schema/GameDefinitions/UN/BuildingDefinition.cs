@@ -336,7 +336,7 @@ public class BuildingDefinition : GameElementDefinition {
         taskEffectType == TaskEffectType.ChangeTerrain || taskEffectType == TaskEffectType.TransformTerrain;
 
     public bool SupportsDweller(Pipo p) {
-        return SpecificPipFilters.MatchesFilter(p, simple: true);
+        return SpecificPipFilters.MatchesFilter(p, targetEverybody: true);
     }
 
     public void RecursiveGetWholeUpgradeChain(HashSet<BuildingDefinition> list) {
@@ -960,7 +960,7 @@ public class BuildingDefinition : GameElementDefinition {
             if (r.IsWildCreature) {
                 foreach (var t in traits) {
                     if (t is AffinityTerrain_BuildingTrait ake && ake.IsType_Depleting()) {
-                        ake.GetOutputResourcesValue(r.type, 0, this, building.terrain, out var fulfill);
+                        ake.GetOutputResourcesValue(r.type, 0, this, building.terrain, out var fulfill, ake.Value, null);
                         if (!fulfill)
                             return false;
                     }

@@ -58,7 +58,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget {
 		int step = 1;
 		do {
 			IntHelper.Loop(ref currentExchangeId, step, 0, definition.NAvailableResourceExchanges - 1);
-			ApplyCurrentProductionExchange(false, autoAssignPips: 0);
+			ApplyCurrentProductionExchange(false, 0);
 		} while (!ProducedOutputIsPositive() && currentExchangeId != originalId);
 	}
 
@@ -840,7 +840,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget {
 			Game.I.instructionsHandler.UnlockHint("Build_plants");
 		}
 		Game.I.BuildingPlacementHandler.RecomputeDistances(renderVectorFields: false, showNotReachable: false);
-		Game.I.mapController.RefreshReachableBorders(renderBorders: false, renderVectorFields: false, refreshHighlight: true);
+		Game.I.mapController.RefreshReachableBorders(false, false, true);
 	}
 
 	public IEnumerator AnimateActionCO_WithActionLogic(WorkAction workAction, Func<IEnumerator> animCoroutine, Action action) {
