@@ -242,7 +242,7 @@ public class BuildingPlacementHandler : MonoBehaviour
 
     public void SwitchPlanningTerrain(MapTerrain terrain)
     {
-        if (terrain == null || (planningTerrain == terrain && (prepared || terrain.HasBuilding())))
+        if (terrain == null || planningTerrain == terrain)
         {
             return;
         }
