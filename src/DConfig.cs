@@ -8,7 +8,6 @@ public class DConfig : MonoBehaviour
 
     public bool BreakOnExceptions = false;
     public bool EnableInvasiveBugReport = false;
-    public bool HideUIForGIFs = false;
     public bool animSequencesVerbose = false;
     public bool audioVerbose = false;
     public bool autoAdvanceChoice = false;
@@ -60,4 +59,10 @@ public class DConfig : MonoBehaviour
     public bool unlockVerbose = false;
     public bool verboseInput = false;
     public bool zoomVerbose = false;
+
+    // Hides the game's UI, for recording GIFs of the village
+    public void HideUIForGIFs()
+    {
+        Game.I.HideAllUIForCutscenes();
+    }
 }

@@ -599,20 +599,20 @@ public static class DataLoader
             yield return bundleRequest;
             bundle = bundleRequest.assetBundle;
 
-            AssetBundleRequest request = bundle.LoadAllAssetsAsync();
+            AssetBundleRequest assetsRequest = bundle.LoadAllAssetsAsync();
             loader.SetLoadingMessage(LocalizationEngine.GetText("loading_" + assetBundleName));
 
             // be careful here. Maybe put a LoadingBar:
-            while (!request.isDone)
+            while (!assetsRequest.isDone)
             {
-                loader.LoadingMessage.SetLoadingPercent(request.progress);
+                loader.LoadingMessage.SetLoadingPercent(assetsRequest.progress);
                 if (MapController.SCheckFrameElapsed())
                 {
                     yield return null;
                 }
             }
 
-            Object[] objects = request.allAssets;
+            Object[] objects = assetsRequest.allAssets;
 
             list.Clear();
             foreach (Object o in objects)

@@ -174,7 +174,7 @@ public class AddTagEffect : PipoEventEffect {
 				// the "else" targets applying the tag.
 				for ( int iCreature = 0; iCreature < creatures.Count; iCreature++ ) {
 					var crea = creatures[iCreature];
-					if ( crea is Worker && !targets.Contains( (GameWorldElement)crea as Creature ) ) {
+					if ( crea is Worker && !targets.Contains( (GameWorldElement)(object)crea as Creature ) ) {
 						(crea as IGameplayElement).AddTag( (TraitDefinition)actualTagAssignment.Trait, actualTagAssignment.Level, option, option2, relatedLabel );
 
 						if ( !TConfig.I.SuperFastPassTurn_RemoveWaits ) {

@@ -2178,9 +2178,9 @@ public class MapController : MonoBehaviour, IClearable, ISaveable
         List<int> bottomBorder = RandomUtilities.RouletteSelectNonRepeating(nLastBottomRolls, 6);
 
         List<int> secondLeftBorder =
-            RandomUtilities.RouletteSelectNonRepeating(nSecondLeftRolls, leftBorder);
+            RandomUtilities.RouletteSelectNonRepeating(nSecondLeftRolls, leftBorder, true);
         List<int> secondRightBorder =
-            RandomUtilities.RouletteSelectNonRepeating(nSecondRightRolls, rightBorder);
+            RandomUtilities.RouletteSelectNonRepeating(nSecondRightRolls, rightBorder, true);
 
         for (int i = 0; i < grid.gridSizeX; i++)
         {

@@ -31,7 +31,7 @@ public class AgepediaBSSInfoUI : AgepediaCustomInfoUI
         if (this.overrideUI.ShowIf(ssDef.overridenByTag != string.Empty))
         {
             this.overrideUI.SetTitle("cure", "info_bss_override", true);
-            BuildingSpecialStateDefinition[] allBSSDefinitions = Game.I.specialStatesHandler.GetAllBSSDefinitions();
+            BuildingSpecialStateDefinition[] allBSSDefinitions = Game.I.specialStatesHandler.GetAllBSSDefinitions().ToArray();
             for (int iDef = 0; iDef < allBSSDefinitions.Length; iDef++)
             {
                 BuildingSpecialStateDefinition testDef = allBSSDefinitions[iDef];

@@ -41,7 +41,7 @@ public class AgepediaBuildingInfoUI : AgepediaCustomInfoUI
         this.upgradingUI.SetTitle("upgrade_on", "info_building_upgrading", true);
         if (bDef.IsAnUpgrade())
         {
-            BuildingDefinition[] upgradingFromDefs = bDef.GetUpgradingFromDefs();
+            BuildingDefinition[] upgradingFromDefs = bDef.GetUpgradingFromDefs().ToArray();
             for (int iDef = 0; iDef < upgradingFromDefs.Length; iDef++)
             {
                 BuildingDefinition status = upgradingFromDefs[iDef];

@@ -185,10 +185,10 @@ public class EventControllerData : AbstractSaveData
 
 		if (!usingNewSerialization)
 		{
-			pastEventsListDEFS.GetValues(out var defs);
+			pastEventsListDEFS.GetValues(out int[] defs);
 			if (defs.Length == 0)
 			{
-				pastEventsList.GetValues(out var t);
+				pastEventsList.GetValues(out string[] t);
 				controller.pastEventsList = new List<EventDefinition>();
 				foreach (var e in t)
 				{

@@ -30,7 +30,7 @@ public class BuildingSelectionFilters
     public string onlyTagged;
     public bool defineResPostSelection;
 
-    public Ref<ResourceType> overridenProducingDef = null;
+    public Ref<ResourceType> overridenProducingDef;
 
 
     /// Fast path accessor: either the overriden producing def or the first onlyProducing if only 1

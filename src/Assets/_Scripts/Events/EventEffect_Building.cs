@@ -128,7 +128,7 @@ public class AddExchangeEventEffect : BuildingEventEffect, ITagAssignmentEffect
         // If an exchange was defined at EventUI creation, add the exchange to all buildings of the same tree
         if (SpecificAssignedTrait != null)
         {
-            List<BuildingDefinition> buildingDefs = Game.I.buildingsHandler.GetCompleteUpgradeChainFrom(rootTarget);
+            var buildingDefs = Game.I.buildingsHandler.GetCompleteUpgradeChainFrom(rootTarget);
 
             foreach (BuildingDefinition bDef in buildingDefs)
             {

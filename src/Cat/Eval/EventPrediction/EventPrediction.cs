@@ -668,7 +668,7 @@ public class EventPrediction
             return true;
         }
 
-        int dangerValue = Game.I.scalesHandler.GetTotGemValue(this.ScaleDef);
+        float dangerValue = Game.I.scalesHandler.GetTotGemValue(this.ScaleDef);
         if (EventController.HighDangerBecomesMortal &&
                 dangerValue >= EventDefinition.MAX_DANGER_THRESHOLD)
         {

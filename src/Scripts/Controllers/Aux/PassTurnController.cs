@@ -1,4 +1,3 @@
-using Age.Creature;
 using Age.Exploration;
 
 using Cat.Localization;

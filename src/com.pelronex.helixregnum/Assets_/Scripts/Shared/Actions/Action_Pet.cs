@@ -56,7 +56,7 @@ public class Action_Pet : ActionLogic
 			return false;
 		}
 		int c = 0;
-		List<Pipo> list = Game.I.pipsHandler.GetAllWorkableFreeHandymans();
+		var list = Game.I.pipsHandler.GetAllWorkableFreeHandymans();
 		foreach (Pipo p in list)
 		{
 			c++;

@@ -885,7 +885,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         cost = Action_Task.FixTaskTurnCost(cost);
 
         int remainingTurns = saveData.actionChoice.remainingTurns;
-        if (add)
+        if (started)
         {
             if ((cost == 1 && remainingTurns == 0) || (remainingTurns == 1))
             {
@@ -1041,7 +1041,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
     {
         for (int i = 0; i < workerPips.Count; i++)
         {
-            Pipo pip = workerPips[i];
+            Worker pip = workerPips[i];
             if (pip.Unruly)
             {
                 Game.I.cursorGui.PopText("nounruly");

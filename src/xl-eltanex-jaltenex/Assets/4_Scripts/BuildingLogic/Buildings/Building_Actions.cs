@@ -839,7 +839,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget {
 		if (!instantMode & definition.IsPlanted) {
 			Game.I.instructionsHandler.UnlockHint("Build_plants");
 		}
-		Game.I.BuildingPlacementHandler.RecomputeDistances(renderVectorFields: false, showNotReachable: false);
+		Game.I.BuildingPlacementHandler.RecomputeDistances(false, showNotReachable: false);
 		Game.I.mapController.RefreshReachableBorders(false, false, true);
 	}
 

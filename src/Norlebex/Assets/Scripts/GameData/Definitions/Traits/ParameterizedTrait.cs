@@ -146,6 +146,7 @@ public class ParameterizedTrait : IGEDFeedback
     public void FilterStartCap(ref int cap) => trait.FilterStartCap(ref cap, parameters);
     public float FilterOutputValue(float value) => trait.FilterOutputValue(value, parameters);
     public void FilterResourceDelta(ResourceType resType, ref float value) => trait.FilterResourceDelta(resType, ref value, parameters);
+    public void FilterResourceMaxParametricBonus(BuildingDefinition bDef, ResourceType resType, ref float bonus) => trait.FilterResourceMaxParametricBonus(bDef, resType, ref bonus, parameters);
     public void UpdateEating(List<ResourceType> yesFood, List<ResourceType> noFood) => trait.UpdateEating(yesFood, noFood, parameters);
 
     public void AddDynamicTo(GameElementDefinition ged) => trait.AddDynamicTo(ged, parameters);

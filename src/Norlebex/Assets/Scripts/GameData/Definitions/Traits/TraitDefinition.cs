@@ -116,6 +116,8 @@ public class TraitDefinition : GameElementDefinition
     public virtual void FilterStartCap(ref int cap, int[] pars) { }
     public virtual float FilterOutputValue(float value, int[] pars) { return value; }
     public virtual void FilterResourceDelta(ResourceType resType, ref float value, int[] pars) { }
+    // A terrain trait that grants a parametric bonus to what a building there produces raises the bonus to its own
+    public virtual void FilterResourceMaxParametricBonus(BuildingDefinition bDef, ResourceType resType, ref float bonus, int[] pars) { }
     public virtual void UpdateEating(List<ResourceType> yesFood, List<ResourceType> noFood, int[] pars) { }
 
     public virtual void AddDynamicTo(GameElementDefinition ged, int[] pars) { }
