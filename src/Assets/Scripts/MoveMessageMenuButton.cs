@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using static GameEvents;
 
 
 public class MoveMessageMenuButton : AbstractMenuButton

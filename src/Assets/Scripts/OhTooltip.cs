@@ -10,8 +10,6 @@ using static StringExtensions;
 using static MonoExtensions;
 using static GameUIElement;
 using static IGEDFeedback;
-using static LayerExtensions;
-using static LayerMasks;
 using static Game;
 using static InputFocusGroupNonGeneric;
 

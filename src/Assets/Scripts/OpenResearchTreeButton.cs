@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static MonoExtensions;
 using static Game;
-using static GameEvents;
 
 
 public class OpenResearchTreeButton : AbstractMenuButton

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using UnityEngine;
-using static GrowConstants;
 
 public partial class Building
 {

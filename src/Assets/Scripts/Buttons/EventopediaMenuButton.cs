@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using static Game;
-using static GameEvents;
 
 
 public class EventopediaMenuButton : AbstractMenuButton

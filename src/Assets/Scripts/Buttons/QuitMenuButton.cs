@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using static Game;
-using static GameEvents;
 using Cat.Localization;
 using static StringExtensions;
 
