@@ -120,12 +120,13 @@ public class RulesTests
     [Fact]
     public void DesignSheetCells_ParseAsNumbersAndFlags()
     {
-        string[,] grid = Cat.CSVReader.SplitCSVGrid("KEY,ENABLED,COST,SCALE,NOTE\nHut,x,12,1.5,a\nFarm,-,,,b\nMill,,7x,0.25,c");
+        string[,] grid = Cat.CSVReader.SplitCSVGrid("KEY,ENABLED,COST,SCALE,NOTE\nHut,x,12,1.5,a\nFarm,-,,,b\nMill,,7x,0.25,c\nWell,x,3,1,");
 
         Assert.True(CSVAssetInterpreter.ParseBool(grid[1, 1]));
         Assert.False(CSVAssetInterpreter.ParseBool(grid[2, 1]));
         Assert.True(CSVAssetInterpreter.ParseBool(grid[2, 1], dashIsFalse: false));
         Assert.False(CSVAssetInterpreter.ParseBool(grid[3, 1]));
+        Assert.False(CSVAssetInterpreter.ParseBool(grid[4, 4]));
         Assert.Equal(12, CSVAssetInterpreter.ParseInt(grid[1, 2]));
         Assert.Equal(0, CSVAssetInterpreter.ParseInt(grid[2, 2]));
         Assert.Throws<System.FormatException>(() => CSVAssetInterpreter.ParseInt(grid[3, 2]));

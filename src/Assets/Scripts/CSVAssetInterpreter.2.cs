@@ -621,7 +621,7 @@ public partial class CSVAssetInterpreter
             }
         }
 
-        return !(value == string.Empty);
+        return !string.IsNullOrEmpty(value);
     }
 
     static void ReadBuildingUnlockTrigger(BuildingDefinition bDef, int START_INDEX, string[,] csvGrid, int i)
