@@ -97,10 +97,14 @@ namespace UnityEngine
 
         static bool IsRunning(MonoBehaviour b) { return !b.m_Destroyed && b.m_Enabled && b.m_Awoken && b.gameObject.activeInHierarchy; }
 
+        static readonly Dictionary<Type, int> executionOrders = new Dictionary<Type, int>();
+
         static int ExecutionOrder(MonoBehaviour b)
         {
-            var attr = (DefaultExecutionOrder)Attribute.GetCustomAttribute(b.GetType(), typeof(DefaultExecutionOrder), true);
-            return attr?.order ?? 0;
+            Type type = b.GetType();
+            if (executionOrders.TryGetValue(type, out int order)) return order;
+            var attr = (DefaultExecutionOrder)Attribute.GetCustomAttribute(type, typeof(DefaultExecutionOrder), true);
+            return executionOrders[type] = attr?.order ?? 0;
         }
 
         /// <summary>Forgets every object and resets Time: a new, empty world (for a new run or a test).</summary>
