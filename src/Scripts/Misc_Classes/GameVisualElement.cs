@@ -77,23 +77,26 @@ public partial class GameVisualElement : GameElement
     /// <summary> Shakes the pixel transform around its place for a period, with a wave of wave_period, then puts it back. </summary>
     public IEnumerator TrembleCO(PixelTransform pt, float period, float wave_period, float xMagnitude, float yMagnitude)
     {
-        if (pt == null) yield break;
-        Vector3 start = pt.SmoothLocalPos;
-        float t = 0;
-        while (t < period)
+        return MoveAroundCO(pt, period, t =>
         {
-            t += Time.deltaTime;
             float fade = 1 - Mathf.Clamp01(t / period);
             float w = wave_period > 0 ? t / wave_period * Mathf.PI * 2 : 0;
-            Vector3 offset = new Vector3(Mathf.Sin(w) * xMagnitude, Mathf.Cos(w * 1.3f) * yMagnitude, 0) * fade;
-            pt.SetLocalPos(start + ViewGrid.PixelToWorld(offset), true);
-            yield return null;
-        }
-        pt.SetLocalPos(start);
+            return new Vector3(Mathf.Sin(w) * xMagnitude, Mathf.Cos(w * 1.3f) * yMagnitude, 0) * fade;
+        });
     }
 
     /// <summary> Makes the pixel transform hop up and down (magnitudes in pixels) for a period, then puts it back. </summary>
     public IEnumerator JumpsCO(PixelTransform pt, float period, float wave_period, float xMagnitude, float yMagnitude)
+    {
+        return MoveAroundCO(pt, period, t =>
+        {
+            float hop = Mathf.Abs(Mathf.Sin(wave_period > 0 ? t / wave_period * Mathf.PI : 0));
+            return new Vector3(hop * xMagnitude, hop * yMagnitude, 0);
+        });
+    }
+
+    /// <summary> Offsets the pixel transform from its place by offsetAt(time) (in pixels) for a period, then puts it back. </summary>
+    private IEnumerator MoveAroundCO(PixelTransform pt, float period, System.Func<float, Vector3> offsetAt)
     {
         if (pt == null) yield break;
         Vector3 start = pt.SmoothLocalPos;
@@ -101,9 +104,7 @@ public partial class GameVisualElement : GameElement
         while (t < period)
         {
             t += Time.deltaTime;
-            float w = wave_period > 0 ? t / wave_period * Mathf.PI : 0;
-            float hop = Mathf.Abs(Mathf.Sin(w));
-            pt.SetLocalPos(start + ViewGrid.PixelToWorld(new Vector3(hop * xMagnitude, hop * yMagnitude, 0)), true);
+            pt.SetLocalPos(start + ViewGrid.PixelToWorld(offsetAt(t)), true);
             yield return null;
         }
         pt.SetLocalPos(start);
