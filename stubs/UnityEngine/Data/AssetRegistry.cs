@@ -19,7 +19,7 @@ namespace UnityEngine
         public static string RootFolder
         {
             get { return m_RootFolder ?? Application.dataPath + "/Resources"; }
-            set { m_RootFolder = value; files.Clear(); }
+            set { m_RootFolder = value; files.Clear(); AssetFiles.Clear(); }
         }
 
         /// <summary>Registers an asset under a Resources path (as Resources.Load takes it: no extension). An asset without
@@ -41,7 +41,7 @@ namespace UnityEngine
         }
 
         /// <summary>Forgets every registered asset and cached file.</summary>
-        public static void Clear() { entries.Clear(); files.Clear(); }
+        public static void Clear() { entries.Clear(); files.Clear(); AssetFiles.Clear(); }
 
         internal static string Key(string path) { return (path ?? "").Replace('\\', '/').Trim('/').ToLowerInvariant(); }
 
@@ -53,6 +53,11 @@ namespace UnityEngine
             foreach (var e in entries.ToArray())
                 if (e.Key == key && e.Value) { found = true; yield return e.Value; }
             if (found) yield break;
+            foreach (string ext in AssetFiles.Extensions)
+            {
+                string file = Path.Combine(RootFolder, path.Trim('/', '\\') + ext);
+                if (File.Exists(file)) { Object asset = AssetFiles.Read(file); if (asset) yield return asset; yield break; }
+            }
             foreach (string ext in textExtensions)
             {
                 string file = Path.Combine(RootFolder, path.Trim('/', '\\') + ext);
@@ -74,10 +79,13 @@ namespace UnityEngine
             var found = new List<string>();
             if (Directory.Exists(dir)) found.AddRange(Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories));
             foreach (string ext in textExtensions) if (File.Exists(dir + ext)) found.Add(dir + ext);
-            foreach (string file in found.Where(f => textExtensions.Contains(Path.GetExtension(f).ToLowerInvariant())).OrderBy(f => f, StringComparer.Ordinal))
+            foreach (string ext in AssetFiles.Extensions) if (File.Exists(dir + ext)) found.Add(dir + ext);
+            foreach (string file in found.OrderBy(f => f, StringComparer.Ordinal))
             {
-                string relative = Path.GetRelativePath(root, file);
-                if (!keys.Contains(Key(relative.Substring(0, relative.Length - Path.GetExtension(file).Length)))) yield return FileAsset(file);
+                string relative = Path.GetRelativePath(root, file), ext = Path.GetExtension(file).ToLowerInvariant();
+                if (keys.Contains(Key(relative.Substring(0, relative.Length - ext.Length)))) continue;
+                if (AssetFiles.Extensions.Contains(ext)) { Object asset = AssetFiles.Read(file); if (asset) yield return asset; }
+                else if (textExtensions.Contains(ext)) yield return FileAsset(file);
             }
         }
 

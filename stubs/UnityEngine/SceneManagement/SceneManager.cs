@@ -60,6 +60,10 @@ namespace UnityEngine.SceneManagement
 
         internal static void ResetLoaded() { all.Clear(); activeHandle = dontDestroyHandle = buildingHandle = 0; }
 
+        /// <summary>The loaded scenes, in the order they were loaded.</summary>
+        public static int sceneCount { get { return all.Count(s => s.loaded); } }
+        public static Scene GetSceneAt(int index) { return new Scene(all.Where(s => s.loaded).ElementAt(index).handle); }
+
         public static Scene GetActiveScene() { return new Scene(Active); }
 
         /// <summary>A loaded scene of that name (or path), else an invalid scene.</summary>

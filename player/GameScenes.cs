@@ -1,0 +1,193 @@
+// The game's scenes, built in code as the Unity scene files would hold them: the boot scene (GameLoader and the
+// configs) and the scenes GameLoader loads by name. Each scene makes its root objects, inactive; the wiring rule fills
+// their fields; then the roots wake in order (Game last, as it initialises the rest in its Awake).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
+
+namespace TribeCodePlayer
+{
+    public static class GameScenes
+    {
+        public const string Boot = "Boot";
+
+        /// <summary>The boot scene's objects: the loader and what it finds with FindObjectOfType.</summary>
+        static readonly Type[] bootRoots =
+        {
+            typeof(GConfig), typeof(DConfig), typeof(TConfig), typeof(PConfig), typeof(ConfigRuntimeContainer),
+            typeof(PlatformManager), typeof(GameLoader),
+        };
+
+        /// <summary>Objects that the code finds (MonoSingleton.I, FindObjectOfType, an I set in Awake) rather than holds
+        /// in a field. Those whose I Game's Awake reads wake before it, in a scene loaded earlier (Level_World here);
+        /// the rest are in Level Main with Game, which wakes first there as its Awake sets Game.I for them.</summary>
+        static readonly Type[] worldRoots =
+        {
+            typeof(GameElementsInfosController), typeof(CustomInfoPanel), typeof(CustomAreaPanel), typeof(ObjectPoolsHandler),
+        };
+
+        static readonly Type[] mainRoots =
+        {
+            typeof(Game), typeof(AnalyticsHelper), typeof(Grid), typeof(WorldReposition), typeof(DifficultyHandler), typeof(GameSpeedHandler),
+            typeof(CreaturePicker), typeof(AudioController), typeof(MusicController), typeof(WorldPropsHandler),
+            typeof(ScalePropsHandler), typeof(CameraIntroController), typeof(SkyScreen), typeof(YearController),
+            typeof(ElderDefinitionHandler), typeof(InstructionsHandler), typeof(HistoryHelper), typeof(PipsHandler),
+            typeof(CameraMover), typeof(IntroAreaController), typeof(TitleScreenButtonsHandler), typeof(IntroBonusPropController),
+            typeof(ConfirmationMessage), typeof(UnlockMessage), typeof(RadialBuildingActionMenu), typeof(UIDynamicDefsAssigned),
+            typeof(ResearchChoiceMessage), typeof(NewGameMenu), typeof(TitleMessagePanel), typeof(SaveSlotsMenu), typeof(CurrentSlotMenu),
+            typeof(CreditsMenu), typeof(EndGameMenu), typeof(EndCreditsScreen), typeof(InputEnabler), typeof(DayNightCycle),
+            typeof(DayColorHandler), typeof(UIPredictionsList), typeof(PredictionBattleHandler), typeof(UIScalesHandler),
+            typeof(BuildingViewerInfo), typeof(SeaCreator), typeof(UIEventDetails),
+        };
+
+        static readonly string[] loadedByGameLoader =
+        {
+            "Level_World", "Level_Topmost", "Level_InGameUI", "Level_FrontCover", "Level_FrontCoverTop", "Level_IntroArea",
+            "Level_Audio", "Level Main",
+        };
+
+        /// <summary>Puts the scenes in the build, the boot scene first.</summary>
+        public static void Register()
+        {
+            SceneRegistry.Register(Boot, () => Build(bootRoots, BootScene));
+            foreach (string name in loadedByGameLoader)
+                SceneRegistry.Register(name, name == "Level_World" ? () => Build(worldRoots, made => { })
+                    : name == "Level Main" ? () => Build(mainRoots, MainScene) : (Action)null);
+        }
+
+        /// <summary>Makes the roots, lets the scene set what the rule can't, wires, then wakes them as a scene load
+        /// does: all active at once, then Awake and OnEnable in order (the roots wait under an inactive holder).</summary>
+        static void Build(Type[] roots, Action<Dictionary<Type, Component>> setUp)
+        {
+            GameObject holder = Wiring.NewObject("(loading)", null, false);
+            var made = new Dictionary<Type, Component>();
+            foreach (Type type in roots) made[type] = Wiring.NewObject(type.Name, holder.transform).AddComponent(type);
+            setUp(made);
+            foreach (var c in made.Values) Wiring.WireHierarchy(c.gameObject);
+            SetSceneData(holder);
+            holder.SetActive(true);
+            foreach (Type type in roots) made[type].transform.SetParent(null, false);
+            Object.DestroyImmediate(holder);
+        }
+
+        // ---- What the scene files hold beyond the wiring rule ----------------------------------------------------------
+
+        static void BootScene(Dictionary<Type, Component> made)
+        {
+        }
+
+        const string Defs = "GameElementDefinitions/";
+
+        /// <summary>The data assets that the scene's managers hold in fields, and the values a scene file sets that the
+        /// code reads: class, field, value (JSON; an asset as its Resources path).</summary>
+        static readonly (Type type, string field, string json)[] sceneData =
+        {
+            (typeof(GConfig), "defaultElderDefinition", "'" + Defs + "ElderDefinition/Matus'"),
+            (typeof(GConfig), "baseTerrainDef", "'" + Defs + "TerrainDefinition/Plains'"),
+            (typeof(GConfig), "grassLayer", Layer("Grass", 0.5f)),
+            (typeof(GConfig), "forestLayer", Layer("Forest", 0.6f)),
+            (typeof(GConfig), "mountainLayer", Layer("Mountain", 0.68f)),
+            (typeof(GConfig), "lakeLayer", Layer("Lake", 0.7f)),
+            (typeof(GConfig), "wetlandsLayer", Layer("Wetlands", 0.72f)),
+            (typeof(PConfig), "StartingResources", "{value: [{def: '" + Defs + "ResourceType/FoodBasic', number: 10}, {def: '" + Defs + "ResourceType/Wood', number: 6}]}"),
+            (typeof(PipsHandler), "handymanJobDefinition", "'" + Defs + "JobDefinition/Handyman'"),
+            (typeof(PipsHandler), "builderJobDefinition", "'" + Defs + "JobDefinition/Builder'"),
+            (typeof(PipsHandler), "planterJobDefinition", "'" + Defs + "JobDefinition/Planter'"),
+            (typeof(PipsHandler), "defaultRaceDef", "'" + Defs + "RaceDefinition/Pipo'"),
+            (typeof(PipsHandler), "defaultClassDef", "'" + Defs + "ClassDefinition/Worker'"),
+            (typeof(PipsHandler), "middleClassDef", "'" + Defs + "ClassDefinition/Bourgeois'"),
+            (typeof(ResourcesHandler), "pipResourceType", "'" + Defs + "ResourceType/Pip'"),
+            (typeof(ResourcesHandler), "blankResourceType", "'" + Defs + "ResourceType/Blank'"),
+            (typeof(ResourcesHandler), "orResourceType", "'" + Defs + "ResourceType/Or'"),
+            (typeof(ResourcesHandler), "unknownResourceType", "'" + Defs + "ResourceType/Unknown'"),
+            (typeof(ResourcesHandler), "elderResourceType", "'" + Defs + "ResourceType/Elder'"),
+            (typeof(ResourcesHandler), "scienceResourceType", "'" + Defs + "ResourceType/Science'"),
+            (typeof(ResourcesHandler), "noFoodResourceType", "'" + Defs + "ResourceType/NoFood'"),
+            (typeof(ResourcesHandler), "hitpointResourceType", "'" + Defs + "ResourceType/Hitpoint'"),
+            (typeof(ResourcesHandler), "foodTraits", "['" + Defs + "TraitDefinition/ResourceTraits/FoodBasic']"),
+            (typeof(CreaturesHandler), "pipoTrait", "'" + Defs + "TraitDefinition/CreatureTraits/Pipo_CreatureTrait'"),
+            (typeof(CreaturesHandler), "workerTrait", "'" + Defs + "TraitDefinition/CreatureTraits/Worker_CreatureTrait'"),
+            (typeof(CreaturesHandler), "farmAnimalTrait", "'" + Defs + "TraitDefinition/CreatureTraits/FarmAnimal_CreatureTrait'"),
+            (typeof(CreaturesHandler), "animalTrait", "'" + Defs + "TraitDefinition/CreatureTraits/Animal_CreatureTrait'"),
+            (typeof(CreaturesHandler), "machineTrait", "'" + Defs + "TraitDefinition/CreatureTraits/Machine_CreatureTrait'"),
+            (typeof(CreaturesHandler), "childTrait", "'" + Defs + "TraitDefinition/CreatureTraits/Child_CreatureTrait'"),
+            (typeof(CreaturesHandler), "elderTrait", "'" + Defs + "TraitDefinition/CreatureTraits/Elder_CreatureTrait'"),
+            (typeof(CreaturesHandler), "soulTrait", "'" + Defs + "TraitDefinition/CreatureTraits/Soul_CreatureTrait'"),
+            (typeof(TraitsHandler), "CrNoFood", "'" + Defs + "TraitDefinition/CreatureTraits/NoFood_CreatureTrait'"),
+            (typeof(TraitsHandler), "CrNoMixRace", "'" + Defs + "TraitDefinition/CreatureTraits/NoMixRace_CreatureTrait'"),
+            (typeof(TraitsHandler), "CrNoHousing", "'" + Defs + "TraitDefinition/CreatureTraits/NoHousing_CreatureTrait'"),
+            (typeof(TraitsHandler), "CrNoDeath", "'" + Defs + "TraitDefinition/CreatureTraits/NoDeath_CreatureTrait'"),
+            (typeof(TraitsHandler), "CrNoGrowth", "'" + Defs + "TraitDefinition/CreatureTraits/NoGrowth_CreatureTrait'"),
+            (typeof(TraitsHandler), "CrNoWork", "'" + Defs + "TraitDefinition/CreatureTraits/NoWork_CreatureTrait'"),
+            (typeof(TraitsHandler), "CrSkilled", "'" + Defs + "TraitDefinition/CreatureTraits/Skilled_CreatureTrait'"),
+            (typeof(TraitsHandler), "CSSCanWork", "'" + Defs + "TraitDefinition/CSSTraits/CanWork_CSSTrait'"),
+            (typeof(TraitsHandler), "CSSDoubleMalus", "'" + Defs + "TraitDefinition/CSSTraits/DoubleMalus_CSSTrait'"),
+            (typeof(TraitsHandler), "CSSNoFood", "'" + Defs + "TraitDefinition/CSSTraits/NoFood_CSSTrait'"),
+            (typeof(TraitsHandler), "CSSWorkBonus", "'" + Defs + "TraitDefinition/CSSTraits/WorkBonus_CSSTrait'"),
+            (typeof(TraitsHandler), "CropTrait", "'" + Defs + "TraitDefinition/BuildingTraits/Crop_BuildingTrait'"),
+            (typeof(SpecialStatesHandler), "HomelessCSS", "'" + Defs + "CreatureSpecialStateDefinition/CSS_Homeless'"),
+            (typeof(SpecialStatesHandler), "SettlingCSS", "'" + Defs + "CreatureSpecialStateDefinition/CSS_Settling'"),
+            (typeof(SpecialStatesHandler), "HungryCSS", "'" + Defs + "CreatureSpecialStateDefinition/CSS_Hungry'"),
+            (typeof(SpecialStatesHandler), "HungryStunnedCSS", "'" + Defs + "CreatureSpecialStateDefinition/CSS_HungryStunned'"),
+            (typeof(SpecialStatesHandler), "ChildCSS", "'" + Defs + "CreatureSpecialStateDefinition/CSS_Child'"),
+            (typeof(SpecialStatesHandler), "AbandonedBSS", "'" + Defs + "BuildingSpecialStateDefinition/BSS_Abandoned'"),
+            (typeof(SpecialStatesHandler), "OffSeasonBSS", "'" + Defs + "BuildingSpecialStateDefinition/BSS_OffSeason'"),
+            (typeof(SpecialStatesHandler), "UnreachableBSS", "'" + Defs + "BuildingSpecialStateDefinition/BSS_Unreachable'"),
+            (typeof(YearController), "grassTerrainDefinition", "'" + Defs + "TerrainDefinition/Grass'"),
+            (typeof(YearController), "forestTerrainDefinition", "'" + Defs + "TerrainDefinition/Forest'"),
+            (typeof(YearController), "highlyFertileTerrainDefinition", "'" + Defs + "TerrainDefinition/HighlyFertile'"),
+            (typeof(YearController), "seasonTrait", "'" + Defs + "TraitDefinition/EventTraits/Season_EventTrait'"),
+            (typeof(EventController), "HeatClass", "'EventClasses/Heat'"),
+            (typeof(EventController), "ColdClass", "'EventClasses/Cold'"),
+            (typeof(ResearchRandomizer), "completeTier0", "'ResearchTiers/Tier0'"),
+        };
+
+        static string Layer(string terrain, float threshold)
+        {
+            return "{TerrainDef: '" + Defs + "TerrainDefinition/" + terrain + "', enabled: true, randomPhase: true, freq: {x: 0.12, y: 0.12}, threshold: "
+                + threshold.ToString(System.Globalization.CultureInfo.InvariantCulture) + "}";
+        }
+
+        /// <summary>Sets the scene data on the objects of each class in a scene being built.</summary>
+        static void SetSceneData(GameObject scene)
+        {
+            foreach (var (type, field, json) in sceneData)
+                foreach (var c in scene.GetComponentsInChildren(type, true))
+                    AssetFiles.Overwrite(c, "{" + field + ": " + json + "}");
+        }
+
+        static T Get<T>(Dictionary<Type, Component> made) where T : Component { return (T)made[typeof(T)]; }
+
+        static T Asset<T>(string path) where T : Object
+        {
+            return Resources.Load<T>(path) ?? throw new InvalidOperationException("no " + typeof(T).Name + " at Resources/" + path);
+        }
+
+        /// <summary>An inactive object carrying T under a parent, wired: what the code instantiates.</summary>
+        static GameObject Template<T>(Component parent, string name) where T : Component
+        {
+            GameObject go = Wiring.NewObject(name, parent.transform, false);
+            Wiring.Wire(go.AddComponent<T>());
+            return go;
+        }
+
+        static void MainScene(Dictionary<Type, Component> made)
+        {
+            var map = Get<Grid>(made).gameObject.AddComponent<MapController>();
+            map.terrainPrefab = Template<MapTerrain>(map, "terrainPrefab");
+            Wiring.NewObject("roadController", map.transform).AddComponent<RoadController>();
+            Game game = Get<Game>(made);
+            game.mapController = map;
+            game.guiMain = Wiring.NewObject("guiMain", game.transform);
+            game.MainCamera = Wiring.NewObject("MainCamera", game.transform).AddComponent<Camera>();
+            game.MainCamera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>();
+            Wiring.NewObject("UI Camera - UnZooming", game.transform).AddComponent<Camera>();
+            Wiring.NewObject("optionsMessage", game.guiMain.transform).AddComponent<OptionsMessage>().gameObject.AddComponent<OptionsGenerator>();
+            Get<DifficultyHandler>(made).difficulties = Enum.GetValues(typeof(DifficultyChoice)).Cast<DifficultyChoice>()
+                .Where(d => d < DifficultyChoice.TUTORIAL).Select(d => Asset<DifficultyData>("Difficulties/" + d)).ToArray();
+        }
+    }
+}

@@ -1,0 +1,253 @@
+// The player's one wiring rule: it fills what a Unity scene or prefab file would hold in the serialized fields that
+// nothing set. A field of a component whose class has one instance (a static field or Ref of its own type, or a
+// MonoSingleton) gets that instance, made once where it is first needed; another component, GameObject or Transform
+// field gets a new child object named after the field, wired the same way (to a depth limit); a field the code
+// instantiates ("...prefab", "...template") gets an inactive child as its template. Art is a blank placeholder;
+// strings, arrays, lists and [Serializable] classes are never null, as Unity's serializer leaves them.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace TribeCodePlayer
+{
+    public static class Wiring
+    {
+        /// <summary>How many levels of new child objects one wiring makes at the most.</summary>
+        public const int MaxDepth = 3;
+
+        static readonly Dictionary<Type, FieldInfo[]> fieldsByType = new Dictionary<Type, FieldInfo[]>();
+        static readonly Dictionary<Type, bool> singletonTypes = new Dictionary<Type, bool>();
+        static readonly Dictionary<Type, Component> singletons = new Dictionary<Type, Component>();
+
+        /// <summary>Where a singleton goes when the object needing it is a prefab (in no scene).</summary>
+        public static Transform SingletonsRoot;
+
+        public static void Reset() { singletons.Clear(); SingletonsRoot = null; }
+
+        /// <summary>A new object as the player makes them (UI and world objects alike take a RectTransform).</summary>
+        public static GameObject NewObject(string name, Transform parent, bool active = true)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            if (parent != null) go.transform.SetParent(parent, false);
+            if (!active) go.SetActive(false);
+            return go;
+        }
+
+        /// <summary>Wires every component of an object and its children (a prefab just read, or a scene root).</summary>
+        public static void WireHierarchy(GameObject root, int depth = 0)
+        {
+            foreach (var c in root.GetComponentsInChildren<Component>(true)) Wire(c, depth);
+        }
+
+        /// <summary>Fills the unset serialized fields of a component, after giving its object the components that
+        /// its class gets from its own object (GetComponent on itself): the scene files have them there.</summary>
+        public static void Wire(Component c, int depth = 0)
+        {
+            if (c == null || c is Transform) return;
+            foreach (Type needed in OwnObjectComponents(c.GetType()))
+                if (c.gameObject.GetComponent(needed) == null) Wire(c.gameObject.AddComponent(needed), depth);
+            FillFields(c, c.gameObject, depth, 0);
+        }
+
+        static readonly Dictionary<Type, HashSet<FieldInfo>> assignedInCode = new Dictionary<Type, HashSet<FieldInfo>>();
+
+        /// <summary>The fields that a class's own code sets (stfld in its methods and its nested types'): the scene
+        /// leaves those to the code.</summary>
+        static HashSet<FieldInfo> AssignedInCode(Type type)
+        {
+            if (assignedInCode.TryGetValue(type, out var found)) return found;
+            found = new HashSet<FieldInfo>();
+            foreach (Type t in new[] { type }.Concat(type.GetNestedTypes(BindingFlags.NonPublic | BindingFlags.Public)))
+                foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+                    for (int i = 0; il != null && i + 4 < il.Length; i++)
+                    {
+                        if (il[i] != 0x7D) continue;
+                        try
+                        {
+                            if (t.Module.ResolveField(BitConverter.ToInt32(il, i + 1), type.IsGenericType ? type.GetGenericArguments() : null, null) is FieldInfo f && f.DeclaringType == type) found.Add(f);
+                        }
+                        catch (ArgumentException) { }
+                    }
+                }
+            return assignedInCode[type] = found;
+        }
+
+        static readonly Dictionary<Type, Type[]> ownObjectComponents = new Dictionary<Type, Type[]>();
+
+        /// <summary>The concrete component types that a class's own methods get from its object: the IL
+        /// "ldarg.0; call(virt) GetComponent<T>".</summary>
+        static Type[] OwnObjectComponents(Type type)
+        {
+            if (ownObjectComponents.TryGetValue(type, out var found)) return found;
+            var result = new List<Type>();
+            for (Type t = type; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+                    if (il == null) continue;
+                    for (int i = 1; i + 4 < il.Length; i++)
+                    {
+                        if (il[i - 1] != 0x02 || (il[i] != 0x28 && il[i] != 0x6F)) continue;
+                        MethodBase called;
+                        try { called = t.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1), t.IsGenericType ? t.GetGenericArguments() : null, null); }
+                        catch (ArgumentException) { continue; }
+                        if (called is MethodInfo mi && mi.Name == "GetComponent" && mi.IsGenericMethod && mi.DeclaringType == typeof(Component))
+                        {
+                            Type needed = mi.GetGenericArguments()[0];
+                            if (typeof(Component).IsAssignableFrom(needed) && !needed.IsAbstract && !needed.IsInterface && needed != typeof(Transform) && !result.Contains(needed) && needed != type)
+                                result.Add(needed);
+                        }
+                    }
+                }
+            return ownObjectComponents[type] = result.ToArray();
+        }
+
+        /// <summary>Fields whose component sits on the same object in the scene files (the class finds it there).</summary>
+        static readonly (Type owner, string field)[] sameObject =
+        {
+            (typeof(TextUI), "textUI"),
+        };
+
+        /// <summary>Fills a data asset read from a file: its strings, arrays, lists and [Serializable] classes, and
+        /// art placeholders; its references to objects stay as the file has them.</summary>
+        public static void FillAsset(ScriptableObject asset) { FillFields(asset, null, MaxDepth, 0); }
+
+        static void FillFields(object target, GameObject owner, int depth, int nesting)
+        {
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                object value = f.GetValue(target), filled;
+                if (value == null && owner != null && sameObject.Contains((f.DeclaringType, f.Name)))
+                    filled = owner.GetComponent(f.FieldType) ?? owner.AddComponent(f.FieldType);
+                else filled = Fill(f.FieldType, f.Name, value, owner, depth, nesting);
+                if (!ReferenceEquals(filled, value)) f.SetValue(target, filled);
+            }
+        }
+
+        static object Fill(Type type, string name, object value, GameObject owner, int depth, int nesting)
+        {
+            if (type == typeof(string)) return value ?? "";
+            if (type.IsArray) return value ?? Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return value ?? Activator.CreateInstance(type);
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                if (value is Object o && o) return value;
+                return Reference(type, name, owner, depth);
+            }
+            if (!type.IsClass || type.IsAbstract || !type.IsDefined(typeof(SerializableAttribute), false) || typeof(Delegate).IsAssignableFrom(type)) return value;
+            if (nesting >= 4) return value;
+            if (value == null)
+            {
+                if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
+                value = Activator.CreateInstance(type, true);
+            }
+            FillFields(value, owner, depth, nesting + 1);
+            return value;
+        }
+
+        /// <summary>What an unset reference field gets: null for data assets (ScriptableObjects: the player sets those
+        /// it needs from Data/Resources), else a placeholder, a singleton or a new child object.</summary>
+        static object Reference(Type type, string name, GameObject owner, int depth)
+        {
+            if (typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(Object)) return null;
+            if (owner == null) return typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject) ? null : Placeholder(type, name);
+            if (type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform))
+            {
+                if (depth >= MaxDepth) return null;
+                GameObject child = NewObject(name, owner.transform, !IsTemplate(name));
+                return type == typeof(GameObject) ? (object)child : child.transform;
+            }
+            if (!typeof(Component).IsAssignableFrom(type)) return Placeholder(type, name);
+            if (type.IsAbstract) return null;
+            if (IsSingleton(type)) return Singleton(type, owner);
+            if (depth >= MaxDepth) return null;
+            GameObject go = NewObject(name, owner.transform, !IsTemplate(name));
+            Component added = go.GetComponent(type) ?? go.AddComponent(type);
+            WireHierarchy(go, depth + 1);
+            return added;
+        }
+
+        static bool IsTemplate(string name)
+        {
+            string lower = name.ToLowerInvariant();
+            return lower.Contains("prefab") || lower.Contains("template");
+        }
+
+        /// <summary>Art and the like (Sprite, Texture, Material, AudioClip, Font...): a blank object of that type.</summary>
+        static object Placeholder(Type type, string name)
+        {
+            if (type.IsAbstract) return null;
+            ConstructorInfo ctor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .OrderBy(c => c.GetParameters().Length).FirstOrDefault();
+            if (ctor == null) return null;
+            // The smallest form of each: a 1x1 texture, a material with no shader.
+            object[] args = ctor.GetParameters().Select(p => p.ParameterType == typeof(int) ? 1 : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
+            var art = (Object)ctor.Invoke(args);
+            art.name = name;
+            return art;
+        }
+
+        /// <summary>The one instance of a singleton class: the one in a scene, else a new one made here.</summary>
+        public static Component Singleton(Type type, GameObject owner)
+        {
+            if (singletons.TryGetValue(type, out var found) && found) return found;
+            found = Object.FindObjectsOfType(type, true).OfType<Component>().FirstOrDefault(c => c.gameObject.scene.IsValid());
+            if (found == null)
+            {
+                bool inScene = owner != null && owner.scene.IsValid();
+                Transform parent = inScene ? owner.transform : SingletonsRoot;
+                GameObject go = NewObject(type.Name, parent);
+                found = go.AddComponent(type);
+                singletons[type] = found;
+                WireHierarchy(go, inScene ? 1 : 0);
+            }
+            return singletons[type] = found;
+        }
+
+        /// <summary>A class with one instance: a static field (or Ref) of its own type, or a MonoSingleton.</summary>
+        public static bool IsSingleton(Type type)
+        {
+            if (singletonTypes.TryGetValue(type, out bool yes)) return yes;
+            for (Type t = type.BaseType; t != null && !yes; t = t.BaseType)
+                yes = t.IsGenericType && t.GetGenericTypeDefinition().Name.StartsWith("MonoSingleton") && t.GetGenericArguments()[0] == type;
+            yes |= type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                .Any(f => f.FieldType == type || f.FieldType == typeof(Ref<>).MakeGenericType(type));
+            return singletonTypes[type] = yes;
+        }
+
+        /// <summary>A type Unity serializes: plain values, engine objects, [Serializable] classes and structs, and
+        /// one-dimensional arrays and lists of those.</summary>
+        static bool Serialized(Type type)
+        {
+            if (type.IsArray) return type.GetArrayRank() == 1 && !type.GetElementType().IsArray && Serialized(type.GetElementType());
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                return Serialized(type.GetGenericArguments()[0]) && !type.GetGenericArguments()[0].IsArray && !type.GetGenericArguments()[0].IsGenericType;
+            if (type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type)) return !type.IsGenericTypeDefinition;
+            if (type.IsInterface || type.IsPointer || typeof(Delegate).IsAssignableFrom(type)) return false;
+            return type.IsDefined(typeof(SerializableAttribute), false) || type.IsValueType;
+        }
+
+        /// <summary>The fields Unity serializes: public or [SerializeField], not static, readonly or [NonSerialized];
+        /// interfaces and delegates are not serialized.</summary>
+        static FieldInfo[] SerializedFields(Type type)
+        {
+            if (fieldsByType.TryGetValue(type, out var found)) return found;
+            var list = new List<FieldInfo>();
+            for (Type t = type; t != null && t != typeof(Object) && t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+                    if (!Serialized(f.FieldType) || (typeof(Object).IsAssignableFrom(f.FieldType) && AssignedInCode(t).Contains(f) && !sameObject.Contains((t, f.Name)))) continue;
+                    list.Add(f);
+                }
+            return fieldsByType[type] = list.ToArray();
+        }
+    }
+}
