@@ -19,7 +19,7 @@ namespace TribeCodePlayer
     public class GamePlayer
     {
         /// <summary>Frames that the loading may take at the most.</summary>
-        public const int MaxLoadingFrames = 20000;
+        public const int MaxLoadingFrames = 5000;
 
         readonly TextWriter output;
 
@@ -52,7 +52,6 @@ namespace TribeCodePlayer
                 string message = LoadingMessage.I != null ? LoadingMessage.I.GetComponentInChildren<TMP_Text>(true)?.text : null;
                 if (!string.IsNullOrEmpty(message) && message != shown) output.WriteLine("loading: " + (shown = message));
             }
-            if (Environment.GetEnvironmentVariable("DBG") != null) foreach (var t in Object.FindObjectsOfType<TextUI>(true)) if (t.textUI == null) Console.Error.WriteLine("DBG TextUI " + PathOf(t.gameObject) + " " + t.gameObject.scene.IsValid());
             return Loaded();
         }
 

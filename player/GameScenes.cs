@@ -27,20 +27,24 @@ namespace TribeCodePlayer
         static readonly Type[] worldRoots =
         {
             typeof(GameElementsInfosController), typeof(CustomInfoPanel), typeof(CustomAreaPanel), typeof(ObjectPoolsHandler),
+            typeof(UIEventDetails), typeof(AnalyticsHelper), typeof(Grid), typeof(WorldReposition), typeof(GameSpeedHandler),
+            typeof(WorldPropsHandler), typeof(ScalePropsHandler), typeof(SkyScreen), typeof(YearController), typeof(ElderDefinitionHandler),
+            typeof(HistoryHelper), typeof(CameraMover), typeof(IntroAreaController), typeof(TitleScreenButtonsHandler),
+            typeof(IntroBonusPropController), typeof(HiResScreenShots), typeof(BalanceHelper), typeof(LabelsHandler),
+            typeof(MechanicsHandler), typeof(MetaDefsHandler), typeof(RulesHandler), typeof(VersionChecker), typeof(CameraUnzooming),
         };
 
+        /// <summary>Level Main's: Game, then what reads Game.I from its first Awake or Update on.</summary>
         static readonly Type[] mainRoots =
         {
-            typeof(Game), typeof(AnalyticsHelper), typeof(Grid), typeof(WorldReposition), typeof(DifficultyHandler), typeof(GameSpeedHandler),
-            typeof(CreaturePicker), typeof(AudioController), typeof(MusicController), typeof(WorldPropsHandler),
-            typeof(ScalePropsHandler), typeof(CameraIntroController), typeof(SkyScreen), typeof(YearController),
-            typeof(ElderDefinitionHandler), typeof(InstructionsHandler), typeof(HistoryHelper), typeof(PipsHandler),
-            typeof(CameraMover), typeof(IntroAreaController), typeof(TitleScreenButtonsHandler), typeof(IntroBonusPropController),
+            typeof(Game), typeof(DifficultyHandler), typeof(CreaturePicker), typeof(AudioController), typeof(MusicController),
+            typeof(CameraIntroController), typeof(InstructionsHandler), typeof(PipsHandler), typeof(DayNightCycle), typeof(DayColorHandler),
             typeof(ConfirmationMessage), typeof(UnlockMessage), typeof(RadialBuildingActionMenu), typeof(UIDynamicDefsAssigned),
             typeof(ResearchChoiceMessage), typeof(NewGameMenu), typeof(TitleMessagePanel), typeof(SaveSlotsMenu), typeof(CurrentSlotMenu),
-            typeof(CreditsMenu), typeof(EndGameMenu), typeof(EndCreditsScreen), typeof(InputEnabler), typeof(DayNightCycle),
-            typeof(DayColorHandler), typeof(UIPredictionsList), typeof(PredictionBattleHandler), typeof(UIScalesHandler),
-            typeof(BuildingViewerInfo), typeof(SeaCreator), typeof(UIEventDetails),
+            typeof(CreditsMenu), typeof(EndGameMenu), typeof(EndCreditsScreen), typeof(InputEnabler), typeof(UIPredictionsList),
+            typeof(PredictionBattleHandler), typeof(UIScalesHandler), typeof(BuildingViewerInfo), typeof(SeaCreator),
+            typeof(BuildingsFeedbackContainer), typeof(GodAnimation), typeof(SelectionPrompt), typeof(FrontCoverLayer),
+            typeof(InGameSidesUILayer), typeof(UICanvasesMain), typeof(CreaturesRecapMenu), typeof(UnlocksRecapMenu),
         };
 
         static readonly string[] loadedByGameLoader =
@@ -54,7 +58,7 @@ namespace TribeCodePlayer
         {
             SceneRegistry.Register(Boot, () => Build(bootRoots, BootScene));
             foreach (string name in loadedByGameLoader)
-                SceneRegistry.Register(name, name == "Level_World" ? () => Build(worldRoots, made => { })
+                SceneRegistry.Register(name, name == "Level_World" ? () => Build(worldRoots, WorldScene)
                     : name == "Level Main" ? () => Build(mainRoots, MainScene) : (Action)null);
         }
 
@@ -69,7 +73,7 @@ namespace TribeCodePlayer
             foreach (var c in made.Values) Wiring.WireHierarchy(c.gameObject);
             SetSceneData(holder);
             holder.SetActive(true);
-            foreach (Type type in roots) made[type].transform.SetParent(null, false);
+            foreach (Type type in roots) if (made[type].transform.parent == holder.transform) made[type].transform.SetParent(null, false);
             Object.DestroyImmediate(holder);
         }
 
@@ -77,6 +81,8 @@ namespace TribeCodePlayer
 
         static void BootScene(Dictionary<Type, Component> made)
         {
+            Wiring.NewObject("UI Camera - UnZooming", null).AddComponent<Camera>()
+                .gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>();
         }
 
         const string Defs = "GameElementDefinitions/";
@@ -85,6 +91,7 @@ namespace TribeCodePlayer
         /// code reads: class, field, value (JSON; an asset as its Resources path).</summary>
         static readonly (Type type, string field, string json)[] sceneData =
         {
+            (typeof(MessagePanel), "startHidden", "true"),
             (typeof(GConfig), "defaultElderDefinition", "'" + Defs + "ElderDefinition/Matus'"),
             (typeof(GConfig), "baseTerrainDef", "'" + Defs + "TerrainDefinition/Plains'"),
             (typeof(GConfig), "grassLayer", Layer("Grass", 0.5f)),
@@ -143,6 +150,11 @@ namespace TribeCodePlayer
             (typeof(EventController), "HeatClass", "'EventClasses/Heat'"),
             (typeof(EventController), "ColdClass", "'EventClasses/Cold'"),
             (typeof(ResearchRandomizer), "completeTier0", "'ResearchTiers/Tier0'"),
+            (typeof(MusicController), "titleTrack", "'Music/Title'"),
+            (typeof(MusicController), "gameTracks", "['Music/Game']"),
+            (typeof(MusicController), "loungeTrack", "'Music/Lounge'"),
+            (typeof(MusicController), "apocalypseTrack", "'Music/Apocalypse'"),
+            (typeof(MusicController), "pauseTrack", "'Music/Pause'"),
         };
 
         static string Layer(string terrain, float threshold)
@@ -166,28 +178,46 @@ namespace TribeCodePlayer
             return Resources.Load<T>(path) ?? throw new InvalidOperationException("no " + typeof(T).Name + " at Resources/" + path);
         }
 
-        /// <summary>An inactive object carrying T under a parent, wired: what the code instantiates.</summary>
-        static GameObject Template<T>(Component parent, string name) where T : Component
+        /// <summary>A prefab carrying T, wired: what the code instantiates.</summary>
+        static GameObject Prefab<T>(string name) where T : Component
         {
-            GameObject go = Wiring.NewObject(name, parent.transform, false);
+            GameObject go = Wiring.NewObject(name, null);
             Wiring.Wire(go.AddComponent<T>());
+            Wiring.MakePrefab(go);
             return go;
+        }
+
+        /// <summary>n new children of an object, for an array that the code fills by index.</summary>
+        static Transform[] Children(Component parent, string name, int n)
+        {
+            return Enumerable.Range(0, n).Select(i => Wiring.NewObject(name + i, parent.transform).transform).ToArray();
+        }
+
+        static void WorldScene(Dictionary<Type, Component> made)
+        {
+            // the pools the editor filled ("Refill All"), one a prefab
+            Get<ObjectPoolsHandler>(made).RegeneratePool(Prefab<TraitGUI>("TraitUI"), 10, PoolGenerationPhase.Editor);
+            Transform world = Get<WorldReposition>(made).transform;
+            Get<Grid>(made).transform.SetParent(world, false);
+            Wiring.NewObject("SideMists", world).AddComponent<SideMistsController>();
+            var map = Get<Grid>(made).gameObject.AddComponent<MapController>();
+            map.terrainPrefab = Prefab<MapTerrain>("terrainPrefab");
+            Wiring.NewObject("roadController", map.transform).AddComponent<RoadController>();
         }
 
         static void MainScene(Dictionary<Type, Component> made)
         {
-            var map = Get<Grid>(made).gameObject.AddComponent<MapController>();
-            map.terrainPrefab = Template<MapTerrain>(map, "terrainPrefab");
-            Wiring.NewObject("roadController", map.transform).AddComponent<RoadController>();
+            Get<DifficultyHandler>(made).difficulties = Enum.GetValues(typeof(DifficultyChoice)).Cast<DifficultyChoice>()
+                .Where(d => d < DifficultyChoice.TUTORIAL).Select(d => Asset<DifficultyData>("Difficulties/" + d)).ToArray();
+            Get<RadialBuildingActionMenu>(made).btnPrefab = Prefab<SideActionButton>("btnPrefab");
             Game game = Get<Game>(made);
-            game.mapController = map;
+            game.gameObject.AddComponent<PassTurnController>();
             game.guiMain = Wiring.NewObject("guiMain", game.transform);
             game.MainCamera = Wiring.NewObject("MainCamera", game.transform).AddComponent<Camera>();
             game.MainCamera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>();
-            Wiring.NewObject("UI Camera - UnZooming", game.transform).AddComponent<Camera>();
-            Wiring.NewObject("optionsMessage", game.guiMain.transform).AddComponent<OptionsMessage>().gameObject.AddComponent<OptionsGenerator>();
-            Get<DifficultyHandler>(made).difficulties = Enum.GetValues(typeof(DifficultyChoice)).Cast<DifficultyChoice>()
-                .Where(d => d < DifficultyChoice.TUTORIAL).Select(d => Asset<DifficultyData>("Difficulties/" + d)).ToArray();
+            var options = Wiring.NewObject("optionsMessage", game.guiMain.transform).AddComponent<OptionsMessage>().gameObject.AddComponent<OptionsGenerator>();
+            options.controlsPivotsController = Children(options, "controlsPivotsController", 4);
+            options.controlsPivotsKeyboard = Children(options, "controlsPivotsKeyboard", 4);
         }
     }
 }

@@ -1,8 +1,8 @@
 // The player's one wiring rule: it fills what a Unity scene or prefab file would hold in the serialized fields that
 // nothing set. A field of a component whose class has one instance (a static field or Ref of its own type, or a
 // MonoSingleton) gets that instance, made once where it is first needed; another component, GameObject or Transform
-// field gets a new child object named after the field, wired the same way (to a depth limit); a field the code
-// instantiates ("...prefab", "...template") gets an inactive child as its template. Art is a blank placeholder;
+// field gets a new child object named after the field, wired the same way (to a depth limit); a "...Prefab" field
+// (what the code instantiates) gets such an object made a prefab, out of the scene. Art is a blank placeholder;
 // strings, arrays, lists and [Serializable] classes are never null, as Unity's serializer leaves them.
 using System;
 using System.Collections;
@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace TribeCodePlayer
@@ -17,7 +18,7 @@ namespace TribeCodePlayer
     public static class Wiring
     {
         /// <summary>How many levels of new child objects one wiring makes at the most.</summary>
-        public const int MaxDepth = 3;
+        public const int MaxDepth = 5;
 
         static readonly Dictionary<Type, FieldInfo[]> fieldsByType = new Dictionary<Type, FieldInfo[]>();
         static readonly Dictionary<Type, bool> singletonTypes = new Dictionary<Type, bool>();
@@ -48,9 +49,26 @@ namespace TribeCodePlayer
         public static void Wire(Component c, int depth = 0)
         {
             if (c == null || c is Transform) return;
-            foreach (Type needed in OwnObjectComponents(c.GetType()))
-                if (c.gameObject.GetComponent(needed) == null) Wire(c.gameObject.AddComponent(needed), depth);
+            AddGotten(c.gameObject, "", GottenComponents(c.GetType()), depth);
             FillFields(c, c.gameObject, depth, 0);
+            if (c is ScrollRect scroll && scroll.content == null)
+            {
+                scroll.viewport = NewObject("Viewport", c.transform).GetComponent<RectTransform>();
+                scroll.content = NewObject("Content", scroll.viewport).GetComponent<RectTransform>();
+            }
+            if (c is MoveFloatHandler floating && floating.pivots.Length == 0)
+            {
+                floating.pivots = new[] { NewObject("pivot0", c.transform).transform, NewObject("pivot1", c.transform).transform };
+                NewObject("moveFloat", c.transform).AddComponent<MoveFloat>();
+            }
+        }
+
+        /// <summary>The method that a call or callvirt at that place in a method's IL names (null if none).</summary>
+        static MethodBase Called(Type t, byte[] il, int at)
+        {
+            if (at < 0 || at + 4 >= il.Length || (il[at] != 0x28 && il[at] != 0x6F)) return null;
+            try { return t.Module.ResolveMethod(BitConverter.ToInt32(il, at + 1), t.IsGenericType ? t.GetGenericArguments() : null, null); }
+            catch (ArgumentException) { return null; }
         }
 
         static readonly Dictionary<Type, HashSet<FieldInfo>> assignedInCode = new Dictionary<Type, HashSet<FieldInfo>>();
@@ -78,34 +96,69 @@ namespace TribeCodePlayer
             return assignedInCode[type] = found;
         }
 
-        static readonly Dictionary<Type, Type[]> ownObjectComponents = new Dictionary<Type, Type[]>();
+        static readonly Dictionary<Type, Dictionary<string, List<Type>>> gottenComponents = new Dictionary<Type, Dictionary<string, List<Type>>>();
 
-        /// <summary>The concrete component types that a class's own methods get from its object: the IL
-        /// "ldarg.0; call(virt) GetComponent<T>".</summary>
-        static Type[] OwnObjectComponents(Type type)
+        /// <summary>The concrete component types that a class's own methods get from its own object ("" key:
+        /// this.GetComponent<T>(), this.gameObject.GetComponent<T>()) or from the object of one of its fields (the
+        /// field's name: this.field.GetComponent<T>()), read from their IL; GetComponent(s)InChildren
+        /// adds "/" to the key.</summary>
+        static Dictionary<string, List<Type>> GottenComponents(Type type)
         {
-            if (ownObjectComponents.TryGetValue(type, out var found)) return found;
-            var result = new List<Type>();
+            if (gottenComponents.TryGetValue(type, out var found)) return found;
+            found = new Dictionary<string, List<Type>>();
             for (Type t = type; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
                 foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     byte[] il = m.GetMethodBody()?.GetILAsByteArray();
-                    if (il == null) continue;
-                    for (int i = 1; i + 4 < il.Length; i++)
+                    for (int i = 1; il != null && i + 4 < il.Length; i++)
                     {
-                        if (il[i - 1] != 0x02 || (il[i] != 0x28 && il[i] != 0x6F)) continue;
-                        MethodBase called;
-                        try { called = t.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1), t.IsGenericType ? t.GetGenericArguments() : null, null); }
-                        catch (ArgumentException) { continue; }
-                        if (called is MethodInfo mi && mi.Name == "GetComponent" && mi.IsGenericMethod && mi.DeclaringType == typeof(Component))
-                        {
-                            Type needed = mi.GetGenericArguments()[0];
-                            if (typeof(Component).IsAssignableFrom(needed) && !needed.IsAbstract && !needed.IsInterface && needed != typeof(Transform) && !result.Contains(needed) && needed != type)
-                                result.Add(needed);
-                        }
+                        if (!(Called(t, il, i) is MethodInfo mi) || !mi.IsGenericMethod) continue;
+                        bool inChildren = mi.Name == "GetComponentInChildren" || mi.Name == "GetComponentsInChildren";
+                        if (mi.Name != "GetComponent" && !inChildren) continue;
+                        Type needed = mi.GetGenericArguments()[0];
+                        if (!typeof(Component).IsAssignableFrom(needed) || needed.IsAbstract || needed == typeof(Transform)) continue;
+                        string key = null;
+                        int p = il[i - 1] == 0x16 || il[i - 1] == 0x17 ? i - 1 : i; // an includeInactive argument
+                        if (il[p - 1] == 0x02) key = "";
+                        else if (p >= 6 && il[p - 6] == 0x02 && Called(t, il, p - 5)?.Name == "get_gameObject") key = "";
+                        else if (p >= 6 && il[p - 6] == 0x02 && il[p - 5] == 0x7B) key = FieldAt(t, il, p - 4)?.Name;
+                        if (key == null || (key == "" && needed == type && !inChildren)) continue;
+                        // from its own object: a class that has subclasses only when it keeps it in a field (stfld, or a Ref's
+                        // Set); else the code may be after a subclass that it adds itself
+                        if (key == "" && HasSubclasses(needed) && (i + 9 >= il.Length || !(il[i + 5] == 0x7D || Called(t, il, i + 5)?.Name == "Set"))) continue;
+                        if (inChildren) key = key + "/";
+                        if (!found.TryGetValue(key, out var list)) found[key] = list = new List<Type>();
+                        if (!list.Contains(needed)) list.Add(needed);
                     }
                 }
-            return ownObjectComponents[type] = result.ToArray();
+            return gottenComponents[type] = found;
+        }
+
+        static HashSet<Type> baseTypes;
+
+        static bool HasSubclasses(Type type)
+        {
+            if (baseTypes == null)
+                baseTypes = new HashSet<Type>(new[] { typeof(Game).Assembly, typeof(Object).Assembly }.SelectMany(a => a.GetTypes())
+                    .Where(t => t.BaseType != null).Select(t => t.BaseType.IsGenericType ? t.BaseType.GetGenericTypeDefinition() : t.BaseType));
+            return baseTypes.Contains(type);
+        }
+
+        static FieldInfo FieldAt(Type t, byte[] il, int at)
+        {
+            try { return t.Module.ResolveField(BitConverter.ToInt32(il, at), t.IsGenericType ? t.GetGenericArguments() : null, null); }
+            catch (ArgumentException) { return null; }
+        }
+
+        /// <summary>Gives an object the components that the code gets from it, or from its children (a child each).</summary>
+        static void AddGotten(GameObject go, string key, Dictionary<string, List<Type>> gotten, int depth)
+        {
+            if (gotten.TryGetValue(key, out var own))
+                foreach (Type needed in own)
+                    if (go.GetComponent(needed) == null) Wire(go.AddComponent(needed), depth);
+            if (gotten.TryGetValue(key + "/", out var below) && depth < MaxDepth + 2)
+                foreach (Type needed in below)
+                    if (go.GetComponentInChildren(needed, true) == null) Wire(NewObject(needed.Name, go.transform).AddComponent(needed), depth + 1);
         }
 
         /// <summary>Fields whose component sits on the same object in the scene files (the class finds it there).</summary>
@@ -127,6 +180,8 @@ namespace TribeCodePlayer
                     filled = owner.GetComponent(f.FieldType) ?? owner.AddComponent(f.FieldType);
                 else filled = Fill(f.FieldType, f.Name, value, owner, depth, nesting);
                 if (!ReferenceEquals(filled, value)) f.SetValue(target, filled);
+                GameObject go = filled as GameObject ?? (filled as Component)?.gameObject;
+                if (value == null && nesting == 0 && go != null) AddGotten(go, f.Name, GottenComponents(target.GetType()), depth + 1);
             }
         }
 
@@ -160,23 +215,29 @@ namespace TribeCodePlayer
             if (type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform))
             {
                 if (depth >= MaxDepth) return null;
-                GameObject child = NewObject(name, owner.transform, !IsTemplate(name));
+                GameObject child = NewObject(name, owner.transform);
+                if (IsPrefab(name)) MakePrefab(child);
                 return type == typeof(GameObject) ? (object)child : child.transform;
             }
             if (!typeof(Component).IsAssignableFrom(type)) return Placeholder(type, name);
             if (type.IsAbstract) return null;
             if (IsSingleton(type)) return Singleton(type, owner);
             if (depth >= MaxDepth) return null;
-            GameObject go = NewObject(name, owner.transform, !IsTemplate(name));
+            GameObject go = NewObject(name, owner.transform);
             Component added = go.GetComponent(type) ?? go.AddComponent(type);
             WireHierarchy(go, depth + 1);
+            if (IsPrefab(name)) MakePrefab(go);
             return added;
         }
 
-        static bool IsTemplate(string name)
+        static bool IsPrefab(string fieldName) { return fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0; }
+
+        /// <summary>Makes an object a prefab: out of the scene, as the prefab asset that a "...Prefab" field names
+        /// (the code clones it; its clones are active).</summary>
+        public static void MakePrefab(GameObject go)
         {
-            string lower = name.ToLowerInvariant();
-            return lower.Contains("prefab") || lower.Contains("template");
+            go.transform.SetParent(null, false);
+            AssetRegistry.Register("(scene prefabs)/" + go.name, go);
         }
 
         /// <summary>Art and the like (Sprite, Texture, Material, AudioClip, Font...): a blank object of that type.</summary>

@@ -552,6 +552,7 @@ public class OptionsGenerator : MonoBehaviour
 			OConfig.Instance.gammaChoice = v;
 			float num2 = (float)OConfig.Instance.gammaChoice / 100f;
 			float gamma = Mathf.Lerp(0.8f, 1.2f, num2);
+			UIUtils.SetupCameras();
 			UIUtils.uiCamera.GetComponent<ColorCorrectionCurves>().gamma = gamma;
 		}, 1, 100);
 		if (MapController.SCheckFrameElapsed())

@@ -25,9 +25,22 @@ namespace UnityEngine
         /// <summary>True once Application.Quit was called: the host stops its loop.</summary>
         public static bool QuitRequested { get; internal set; }
 
-        internal static void Register(MonoBehaviour b) { behaviours.Add(b); }
+        static MonoBehaviour[] ordered = new MonoBehaviour[0];
+        static bool reorder;
+
+        internal static void Register(MonoBehaviour b) { behaviours.Add(b); reorder = true; }
 
         // ---- Messages ------------------------------------------------------------------------------------------------
+
+        static readonly Dictionary<string, Dictionary<Type, MethodInfo>> messages = new Dictionary<string, Dictionary<Type, MethodInfo>>();
+
+        /// <summary>A message without parameters, looked up by type alone (the frame's hot path).</summary>
+        static MethodInfo Message(Type type, string name)
+        {
+            if (!messages.TryGetValue(name, out var byType)) messages[name] = byType = new Dictionary<Type, MethodInfo>();
+            if (!byType.TryGetValue(type, out var m)) byType[type] = m = FindMethod(type, name, 0);
+            return m;
+        }
 
         internal static MethodInfo FindMethod(Type type, string name, int parameterCount)
         {
@@ -42,9 +55,10 @@ namespace UnityEngine
 
         /// <summary>Calls a message such as "Awake" on a behaviour, if its class has it; an exception is logged, as
         /// Unity does, and the loop goes on. A message that returns IEnumerator (Start) runs as a coroutine.</summary>
-        internal static void Send(Object target, string message)
+        internal static void Send(Object target, string message) { Send(target, Message(target.GetType(), message)); }
+
+        static void Send(Object target, MethodInfo m)
         {
-            MethodInfo m = FindMethod(target.GetType(), message, 0);
             if (m == null) return;
             try
             {
@@ -75,15 +89,19 @@ namespace UnityEngine
             Time.timeSinceLevelLoad += Time.deltaTime;
             Time.frameCount++;
 
-            behaviours.RemoveAll(b => b.m_Destroyed);
-            var order = behaviours.OrderBy(ExecutionOrder).ToArray();
+            if (behaviours.RemoveAll(b => b.m_Destroyed) > 0 || reorder)
+            {
+                ordered = behaviours.OrderBy(ExecutionOrder).ToArray();
+                reorder = false;
+            }
+            var order = ordered;
             foreach (var b in order)
                 if (!b.m_Started && IsRunning(b)) { b.m_Started = true; Send(b, "Start"); }
-            foreach (var b in order) if (b.m_Started && IsRunning(b)) Send(b, "FixedUpdate");
-            foreach (var b in order) if (b.m_Started && IsRunning(b)) Send(b, "Update");
+            SendToRunning(order, "FixedUpdate");
+            SendToRunning(order, "Update");
             RunInvokes();
             ResumeCoroutines(false);
-            foreach (var b in order) if (b.m_Started && IsRunning(b)) Send(b, "LateUpdate");
+            SendToRunning(order, "LateUpdate");
             ResumeCoroutines(true);
             RunDestroys();
         }
@@ -93,6 +111,15 @@ namespace UnityEngine
         {
             for (int i = 0; i < maxFrames && !condition(); i++) Frame();
             return condition();
+        }
+
+        static void SendToRunning(MonoBehaviour[] order, string message)
+        {
+            foreach (var b in order)
+            {
+                MethodInfo m = Message(b.GetType(), message);
+                if (m != null && b.m_Started && IsRunning(b)) Send(b, m);
+            }
         }
 
         static bool IsRunning(MonoBehaviour b) { return !b.m_Destroyed && b.m_Enabled && b.m_Awoken && b.gameObject.activeInHierarchy; }
@@ -112,7 +139,7 @@ namespace UnityEngine
         {
             foreach (var go in Object.live.OfType<GameObject>().Where(g => g.transform.parent is null).ToList()) Object.DestroyImmediate(go);
             Object.live.Clear();
-            behaviours.Clear(); coroutines.Clear(); destroys.Clear(); invokes.Clear();
+            behaviours.Clear(); ordered = new MonoBehaviour[0]; coroutines.Clear(); destroys.Clear(); invokes.Clear();
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0f;
             Time.frameCount = 0;
             Time.timeScale = 1f;
@@ -164,9 +191,7 @@ namespace UnityEngine
                 if (y is IEnumerator nested) { c.stack.Push(nested); continue; }
                 c.waitingFor = y;
                 if (y is WaitForSeconds w) c.resumeTime = Time.time + w.m_Seconds;
-                if (y is Coroutine other && other.done) continue;
-                if (y is AsyncOperation op && op.isDone) continue;
-                return;
+                return; // even a finished operation or coroutine resumes the next frame, as in Unity
             }
             Finish(c);
         }

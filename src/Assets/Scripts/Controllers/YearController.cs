@@ -230,6 +230,7 @@ public class YearControllerData : ScriptableObject
             public YearControllerData YearControllerData
             {
                 get {
+                    if (yearControllerData == null) LoadYearData(VersionChecker.BalanceVersion);
                     return yearControllerData;
                 }
             }
