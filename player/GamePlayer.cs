@@ -104,7 +104,7 @@ namespace TribeCodePlayer
 
         // ---- What a user sees ------------------------------------------------------------------------------------------
 
-        /// <summary>The texts and buttons of the visible UI, one a line with the object's path, and the camera phase.</summary>
+        /// <summary>The texts of the visible UI, one a line with the object's path (a button's marked), and the camera phase.</summary>
         void Screen()
         {
             var intro = Object.FindObjectOfType<CameraIntroController>();
@@ -112,9 +112,9 @@ namespace TribeCodePlayer
             foreach (var go in VisibleObjects())
             {
                 string text = go.GetComponent<TMP_Text>()?.text ?? go.GetComponent<Text>()?.text;
-                bool button = go.GetComponent<Selectable>() != null || go.GetComponent<IPointerClickHandler>() != null;
-                if (string.IsNullOrWhiteSpace(text) && !button) continue;
-                output.WriteLine((button ? "[button] " : "") + PathOf(go) + (string.IsNullOrWhiteSpace(text) ? "" : ": " + text.Replace("\n", " | ")));
+                if (string.IsNullOrWhiteSpace(text)) continue;
+                bool button = go.GetComponentInParent<Selectable>() != null;
+                output.WriteLine((button ? "[button] " : "") + PathOf(go) + ": " + text.Replace("\n", " | "));
             }
         }
 

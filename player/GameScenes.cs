@@ -45,6 +45,7 @@ namespace TribeCodePlayer
             typeof(PredictionBattleHandler), typeof(UIScalesHandler), typeof(BuildingViewerInfo), typeof(SeaCreator),
             typeof(BuildingsFeedbackContainer), typeof(GodAnimation), typeof(SelectionPrompt), typeof(FrontCoverLayer),
             typeof(InGameSidesUILayer), typeof(UICanvasesMain), typeof(CreaturesRecapMenu), typeof(UnlocksRecapMenu),
+            typeof(StaticInput), typeof(PCInputController), typeof(NewsMessage),
         };
 
         static readonly string[] loadedByGameLoader =
@@ -72,6 +73,7 @@ namespace TribeCodePlayer
             setUp(made);
             foreach (var c in made.Values) Wiring.WireHierarchy(c.gameObject);
             SetSceneData(holder);
+            SetSceneTexts(holder);
             holder.SetActive(true);
             foreach (Type type in roots) if (made[type].transform.parent == holder.transform) made[type].transform.SetParent(null, false);
             Object.DestroyImmediate(holder);
@@ -157,6 +159,23 @@ namespace TribeCodePlayer
             (typeof(MusicController), "pauseTrack", "'Music/Pause'"),
         };
 
+        /// <summary>The localization keys that the scene's texts carry (their uGUILocalization), by the text's path.</summary>
+        static readonly (string path, string key)[] sceneTexts =
+        {
+            ("TitleScreenButtonsHandler/playButton/textUINew", "title_play"),
+            ("TitleScreenButtonsHandler/newGameButton/textUINew", "title_new_game"),
+            ("TitleScreenButtonsHandler/deleteGameButton/textUINew", "title_delete_game"),
+        };
+
+        static void SetSceneTexts(GameObject scene)
+        {
+            foreach (var (path, key) in sceneTexts)
+            {
+                Transform t = scene.transform.Find(path);
+                if (t != null) (t.GetComponent<Cat.Localization.uGUILocalization>() ?? t.gameObject.AddComponent<Cat.Localization.uGUILocalization>()).key = key;
+            }
+        }
+
         static string Layer(string terrain, float threshold)
         {
             return "{TerrainDef: '" + Defs + "TerrainDefinition/" + terrain + "', enabled: true, randomPhase: true, freq: {x: 0.12, y: 0.12}, threshold: "
@@ -210,6 +229,8 @@ namespace TribeCodePlayer
             Get<DifficultyHandler>(made).difficulties = Enum.GetValues(typeof(DifficultyChoice)).Cast<DifficultyChoice>()
                 .Where(d => d < DifficultyChoice.TUTORIAL).Select(d => Asset<DifficultyData>("Difficulties/" + d)).ToArray();
             Get<RadialBuildingActionMenu>(made).btnPrefab = Prefab<SideActionButton>("btnPrefab");
+            var intro = Get<CameraIntroController>(made);
+            intro.introPhaseGos = Children(intro, "introPhase", Enum.GetValues(typeof(CameraIntroController.IntroPhase)).Length).Select(t => t.gameObject).ToArray();
             Game game = Get<Game>(made);
             game.gameObject.AddComponent<PassTurnController>();
             game.guiMain = Wiring.NewObject("guiMain", game.transform);
