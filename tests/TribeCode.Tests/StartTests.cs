@@ -1,0 +1,43 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+// The start as a user runs it: the player (player/) as its own program, with the shipped Data, commands on its input.
+public class StartTests
+{
+    static string RunPlayer(params string[] commands)
+    {
+        string dll = Path.Combine(AppContext.BaseDirectory, "Player.dll");
+        var start = new ProcessStartInfo("dotnet", "\"" + dll + "\"")
+        {
+            RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+            WorkingDirectory = AppContext.BaseDirectory,
+        };
+        start.Environment["TRIBECODE_PERSISTENT_DATA"] = Path.Combine(Path.GetTempPath(), "tribecode-start-" + Path.GetRandomFileName());
+        using (var player = Process.Start(start))
+        {
+            var errors = player.StandardError.ReadToEndAsync();
+            player.StandardInput.Write(string.Join("\n", commands) + "\n");
+            player.StandardInput.Close();
+            string output = player.StandardOutput.ReadToEnd();
+            Assert.True(player.WaitForExit(240000), "the player did not end");
+            errors.Wait();
+            Assert.True(player.ExitCode == 0, "exit code " + player.ExitCode + "\n" + output);
+            return output;
+        }
+    }
+
+    [Fact]
+    public void TheGameLoads_AndAKeyAtTheLogoShowsTheTitleWithItsButtons()
+    {
+        string output = RunPlayer("wait 5", "screen", "key Space", "screen", "quit");
+
+        string[] screens = output.Split("> screen");
+        Assert.Contains("ready", screens[0]);
+        Assert.Contains("phase: LOGO", screens[1]);
+        Assert.Contains("phase: TITLE", screens[2]);
+        Assert.Contains("[button] TitleScreenButtonsHandler/playButton/textUINew: Play", screens[2]);
+        Assert.Contains("[button] TitleScreenButtonsHandler/newGameButton/textUINew: New game", screens[2]);
+    }
+}
