@@ -94,6 +94,7 @@ namespace TribeCodePlayer
         static readonly (Type type, string field, string json)[] sceneData =
         {
             (typeof(MessagePanel), "startHidden", "true"),
+            (typeof(UIPip), "CreatureDefinition", "'" + Defs + "CreatureDefinition/Pip'"),
             (typeof(GConfig), "defaultElderDefinition", "'" + Defs + "ElderDefinition/Matus'"),
             (typeof(GConfig), "baseTerrainDef", "'" + Defs + "TerrainDefinition/Plains'"),
             (typeof(GConfig), "grassLayer", Layer("Grass", 0.5f)),
@@ -200,9 +201,10 @@ namespace TribeCodePlayer
         /// <summary>A prefab carrying T, wired: what the code instantiates.</summary>
         static GameObject Prefab<T>(string name) where T : Component
         {
-            GameObject go = Wiring.NewObject(name, null);
+            GameObject go = Wiring.NewObject(name, null, false);
             Wiring.Wire(go.AddComponent<T>());
             Wiring.MakePrefab(go);
+            go.SetActive(true);
             return go;
         }
 
@@ -229,6 +231,9 @@ namespace TribeCodePlayer
             Get<DifficultyHandler>(made).difficulties = Enum.GetValues(typeof(DifficultyChoice)).Cast<DifficultyChoice>()
                 .Where(d => d < DifficultyChoice.TUTORIAL).Select(d => Asset<DifficultyData>("Difficulties/" + d)).ToArray();
             Get<RadialBuildingActionMenu>(made).btnPrefab = Prefab<SideActionButton>("btnPrefab");
+            var logo = Wiring.NewObject("logoTweenController", made[typeof(TitleMessagePanel)].transform).AddComponent<LogoTweenController>();
+            Get<TitleMessagePanel>(made).logoTweenController = logo;
+            logo.sequencers = Children(logo, "sequencer", 4).Select(t => t.gameObject.AddComponent<TweenSequencer>()).ToArray();
             var intro = Get<CameraIntroController>(made);
             intro.introPhaseGos = Children(intro, "introPhase", Enum.GetValues(typeof(CameraIntroController.IntroPhase)).Length).Select(t => t.gameObject).ToArray();
             Game game = Get<Game>(made);

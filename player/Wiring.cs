@@ -106,8 +106,13 @@ namespace TribeCodePlayer
         {
             if (gottenComponents.TryGetValue(type, out var found)) return found;
             found = new Dictionary<string, List<Type>>();
+            // the class's methods, and its coroutines' and lambdas' (compiler-made nested classes reaching it as <>4__this)
+            var methods = new List<(Type, MethodInfo)>();
             for (Type t = type; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
-                foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (Type n in new[] { t }.Concat(t.GetNestedTypes(BindingFlags.NonPublic).Where(n => n.Name.StartsWith("<"))))
+                    foreach (var m in n.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        methods.Add((n, m));
+            foreach (var (t, m) in methods)
                 {
                     byte[] il = m.GetMethodBody()?.GetILAsByteArray();
                     for (int i = 1; il != null && i + 4 < il.Length; i++)
@@ -119,9 +124,13 @@ namespace TribeCodePlayer
                         if (!typeof(Component).IsAssignableFrom(needed) || needed.IsAbstract || needed == typeof(Transform)) continue;
                         string key = null;
                         int p = il[i - 1] == 0x16 || il[i - 1] == 0x17 ? i - 1 : i; // an includeInactive argument
-                        if (il[p - 1] == 0x02) key = "";
-                        else if (p >= 6 && il[p - 6] == 0x02 && Called(t, il, p - 5)?.Name == "get_gameObject") key = "";
-                        else if (p >= 6 && il[p - 6] == 0x02 && il[p - 5] == 0x7B) key = FieldAt(t, il, p - 4)?.Name;
+                        // "this" is ldarg.0 in the class, ldarg.0; ldfld <>4__this in a nested one
+                        int self = t == type || !t.Name.StartsWith("<") ? 1 : 6;
+                        bool IsThis(int end) => self == 1 ? end >= 1 && il[end - 1] == 0x02
+                            : end >= 6 && il[end - 6] == 0x02 && il[end - 5] == 0x7B && FieldAt(t, il, end - 4)?.Name == "<>4__this";
+                        if (IsThis(p)) key = "";
+                        else if (p >= 5 && IsThis(p - 5) && Called(t, il, p - 5)?.Name == "get_gameObject") key = "";
+                        else if (p >= 5 && IsThis(p - 5) && il[p - 5] == 0x7B) key = FieldAt(t, il, p - 4)?.Name;
                         if (key == null || (key == "" && needed == type && !inChildren)) continue;
                         // from its own object: a class that has subclasses only when it keeps it in a field (stfld, or a Ref's
                         // Set); else the code may be after a subclass that it adds itself
@@ -155,7 +164,7 @@ namespace TribeCodePlayer
         {
             if (gotten.TryGetValue(key, out var own))
                 foreach (Type needed in own)
-                    if (go.GetComponent(needed) == null) Wire(go.AddComponent(needed), depth);
+                    if (go.GetComponent(needed) == null) Wire(go.AddComponent(needed), Math.Min(depth, MaxDepth - 1));
             if (gotten.TryGetValue(key + "/", out var below) && depth < MaxDepth + 2)
                 foreach (Type needed in below)
                     if (go.GetComponentInChildren(needed, true) == null) Wire(NewObject(needed.Name, go.transform).AddComponent(needed), depth + 1);
@@ -236,8 +245,11 @@ namespace TribeCodePlayer
         /// (the code clones it; its clones are active).</summary>
         public static void MakePrefab(GameObject go)
         {
+            bool active = go.activeSelf;
+            go.SetActive(false);
             go.transform.SetParent(null, false);
             AssetRegistry.Register("(scene prefabs)/" + go.name, go);
+            go.SetActive(active);
         }
 
         /// <summary>Art and the like (Sprite, Texture, Material, AudioClip, Font...): a blank object of that type.</summary>

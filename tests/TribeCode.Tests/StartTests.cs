@@ -1,12 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // The start as a user runs it: the player (player/) as its own program, with the shipped Data, commands on its input.
 public class StartTests
 {
-    static string RunPlayer(params string[] commands)
+    /// <summary>Runs the player with these commands; returns what it printed, and its log (standard error) in errorLog.</summary>
+    static string RunPlayer(out string errorLog, params string[] commands)
     {
         string dll = Path.Combine(AppContext.BaseDirectory, "Player.dll");
         var start = new ProcessStartInfo("dotnet", "\"" + dll + "\"")
@@ -22,7 +24,7 @@ public class StartTests
             player.StandardInput.Close();
             string output = player.StandardOutput.ReadToEnd();
             Assert.True(player.WaitForExit(240000), "the player did not end");
-            errors.Wait();
+            errorLog = errors.Result;
             Assert.True(player.ExitCode == 0, "exit code " + player.ExitCode + "\n" + output);
             return output;
         }
@@ -31,7 +33,7 @@ public class StartTests
     [Fact]
     public void TheGameLoads_AndAKeyAtTheLogoShowsTheTitleWithItsButtons()
     {
-        string output = RunPlayer("wait 5", "screen", "key Space", "screen", "quit");
+        string output = RunPlayer(out string log, "wait 5", "screen", "key Space", "screen", "quit");
 
         string[] screens = output.Split("> screen");
         Assert.Contains("ready", screens[0]);
@@ -39,5 +41,8 @@ public class StartTests
         Assert.Contains("phase: TITLE", screens[2]);
         Assert.Contains("[button] TitleScreenButtonsHandler/playButton/textUINew: Play", screens[2]);
         Assert.Contains("[button] TitleScreenButtonsHandler/newGameButton/textUINew: New game", screens[2]);
+        // nothing threw on the way (an exception that the engine caught is logged as "SomeException: ...")
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), log);
+        Assert.DoesNotContain("can't be read", log);
     }
 }
