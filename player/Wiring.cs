@@ -318,6 +318,8 @@ namespace TribeCodePlayer
                     if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
                     if (!Serialized(f.FieldType) || (typeof(Object).IsAssignableFrom(f.FieldType) && AssignedInCode(t).Contains(f) && !sameObject.Contains((t, f.Name)))) continue;
+                    // a field typed by the class's type parameter (T DefaultBtn) is left to each use of the class
+                    if (t.IsGenericType && t.GetGenericTypeDefinition().GetField(f.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.FieldType.IsGenericParameter == true) continue;
                     list.Add(f);
                 }
             return fieldsByType[type] = list.ToArray();
