@@ -18,7 +18,7 @@ namespace TribeCodePlayer
         static readonly Type[] bootRoots =
         {
             typeof(GConfig), typeof(DConfig), typeof(TConfig), typeof(PConfig), typeof(ConfigRuntimeContainer),
-            typeof(PlatformManager), typeof(GameLoader),
+            typeof(PlatformManager), typeof(UnityEngine.EventSystems.EventSystem), typeof(GameLoader),
         };
 
         /// <summary>Objects that the code finds (MonoSingleton.I, FindObjectOfType, an I set in Awake) rather than holds
@@ -45,7 +45,7 @@ namespace TribeCodePlayer
             typeof(PredictionBattleHandler), typeof(UIScalesHandler), typeof(BuildingViewerInfo), typeof(SeaCreator),
             typeof(BuildingsFeedbackContainer), typeof(GodAnimation), typeof(SelectionPrompt), typeof(FrontCoverLayer),
             typeof(InGameSidesUILayer), typeof(UICanvasesMain), typeof(CreaturesRecapMenu), typeof(UnlocksRecapMenu),
-            typeof(StaticInput), typeof(PCInputController), typeof(NewsMessage),
+            typeof(StaticInput), typeof(PCInputController), typeof(NewsMessage), typeof(Eventopedia),
         };
 
         static readonly string[] loadedByGameLoader =
@@ -224,6 +224,9 @@ namespace TribeCodePlayer
             var map = Get<Grid>(made).gameObject.AddComponent<MapController>();
             map.terrainPrefab = Prefab<MapTerrain>("terrainPrefab");
             Wiring.NewObject("roadController", map.transform).AddComponent<RoadController>();
+            map.outerMapTerrains = Children(map, "outerMapTerrain", 4).Select(t => t.gameObject.AddComponent<MapOuterTerrain>()).ToArray();
+            foreach (Direction side in new[] { Direction.N, Direction.E, Direction.S, Direction.W })
+                Wiring.NewObject("outerBorder" + side, world).AddComponent<OuterBorderCreator>().side = side;
         }
 
         static void MainScene(Dictionary<Type, Component> made)
@@ -238,6 +241,13 @@ namespace TribeCodePlayer
             intro.introPhaseGos = Children(intro, "introPhase", Enum.GetValues(typeof(CameraIntroController.IntroPhase)).Length).Select(t => t.gameObject).ToArray();
             Game game = Get<Game>(made);
             game.gameObject.AddComponent<PassTurnController>();
+            var creatures = Wiring.NewObject("creaturesHandler", game.transform).AddComponent<CreaturesHandler>();
+            game.creaturesHandler = creatures;
+            creatures.pipoPrefab = Prefab<Pipo>("pipoPrefab");
+            creatures.elderPrefab = Prefab<Elder>("elderPrefab");
+            creatures.animalPrefab = Prefab<FarmAnimal>("animalPrefab");
+            creatures.machinePrefab = Prefab<Creature>("machinePrefab");
+            creatures.creaturePrefab = Prefab<Creature>("creaturePrefab");
             game.guiMain = Wiring.NewObject("guiMain", game.transform);
             game.MainCamera = Wiring.NewObject("MainCamera", game.transform).AddComponent<Camera>();
             game.MainCamera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>();

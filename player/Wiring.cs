@@ -71,29 +71,24 @@ namespace TribeCodePlayer
             catch (ArgumentException) { return null; }
         }
 
-        static readonly Dictionary<Type, HashSet<FieldInfo>> assignedInCode = new Dictionary<Type, HashSet<FieldInfo>>();
+        static HashSet<FieldInfo> assignedInCode;
 
-        /// <summary>The fields that a class's own code sets (stfld in its methods and its nested types'): the scene
-        /// leaves those to the code.</summary>
-        static HashSet<FieldInfo> AssignedInCode(Type type)
+        /// <summary>The fields that the game's code sets (stfld anywhere in its methods): the scene leaves those to the code.</summary>
+        static HashSet<FieldInfo> AssignedInCode()
         {
-            if (assignedInCode.TryGetValue(type, out var found)) return found;
-            found = new HashSet<FieldInfo>();
-            foreach (Type t in new[] { type }.Concat(type.GetNestedTypes(BindingFlags.NonPublic | BindingFlags.Public)))
+            if (assignedInCode != null) return assignedInCode;
+            assignedInCode = new HashSet<FieldInfo>();
+            foreach (Type t in typeof(Game).Assembly.GetTypes())
                 foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+                    byte[] il;
+                    try { il = m.GetMethodBody()?.GetILAsByteArray(); }
+                    catch (Exception) { continue; }
                     for (int i = 0; il != null && i + 4 < il.Length; i++)
-                    {
-                        if (il[i] != 0x7D) continue;
-                        try
-                        {
-                            if (t.Module.ResolveField(BitConverter.ToInt32(il, i + 1), type.IsGenericType ? type.GetGenericArguments() : null, null) is FieldInfo f && f.DeclaringType == type) found.Add(f);
-                        }
-                        catch (ArgumentException) { }
-                    }
+                        if (il[i] == 0x7D && FieldAt(t, il, i + 1) is FieldInfo f && !f.IsStatic)
+                            assignedInCode.Add(f.DeclaringType.IsGenericType ? f.DeclaringType.GetGenericTypeDefinition().GetField(f.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? f : f);
                 }
-            return assignedInCode[type] = found;
+            return assignedInCode;
         }
 
         static readonly Dictionary<Type, Dictionary<string, List<Type>>> gottenComponents = new Dictionary<Type, Dictionary<string, List<Type>>>();
@@ -174,6 +169,7 @@ namespace TribeCodePlayer
         static readonly (Type owner, string field)[] sameObject =
         {
             (typeof(TextUI), "textUI"),
+            (typeof(TerrainFeedbackUI), "followUI"),
         };
 
         /// <summary>Fills a data asset read from a file: its strings, arrays, lists and [Serializable] classes, and
@@ -317,7 +313,7 @@ namespace TribeCodePlayer
                 {
                     if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
-                    if (!Serialized(f.FieldType) || (typeof(Object).IsAssignableFrom(f.FieldType) && AssignedInCode(t).Contains(f) && !sameObject.Contains((t, f.Name)))) continue;
+                    if (!Serialized(f.FieldType) || (typeof(Object).IsAssignableFrom(f.FieldType) && AssignedInCode().Contains(t.IsGenericType ? t.GetGenericTypeDefinition().GetField(f.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : f) && !sameObject.Contains((t, f.Name)))) continue;
                     // a field typed by the class's type parameter (T DefaultBtn) is left to each use of the class
                     if (t.IsGenericType && t.GetGenericTypeDefinition().GetField(f.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.FieldType.IsGenericParameter == true) continue;
                     list.Add(f);
