@@ -96,6 +96,7 @@ namespace TribeCodePlayer
             (typeof(MessagePanel), "startHidden", "true"),
             (typeof(UIPip), "CreatureDefinition", "'" + Defs + "CreatureDefinition/Pip'"),
             (typeof(GConfig), "defaultElderDefinition", "'" + Defs + "ElderDefinition/Matus'"),
+            (typeof(GConfig), "enableStartPipTraits", "false"),
             (typeof(GConfig), "baseTerrainDef", "'" + Defs + "TerrainDefinition/Plains'"),
             (typeof(GConfig), "grassLayer", Layer("Grass", 0.5f)),
             (typeof(GConfig), "forestLayer", Layer("Forest", 0.6f)),
