@@ -154,6 +154,7 @@ namespace TribeCodePlayer
             (typeof(EventController), "HeatClass", "'EventClasses/Heat'"),
             (typeof(EventController), "ColdClass", "'EventClasses/Cold'"),
             (typeof(ResearchRandomizer), "completeTier0", "'ResearchTiers/Tier0'"),
+            (typeof(ResearchHandler), "researchTiers", "[" + string.Join(", ", Enumerable.Range(1, 14).Select(i => "'ResearchTiers/Tier" + i + "'")) + "]"),
             (typeof(MusicController), "titleTrack", "'Music/Title'"),
             (typeof(MusicController), "gameTracks", "['Music/Game']"),
             (typeof(MusicController), "loungeTrack", "'Music/Lounge'"),
