@@ -154,6 +154,7 @@ namespace TribeCodePlayer
             (typeof(ScaleTargetValueCollection), "BootstrapClass", "'EventClasses/Heat'"),
             (typeof(ScaleTargetValueCollection), "SecondClass", "'EventClasses/Cold'"),
             (typeof(ScaleTargetValueCollection), "BossClass", "'EventClasses/Heat'"),
+            (typeof(ScaleTargetValueCollection), "scaleCurves", "[" + Rising("Heat") + ", " + Rising("Cold") + "]"),
             (typeof(EventController), "HeatClass", "'EventClasses/Heat'"),
             (typeof(EventController), "ColdClass", "'EventClasses/Cold'"),
             (typeof(ResearchRandomizer), "completeTier0", "'ResearchTiers/Tier0'"),
@@ -180,6 +181,12 @@ namespace TribeCodePlayer
                 Transform t = scene.transform.Find(path);
                 if (t != null) (t.GetComponent<Cat.Localization.uGUILocalization>() ?? t.gameObject.AddComponent<Cat.Localization.uGUILocalization>()).key = key;
             }
+        }
+
+        /// <summary>A scale's target over the game, rising from none to the most.</summary>
+        static string Rising(string scale)
+        {
+            return "{scale: '" + Defs + "ScaleDefinition/" + scale + "', curve: {curve: {m_Curve: [{time: 0, value: 0, outTangent: 1}, {time: 1, value: 1, inTangent: 1}]}}}";
         }
 
         static string Layer(string terrain, float threshold)

@@ -8,27 +8,27 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
-        readonly List<Keyframe> k = new List<Keyframe>();
+        [SerializeField] List<Keyframe> m_Curve = new List<Keyframe>(); // the keys in time order, as Unity serializes them
 
         public AnimationCurve() { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         public Keyframe[] keys
         {
-            get => k.ToArray();
-            set { k.Clear(); if (value != null) foreach (var key in value) k.Insert(InsertIndex(key.time), key); }
+            get => m_Curve.ToArray();
+            set { m_Curve.Clear(); if (value != null) foreach (var key in value) m_Curve.Insert(InsertIndex(key.time), key); }
         }
-        public int length => k.Count;
-        public Keyframe this[int index] => k[index];
+        public int length => m_Curve.Count;
+        public Keyframe this[int index] => m_Curve[index];
 
-        int InsertIndex(float time) { int i = k.Count; while (i > 0 && k[i - 1].time > time) i--; return i; }
-        int IndexOfTime(float time, int skip = -1) { for (int i = 0; i < k.Count; i++) if (i != skip && k[i].time == time) return i; return -1; }
+        int InsertIndex(float time) { int i = m_Curve.Count; while (i > 0 && m_Curve[i - 1].time > time) i--; return i; }
+        int IndexOfTime(float time, int skip = -1) { for (int i = 0; i < m_Curve.Count; i++) if (i != skip && m_Curve[i].time == time) return i; return -1; }
 
         public int AddKey(Keyframe key)
         {
             if (IndexOfTime(key.time) >= 0) return -1;
             int i = InsertIndex(key.time);
-            k.Insert(i, key);
+            m_Curve.Insert(i, key);
             return i;
         }
         // Adds a key with a smooth tangent: the slope between its neighbours.
@@ -36,30 +36,30 @@ namespace UnityEngine
         {
             int i = AddKey(new Keyframe(time, value));
             if (i < 0) return i;
-            Keyframe a = k[i > 0 ? i - 1 : i], b = k[i < k.Count - 1 ? i + 1 : i];
+            Keyframe a = m_Curve[i > 0 ? i - 1 : i], b = m_Curve[i < m_Curve.Count - 1 ? i + 1 : i];
             float slope = b.time != a.time ? (b.value - a.value) / (b.time - a.time) : 0f;
-            k[i] = new Keyframe(time, value, slope, slope);
+            m_Curve[i] = new Keyframe(time, value, slope, slope);
             return i;
         }
         public int MoveKey(int index, Keyframe key)
         {
-            if (IndexOfTime(key.time, index) >= 0) key.time = k[index].time;
-            k.RemoveAt(index);
+            if (IndexOfTime(key.time, index) >= 0) key.time = m_Curve[index].time;
+            m_Curve.RemoveAt(index);
             int i = InsertIndex(key.time);
-            k.Insert(i, key);
+            m_Curve.Insert(i, key);
             return i;
         }
-        public void RemoveKey(int index) => k.RemoveAt(index);
+        public void RemoveKey(int index) => m_Curve.RemoveAt(index);
 
         public float Evaluate(float time)
         {
-            int n = k.Count;
+            int n = m_Curve.Count;
             if (n == 0) return 0f;
-            if (time <= k[0].time || n == 1) return k[0].value;
-            if (time >= k[n - 1].time) return k[n - 1].value;
+            if (time <= m_Curve[0].time || n == 1) return m_Curve[0].value;
+            if (time >= m_Curve[n - 1].time) return m_Curve[n - 1].value;
             int i = 1;
-            while (k[i].time < time) i++;
-            Keyframe a = k[i - 1], b = k[i];
+            while (m_Curve[i].time < time) i++;
+            Keyframe a = m_Curve[i - 1], b = m_Curve[i];
             float dt = b.time - a.time;
             if (dt <= 0f) return b.value;
             if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) return a.value;
