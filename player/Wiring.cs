@@ -24,11 +24,6 @@ namespace TribeCodePlayer
         static readonly Dictionary<Type, bool> singletonTypes = new Dictionary<Type, bool>();
         static readonly Dictionary<Type, Component> singletons = new Dictionary<Type, Component>();
 
-        /// <summary>Where a singleton goes when the object needing it is a prefab (in no scene).</summary>
-        public static Transform SingletonsRoot;
-
-        public static void Reset() { singletons.Clear(); SingletonsRoot = null; }
-
         /// <summary>A new object as the player makes them (UI and world objects alike take a RectTransform).</summary>
         public static GameObject NewObject(string name, Transform parent, bool active = true)
         {
@@ -262,7 +257,8 @@ namespace TribeCodePlayer
             return art;
         }
 
-        /// <summary>The one instance of a singleton class: the one in a scene, else a new one made here.</summary>
+        /// <summary>The one instance of a singleton class: the one in a scene, else a new one made here (at the scene's
+        /// root when what needs it is a prefab, in no scene).</summary>
         public static Component Singleton(Type type, GameObject owner)
         {
             if (singletons.TryGetValue(type, out var found) && found) return found;
@@ -270,8 +266,7 @@ namespace TribeCodePlayer
             if (found == null)
             {
                 bool inScene = owner != null && owner.scene.IsValid();
-                Transform parent = inScene ? owner.transform : SingletonsRoot;
-                GameObject go = NewObject(type.Name, parent);
+                GameObject go = NewObject(type.Name, inScene ? owner.transform : null);
                 found = go.AddComponent(type);
                 singletons[type] = found;
                 WireHierarchy(go, inScene ? 1 : 0);
