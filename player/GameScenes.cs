@@ -68,11 +68,13 @@ namespace TribeCodePlayer
         static void Build(Type[] roots, Action<Dictionary<Type, Component>> setUp)
         {
             GameObject holder = Wiring.NewObject("(loading)", null, false);
+            int prefabsBefore = Wiring.Prefabs.Count;
             var made = new Dictionary<Type, Component>();
             foreach (Type type in roots) made[type] = Wiring.NewObject(type.Name, holder.transform).AddComponent(type);
             setUp(made);
             foreach (var c in made.Values) Wiring.WireHierarchy(c.gameObject);
             SetSceneData(holder);
+            foreach (GameObject prefab in Wiring.Prefabs.Skip(prefabsBefore)) SetSceneData(prefab);
             SetSceneTexts(holder);
             holder.SetActive(true);
             foreach (Type type in roots) if (made[type].transform.parent == holder.transform) made[type].transform.SetParent(null, false);
@@ -151,10 +153,14 @@ namespace TribeCodePlayer
             (typeof(YearController), "forestTerrainDefinition", "'" + Defs + "TerrainDefinition/Forest'"),
             (typeof(YearController), "highlyFertileTerrainDefinition", "'" + Defs + "TerrainDefinition/HighlyFertile'"),
             (typeof(YearController), "seasonTrait", "'" + Defs + "TraitDefinition/EventTraits/Season_EventTrait'"),
-            (typeof(ScaleTargetValueCollection), "BootstrapClass", "'EventClasses/Heat'"),
-            (typeof(ScaleTargetValueCollection), "SecondClass", "'EventClasses/Cold'"),
-            (typeof(ScaleTargetValueCollection), "BossClass", "'EventClasses/Heat'"),
-            (typeof(ScaleTargetValueCollection), "scaleCurves", "[" + Rising("Heat") + ", " + Rising("Cold") + "]"),
+            (typeof(YearController), "initialSeasonEvent", "'" + Defs + "EventDefinition/Season_Start'"),
+            (typeof(YearController), "newYearEvent", "'" + Defs + "EventDefinition/NewYear'"),
+            (typeof(YearController), "seasonDatas", "[" + string.Join(", ", new[] { "SPRING", "SUMMER", "AUTUMN", "WINTER", "APOCALYPSE" }.Select(s => "{season: '" + s + "'}")) + "]"),
+            (typeof(ScaleTargetValueCollection), "BootstrapClass", "'EventClasses/Health'"),
+            (typeof(ScaleTargetValueCollection), "SecondClass", "'EventClasses/Serenity'"),
+            (typeof(ScaleTargetValueCollection), "BossClass", "'EventClasses/Nature'"),
+            (typeof(ScaleTargetValueCollection), "scaleCurves", "[" + string.Join(", ", new[] { "Health", "Serenity", "Heat", "Cold", "Nature" }.Select(Rising)) + "]"),
+            (typeof(EventController), "SerenityClass", "'EventClasses/Serenity'"),
             (typeof(EventController), "HeatClass", "'EventClasses/Heat'"),
             (typeof(EventController), "ColdClass", "'EventClasses/Cold'"),
             (typeof(ResearchRandomizer), "completeTier0", "'ResearchTiers/Tier0'"),
@@ -263,6 +269,8 @@ namespace TribeCodePlayer
             game.guiMain = Wiring.NewObject("guiMain", game.transform);
             game.MainCamera = Wiring.NewObject("MainCamera", game.transform).AddComponent<Camera>();
             game.MainCamera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>();
+            game.cameraResizer = Wiring.NewObject("cameraResizer", game.transform).AddComponent<CameraResizer>();
+            game.cameraResizer.camerasToZoom = new[] { game.MainCamera };
             var options = Wiring.NewObject("optionsMessage", game.guiMain.transform).AddComponent<OptionsMessage>().gameObject.AddComponent<OptionsGenerator>();
             options.controlsPivotsController = Children(options, "controlsPivotsController", 4);
             options.controlsPivotsKeyboard = Children(options, "controlsPivotsKeyboard", 4);

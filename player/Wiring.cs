@@ -80,10 +80,31 @@ namespace TribeCodePlayer
                     try { il = m.GetMethodBody()?.GetILAsByteArray(); }
                     catch (Exception) { continue; }
                     for (int i = 0; il != null && i + 4 < il.Length; i++)
+                    {
                         if (il[i] == 0x7D && FieldAt(t, il, i + 1) is FieldInfo f && !f.IsStatic)
                             assignedInCode.Add(f.DeclaringType.IsGenericType ? f.DeclaringType.GetGenericTypeDefinition().GetField(f.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? f : f);
+                        // this.field as Sub / (Sub)this.field
+                        if (il[i] == 0x7B && i + 9 < il.Length && (il[i + 5] == 0x74 || il[i + 5] == 0x75) && FieldAt(t, il, i + 1) is FieldInfo read
+                            && TypeAt(t, il, i + 6) is Type sub && sub != read.FieldType && read.FieldType.IsAssignableFrom(sub) && !sub.IsAbstract && typeof(Component).IsAssignableFrom(sub))
+                            castInCode[read] = sub;
+                    }
                 }
             return assignedInCode;
+        }
+
+        /// <summary>Fields that the code casts to a subclass of their type: the scene holds that subclass there.</summary>
+        static readonly Dictionary<FieldInfo, Type> castInCode = new Dictionary<FieldInfo, Type>();
+
+        /// <summary>Abstract field types and the class a scene holds there.</summary>
+        static readonly Dictionary<Type, Type> concreteInScene = new Dictionary<Type, Type>
+        {
+            { typeof(InputFocusGroupNonGeneric), typeof(SelectableFocusGroup) },
+        };
+
+        static Type TypeAt(Type t, byte[] il, int at)
+        {
+            try { return t.Module.ResolveType(BitConverter.ToInt32(il, at), t.IsGenericType ? t.GetGenericArguments() : null, null); }
+            catch (ArgumentException) { return null; }
         }
 
         static readonly Dictionary<Type, Dictionary<string, List<Type>>> gottenComponents = new Dictionary<Type, Dictionary<string, List<Type>>>();
@@ -109,7 +130,7 @@ namespace TribeCodePlayer
                     {
                         if (!(Called(t, il, i) is MethodInfo mi) || !mi.IsGenericMethod) continue;
                         bool inChildren = mi.Name == "GetComponentInChildren" || mi.Name == "GetComponentsInChildren";
-                        if (mi.Name != "GetComponent" && !inChildren) continue;
+                        if (mi.Name != "GetComponent" && mi.Name != "GetComponentInParent" && !inChildren) continue; // an object is its own parent
                         Type needed = mi.GetGenericArguments()[0];
                         if (!typeof(Component).IsAssignableFrom(needed) || needed.IsAbstract || needed == typeof(Transform)) continue;
                         string key = null;
@@ -121,6 +142,7 @@ namespace TribeCodePlayer
                         if (IsThis(p)) key = "";
                         else if (p >= 5 && IsThis(p - 5) && Called(t, il, p - 5)?.Name == "get_gameObject") key = "";
                         else if (p >= 5 && IsThis(p - 5) && il[p - 5] == 0x7B) key = FieldAt(t, il, p - 4)?.Name;
+                        else key = ClonedField(t, type, il, p)?.Name;
                         if (key == null || (key == "" && needed == type && !inChildren)) continue;
                         // from its own object: a class that has subclasses only when it keeps it in a field (stfld, or a Ref's
                         // Set); else the code may be after a subclass that it adds itself
@@ -131,6 +153,40 @@ namespace TribeCodePlayer
                     }
                 }
             return gottenComponents[type] = found;
+        }
+
+        /// <summary>The field of the class whose object a local holds a clone of, where the local is loaded just before
+        /// that place (GameObject go = this.field.Clone() / Instantiate(this.field, ...); ... go.GetComponent<T>()), or
+        /// whose clone is made right there; in a coroutine the local is a field of its state machine.</summary>
+        static FieldInfo ClonedField(Type t, Type owner, byte[] il, int at)
+        {
+            int local = at >= 1 && il[at - 1] >= 0x06 && il[at - 1] <= 0x09 ? il[at - 1] - 0x06 : at >= 2 && il[at - 2] == 0x11 ? il[at - 1] : -1;
+            FieldInfo hoisted = local < 0 && at >= 6 && il[at - 6] == 0x02 && il[at - 5] == 0x7B ? FieldAt(t, il, at - 4) : null;
+            if (hoisted != null && !hoisted.Name.Contains(">5__")) return null;
+            if (local < 0 && hoisted == null) return IsCloning(t, il, at - 5) ? FieldBefore(t, owner, il, at - 5) : null;
+            for (int i = at - 2; i >= 5; i--)
+            {
+                bool store = hoisted != null ? il[i] == 0x7D && FieldAt(t, il, i + 1) == hoisted
+                    : local < 4 ? il[i] == 0x0A + local : il[i - 1] == 0x13 && il[i] == local;
+                int call = hoisted != null || local < 4 ? i - 5 : i - 6;
+                if (store && IsCloning(t, il, call)) return FieldBefore(t, owner, il, call);
+                // else another store, or a token's byte
+            }
+            return null;
+        }
+
+        static bool IsCloning(Type t, byte[] il, int at)
+        {
+            string name = Called(t, il, at)?.Name ?? "";
+            return name.Contains("Clone") || name == "Instantiate";
+        }
+
+        /// <summary>The field of the class loaded (ldfld) shortly before that place.</summary>
+        static FieldInfo FieldBefore(Type t, Type owner, byte[] il, int at)
+        {
+            for (int j = at - 5; j >= Math.Max(0, at - 20); j--)
+                if (il[j] == 0x7B && FieldAt(t, il, j + 1) is FieldInfo f && f.DeclaringType.IsAssignableFrom(owner)) return f;
+            return null;
         }
 
         static HashSet<Type> baseTypes;
@@ -165,6 +221,7 @@ namespace TribeCodePlayer
         {
             (typeof(TextUI), "textUI"),
             (typeof(TerrainFeedbackUI), "followUI"),
+            (typeof(SquashPP), "iconImage"),
         };
 
         /// <summary>Fills a data asset read from a file: its strings, arrays, lists and [Serializable] classes, and
@@ -178,7 +235,12 @@ namespace TribeCodePlayer
                 object value = f.GetValue(target), filled;
                 if (value == null && owner != null && sameObject.Contains((f.DeclaringType, f.Name)))
                     filled = owner.GetComponent(f.FieldType) ?? owner.AddComponent(f.FieldType);
-                else filled = Fill(f.FieldType, f.Name, value, owner, depth, nesting);
+                else
+                {
+                    AssignedInCode();
+                    Type type = castInCode.TryGetValue(f, out Type sub) ? sub : concreteInScene.TryGetValue(f.FieldType, out Type concrete) ? concrete : f.FieldType;
+                    filled = Fill(type, f.Name, value, owner, depth, nesting);
+                }
                 if (!ReferenceEquals(filled, value)) f.SetValue(target, filled);
                 GameObject go = filled as GameObject ?? (filled as Component)?.gameObject;
                 if (value == null && nesting == 0 && go != null) AddGotten(go, f.Name, GottenComponents(target.GetType()), depth + 1);
@@ -230,12 +292,16 @@ namespace TribeCodePlayer
             return added;
         }
 
+        /// <summary>The prefabs made so far, in order.</summary>
+        public static readonly List<GameObject> Prefabs = new List<GameObject>();
+
         static bool IsPrefab(string fieldName) { return fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0; }
 
         /// <summary>Makes an object a prefab: out of the scene, as the prefab asset that a "...Prefab" field names
         /// (the code clones it; its clones are active).</summary>
         public static void MakePrefab(GameObject go)
         {
+            Prefabs.Add(go);
             bool active = go.activeSelf;
             go.SetActive(false);
             go.transform.SetParent(null, false);
