@@ -84,6 +84,7 @@ namespace TribeCodePlayer
                     case "click": Click(line.Trim().Substring(6).Trim()); break;
                     case "call": Call(words[1], words.Skip(2).ToArray()); break;
                     case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); break;
+                    case "type": InputHost.Type(line.Trim().Substring(4).Trim()); break;
                     case "mouse": Mouse(Number(words[1]), Number(words[2]), words.Length > 3 && words[3] == "click"); break;
                     case "wait": Frames((int)Math.Ceiling(Number(words[1]) / EngineLoop.FrameStep)); break;
                     case "frames": Frames(int.Parse(words[1], CultureInfo.InvariantCulture)); break;

@@ -29,7 +29,7 @@ namespace TribeCodePlayer
             typeof(GameElementsInfosController), typeof(CustomInfoPanel), typeof(CustomAreaPanel), typeof(ObjectPoolsHandler),
             typeof(UIEventDetails), typeof(AnalyticsHelper), typeof(Grid), typeof(WorldReposition), typeof(GameSpeedHandler),
             typeof(WorldPropsHandler), typeof(ScalePropsHandler), typeof(SkyScreen), typeof(YearController), typeof(ElderDefinitionHandler),
-            typeof(HistoryHelper), typeof(CameraMover), typeof(IntroAreaController), typeof(TitleScreenButtonsHandler),
+            typeof(HistoryHelper), typeof(CameraMover), typeof(IntroAreaController), typeof(TitleMessagePanel), typeof(TitleScreenButtonsHandler),
             typeof(IntroBonusPropController), typeof(HiResScreenShots), typeof(BalanceHelper), typeof(LabelsHandler),
             typeof(MechanicsHandler), typeof(MetaDefsHandler), typeof(RulesHandler), typeof(VersionChecker), typeof(CameraUnzooming),
         };
@@ -40,7 +40,7 @@ namespace TribeCodePlayer
             typeof(Game), typeof(DifficultyHandler), typeof(CreaturePicker), typeof(AudioController), typeof(MusicController),
             typeof(CameraIntroController), typeof(InstructionsHandler), typeof(PipsHandler), typeof(DayNightCycle), typeof(DayColorHandler),
             typeof(ConfirmationMessage), typeof(UnlockMessage), typeof(RadialBuildingActionMenu), typeof(UIDynamicDefsAssigned),
-            typeof(ResearchChoiceMessage), typeof(NewGameMenu), typeof(TitleMessagePanel), typeof(SaveSlotsMenu), typeof(CurrentSlotMenu),
+            typeof(ResearchChoiceMessage), typeof(NewGameMenu), typeof(SaveSlotsMenu), typeof(CurrentSlotMenu),
             typeof(CreditsMenu), typeof(EndGameMenu), typeof(EndCreditsScreen), typeof(InputEnabler), typeof(UIPredictionsList),
             typeof(PredictionBattleHandler), typeof(UIScalesHandler), typeof(BuildingViewerInfo), typeof(SeaCreator),
             typeof(BuildingsFeedbackContainer), typeof(GodAnimation), typeof(SelectionPrompt), typeof(FrontCoverLayer),
@@ -64,7 +64,8 @@ namespace TribeCodePlayer
         }
 
         /// <summary>Makes the roots, lets the scene set what the rule can't, wires, then wakes them as a scene load
-        /// does: all active at once, then Awake and OnEnable in order (the roots wait under an inactive holder).</summary>
+        /// does: all active at once, then Awake and OnEnable in order (the roots wait under an inactive holder, then
+        /// leave it inactive, as roots).</summary>
         static void Build(Type[] roots, Action<Dictionary<Type, Component>> setUp)
         {
             GameObject holder = Wiring.NewObject("(loading)", null, false);
@@ -76,9 +77,15 @@ namespace TribeCodePlayer
             SetSceneData(holder);
             foreach (GameObject prefab in Wiring.Prefabs.Skip(prefabsBefore)) SetSceneData(prefab);
             SetSceneTexts(holder);
-            holder.SetActive(true);
-            foreach (Type type in roots) if (made[type].transform.parent == holder.transform) made[type].transform.SetParent(null, false);
+            var rootObjects = holder.transform.Cast<Transform>().Select(t => t.gameObject).ToList();
+            var active = rootObjects.Select(go => go.activeSelf).ToList();
+            foreach (GameObject go in rootObjects)
+            {
+                go.SetActive(false);
+                go.transform.SetParent(null, false);
+            }
             Object.DestroyImmediate(holder);
+            SceneRegistry.Wake(rootObjects, active);
         }
 
         // ---- What the scene files hold beyond the wiring rule ----------------------------------------------------------
@@ -96,6 +103,7 @@ namespace TribeCodePlayer
         static readonly (Type type, string field, string json)[] sceneData =
         {
             (typeof(MessagePanel), "startHidden", "true"),
+            (typeof(TConfig), "isMainConfig", "true"),
             (typeof(UIPip), "CreatureDefinition", "'" + Defs + "CreatureDefinition/Pip'"),
             (typeof(GConfig), "defaultElderDefinition", "'" + Defs + "ElderDefinition/Matus'"),
             (typeof(GConfig), "enableStartPipTraits", "false"),
@@ -175,9 +183,9 @@ namespace TribeCodePlayer
         /// <summary>The localization keys that the scene's texts carry (their uGUILocalization), by the text's path.</summary>
         static readonly (string path, string key)[] sceneTexts =
         {
-            ("TitleScreenButtonsHandler/playButton/textUINew", "title_play"),
-            ("TitleScreenButtonsHandler/newGameButton/textUINew", "title_new_game"),
-            ("TitleScreenButtonsHandler/deleteGameButton/textUINew", "title_delete_game"),
+            ("TitleMessagePanel/TitleScreenButtonsHandler/playButton/textUINew", "title_play"),
+            ("TitleMessagePanel/TitleScreenButtonsHandler/newGameButton/textUINew", "title_new_game"),
+            ("TitleMessagePanel/TitleScreenButtonsHandler/deleteGameButton/textUINew", "title_delete_game"),
         };
 
         static void SetSceneTexts(GameObject scene)
@@ -245,6 +253,14 @@ namespace TribeCodePlayer
             map.outerMapTerrains = Children(map, "outerMapTerrain", 4).Select(t => t.gameObject.AddComponent<MapOuterTerrain>()).ToArray();
             foreach (Direction side in new[] { Direction.N, Direction.E, Direction.S, Direction.W })
                 Wiring.NewObject("outerBorder" + side, world).AddComponent<OuterBorderCreator>().side = side;
+            var area = Get<CustomAreaPanel>(made);
+            area.vLayoutGOs = Children(area, "vLayout", 3).Select(t => t.gameObject).ToList();
+            // the title panel holds the title's logo and buttons
+            var title = Get<TitleMessagePanel>(made);
+            var logo = Wiring.NewObject("logoTweenController", title.transform).AddComponent<LogoTweenController>();
+            title.logoTweenController = logo;
+            logo.sequencers = Children(logo, "sequencer", 4).Select(t => t.gameObject.AddComponent<TweenSequencer>()).ToArray();
+            Get<TitleScreenButtonsHandler>(made).transform.SetParent(title.transform, false);
         }
 
         static void MainScene(Dictionary<Type, Component> made)
@@ -252,11 +268,13 @@ namespace TribeCodePlayer
             Get<DifficultyHandler>(made).difficulties = Enum.GetValues(typeof(DifficultyChoice)).Cast<DifficultyChoice>()
                 .Where(d => d < DifficultyChoice.TUTORIAL).Select(d => Asset<DifficultyData>("Difficulties/" + d)).ToArray();
             Get<RadialBuildingActionMenu>(made).btnPrefab = Prefab<SideActionButton>("btnPrefab");
-            var logo = Wiring.NewObject("logoTweenController", made[typeof(TitleMessagePanel)].transform).AddComponent<LogoTweenController>();
-            Get<TitleMessagePanel>(made).logoTweenController = logo;
-            logo.sequencers = Children(logo, "sequencer", 4).Select(t => t.gameObject.AddComponent<TweenSequencer>()).ToArray();
             var intro = Get<CameraIntroController>(made);
             intro.introPhaseGos = Children(intro, "introPhase", Enum.GetValues(typeof(CameraIntroController.IntroPhase)).Length).Select(t => t.gameObject).ToArray();
+            // where the camera stands for each phase: the logo and title where it starts, the menus on the sea below, the
+            // credits lower, the village lowest, the sky above (LOGO, TITLE, NEWGAME, LEVEL, SKY, CREDITS, SaveSlots, CurrentGameSlot)
+            float[] heights = { 0, 0, -10, -30, 10, -20, -10, -10 };
+            for (int i = 0; i < heights.Length; i++) intro.introPhaseGos[i].transform.position = new Vector3(0, heights[i], 0);
+            Wiring.NewObject("enterPlayerNameGui", Get<NewGameMenu>(made).transform).AddComponent<EnterPlayerNameGUI>();
             Game game = Get<Game>(made);
             game.gameObject.AddComponent<PassTurnController>();
             var creatures = Wiring.NewObject("creaturesHandler", game.transform).AddComponent<CreaturesHandler>();

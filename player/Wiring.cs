@@ -99,6 +99,7 @@ namespace TribeCodePlayer
         static readonly Dictionary<Type, Type> concreteInScene = new Dictionary<Type, Type>
         {
             { typeof(InputFocusGroupNonGeneric), typeof(SelectableFocusGroup) },
+            { typeof(TMPro.TMP_Text), typeof(TMPro.TextMeshProUGUI) },
         };
 
         static Type TypeAt(Type t, byte[] il, int at)
@@ -117,6 +118,7 @@ namespace TribeCodePlayer
         {
             if (gottenComponents.TryGetValue(type, out var found)) return found;
             found = new Dictionary<string, List<Type>>();
+            var ownObject = new HashSet<string>();
             // the class's methods, and its coroutines' and lambdas' (compiler-made nested classes reaching it as <>4__this)
             var methods = new List<(Type, MethodInfo)>();
             for (Type t = type; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
@@ -132,6 +134,7 @@ namespace TribeCodePlayer
                         bool inChildren = mi.Name == "GetComponentInChildren" || mi.Name == "GetComponentsInChildren";
                         if (mi.Name != "GetComponent" && mi.Name != "GetComponentInParent" && !inChildren) continue; // an object is its own parent
                         Type needed = mi.GetGenericArguments()[0];
+                        if (concreteInScene.TryGetValue(needed, out Type concrete)) needed = concrete;
                         if (!typeof(Component).IsAssignableFrom(needed) || needed.IsAbstract || needed == typeof(Transform)) continue;
                         string key = null;
                         int p = il[i - 1] == 0x16 || il[i - 1] == 0x17 ? i - 1 : i; // an includeInactive argument
@@ -147,11 +150,20 @@ namespace TribeCodePlayer
                         // from its own object: a class that has subclasses only when it keeps it in a field (stfld, or a Ref's
                         // Set); else the code may be after a subclass that it adds itself
                         if (key == "" && HasSubclasses(needed) && (i + 9 >= il.Length || !(il[i + 5] == 0x7D || Called(t, il, i + 5)?.Name == "Set"))) continue;
+                        // field = GetComponent<T>(): that field's object is the class's own
+                        if (key == "" && !inChildren && i + 9 < il.Length && il[i + 5] == 0x7D && FieldAt(t, il, i + 6) is FieldInfo own) ownObject.Add(own.Name);
                         if (inChildren) key = key + "/";
                         if (!found.TryGetValue(key, out var list)) found[key] = list = new List<Type>();
                         if (!list.Contains(needed)) list.Add(needed);
                     }
                 }
+            foreach (string field in ownObject)
+                foreach (string below in new[] { "", "/" })
+                    if (found.TryGetValue(field + below, out var gotten))
+                    {
+                        if (!found.TryGetValue(below, out var list)) found[below] = list = new List<Type>();
+                        list.AddRange(gotten.Except(list).ToList());
+                    }
             return gottenComponents[type] = found;
         }
 
@@ -283,7 +295,10 @@ namespace TribeCodePlayer
             }
             if (!typeof(Component).IsAssignableFrom(type)) return Placeholder(type, name);
             if (type.IsAbstract) return null;
-            if (IsSingleton(type)) return Singleton(type, owner);
+            if (IsSingleton(type)) return owner.GetComponent(type) != null ? null : Singleton(type, owner); // not itself (TConfig.testConfigScenario)
+            // a part's field of its container's type refers to the container it sits in
+            for (Transform up = owner.transform.parent; up != null; up = up.parent)
+                if (up.GetComponent(type) is Component container) return container;
             if (depth >= MaxDepth) return null;
             GameObject go = NewObject(name, owner.transform);
             Component added = go.GetComponent(type) ?? go.AddComponent(type);
@@ -375,6 +390,8 @@ namespace TribeCodePlayer
                     if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
                     if (!Serialized(f.FieldType) || (typeof(Object).IsAssignableFrom(f.FieldType) && AssignedInCode().Contains(t.IsGenericType ? t.GetGenericTypeDefinition().GetField(f.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : f) && !sameObject.Contains((t, f.Name)))) continue;
+                    // a reference hidden from the inspector is one nobody set in the scene
+                    if (typeof(Object).IsAssignableFrom(f.FieldType) && f.IsDefined(typeof(HideInInspector), true)) continue;
                     // a field typed by the class's type parameter (T DefaultBtn) is left to each use of the class
                     if (t.IsGenericType && t.GetGenericTypeDefinition().GetField(f.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.FieldType.IsGenericParameter == true) continue;
                     list.Add(f);

@@ -39,8 +39,8 @@ public class StartTests
         Assert.Contains("ready", screens[0]);
         Assert.Contains("phase: LOGO", screens[1]);
         Assert.Contains("phase: TITLE", screens[2]);
-        Assert.Contains("[button] TitleScreenButtonsHandler/playButton/textUINew: Play", screens[2]);
-        Assert.Contains("[button] TitleScreenButtonsHandler/newGameButton/textUINew: New game", screens[2]);
+        Assert.Contains("[button] TitleMessagePanel/TitleScreenButtonsHandler/playButton/textUINew: Play", screens[2]);
+        Assert.Contains("[button] TitleMessagePanel/TitleScreenButtonsHandler/newGameButton/textUINew: New game", screens[2]);
         // nothing threw on the way (an exception that the engine caught is logged as "SomeException: ...")
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), log);
         Assert.DoesNotContain("can't be read", log);

@@ -9,7 +9,7 @@ namespace UnityEngine
     public sealed partial class GameObject : Object
     {
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
-        [NonSerialized] bool m_ActiveSelf = true;
+        [NonSerialized] internal bool m_ActiveSelf = true;
         [NonSerialized] Transform m_Transform;
 
         public GameObject() : this("New Game Object") { }

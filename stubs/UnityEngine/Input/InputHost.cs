@@ -18,7 +18,14 @@ namespace UnityEngine
         static int NextFrame { get { return Time.frameCount + 1; } }
 
         /// <summary>Holds a key (or a mouse button: KeyCode.Mouse0...) down from the next frame on.</summary>
-        public static void Press(KeyCode key) { if (held.Add(key)) downFrame[key] = NextFrame; }
+        public static void Press(KeyCode key)
+        {
+            if (!held.Add(key)) return;
+            downFrame[key] = NextFrame;
+            // the keys that type a character into Input.inputString
+            if (key == KeyCode.Return || key == KeyCode.KeypadEnter) Type("\n");
+            else if (key == KeyCode.Backspace) Type("\b");
+        }
 
         /// <summary>Lets a key go from the next frame on.</summary>
         public static void Release(KeyCode key) { if (held.Remove(key)) upFrame[key] = NextFrame; }

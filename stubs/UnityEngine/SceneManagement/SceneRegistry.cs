@@ -17,6 +17,14 @@ namespace UnityEngine.SceneManagement
             else scenes.Add(new KeyValuePair<string, Action>(name, build));
         }
 
+        /// <summary>Wakes the roots of a scene being loaded as Unity does: they become active all together (each as its
+        /// activeSelf was), then Awake and OnEnable run root by root. The roots must have no parent and be inactive.</summary>
+        public static void Wake(IList<GameObject> roots, IList<bool> active)
+        {
+            for (int i = 0; i < roots.Count; i++) roots[i].m_ActiveSelf = active[i];
+            for (int i = 0; i < roots.Count; i++) if (active[i] && roots[i].activeInHierarchy) roots[i].ActivateHierarchy();
+        }
+
         /// <summary>Forgets the loaded scenes (after EngineLoop.Reset): the registered scenes stay.</summary>
         public static void ResetLoaded() { SceneManager.ResetLoaded(); }
 
