@@ -113,6 +113,7 @@ namespace TribeCodePlayer
             foreach (var go in VisibleObjects())
             {
                 string text = go.GetComponent<TMP_Text>()?.text ?? go.GetComponent<Text>()?.text;
+                if (text != null) text = System.Text.RegularExpressions.Regex.Replace(text, "<[^<>]*>", ""); // rich text tags aren't seen
                 if (string.IsNullOrWhiteSpace(text)) continue;
                 bool button = go.GetComponentInParent<Selectable>() != null;
                 output.WriteLine((button ? "[button] " : "") + PathOf(go) + ": " + text.Replace("\n", " | "));

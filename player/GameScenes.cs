@@ -285,6 +285,24 @@ namespace TribeCodePlayer
             creatures.machinePrefab = Prefab<Creature>("machinePrefab");
             creatures.creaturePrefab = Prefab<Creature>("creaturePrefab");
             game.guiMain = Wiring.NewObject("guiMain", game.transform);
+            // the cutscenes' talking instances sit under the tutorial controller, which shows them in the tutorial message
+            var tutorial = Wiring.NewObject("tutorialController", game.transform).AddComponent<TutorialController>();
+            game.tutorialController = tutorial;
+            var cutscenes = Wiring.NewObject("GameCutscenesHandler", game.transform).AddComponent<GameCutscenesHandler>();
+            game.GameCutscenesHandler = cutscenes;
+            TutorialInstance Talking(string name, GameDefinitionType speaker)
+            {
+                var instance = Wiring.NewObject(name, tutorial.transform).AddComponent<TutorialInstance>();
+                instance.TalkingDefinitionType = speaker;
+                instance.loneTutorial = true; // shown one at a time by the cutscenes
+                return instance;
+            }
+            cutscenes.gameIntroTutorialInstance = Talking("gameIntro", default); // the narrator
+            cutscenes.elderTalkingTutorialInstance = Talking("elderTalking", GameDefinitionType.ElderDefinition);
+            cutscenes.pipTalkingTutorialInstance = Talking("pipTalking", GameDefinitionType.PipDefinition);
+            cutscenes.scaleTalkingTutorialInstance = Talking("scaleTalking", GameDefinitionType.ScaleDefinition);
+            Wiring.NewObject("tutorialMessage", game.guiMain.transform).AddComponent<TutorialMessage>();
+            made[typeof(SelectionPrompt)].gameObject.AddComponent<GameUIElement>(); // the prompt the tutorial message shows and hides
             game.MainCamera = Wiring.NewObject("MainCamera", game.transform).AddComponent<Camera>();
             game.MainCamera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>();
             game.cameraResizer = Wiring.NewObject("cameraResizer", game.transform).AddComponent<CameraResizer>();

@@ -83,6 +83,23 @@ namespace TribeCodePlayer
                     {
                         if (il[i] == 0x7D && FieldAt(t, il, i + 1) is FieldInfo f && !f.IsStatic)
                             assignedInCode.Add(f.DeclaringType.IsGenericType ? f.DeclaringType.GetGenericTypeDefinition().GetField(f.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? f : f);
+                        // x.field.GetComponent<T>() in any class: the field's object has T (or a child with it)
+                        if (il[i] == 0x7B && FieldAt(t, il, i + 1) is FieldInfo from && !from.IsStatic)
+                        {
+                            int call = il[i + 5] == 0x16 || il[i + 5] == 0x17 ? i + 6 : i + 5;
+                            if (Called(t, il, call) is MethodInfo get && get.IsGenericMethod && (get.Name == "GetComponent" || get.Name == "GetComponentInChildren"))
+                            {
+                                Type needed = get.GetGenericArguments()[0];
+                                if (concreteInScene.TryGetValue(needed, out Type concrete)) needed = concrete;
+                                string key = get.Name == "GetComponent" ? "" : "/";
+                                if (typeof(Component).IsAssignableFrom(needed) && !needed.IsAbstract && needed != typeof(Transform) && !needed.IsGenericParameter)
+                                {
+                                    if (!gottenFromField.TryGetValue(from, out var byKey)) gottenFromField[from] = byKey = new Dictionary<string, List<Type>>();
+                                    if (!byKey.TryGetValue(key, out var list)) byKey[key] = list = new List<Type>();
+                                    if (!list.Contains(needed)) list.Add(needed);
+                                }
+                            }
+                        }
                         // this.field as Sub / (Sub)this.field
                         if (il[i] == 0x7B && i + 9 < il.Length && (il[i + 5] == 0x74 || il[i + 5] == 0x75) && FieldAt(t, il, i + 1) is FieldInfo read
                             && TypeAt(t, il, i + 6) is Type sub && sub != read.FieldType && read.FieldType.IsAssignableFrom(sub) && !sub.IsAbstract && typeof(Component).IsAssignableFrom(sub))
@@ -91,6 +108,10 @@ namespace TribeCodePlayer
                 }
             return assignedInCode;
         }
+
+        /// <summary>The components that any class's code gets from a field's object (x.field.GetComponent<T>(): "";
+        /// GetComponentInChildren: "/").</summary>
+        static readonly Dictionary<FieldInfo, Dictionary<string, List<Type>>> gottenFromField = new Dictionary<FieldInfo, Dictionary<string, List<Type>>>();
 
         /// <summary>Fields that the code casts to a subclass of their type: the scene holds that subclass there.</summary>
         static readonly Dictionary<FieldInfo, Type> castInCode = new Dictionary<FieldInfo, Type>();
@@ -255,7 +276,11 @@ namespace TribeCodePlayer
                 }
                 if (!ReferenceEquals(filled, value)) f.SetValue(target, filled);
                 GameObject go = filled as GameObject ?? (filled as Component)?.gameObject;
-                if (value == null && nesting == 0 && go != null) AddGotten(go, f.Name, GottenComponents(target.GetType()), depth + 1);
+                if (value == null && nesting == 0 && go != null)
+                {
+                    AddGotten(go, f.Name, GottenComponents(target.GetType()), depth + 1);
+                    if (gottenFromField.TryGetValue(f, out var byOthers)) AddGotten(go, "", byOthers, depth + 1);
+                }
             }
         }
 

@@ -192,8 +192,8 @@ namespace TMPro
             else if (v == 0x400) top = r.yMin + m_margin.w + height;
             else top = (r.yMax - m_margin.y + r.yMin + m_margin.w + height) * 0.5f;
 
-            int capacity = 8;
-            while (capacity < n) capacity *= 2;
+            int capacity = 8; // as TMP, room for every character of the source text, tags included
+            while (capacity < Math.Max(n, (m_text ?? "").Length)) capacity *= 2;
             if (info.characterInfo.Length < capacity) info.characterInfo = new TMP_CharacterInfo[capacity];
             else Array.Clear(info.characterInfo, 0, info.characterInfo.Length);
             int vertexRoom = 4 * info.characterInfo.Length;
