@@ -8,7 +8,7 @@ using Xunit;
 public class StartTests
 {
     /// <summary>Runs the player with these commands; returns what it printed, and its log (standard error) in errorLog.</summary>
-    static string RunPlayer(out string errorLog, params string[] commands)
+    internal static string RunPlayer(out string errorLog, params string[] commands)
     {
         string dll = Path.Combine(AppContext.BaseDirectory, "Player.dll");
         var start = new ProcessStartInfo("dotnet", "\"" + dll + "\"")

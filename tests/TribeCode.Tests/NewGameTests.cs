@@ -1,0 +1,31 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+// A new game from the title as a user starts it: the tutorial question, the name (empty, then typed), play.
+public class NewGameTests
+{
+    [Fact]
+    public void NewGameFromTheTitle_AsksTheTutorialQuestion_TakesTheName_AndLoadsTheVillage()
+    {
+        string output = StartTests.RunPlayer(out string log,
+            "wait 5", "key Space", "wait 6", "key Space", "wait 2",
+            "click TitleMessagePanel/TitleScreenButtonsHandler/newGameButton", "wait 3", "screen",
+            "click ConfirmationMessage/noButton", "wait 5",
+            "click NewGameMenu/enterPlayerNameGui", "key Return", "screen",
+            "click NewGameMenu/enterPlayerNameGui", "type Ada", "key Return", "screen",
+            "click NewGameMenu/BtnPlay", "wait 20", "screen", "objects Creature", "quit");
+
+        string[] screens = output.Split("> screen");
+        Assert.Contains("ConfirmationMessage/questionTextUI: Your first village?", screens[1]);
+        Assert.Contains("[button] ConfirmationMessage/noButton/textUINew: Skip the tutorial", screens[1]);
+        // an empty name is the elder's default name
+        Assert.Contains("phase: NEWGAME", screens[2]);
+        Assert.Contains("[button] NewGameMenu/enterPlayerNameGui/textUi: Matus", screens[2]);
+        Assert.Contains("[button] NewGameMenu/enterPlayerNameGui/textUi: Ada", screens[3]);
+        // the village is made while the narrator speaks: the elder and the starting pips
+        Assert.Contains("Game/guiMain/tutorialMessage/textUI: Long ago", screens[4]);
+        Assert.Equal(4, Regex.Matches(screens[4], @"WorldReposition/C_Pip_\w+ ").Count);
+        Assert.Contains("WorldReposition/C_Elder ", screens[4]);
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), log);
+    }
+}
