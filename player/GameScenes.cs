@@ -174,7 +174,7 @@ namespace TribeCodePlayer
             (typeof(ResearchRandomizer), "completeTier0", "'ResearchTiers/Tier0'"),
             (typeof(ResearchHandler), "researchTiers", "[" + string.Join(", ", Enumerable.Range(1, 14).Select(i => "'ResearchTiers/Tier" + i + "'")) + "]"),
             (typeof(MusicController), "titleTrack", "'Music/Title'"),
-            (typeof(MusicController), "gameTracks", "['Music/Game']"),
+            (typeof(MusicController), "gameTracks", "['Music/Game', 'Music/Game2', 'Music/GameApocalypse']"), // the last for the apocalypse
             (typeof(MusicController), "loungeTrack", "'Music/Lounge'"),
             (typeof(MusicController), "apocalypseTrack", "'Music/Apocalypse'"),
             (typeof(MusicController), "pauseTrack", "'Music/Pause'"),

@@ -353,6 +353,8 @@ namespace TribeCodePlayer
         static object Placeholder(Type type, string name)
         {
             if (type.IsAbstract) return null;
+            // a second of silence: a clip that plays, and ends, as a sound or a track does
+            if (type == typeof(AudioClip)) return AudioClip.Create(name, 1, 1, 1, false);
             ConstructorInfo ctor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .OrderBy(c => c.GetParameters().Length).FirstOrDefault();
             if (ctor == null) return null;
