@@ -66,12 +66,14 @@ namespace TribeCodePlayer
             catch (ArgumentException) { return null; }
         }
 
+        /// <summary>The fields that the game's code sets (stfld anywhere in its methods): the scene leaves those to the code.</summary>
         static HashSet<FieldInfo> assignedInCode;
 
-        /// <summary>The fields that the game's code sets (stfld anywhere in its methods): the scene leaves those to the code.</summary>
-        static HashSet<FieldInfo> AssignedInCode()
+        /// <summary>Reads the game's code once, for what it does with fields: the fields it sets (assignedInCode), the
+        /// components it gets from a field's object (gottenFromField) and the fields it casts to a subclass (castInCode).</summary>
+        static void ReadGameCode()
         {
-            if (assignedInCode != null) return assignedInCode;
+            if (assignedInCode != null) return;
             assignedInCode = new HashSet<FieldInfo>();
             foreach (Type t in typeof(Game).Assembly.GetTypes())
                 foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -89,10 +91,9 @@ namespace TribeCodePlayer
                             int call = il[i + 5] == 0x16 || il[i + 5] == 0x17 ? i + 6 : i + 5;
                             if (Called(t, il, call) is MethodInfo get && get.IsGenericMethod && (get.Name == "GetComponent" || get.Name == "GetComponentInChildren"))
                             {
-                                Type needed = get.GetGenericArguments()[0];
-                                if (concreteInScene.TryGetValue(needed, out Type concrete)) needed = concrete;
+                                Type needed = ComponentNeeded(get);
                                 string key = get.Name == "GetComponent" ? "" : "/";
-                                if (typeof(Component).IsAssignableFrom(needed) && !needed.IsAbstract && needed != typeof(Transform) && !needed.IsGenericParameter)
+                                if (needed != null && !needed.IsGenericParameter)
                                 {
                                     if (!gottenFromField.TryGetValue(from, out var byKey)) gottenFromField[from] = byKey = new Dictionary<string, List<Type>>();
                                     if (!byKey.TryGetValue(key, out var list)) byKey[key] = list = new List<Type>();
@@ -106,7 +107,15 @@ namespace TribeCodePlayer
                             castInCode[read] = sub;
                     }
                 }
-            return assignedInCode;
+        }
+
+        /// <summary>The component that a GetComponent&lt;T&gt;-like call asks for, as the scene holds it (an abstract type's
+        /// class in the scene); null if it is none the scene can hold (not a component, abstract, a Transform).</summary>
+        static Type ComponentNeeded(MethodInfo get)
+        {
+            Type needed = get.GetGenericArguments()[0];
+            if (concreteInScene.TryGetValue(needed, out Type concrete)) needed = concrete;
+            return typeof(Component).IsAssignableFrom(needed) && !needed.IsAbstract && needed != typeof(Transform) ? needed : null;
         }
 
         /// <summary>The components that any class's code gets from a field's object (x.field.GetComponent<T>(): "";
@@ -154,9 +163,8 @@ namespace TribeCodePlayer
                         if (!(Called(t, il, i) is MethodInfo mi) || !mi.IsGenericMethod) continue;
                         bool inChildren = mi.Name == "GetComponentInChildren" || mi.Name == "GetComponentsInChildren";
                         if (mi.Name != "GetComponent" && mi.Name != "GetComponentInParent" && !inChildren) continue; // an object is its own parent
-                        Type needed = mi.GetGenericArguments()[0];
-                        if (concreteInScene.TryGetValue(needed, out Type concrete)) needed = concrete;
-                        if (!typeof(Component).IsAssignableFrom(needed) || needed.IsAbstract || needed == typeof(Transform)) continue;
+                        Type needed = ComponentNeeded(mi);
+                        if (needed == null) continue;
                         string key = null;
                         int p = il[i - 1] == 0x16 || il[i - 1] == 0x17 ? i - 1 : i; // an includeInactive argument
                         // "this" is ldarg.0 in the class, ldarg.0; ldfld <>4__this in a nested one
@@ -263,6 +271,7 @@ namespace TribeCodePlayer
 
         static void FillFields(object target, GameObject owner, int depth, int nesting)
         {
+            ReadGameCode();
             foreach (FieldInfo f in SerializedFields(target.GetType()))
             {
                 object value = f.GetValue(target), filled;
@@ -270,7 +279,6 @@ namespace TribeCodePlayer
                     filled = owner.GetComponent(f.FieldType) ?? owner.AddComponent(f.FieldType);
                 else
                 {
-                    AssignedInCode();
                     Type type = castInCode.TryGetValue(f, out Type sub) ? sub : concreteInScene.TryGetValue(f.FieldType, out Type concrete) ? concrete : f.FieldType;
                     filled = Fill(type, f.Name, value, owner, depth, nesting);
                 }
@@ -410,13 +418,14 @@ namespace TribeCodePlayer
         static FieldInfo[] SerializedFields(Type type)
         {
             if (fieldsByType.TryGetValue(type, out var found)) return found;
+            ReadGameCode();
             var list = new List<FieldInfo>();
             for (Type t = type; t != null && t != typeof(Object) && t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
-                    if (!Serialized(f.FieldType) || (typeof(Object).IsAssignableFrom(f.FieldType) && AssignedInCode().Contains(t.IsGenericType ? t.GetGenericTypeDefinition().GetField(f.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : f) && !sameObject.Contains((t, f.Name)))) continue;
+                    if (!Serialized(f.FieldType) || (typeof(Object).IsAssignableFrom(f.FieldType) && assignedInCode.Contains(t.IsGenericType ? t.GetGenericTypeDefinition().GetField(f.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : f) && !sameObject.Contains((t, f.Name)))) continue;
                     // a reference hidden from the inspector is one nobody set in the scene
                     if (typeof(Object).IsAssignableFrom(f.FieldType) && f.IsDefined(typeof(HideInInspector), true)) continue;
                     // a field typed by the class's type parameter (T DefaultBtn) is left to each use of the class
