@@ -26,6 +26,7 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
 
         static MonoBehaviour[] ordered = new MonoBehaviour[0];
+        static readonly Dictionary<string, (MonoBehaviour b, MethodInfo m)[]> receivers = new Dictionary<string, (MonoBehaviour, MethodInfo)[]>();
         static bool reorder;
 
         internal static void Register(MonoBehaviour b) { behaviours.Add(b); reorder = true; }
@@ -92,6 +93,7 @@ namespace UnityEngine
             if (behaviours.RemoveAll(b => b.m_Destroyed) > 0 || reorder)
             {
                 ordered = behaviours.OrderBy(ExecutionOrder).ToArray();
+                receivers.Clear();
                 reorder = false;
             }
             var order = ordered;
@@ -113,13 +115,14 @@ namespace UnityEngine
             return condition();
         }
 
+        /// <summary>Sends a frame message to the running behaviours whose class has it (those are found once per
+        /// ordering, as most behaviours have no Update).</summary>
         static void SendToRunning(MonoBehaviour[] order, string message)
         {
-            foreach (var b in order)
-            {
-                MethodInfo m = Message(b.GetType(), message);
-                if (m != null && b.m_Started && IsRunning(b)) Send(b, m);
-            }
+            if (!receivers.TryGetValue(message, out var list))
+                receivers[message] = list = order.Select(b => (b, Message(b.GetType(), message))).Where(x => x.Item2 != null).ToArray();
+            foreach (var (b, m) in list)
+                if (b.m_Started && IsRunning(b)) Send(b, m);
         }
 
         static bool IsRunning(MonoBehaviour b) { return !b.m_Destroyed && b.m_Enabled && b.m_Awoken && b.gameObject.activeInHierarchy; }
