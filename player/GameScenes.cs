@@ -17,7 +17,7 @@ namespace TribeCodePlayer
         /// <summary>The boot scene's objects: the loader and what it finds with FindObjectOfType.</summary>
         static readonly Type[] bootRoots =
         {
-            typeof(GConfig), typeof(DConfig), typeof(TConfig), typeof(PConfig), typeof(ConfigRuntimeContainer),
+            typeof(GConfig), typeof(DConfig), typeof(TConfig), typeof(PConfig), typeof(FlowConfig), typeof(ConfigRuntimeContainer),
             typeof(PlatformManager), typeof(UnityEngine.EventSystems.EventSystem), typeof(GameLoader),
         };
 
@@ -275,6 +275,17 @@ namespace TribeCodePlayer
             float[] heights = { 0, 0, -10, -30, 10, -20, -10, -10 };
             for (int i = 0; i < heights.Length; i++) intro.introPhaseGos[i].transform.position = new Vector3(0, heights[i], 0);
             Wiring.NewObject("enterPlayerNameGui", Get<NewGameMenu>(made).transform).AddComponent<EnterPlayerNameGUI>();
+            // the predictions bar's slots for the running weather, season and minor event
+            var predictions = Get<UIPredictionsList>(made);
+            UIPrediction Running(string name)
+            {
+                var ui = Wiring.NewObject(name, predictions.transform).AddComponent<UIPrediction>();
+                ui.ActiveEventPrediction = true;
+                return ui;
+            }
+            predictions.activeWeatherUI = Running("activeWeatherUI");
+            predictions.activeSeasonUI = Running("activeSeasonUI");
+            predictions.activeMinorUI = Running("activeMinorUI");
             Game game = Get<Game>(made);
             game.gameObject.AddComponent<PassTurnController>();
             var creatures = Wiring.NewObject("creaturesHandler", game.transform).AddComponent<CreaturesHandler>();

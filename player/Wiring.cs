@@ -265,6 +265,14 @@ namespace TribeCodePlayer
             (typeof(SquashPP), "iconImage"),
         };
 
+        /// <summary>Arrays that the scene files fill with so many objects, as the code indexes them up to a count it
+        /// holds elsewhere (a food bar's sections: GConfig.foodTurns).</summary>
+        static readonly (Type owner, string field, int length)[] sceneArrays =
+        {
+            (typeof(StateBarUI), "barSectionImages", 3),
+            (typeof(StateBarUI), "barSectionFillImages", 3),
+        };
+
         /// <summary>Fills a data asset read from a file: its strings, arrays, lists and [Serializable] classes, and
         /// art placeholders; its references to objects stay as the file has them.</summary>
         public static void FillAsset(ScriptableObject asset) { FillFields(asset, null, MaxDepth, 0); }
@@ -277,6 +285,12 @@ namespace TribeCodePlayer
                 object value = f.GetValue(target), filled;
                 if (value == null && owner != null && sameObject.Contains((f.DeclaringType, f.Name)))
                     filled = owner.GetComponent(f.FieldType) ?? owner.AddComponent(f.FieldType);
+                else if (owner != null && ((value as Array)?.Length ?? 0) == 0 && sceneArrays.FirstOrDefault(a => a.owner == f.DeclaringType && a.field == f.Name) is var a && a.length > 0)
+                {
+                    Array array = Array.CreateInstance(f.FieldType.GetElementType(), a.length);
+                    for (int i = 0; i < a.length; i++) array.SetValue(Reference(f.FieldType.GetElementType(), f.Name + i, owner, depth), i);
+                    filled = array;
+                }
                 else
                 {
                     Type type = castInCode.TryGetValue(f, out Type sub) ? sub : concreteInScene.TryGetValue(f.FieldType, out Type concrete) ? concrete : f.FieldType;
