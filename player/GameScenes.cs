@@ -104,6 +104,8 @@ namespace TribeCodePlayer
         {
             (typeof(MessagePanel), "startHidden", "true"),
             (typeof(TConfig), "isMainConfig", "true"),
+            (typeof(TitleScreenMenuButton), "isEnabledDuringPause", "true"), // it sits in the pause menu
+            (typeof(EndCreditsScreen), "disableOnHidden", "false"), // PauseMenu finds it (FindObjectOfType) while it is hidden
             (typeof(UIPip), "CreatureDefinition", "'" + Defs + "CreatureDefinition/Pip'"),
             (typeof(GConfig), "defaultElderDefinition", "'" + Defs + "ElderDefinition/Matus'"),
             (typeof(GConfig), "enableStartPipTraits", "false"),
@@ -318,6 +320,24 @@ namespace TribeCodePlayer
             game.MainCamera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>();
             game.cameraResizer = Wiring.NewObject("cameraResizer", game.transform).AddComponent<CameraResizer>();
             game.cameraResizer.camerasToZoom = new[] { game.MainCamera };
+            // the scales' "more predictions" float, one for all, in the game's GUI: a hidden scale's object is inactive, and
+            // the float is found with GetComponentInChildren when the scales reset (ClearGame)
+            GameObject balance = Wiring.NewObject("uiScaleBalancePrefab", null, false);
+            balance.AddComponent<UIScaleBalance>().morePredictionsUI = Wiring.NewObject("morePredictionsUI", game.guiMain.transform).AddComponent<MoveFloatHandler>();
+            Wiring.Wire(balance.GetComponent<UIScaleBalance>());
+            Wiring.MakePrefab(balance);
+            balance.SetActive(true);
+            Get<UIScalesHandler>(made).uiScaleBalancePrefab = balance.GetComponent<UIScaleBalance>();
+            // the build menu's buttons and columns, cloned from prefabs by a generic GetOrAdd<T>
+            var viewer = game.buildingViewer = Wiring.NewObject("buildingViewer", game.transform).AddComponent<SimplerBuildingViewer>();
+            viewer.buildingType1ButtonPrefab = Prefab<BuildingViewer_BuildingType1Button>("buildingType1ButtonPrefab");
+            viewer.buildingType2ButtonPrefab = Prefab<BuildingViewer_BuildingType2Button>("buildingType2ButtonPrefab");
+            viewer.buildingColumnPrefab = Prefab<BuildingViewer_BuildingColumn>("buildingColumnPrefab");
+            viewer.buildingButtonPrefab = Prefab<BuildingViewer_BuildingButton>("buildingButtonPrefab");
+            // the pause menu (the pause key opens it in play) with its exit to the title
+            game.pauseMenu = Wiring.NewObject("pauseMenu", game.guiMain.transform).AddComponent<PauseMenu>();
+            Wiring.NewObject("titleScreenButton", game.pauseMenu.transform).AddComponent<TitleScreenMenuButton>();
+            game.gameObject.AddComponent<ClickAnywhereActions>().pauseMenu = game.pauseMenu;
             var options = Wiring.NewObject("optionsMessage", game.guiMain.transform).AddComponent<OptionsMessage>().gameObject.AddComponent<OptionsGenerator>();
             options.controlsPivotsController = Children(options, "controlsPivotsController", 4);
             options.controlsPivotsKeyboard = Children(options, "controlsPivotsKeyboard", 4);

@@ -178,7 +178,7 @@ namespace TribeCodePlayer
                         if (key == null || (key == "" && needed == type && !inChildren)) continue;
                         // from its own object: a class that has subclasses only when it keeps it in a field (stfld, or a Ref's
                         // Set); else the code may be after a subclass that it adds itself
-                        if (key == "" && HasSubclasses(needed) && (i + 9 >= il.Length || !(il[i + 5] == 0x7D || Called(t, il, i + 5)?.Name == "Set"))) continue;
+                        if (key == "" && HasSubclasses(needed) && (i + 9 >= il.Length || !(il[i + 5] == 0x7D || Called(t, il, i + 5)?.Name == "Set" || SetOnResult(t, il, i + 5, needed)))) continue;
                         // field = GetComponent<T>(): that field's object is the class's own
                         if (key == "" && !inChildren && i + 9 < il.Length && il[i + 5] == 0x7D && FieldAt(t, il, i + 6) is FieldInfo own) ownObject.Add(own.Name);
                         if (inChildren) key = key + "/";
@@ -214,6 +214,15 @@ namespace TribeCodePlayer
                 // else another store, or a token's byte
             }
             return null;
+        }
+
+        /// <summary>Whether the code sets a field of the component it just got (GetComponent<T>().field = ...), within
+        /// the few instructions that make the value: then it counts on finding one.</summary>
+        static bool SetOnResult(Type t, byte[] il, int from, Type component)
+        {
+            for (int j = from; j < Math.Min(il.Length - 4, from + 40); j++)
+                if (il[j] == 0x7D && FieldAt(t, il, j + 1) is FieldInfo f && f.DeclaringType.IsAssignableFrom(component)) return true;
+            return false;
         }
 
         static bool IsCloning(Type t, byte[] il, int at)
@@ -266,11 +275,12 @@ namespace TribeCodePlayer
         };
 
         /// <summary>Arrays that the scene files fill with so many objects, as the code indexes them up to a count it
-        /// holds elsewhere (a food bar's sections: GConfig.foodTurns).</summary>
+        /// holds elsewhere (a food bar's sections: GConfig.foodTurns); for a Transform, the children the code walks.</summary>
         static readonly (Type owner, string field, int length)[] sceneArrays =
         {
             (typeof(StateBarUI), "barSectionImages", 3),
             (typeof(StateBarUI), "barSectionFillImages", 3),
+            (typeof(UICounter), "containerTr", 7), // a mark each difficulty up to the chosen one (DifficultyChoice below TUTORIAL)
         };
 
         /// <summary>Fills a data asset read from a file: its strings, arrays, lists and [Serializable] classes, and
@@ -285,7 +295,7 @@ namespace TribeCodePlayer
                 object value = f.GetValue(target), filled;
                 if (value == null && owner != null && sameObject.Contains((f.DeclaringType, f.Name)))
                     filled = owner.GetComponent(f.FieldType) ?? owner.AddComponent(f.FieldType);
-                else if (owner != null && ((value as Array)?.Length ?? 0) == 0 && sceneArrays.FirstOrDefault(a => a.owner == f.DeclaringType && a.field == f.Name) is var a && a.length > 0)
+                else if (owner != null && f.FieldType.IsArray && ((value as Array)?.Length ?? 0) == 0 && sceneArrays.FirstOrDefault(a => a.owner == f.DeclaringType && a.field == f.Name) is var a && a.length > 0)
                 {
                     Array array = Array.CreateInstance(f.FieldType.GetElementType(), a.length);
                     for (int i = 0; i < a.length; i++) array.SetValue(Reference(f.FieldType.GetElementType(), f.Name + i, owner, depth), i);
@@ -297,6 +307,8 @@ namespace TribeCodePlayer
                     filled = Fill(type, f.Name, value, owner, depth, nesting);
                 }
                 if (!ReferenceEquals(filled, value)) f.SetValue(target, filled);
+                if (value == null && filled is Transform holder && sceneArrays.FirstOrDefault(a => a.owner == f.DeclaringType && a.field == f.Name) is var c && c.length > 0)
+                    for (int i = holder.childCount; i < c.length; i++) NewObject(f.Name + i, holder);
                 GameObject go = filled as GameObject ?? (filled as Component)?.gameObject;
                 if (value == null && nesting == 0 && go != null)
                 {

@@ -136,7 +136,7 @@ public class StartGameController : MonoBehaviour
 		if (directEnterGameAtFirstPlay && Game.I.PlayerProfileData.IsFirstGame)
 			NewGame_FromIntro_ToName();
         else
-			cameraIntroController.MoveTo_SaveSlots();
+			cameraIntroController.MoveTo_SaveSlots(goUp: true); // from the title: with one profile, on to its game slot
 	}
 
 	public void OnClickNewGame()

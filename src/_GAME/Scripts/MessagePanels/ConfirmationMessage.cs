@@ -41,8 +41,8 @@ public class ConfirmationMessage : MessagePanel
             titleTextUI.SetActive(!string.IsNullOrEmpty(title));
         }
 
-        SetButton(yesButton, onYes, yesKey, !doNotShowConfirmButton);
-        SetButton(noButton, onNo, noKey, !hideNoButton);
+        SetButton(yesButton, onYes, string.IsNullOrEmpty(yesKey) ? "yes" : yesKey, !doNotShowConfirmButton);
+        SetButton(noButton, onNo, string.IsNullOrEmpty(noKey) ? "no" : noKey, !hideNoButton);
 
         if (autoDenyCO != null) StopCoroutine(autoDenyCO);
         autoDenyCO = null;
