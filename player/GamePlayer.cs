@@ -174,15 +174,32 @@ namespace TribeCodePlayer
             InputHost.Release(key);
         }
 
+        /// <summary>The mouse moves to a point of the world (as `objects` prints positions): the pointer enters the world
+        /// object that takes pointer events there (a map cell, a creature), as the camera's raycaster finds it; a click
+        /// presses and releases the button over it.</summary>
         static void Mouse(float x, float y, bool click)
         {
             InputHost.SetMousePosition(new Vector3(x, y, 0f));
             PointerHost.position = new Vector2(x, y);
+            GameObject over = WorldObjectAt(new Vector2(x, y));
+            PointerHost.Enter(over);
             if (!click) return;
             EngineLoop.Frame();
             InputHost.PressMouseButton(0);
+            if (over != null) PointerHost.Down(over);
             EngineLoop.Frame();
             InputHost.ReleaseMouseButton(0);
+            if (over != null) PointerHost.Up(over);
+        }
+
+        /// <summary>The nearest active world object (the game's GameWorldElement: a map cell, a building, a creature) with
+        /// a pointer handler, within a map cell.</summary>
+        static GameObject WorldObjectAt(Vector2 point)
+        {
+            return Object.FindObjectsOfType<MonoBehaviour>()
+                .Where(b => b.GetComponent<GameWorldElement>() != null && (b is IPointerEnterHandler || b is IPointerClickHandler || b is IPointerDownHandler))
+                .Select(b => (b.gameObject, distance: Vector2.Distance(point, b.transform.position)))
+                .Where(o => o.distance < 0.6f).OrderBy(o => o.distance).Select(o => o.gameObject).FirstOrDefault();
         }
 
         /// <summary>What a button's persistent listener would call: the method on the scene's object of that type (or a

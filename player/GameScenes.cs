@@ -251,6 +251,16 @@ namespace TribeCodePlayer
             Wiring.NewObject("SideMists", world).AddComponent<SideMistsController>();
             var map = Get<Grid>(made).gameObject.AddComponent<MapController>();
             map.terrainPrefab = Prefab<MapTerrain>("terrainPrefab");
+            // a map cell takes the pointer: hovering shows it (and plans a placement there), a click acts on it
+            var cell = map.terrainPrefab.GetComponent<MapTerrain>();
+            var pointer = map.terrainPrefab.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+            foreach (var (id, method) in new[] { (UnityEngine.EventSystems.EventTriggerType.PointerEnter, nameof(MapTerrain.Enter)),
+                (UnityEngine.EventSystems.EventTriggerType.PointerExit, nameof(MapTerrain.Exit)), (UnityEngine.EventSystems.EventTriggerType.PointerClick, nameof(MapTerrain.PrimaryAction)) })
+            {
+                var entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = id };
+                entry.callback.AddPersistentListener(cell, method);
+                pointer.triggers.Add(entry);
+            }
             Wiring.NewObject("roadController", map.transform).AddComponent<RoadController>();
             map.outerMapTerrains = Children(map, "outerMapTerrain", 4).Select(t => t.gameObject.AddComponent<MapOuterTerrain>()).ToArray();
             foreach (Direction side in new[] { Direction.N, Direction.E, Direction.S, Direction.W })

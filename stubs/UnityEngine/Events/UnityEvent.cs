@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine.Events): UnityEvent and UnityAction. Only runtime listeners (added by
-// code) exist here; they are not serialized, so Instantiate gives a clone an event without them, as Unity does.
-// The persistent (editor-set) listeners are none: their count is 0.
+// Stand-in for the Unity engine (UnityEngine.Events): UnityEvent and UnityAction. Runtime listeners (added by code)
+// are not serialized, so Instantiate gives a clone an event without them, as Unity does; persistent listeners (a
+// target object and a method without parameters, as a scene file holds them) are, and a clone's call its own object.
 using System;
 using System.Collections.Generic;
 
@@ -24,10 +24,37 @@ namespace UnityEngine.Events
 
         public void RemoveAllListeners() { m_Calls.Clear(); }
 
-        // Persistent listeners are the ones set in the editor; none exist here.
-        public int GetPersistentEventCount() { return 0; }
-        public UnityEngine.Object GetPersistentTarget(int index) { return null; }
-        public string GetPersistentMethodName(int index) { return string.Empty; }
+        [Serializable]
+        class PersistentCall
+        {
+            public UnityEngine.Object target;
+            public string methodName;
+        }
+
+        [SerializeField] List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        /// <summary>Not a Unity API: a listener as a scene file holds it (what the editor sets), called before the
+        /// runtime ones.</summary>
+        public void AddPersistentListener(UnityEngine.Object target, string methodName)
+        {
+            m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
+        }
+
+        protected void InvokePersistent()
+        {
+            foreach (var call in m_PersistentCalls.ToArray())
+                if (call.target != null)
+                    try
+                    {
+                        call.target.GetType().GetMethod(call.methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+                            | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(call.target, null);
+                    }
+                    catch (System.Reflection.TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+        }
+
+        public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
+        public UnityEngine.Object GetPersistentTarget(int index) { return m_PersistentCalls[index].target; }
+        public string GetPersistentMethodName(int index) { return m_PersistentCalls[index].methodName; }
     }
 
     [Serializable]
@@ -35,7 +62,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) { AddCall(call); }
         public void RemoveListener(UnityAction call) { RemoveCall(call); }
-        public void Invoke() { foreach (UnityAction c in Calls()) c(); }
+        public void Invoke() { InvokePersistent(); foreach (UnityAction c in Calls()) c(); }
     }
 
     [Serializable]
@@ -43,7 +70,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) { AddCall(call); }
         public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
-        public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in Calls()) c(arg0); }
+        public void Invoke(T0 arg0) { InvokePersistent(); foreach (UnityAction<T0> c in Calls()) c(arg0); }
     }
 
     [Serializable]
@@ -51,7 +78,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) { AddCall(call); }
         public void RemoveListener(UnityAction<T0, T1> call) { RemoveCall(call); }
-        public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> c in Calls()) c(arg0, arg1); }
+        public void Invoke(T0 arg0, T1 arg1) { InvokePersistent(); foreach (UnityAction<T0, T1> c in Calls()) c(arg0, arg1); }
     }
 
     [Serializable]
@@ -59,6 +86,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1, T2> call) { AddCall(call); }
         public void RemoveListener(UnityAction<T0, T1, T2> call) { RemoveCall(call); }
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (UnityAction<T0, T1, T2> c in Calls()) c(arg0, arg1, arg2); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { InvokePersistent(); foreach (UnityAction<T0, T1, T2> c in Calls()) c(arg0, arg1, arg2); }
     }
 }
