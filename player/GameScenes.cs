@@ -226,11 +226,13 @@ namespace TribeCodePlayer
             return Resources.Load<T>(path) ?? throw new InvalidOperationException("no " + typeof(T).Name + " at Resources/" + path);
         }
 
-        /// <summary>A prefab carrying T, wired: what the code instantiates.</summary>
-        static GameObject Prefab<T>(string name) where T : Component
+        /// <summary>A prefab carrying T, wired (after what the scene sets on it): what the code instantiates.</summary>
+        static GameObject Prefab<T>(string name, Action<T> setUp = null) where T : Component
         {
             GameObject go = Wiring.NewObject(name, null, false);
-            Wiring.Wire(go.AddComponent<T>());
+            T component = go.AddComponent<T>();
+            setUp?.Invoke(component);
+            Wiring.Wire(component);
             Wiring.MakePrefab(go);
             go.SetActive(true);
             return go;
@@ -332,12 +334,9 @@ namespace TribeCodePlayer
             game.cameraResizer.camerasToZoom = new[] { game.MainCamera };
             // the scales' "more predictions" float, one for all, in the game's GUI: a hidden scale's object is inactive, and
             // the float is found with GetComponentInChildren when the scales reset (ClearGame)
-            GameObject balance = Wiring.NewObject("uiScaleBalancePrefab", null, false);
-            balance.AddComponent<UIScaleBalance>().morePredictionsUI = Wiring.NewObject("morePredictionsUI", game.guiMain.transform).AddComponent<MoveFloatHandler>();
-            Wiring.Wire(balance.GetComponent<UIScaleBalance>());
-            Wiring.MakePrefab(balance);
-            balance.SetActive(true);
-            Get<UIScalesHandler>(made).uiScaleBalancePrefab = balance.GetComponent<UIScaleBalance>();
+            var morePredictions = Wiring.NewObject("morePredictionsUI", game.guiMain.transform).AddComponent<MoveFloatHandler>();
+            Get<UIScalesHandler>(made).uiScaleBalancePrefab = Prefab<UIScaleBalance>("uiScaleBalancePrefab", b => b.morePredictionsUI = morePredictions)
+                .GetComponent<UIScaleBalance>();
             // the build menu's buttons and columns, cloned from prefabs by a generic GetOrAdd<T>
             var viewer = game.buildingViewer = Wiring.NewObject("buildingViewer", game.transform).AddComponent<SimplerBuildingViewer>();
             viewer.buildingType1ButtonPrefab = Prefab<BuildingViewer_BuildingType1Button>("buildingType1ButtonPrefab");

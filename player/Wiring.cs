@@ -293,12 +293,13 @@ namespace TribeCodePlayer
             foreach (FieldInfo f in SerializedFields(target.GetType()))
             {
                 object value = f.GetValue(target), filled;
+                int count = owner == null ? 0 : sceneArrays.FirstOrDefault(a => a.owner == f.DeclaringType && a.field == f.Name).length;
                 if (value == null && owner != null && sameObject.Contains((f.DeclaringType, f.Name)))
                     filled = owner.GetComponent(f.FieldType) ?? owner.AddComponent(f.FieldType);
-                else if (owner != null && f.FieldType.IsArray && ((value as Array)?.Length ?? 0) == 0 && sceneArrays.FirstOrDefault(a => a.owner == f.DeclaringType && a.field == f.Name) is var a && a.length > 0)
+                else if (count > 0 && f.FieldType.IsArray && ((value as Array)?.Length ?? 0) == 0)
                 {
-                    Array array = Array.CreateInstance(f.FieldType.GetElementType(), a.length);
-                    for (int i = 0; i < a.length; i++) array.SetValue(Reference(f.FieldType.GetElementType(), f.Name + i, owner, depth), i);
+                    Array array = Array.CreateInstance(f.FieldType.GetElementType(), count);
+                    for (int i = 0; i < count; i++) array.SetValue(Reference(f.FieldType.GetElementType(), f.Name + i, owner, depth), i);
                     filled = array;
                 }
                 else
@@ -307,8 +308,8 @@ namespace TribeCodePlayer
                     filled = Fill(type, f.Name, value, owner, depth, nesting);
                 }
                 if (!ReferenceEquals(filled, value)) f.SetValue(target, filled);
-                if (value == null && filled is Transform holder && sceneArrays.FirstOrDefault(a => a.owner == f.DeclaringType && a.field == f.Name) is var c && c.length > 0)
-                    for (int i = holder.childCount; i < c.length; i++) NewObject(f.Name + i, holder);
+                if (value == null && filled is Transform holder)
+                    for (int i = holder.childCount; i < count; i++) NewObject(f.Name + i, holder);
                 GameObject go = filled as GameObject ?? (filled as Component)?.gameObject;
                 if (value == null && nesting == 0 && go != null)
                 {
