@@ -45,7 +45,7 @@ namespace TribeCodePlayer
             typeof(PredictionBattleHandler), typeof(UIScalesHandler), typeof(BuildingViewerInfo), typeof(SeaCreator),
             typeof(BuildingsFeedbackContainer), typeof(GodAnimation), typeof(SelectionPrompt), typeof(FrontCoverLayer),
             typeof(InGameSidesUILayer), typeof(UICanvasesMain), typeof(CreaturesRecapMenu), typeof(UnlocksRecapMenu),
-            typeof(StaticInput), typeof(PCInputController), typeof(NewsMessage), typeof(Eventopedia),
+            typeof(StaticInput), typeof(PCInputController), typeof(NewsMessage), typeof(Eventopedia), typeof(AudioListenerMover),
         };
 
         static readonly string[] loadedByGameLoader =
@@ -232,7 +232,7 @@ namespace TribeCodePlayer
             GameObject go = Wiring.NewObject(name, null, false);
             T component = go.AddComponent<T>();
             setUp?.Invoke(component);
-            Wiring.Wire(component);
+            Wiring.WireHierarchy(go);
             Wiring.MakePrefab(go);
             go.SetActive(true);
             return go;
@@ -253,6 +253,12 @@ namespace TribeCodePlayer
             Wiring.NewObject("SideMists", world).AddComponent<SideMistsController>();
             var map = Get<Grid>(made).gameObject.AddComponent<MapController>();
             map.terrainPrefab = Prefab<MapTerrain>("terrainPrefab");
+            // a building's shell, its sprites with the shade and the construction's structure: the cell adds the Building
+            map.buildingPrefab = Prefab<BuildingSpriteFeedback>("buildingPrefab", sprites =>
+            {
+                Wiring.NewObject("ShadeSprite", sprites.transform).AddComponent<SpriteRenderer>();
+                Wiring.NewObject("wipStructure", sprites.transform).AddComponent<BuildingWipStructure>();
+            });
             // a map cell takes the pointer: hovering shows it (and plans a placement there), a click acts on it
             var cell = map.terrainPrefab.GetComponent<MapTerrain>();
             var pointer = map.terrainPrefab.AddComponent<UnityEngine.EventSystems.EventTrigger>();
@@ -263,7 +269,24 @@ namespace TribeCodePlayer
                 entry.callback.AddPersistentListener(cell, method);
                 pointer.triggers.Add(entry);
             }
-            Wiring.NewObject("roadController", map.transform).AddComponent<RoadController>();
+            // a building's feedback finds its production arrow and its warning by name
+            Get<GameElementsInfosController>(made).buildingFeedbackPrefab = Prefab<BuildingFeedback>("buildingFeedbackPrefab", feedback =>
+            {
+                var area = Wiring.NewObject("ProductionArea", feedback.transform);
+                Wiring.NewObject("DynamicProductionArrowPopUp", area.transform).AddComponent<DynamicProductionArrowPopUp>();
+                // the pop-ups of what it takes in and gives out (two each), under their containers
+                foreach (var pivot in new[] { feedback.inResourcesPivotTr = Wiring.NewObject("inResourcesPivotTr", feedback.transform).transform,
+                    feedback.outResourcesPivotTr = Wiring.NewObject("outResourcesPivotTr", feedback.transform).transform })
+                {
+                    pivot.gameObject.AddComponent<ContainerPopUp>();
+                    foreach (Transform popUp in Children(pivot, "resourcePopUp", 2))
+                        popUp.gameObject.AddComponent<ResourcePopUpInOut>().gameObject.AddComponent<OutputArrowPopUp>();
+                }
+                var warning = Wiring.NewObject("WarningPopUp", feedback.transform).AddComponent<WarningPopUp>();
+                Wiring.NewObject("contextualButton", warning.transform).AddComponent<WarningPopUpContextualButton>();
+            }).GetComponent<BuildingFeedback>();
+            // the roads drawn between buildings, a sprite each
+            Wiring.NewObject("roadController", map.transform).AddComponent<RoadController>().roadPrefab = Prefab<SpriteRenderer>("roadPrefab");
             map.outerMapTerrains = Children(map, "outerMapTerrain", 4).Select(t => t.gameObject.AddComponent<MapOuterTerrain>()).ToArray();
             foreach (Direction side in new[] { Direction.N, Direction.E, Direction.S, Direction.W })
                 Wiring.NewObject("outerBorder" + side, world).AddComponent<OuterBorderCreator>().side = side;
@@ -310,6 +333,13 @@ namespace TribeCodePlayer
             creatures.machinePrefab = Prefab<Creature>("machinePrefab");
             creatures.creaturePrefab = Prefab<Creature>("creaturePrefab");
             game.guiMain = Wiring.NewObject("guiMain", game.transform);
+            // the gauge of the next unlock sits in a panel that hides and shows it
+            var unlocksPanel = Wiring.NewObject("unlocksPanel", game.guiMain.transform).AddComponent<HidingMenuHandler>();
+            game.GetComponent<PassTurnController>().unlockGaugeUI = Wiring.NewObject("unlockGaugeUI", unlocksPanel.transform).AddComponent<UnlockGaugeUI>();
+            // the passing turn's phase is written under a pivot that shows it while the turn passes
+            var day = game.dayTimeAnimation = Wiring.NewObject("dayTimeAnimation", game.transform).AddComponent<DayTimeAnimation>();
+            day.phaseTextPivot = Wiring.NewObject("phaseTextPivot", day.transform);
+            day.phaseText = Wiring.NewObject("phaseText", day.phaseTextPivot.transform).AddComponent<TextUI>();
             // the cutscenes' talking instances sit under the tutorial controller, which shows them in the tutorial message
             var tutorial = Wiring.NewObject("tutorialController", game.transform).AddComponent<TutorialController>();
             game.tutorialController = tutorial;

@@ -18,7 +18,7 @@ namespace TribeCodePlayer
     public static class Wiring
     {
         /// <summary>How many levels of new child objects one wiring makes at the most.</summary>
-        public const int MaxDepth = 5;
+        public const int MaxDepth = 6;
 
         static readonly Dictionary<Type, FieldInfo[]> fieldsByType = new Dictionary<Type, FieldInfo[]>();
         static readonly Dictionary<Type, bool> singletonTypes = new Dictionary<Type, bool>();
@@ -51,6 +51,9 @@ namespace TribeCodePlayer
                 scroll.viewport = NewObject("Viewport", c.transform).GetComponent<RectTransform>();
                 scroll.content = NewObject("Content", scroll.viewport).GetComponent<RectTransform>();
             }
+            // a control shows its state on its own image (Button.image), as Unity sets it when the control is added
+            if (c is Selectable control && control.targetGraphic == null)
+                control.targetGraphic = c.GetComponent<Image>() ?? c.gameObject.AddComponent<Image>();
             if (c is MoveFloatHandler floating && floating.pivots.Length == 0)
             {
                 floating.pivots = new[] { NewObject("pivot0", c.transform).transform, NewObject("pivot1", c.transform).transform };
@@ -281,6 +284,15 @@ namespace TribeCodePlayer
             (typeof(StateBarUI), "barSectionImages", 3),
             (typeof(StateBarUI), "barSectionFillImages", 3),
             (typeof(UICounter), "containerTr", 7), // a mark each difficulty up to the chosen one (DifficultyChoice below TUTORIAL)
+            (typeof(ProductionArrowUI), "barSectionImages", 3), // a building's production arrow, as the food bar
+            (typeof(ProductionArrowUI), "barSectionFillImages", 3),
+            (typeof(ProductionArrowUI), "barSectionFillPreviousImages", 3),
+            (typeof(BuildingWipStructure), "signs", 6), // a construction's sign for each number of stages left, none to five
+            // a map cell's selection frames, the first shown at once
+            (typeof(TerrainSelection), "goodSprites", 1),
+            (typeof(TerrainSelection), "neutralSprites", 1),
+            (typeof(TerrainSelection), "badSprites", 1),
+            (typeof(TerrainSelection), "whiteSprites", 1),
         };
 
         /// <summary>Fills a data asset read from a file: its strings, arrays, lists and [Serializable] classes, and
@@ -356,8 +368,8 @@ namespace TribeCodePlayer
             if (!typeof(Component).IsAssignableFrom(type)) return Placeholder(type, name);
             if (type.IsAbstract) return null;
             if (IsSingleton(type)) return owner.GetComponent(type) != null ? null : Singleton(type, owner); // not itself (TConfig.testConfigScenario)
-            // a part's field of its container's type refers to the container it sits in
-            for (Transform up = owner.transform.parent; up != null; up = up.parent)
+            // a part's field of its container's type refers to the container it sits in (an image is no container)
+            for (Transform up = owner.transform.parent; up != null && !typeof(Graphic).IsAssignableFrom(type); up = up.parent)
                 if (up.GetComponent(type) is Component container) return container;
             if (depth >= MaxDepth) return null;
             GameObject go = NewObject(name, owner.transform);

@@ -26,11 +26,12 @@ public static class CoroutineUtils
     }
 
     /// <summary>
-    /// Runs the coroutine on parent, nested coroutines included, catching what it throws: done gets the exception
-    /// (null when it ended well). With throwException the exception is also logged as one.
+    /// Runs the coroutine within the one of parent that yields it (stopping that one stops it too), nested coroutines
+    /// included, catching what it throws: done gets the exception (null when it ended well). With throwException the
+    /// exception is also logged as one.
     /// </summary>
-    public static Coroutine StartThrowingCoroutine(bool throwException, MonoBehaviour parent, IEnumerator coroutine, Action<Exception> done)
-        => parent.StartCoroutine(RunThrowing(throwException, coroutine, done));
+    public static IEnumerator StartThrowingCoroutine(bool throwException, MonoBehaviour parent, IEnumerator coroutine, Action<Exception> done)
+        => RunThrowing(throwException, coroutine, done);
 
     static IEnumerator RunThrowing(bool throwException, IEnumerator coroutine, Action<Exception> done)
     {

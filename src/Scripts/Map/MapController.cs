@@ -13,6 +13,7 @@ public class MapController : MonoBehaviour, IClearable, ISaveable
     public int seeMaxY;
 
     public GameObject terrainPrefab;
+    public GameObject buildingPrefab;
     public VolcanoController VolcanoController;
 
     public MapTerrain[,] terrains; // big array that contains all terrains
@@ -194,6 +195,7 @@ public class MapController : MonoBehaviour, IClearable, ISaveable
             var cell = cells[iCell];
             MapTerrain terrain = mapTerrainsPool.Take();
             terrain.transform.AssignParent(transform);
+            terrain.buildingPrefabGo = buildingPrefab;
 
             float depth = GetDefaultTerrainDepth(cell);
             float rndOffsetIntensity = GConfig.I.terrainRndOffset;
@@ -1092,7 +1094,8 @@ public class MapController : MonoBehaviour, IClearable, ISaveable
         bool loadThem = Game.I.IsCurrentlyLoading && saveData.outerDefs.HasElements();
         for (int iDir = 0; iDir < 4; iDir++)
         {
-            if (!CRandom.I.RollControlled(GConfig.I.outerLandsChance))
+            // a loaded game has the lands it was given (none where the roll failed: ID 0)
+            if (loadThem ? saveData.outerDefs[iDir] == 0 : !CRandom.I.RollControlled(GConfig.I.outerLandsChance))
             {
                 continue;
             }

@@ -102,8 +102,10 @@ public class SpecialStateComponent
         target?.RefreshFeedback();
     }
 
+    // The target's feedback is refreshed when a state went (a building being reset has no feedback yet)
     public void ClearSpecialStates(Alignment ofAlignment = Alignment.NONE)
     {
+        int before = SpecialStates.Count;
         for (int i = SpecialStates.Count - 1; i >= 0; i--)
         {
             if (ofAlignment == Alignment.NONE || SpecialStates[i].bssDef.alignment == ofAlignment)
@@ -111,7 +113,7 @@ public class SpecialStateComponent
                 Remove(SpecialStates[i]);
             }
         }
-        target?.RefreshFeedback();
+        if (SpecialStates.Count != before) target?.RefreshFeedback();
     }
 
     // Each turn: the states act, then those whose time is over end

@@ -227,7 +227,7 @@ public class BuildingFeedback : GameUIElement
 
         warningPopUp = outGo.GetComponent<WarningPopUp>();
         warningPopUp.Hide();
-        warningContextualButton = warningPopUp.gameObject.GetComponentInChildren<WarningPopUpContextualButton>();
+        warningContextualButton = warningPopUp.gameObject.GetComponentInChildren<WarningPopUpContextualButton>(true);
         warningContextualButton.building = building;
     }
     void CreateDynamicProductionPopUp()
