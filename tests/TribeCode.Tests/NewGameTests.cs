@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -56,5 +58,94 @@ public class BackToTitleTests
         Assert.Contains("[button] TitleMessagePanel/TitleScreenButtonsHandler/playButton/textUINew: Play", screens[3]);
         Assert.DoesNotContain("PoolResource_Berries", screens[3]);
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), log);
+    }
+}
+
+public class ContinueTests
+{
+    /// <summary>The player as a user plays it, a few commands at a time, reading what came back before going on.</summary>
+    sealed class Session : IDisposable
+    {
+        readonly System.Diagnostics.Process player;
+        readonly System.Threading.Tasks.Task<string> errors;
+
+        public Session()
+        {
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\"")
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+                WorkingDirectory = AppContext.BaseDirectory,
+            };
+            start.Environment["TRIBECODE_PERSISTENT_DATA"] = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tribecode-continue-" + System.IO.Path.GetRandomFileName());
+            player = System.Diagnostics.Process.Start(start);
+            errors = player.StandardError.ReadToEndAsync();
+        }
+
+        /// <summary>Runs the commands; returns what they printed.</summary>
+        public string Send(params string[] commands)
+        {
+            player.StandardInput.Write(string.Join("\n", commands) + "\nframes 0\n");
+            player.StandardInput.Flush();
+            var output = new System.Text.StringBuilder();
+            string line;
+            while ((line = player.StandardOutput.ReadLine()) != null && line != "> frames 0") output.AppendLine(line);
+            return output.ToString();
+        }
+
+        public string Log()
+        {
+            Send("quit");
+            Assert.True(player.WaitForExit(60000), "the player did not end");
+            return errors.Result;
+        }
+
+        public void Dispose()
+        {
+            if (!player.HasExited) player.Kill();
+            player.Dispose();
+        }
+    }
+
+    static string Creatures(string output) => string.Join(",", Regex.Matches(output, @"C_\w+").Select(m => m.Value).OrderBy(n => n));
+
+    [Fact]
+    public void AVillageLeftAfterItsFirstTurn_ComesBackTheSameFromTheTitlesPlay()
+    {
+        using var session = new Session();
+        var commands = new System.Collections.Generic.List<string> { "wait 5", "key Space", "wait 6", "key Space", "wait 2",
+            "click TitleMessagePanel/TitleScreenButtonsHandler/newGameButton", "wait 3", "click ConfirmationMessage/noButton", "wait 5",
+            "click NewGameMenu/BtnPlay", "wait 20" };
+        for (int i = 0; i < 50; i++) commands.AddRange(new[] { "click Game/guiMain/tutorialMessage/advanceButton", "wait 2" });
+        commands.AddRange(new[] { "wait 5", "objects MapTerrain" });
+        // the first dwelling goes where the planning shows what it gives (its 4 pips): the cells nearest the elder first
+        var cells = Regex.Matches(session.Send(commands.ToArray()), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
+            .Select(m => (x: m.Groups[1].Value, y: m.Groups[2].Value))
+            .OrderBy(c => Math.Pow(double.Parse(c.x, System.Globalization.CultureInfo.InvariantCulture), 2) + Math.Pow(double.Parse(c.y, System.Globalization.CultureInfo.InvariantCulture), 2));
+        var cell = cells.Take(12).First(c => session.Send("mouse " + c.x + " " + c.y, "wait 1", "screen").Contains("outResourcesPivotTr/resourcePopUp0/textUI: 4"));
+        Assert.Contains("msg_building_built", session.Send("mouse " + cell.x + " " + cell.y + " click", "wait 1", "screen"));
+        // two clicks on the elder's last words, then the turn: the first press warns of the idle pips, the second passes it
+        string left = session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton",
+            "wait 2", "key Space", "wait 2", "key Space", "wait 70", "screen", "objects Creature");
+        Assert.Contains("TurnUI/text1UI: 07", left);
+        string berries = Regex.Match(left, @"PoolResource_Berries/textUI: \d+").Value;
+
+        string slot = session.Send("key Escape", "wait 2", "click Game/guiMain/pauseMenu/titleScreenButton", "wait 2", "click ConfirmationMessage/yesButton",
+            "wait 10", "key Space", "wait 2", "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5", "screen");
+        // the game slot tells the saved village: its day, pips and buildings
+        Assert.Contains("phase: CurrentGameSlot", slot);
+        Assert.Contains("CurrentSlotMenu/CurrentProgress/turnUI/text1UI: 07", slot);
+        Assert.Contains("CurrentSlotMenu/CurrentProgress/pipsUI/textUI: 4", slot);
+        Assert.Contains("CurrentSlotMenu/CurrentProgress/buildingsUI/textUI: 1", slot);
+
+        commands = new System.Collections.Generic.List<string> { "click CurrentSlotMenu/BtnPlay", "wait 10" };
+        for (int i = 0; i < 6; i++) commands.AddRange(new[] { "click Game/guiMain/tutorialMessage/advanceButton", "wait 2" });
+        commands.AddRange(new[] { "wait 10", "screen", "objects Creature", "objects Building" });
+        string back = session.Send(commands.ToArray());
+        Assert.Contains("phase: LEVEL", back);
+        Assert.Contains("TurnUI/text1UI: 07", back);
+        Assert.Contains(berries, back);
+        Assert.Equal(Creatures(left), Creatures(back));
+        Assert.Contains("B_Bivacco", back);
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
 }
