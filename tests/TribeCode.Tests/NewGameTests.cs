@@ -35,15 +35,23 @@ public class NewGameTests
 // Back to the title from a running village: the pause key, the pause menu's exit, its question answered yes.
 public class BackToTitleTests
 {
-    [Fact]
-    public void PauseMenuExit_AsksFirst_ThenClearsTheVillageAndShowsTheTitle()
+    /// <summary>A new game from the title, without the tutorial, up to the village after the intro.</summary>
+    internal static System.Collections.Generic.List<string> ToTheVillage()
     {
         var commands = new System.Collections.Generic.List<string> { "wait 5", "key Space", "wait 6", "key Space", "wait 2",
             "click TitleMessagePanel/TitleScreenButtonsHandler/newGameButton", "wait 3", "click ConfirmationMessage/noButton", "wait 5",
             "click NewGameMenu/BtnPlay", "wait 20" };
         // the intro's messages, each a click to finish its text and one to go on
         for (int i = 0; i < 50; i++) commands.AddRange(new[] { "click Game/guiMain/tutorialMessage/advanceButton", "wait 2" });
-        commands.AddRange(new[] { "wait 5", "screen", "key Escape", "wait 2", "click Game/guiMain/pauseMenu/titleScreenButton", "wait 2",
+        commands.Add("wait 5");
+        return commands;
+    }
+
+    [Fact]
+    public void PauseMenuExit_AsksFirst_ThenClearsTheVillageAndShowsTheTitle()
+    {
+        var commands = ToTheVillage();
+        commands.AddRange(new[] { "screen", "key Escape", "wait 2", "click Game/guiMain/pauseMenu/titleScreenButton", "wait 2",
             "screen", "click ConfirmationMessage/yesButton", "wait 10", "key Space", "wait 2", "screen", "quit" });
         string output = StartTests.RunPlayer(out string log, commands.ToArray());
 
@@ -71,13 +79,7 @@ public class ContinueTests
 
         public Session()
         {
-            var start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\"")
-            {
-                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
-                WorkingDirectory = AppContext.BaseDirectory,
-            };
-            start.Environment["TRIBECODE_PERSISTENT_DATA"] = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tribecode-continue-" + System.IO.Path.GetRandomFileName());
-            player = System.Diagnostics.Process.Start(start);
+            player = StartTests.StartPlayer();
             errors = player.StandardError.ReadToEndAsync();
         }
 
@@ -112,11 +114,8 @@ public class ContinueTests
     public void AVillageLeftAfterItsFirstTurn_ComesBackTheSameFromTheTitlesPlay()
     {
         using var session = new Session();
-        var commands = new System.Collections.Generic.List<string> { "wait 5", "key Space", "wait 6", "key Space", "wait 2",
-            "click TitleMessagePanel/TitleScreenButtonsHandler/newGameButton", "wait 3", "click ConfirmationMessage/noButton", "wait 5",
-            "click NewGameMenu/BtnPlay", "wait 20" };
-        for (int i = 0; i < 50; i++) commands.AddRange(new[] { "click Game/guiMain/tutorialMessage/advanceButton", "wait 2" });
-        commands.AddRange(new[] { "wait 5", "objects MapTerrain" });
+        var commands = BackToTitleTests.ToTheVillage();
+        commands.Add("objects MapTerrain");
         // the first dwelling goes where the planning shows what it gives (its 4 pips): the cells nearest the elder first
         var cells = Regex.Matches(session.Send(commands.ToArray()), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
             .Select(m => (x: m.Groups[1].Value, y: m.Groups[2].Value))

@@ -7,8 +7,8 @@ using Xunit;
 // The start as a user runs it: the player (player/) as its own program, with the shipped Data, commands on its input.
 public class StartTests
 {
-    /// <summary>Runs the player with these commands; returns what it printed, and its log (standard error) in errorLog.</summary>
-    internal static string RunPlayer(out string errorLog, params string[] commands)
+    /// <summary>Starts the player with its input and outputs redirected and a saved-files folder of its own.</summary>
+    internal static Process StartPlayer()
     {
         string dll = Path.Combine(AppContext.BaseDirectory, "Player.dll");
         var start = new ProcessStartInfo("dotnet", "\"" + dll + "\"")
@@ -17,7 +17,13 @@ public class StartTests
             WorkingDirectory = AppContext.BaseDirectory,
         };
         start.Environment["TRIBECODE_PERSISTENT_DATA"] = Path.Combine(Path.GetTempPath(), "tribecode-start-" + Path.GetRandomFileName());
-        using (var player = Process.Start(start))
+        return Process.Start(start);
+    }
+
+    /// <summary>Runs the player with these commands; returns what it printed, and its log (standard error) in errorLog.</summary>
+    internal static string RunPlayer(out string errorLog, params string[] commands)
+    {
+        using (var player = StartPlayer())
         {
             var errors = player.StandardError.ReadToEndAsync();
             player.StandardInput.Write(string.Join("\n", commands) + "\n");
