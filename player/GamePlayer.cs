@@ -120,7 +120,7 @@ namespace TribeCodePlayer
             }
         }
 
-        /// <summary>The active objects of the loaded scenes, leaving out what sits under a faded-out canvas group.</summary>
+        /// <summary>The active objects of the loaded scenes, leaving out what sits under a faded-out canvas group or a disabled canvas.</summary>
         static System.Collections.Generic.IEnumerable<GameObject> VisibleObjects()
         {
             var roots = Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt)
@@ -132,6 +132,8 @@ namespace TribeCodePlayer
                 if (!t.gameObject.activeInHierarchy) continue;
                 var group = t.GetComponent<CanvasGroup>();
                 if (group != null && group.alpha <= 0f) continue;
+                var canvas = t.GetComponent<Canvas>();
+                if (canvas != null && !canvas.enabled) continue;
                 yield return t.gameObject;
                 for (int i = t.childCount - 1; i >= 0; i--) stack.Push(t.GetChild(i));
             }

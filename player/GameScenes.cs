@@ -103,8 +103,10 @@ namespace TribeCodePlayer
         static readonly (Type type, string field, string json)[] sceneData =
         {
             (typeof(MessagePanel), "startHidden", "true"),
+            (typeof(EndGameUnlockMenu), "MessagePanel.startHidden", "false"), // its rows are found while it waits out of sight
             (typeof(TConfig), "isMainConfig", "true"),
             (typeof(TitleScreenMenuButton), "isEnabledDuringPause", "true"), // it sits in the pause menu
+            (typeof(HighscoresScreen), "disableOnHidden", "false"), // its rows are found among its active children
             (typeof(EndCreditsScreen), "disableOnHidden", "false"), // PauseMenu finds it (FindObjectOfType) while it is hidden
             (typeof(UIPip), "CreatureDefinition", "'" + Defs + "CreatureDefinition/Pip'"),
             (typeof(GConfig), "defaultElderDefinition", "'" + Defs + "ElderDefinition/Matus'"),
@@ -216,7 +218,12 @@ namespace TribeCodePlayer
         {
             foreach (var (type, field, json) in sceneData)
                 foreach (var c in scene.GetComponentsInChildren(type, true))
-                    AssetFiles.Overwrite(c, "{" + field + ": " + json + "}");
+                {
+                    // "Other.field": the field of the Other component on the same object
+                    string[] names = field.Split('.');
+                    Component target = names.Length == 1 ? c : c.GetComponents<Component>().First(o => o.GetType().Name == names[0]);
+                    AssetFiles.Overwrite(target, "{" + names[^1] + ": " + json + "}");
+                }
         }
 
         static T Get<T>(Dictionary<Type, Component> made) where T : Component { return (T)made[typeof(T)]; }
@@ -307,11 +314,22 @@ namespace TribeCodePlayer
             Get<RadialBuildingActionMenu>(made).btnPrefab = Prefab<SideActionButton>("btnPrefab");
             var intro = Get<CameraIntroController>(made);
             intro.introPhaseGos = Children(intro, "introPhase", Enum.GetValues(typeof(CameraIntroController.IntroPhase)).Length).Select(t => t.gameObject).ToArray();
-            // where the camera stands for each phase: the logo and title where it starts, the menus on the sea below, the
-            // credits lower, the village lowest, the sky above (LOGO, TITLE, NEWGAME, LEVEL, SKY, CREDITS, SaveSlots, CurrentGameSlot)
-            float[] heights = { 0, 0, -10, -30, 10, -20, -10, -10 };
+            // where the camera stands for each phase: the logo and title where it starts, the menus on the sea below (the game
+            // slot, then the new game: the camera arrives after the menu opens), the credits lower, the village lowest, the sky
+            // above (LOGO, TITLE, NEWGAME, LEVEL, SKY, CREDITS, SaveSlots, CurrentGameSlot)
+            float[] heights = { 0, 0, -20, -30, 10, -25, -10, -10 };
             for (int i = 0; i < heights.Length; i++) intro.introPhaseGos[i].transform.position = new Vector3(0, heights[i], 0);
-            Wiring.NewObject("enterPlayerNameGui", Get<NewGameMenu>(made).transform).AddComponent<EnterPlayerNameGUI>();
+            var newGame = Get<NewGameMenu>(made);
+            Wiring.NewObject("enterPlayerNameGui", newGame.transform).AddComponent<EnterPlayerNameGUI>();
+            // a tab a difficulty, as the highscores list them (the hardest opens with the elder's mastery, else falls back to the one below)
+            newGame.DifficultyTabs = Wiring.NewObject("DifficultyTabs", newGame.transform).AddComponent<DifficultyTabs>();
+            newGame.DifficultyChoiceUIs = Enum.GetValues(typeof(DifficultyChoice)).Cast<DifficultyChoice>().Where(d => d <= DifficultyChoice.VERYHARD).Select(d =>
+            {
+                var tab = Wiring.NewObject(d.ToString(), newGame.DifficultyTabs.transform).AddComponent<DifficultyChoiceUI>();
+                tab.difficulty = d;
+                return tab;
+            }).ToArray();
+            newGame.BelowMasteryDifficultyChoiceUI = newGame.DifficultyChoiceUIs.First(t => t.difficulty == DifficultyChoice.HARDER);
             // the predictions bar's slots for the running weather, season and minor event
             var predictions = Get<UIPredictionsList>(made);
             UIPrediction Running(string name)
@@ -377,6 +395,31 @@ namespace TribeCodePlayer
             game.pauseMenu = Wiring.NewObject("pauseMenu", game.guiMain.transform).AddComponent<PauseMenu>();
             Wiring.NewObject("titleScreenButton", game.pauseMenu.transform).AddComponent<TitleScreenMenuButton>();
             game.gameObject.AddComponent<ClickAnywhereActions>().pauseMenu = game.pauseMenu;
+            // the end of a game's score and unlocks: a panel in the scene from the start (its rows are found among its active
+            // children when it first opens), each column a header and a row per score type and one for the difficulty
+            var unlockMenu = game.endGameUnlockMenu = Wiring.NewObject("endGameUnlockMenu", game.guiMain.transform).AddComponent<EndGameUnlockMenu>();
+            unlockMenu.gameObject.AddComponent<MessagePanel>();
+            Transform Rows(string column)
+            {
+                var tr = Wiring.NewObject(column, unlockMenu.transform).transform;
+                foreach (Transform row in Children(tr, "row", (int)ScoreType.COUNT + 2)) row.gameObject.AddComponent<ValuedIconUI>();
+                return tr;
+            }
+            unlockMenu.namesTr = Rows("namesTr");
+            unlockMenu.valuesTr = Rows("valuesTr");
+            unlockMenu.multTr = Rows("multTr");
+            unlockMenu.scoreTr = Rows("scoreTr");
+            // the canvas where hidden panels wait (some stay active there): disabled, it draws nothing
+            var repositioner = game.interfaceRepositioner = Wiring.NewObject("interfaceRepositioner", game.transform).AddComponent<InterfaceRepositioner>();
+            repositioner.hiddenCanvasTr = Wiring.NewObject("hiddenCanvasTr", repositioner.transform).transform;
+            repositioner.hiddenCanvasTr.gameObject.AddComponent<Canvas>().enabled = false;
+            // the highscores screen after it: its rows, and a tab for each elder
+            var scores = game.highScoreHandler = Wiring.NewObject("highScoreHandler", game.transform).AddComponent<HighscoreHandler>();
+            var scoresScreen = scores.screen = Wiring.NewObject("screen", scores.transform).AddComponent<HighscoresScreen>();
+            foreach (Transform row in Children(scoresScreen, "highscoreInstance", 10)) row.gameObject.AddComponent<HighscoreInstance>();
+            scoresScreen.eldersTabsGroup = Wiring.NewObject("eldersTabsGroup", scoresScreen.transform).AddComponent<TabButtonsGroup>();
+            foreach (Transform tab in Children(scoresScreen.eldersTabsGroup, "elderButton", Resources.LoadAll<ElderDefinition>(Defs + "ElderDefinition").Length))
+                tab.gameObject.AddComponent<TabButton>().gameObject.AddComponent<HighscoreElderButton>();
             var options = Wiring.NewObject("optionsMessage", game.guiMain.transform).AddComponent<OptionsMessage>().gameObject.AddComponent<OptionsGenerator>();
             options.controlsPivotsController = Children(options, "controlsPivotsController", 4);
             options.controlsPivotsKeyboard = Children(options, "controlsPivotsKeyboard", 4);

@@ -146,7 +146,7 @@ namespace TribeCodePlayer
         /// <summary>The concrete component types that a class's own methods get from its own object ("" key:
         /// this.GetComponent<T>(), this.gameObject.GetComponent<T>()) or from the object of one of its fields (the
         /// field's name: this.field.GetComponent<T>()), read from their IL; GetComponent(s)InChildren
-        /// adds "/" to the key.</summary>
+        /// adds "/" to the key, GetComponentInParent "^".</summary>
         static Dictionary<string, List<Type>> GottenComponents(Type type)
         {
             if (gottenComponents.TryGetValue(type, out var found)) return found;
@@ -165,7 +165,7 @@ namespace TribeCodePlayer
                     {
                         if (!(Called(t, il, i) is MethodInfo mi) || !mi.IsGenericMethod) continue;
                         bool inChildren = mi.Name == "GetComponentInChildren" || mi.Name == "GetComponentsInChildren";
-                        if (mi.Name != "GetComponent" && mi.Name != "GetComponentInParent" && !inChildren) continue; // an object is its own parent
+                        if (mi.Name != "GetComponent" && mi.Name != "GetComponentInParent" && !inChildren) continue;
                         Type needed = ComponentNeeded(mi);
                         if (needed == null) continue;
                         string key = null;
@@ -185,12 +185,13 @@ namespace TribeCodePlayer
                         // field = GetComponent<T>(): that field's object is the class's own
                         if (key == "" && !inChildren && i + 9 < il.Length && il[i + 5] == 0x7D && FieldAt(t, il, i + 6) is FieldInfo own) ownObject.Add(own.Name);
                         if (inChildren) key = key + "/";
+                        else if (mi.Name == "GetComponentInParent") key = key + "^";
                         if (!found.TryGetValue(key, out var list)) found[key] = list = new List<Type>();
                         if (!list.Contains(needed)) list.Add(needed);
                     }
                 }
             foreach (string field in ownObject)
-                foreach (string below in new[] { "", "/" })
+                foreach (string below in new[] { "", "/", "^" })
                     if (found.TryGetValue(field + below, out var gotten))
                     {
                         if (!found.TryGetValue(below, out var list)) found[below] = list = new List<Type>();
@@ -264,6 +265,10 @@ namespace TribeCodePlayer
             if (gotten.TryGetValue(key, out var own))
                 foreach (Type needed in own)
                     if (go.GetComponent(needed) == null) Wire(go.AddComponent(needed), Math.Min(depth, MaxDepth - 1));
+            // got from its parents: added on its own object (an object is its own parent) when none of them has it
+            if (gotten.TryGetValue(key + "^", out var up))
+                foreach (Type needed in up)
+                    if (go.GetComponentsInParent<Component>(true).All(c => !needed.IsInstanceOfType(c))) Wire(go.AddComponent(needed), Math.Min(depth, MaxDepth - 1));
             if (gotten.TryGetValue(key + "/", out var below) && depth < MaxDepth + 2)
                 foreach (Type needed in below)
                     if (go.GetComponentInChildren(needed, true) == null) Wire(NewObject(needed.Name, go.transform).AddComponent(needed), depth + 1);

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// A new game from the title as a user starts it: the tutorial question, the name (empty, then typed), play.
+// A new game from the title as a user starts it: the tutorial question, the name (empty, then typed), a difficulty, play.
 public class NewGameTests
 {
     [Fact]
@@ -14,8 +14,9 @@ public class NewGameTests
             "click TitleMessagePanel/TitleScreenButtonsHandler/newGameButton", "wait 3", "screen",
             "click ConfirmationMessage/noButton", "wait 5",
             "click NewGameMenu/enterPlayerNameGui", "key Return", "screen",
-            "click NewGameMenu/enterPlayerNameGui", "type Ada", "key Return", "screen",
-            "click NewGameMenu/BtnPlay", "wait 20", "screen", "objects Creature", "quit");
+            "click NewGameMenu/enterPlayerNameGui", "type Ada", "key Return",
+            "click NewGameMenu/DifficultyTabs/EASY", "click NewGameMenu/DifficultyTabs/VERYHARD", "screen",
+            "click NewGameMenu/BtnPlay", "wait 20", "screen", "objects Creature", "call DifficultyHandler.GetCurrentDifficultyChoice", "quit");
 
         string[] screens = output.Split("> screen");
         Assert.Contains("ConfirmationMessage/questionTextUI: Your first village?", screens[1]);
@@ -24,6 +25,9 @@ public class NewGameTests
         Assert.Contains("phase: NEWGAME", screens[2]);
         Assert.Contains("[button] NewGameMenu/enterPlayerNameGui/textUi: Matus", screens[2]);
         Assert.Contains("[button] NewGameMenu/enterPlayerNameGui/textUi: Ada", screens[3]);
+        // a difficulty's tab chooses it; the hardest stays shut until the elder has a mastery level
+        Assert.Contains("NewGameMenu/DifficultyTabs/nameTextUI: Easy", screens[3]);
+        Assert.EndsWith("EASY\n> quit\n", output);
         // the village is made while the narrator speaks: the elder and the starting pips
         Assert.Contains("Game/guiMain/tutorialMessage/textUI: Long ago", screens[4]);
         Assert.Equal(4, Regex.Matches(screens[4], @"WorldReposition/C_Pip_\w+ ").Count);
@@ -72,7 +76,7 @@ public class BackToTitleTests
 public class ContinueTests
 {
     /// <summary>The player as a user plays it, a few commands at a time, reading what came back before going on.</summary>
-    sealed class Session : IDisposable
+    internal sealed class Session : IDisposable
     {
         readonly System.Diagnostics.Process player;
         readonly System.Threading.Tasks.Task<string> errors;
@@ -110,22 +114,29 @@ public class ContinueTests
 
     static string Creatures(string output) => string.Join(",", Regex.Matches(output, @"C_\w+").Select(m => m.Value).OrderBy(n => n));
 
-    [Fact]
-    public void AVillageLeftAfterItsFirstTurn_ComesBackTheSameFromTheTitlesPlay()
+    /// <summary>A new village up to the end of its first turn (the first that is saved); returns the screen and creatures then.</summary>
+    internal static string FirstTurn(Session session)
     {
-        using var session = new Session();
         var commands = BackToTitleTests.ToTheVillage();
         commands.Add("objects MapTerrain");
         // the first dwelling goes where the planning shows what it gives (its 4 pips): the cells nearest the elder first
         var cells = Regex.Matches(session.Send(commands.ToArray()), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
             .Select(m => (x: m.Groups[1].Value, y: m.Groups[2].Value))
             .OrderBy(c => Math.Pow(double.Parse(c.x, System.Globalization.CultureInfo.InvariantCulture), 2) + Math.Pow(double.Parse(c.y, System.Globalization.CultureInfo.InvariantCulture), 2));
-        var cell = cells.Take(12).First(c => session.Send("mouse " + c.x + " " + c.y, "wait 1", "screen").Contains("outResourcesPivotTr/resourcePopUp0/textUI: 4"));
+        var cell = cells.Take(40).First(c => session.Send("mouse " + c.x + " " + c.y, "wait 1", "screen").Contains("outResourcesPivotTr/resourcePopUp0/textUI: 4"));
         Assert.Contains("msg_building_built", session.Send("mouse " + cell.x + " " + cell.y + " click", "wait 1", "screen"));
         // two clicks on the elder's last words, then the turn: the first press warns of the idle pips, the second passes it
         string left = session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton",
             "wait 2", "key Space", "wait 2", "key Space", "wait 70", "screen", "objects Creature");
         Assert.Contains("TurnUI/text1UI: 07", left);
+        return left;
+    }
+
+    [Fact]
+    public void AVillageLeftAfterItsFirstTurn_ComesBackTheSameFromTheTitlesPlay()
+    {
+        using var session = new Session();
+        string left = FirstTurn(session);
         string berries = Regex.Match(left, @"PoolResource_Berries/textUI: \d+").Value;
 
         string slot = session.Send("key Escape", "wait 2", "click Game/guiMain/pauseMenu/titleScreenButton", "wait 2", "click ConfirmationMessage/yesButton",
@@ -136,7 +147,7 @@ public class ContinueTests
         Assert.Contains("CurrentSlotMenu/CurrentProgress/pipsUI/textUI: 4", slot);
         Assert.Contains("CurrentSlotMenu/CurrentProgress/buildingsUI/textUI: 1", slot);
 
-        commands = new System.Collections.Generic.List<string> { "click CurrentSlotMenu/BtnPlay", "wait 10" };
+        var commands = new System.Collections.Generic.List<string> { "click CurrentSlotMenu/BtnPlay", "wait 10" };
         for (int i = 0; i < 6; i++) commands.AddRange(new[] { "click Game/guiMain/tutorialMessage/advanceButton", "wait 2" });
         commands.AddRange(new[] { "wait 10", "screen", "objects Creature", "objects Building" });
         string back = session.Send(commands.ToArray());
@@ -145,6 +156,38 @@ public class ContinueTests
         Assert.Contains(berries, back);
         Assert.Equal(Creatures(left), Creatures(back));
         Assert.Contains("B_Bivacco", back);
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
+    }
+}
+
+// Deleting the saved game from the title (its question answered yes), then a new game from the empty slot.
+public class DeleteGameTests
+{
+    [Fact]
+    public void DeletingTheSavedVillage_ShowsItsScoreAndTheHighscores_EmptiesTheSlot_AndANewGameStartsAFreshVillage()
+    {
+        using var session = new ContinueTests.Session();
+        ContinueTests.FirstTurn(session);
+        session.Send("key Escape", "wait 2", "click Game/guiMain/pauseMenu/titleScreenButton", "wait 2", "click ConfirmationMessage/yesButton", "wait 10",
+            "key Space", "wait 2");
+        Assert.Contains("ConfirmationMessage/questionTextUI: Delete the saved village?",
+            session.Send("click TitleMessagePanel/TitleScreenButtonsHandler/deleteGameButton", "wait 2", "screen"));
+        // the game's end: its score (here only the difficulty counts), then the highscores, each closed by the user
+        Assert.Contains("Game/guiMain/endGameUnlockMenu/namesTr/row10/textUI: Difficulty", session.Send("click ConfirmationMessage/yesButton", "wait 10", "screen"));
+        string scores = session.Send("click Game/guiMain/endGameUnlockMenu/SelectableFocusGroup/CloseButton", "wait 5", "screen");
+        Assert.Contains("Game/highScoreHandler/screen/dropdownElder/valueText: Matus", scores);
+        Assert.DoesNotContain("endGameUnlockMenu/namesTr", scores);
+        // the slot has no game left: no progress shown, and its play button starts a new game
+        string slot = session.Send("click Game/highScoreHandler/screen/SelectableFocusGroup/CloseButton", "wait 5",
+            "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5", "screen");
+        Assert.Contains("phase: CurrentGameSlot", slot);
+        Assert.DoesNotContain("CurrentProgress", slot);
+        Assert.DoesNotContain("highScoreHandler/screen/dropdown", slot);
+        // a fresh village: the starting pips only, none of the first village's left, and no building
+        string fresh = session.Send("click CurrentSlotMenu/BtnPlay", "wait 5", "click NewGameMenu/BtnPlay", "wait 20", "screen", "objects Creature", "objects Building");
+        Assert.Contains("Game/guiMain/tutorialMessage/textUI: Long ago", fresh);
+        Assert.Equal(4, Regex.Matches(fresh, @"WorldReposition/C_Pip_\w+ ").Count);
+        Assert.DoesNotContain("B_Bivacco", fresh);
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
 }

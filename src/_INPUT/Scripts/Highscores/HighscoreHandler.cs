@@ -29,6 +29,7 @@ public class HighscoreHandler : MonoBehaviour
             Game.I.gameSpeedHandler.CurrentSpeedChoice,
             Game.I.elderDefinitionHandler.GetCurrentElderDefinition().ID,
             VersionChecker.UNIQUE_VERSION);
+        screen.Initialise();
     }
 
     public float GetMultiplier(ScoreType scoreType)
