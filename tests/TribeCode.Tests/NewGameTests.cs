@@ -124,7 +124,7 @@ public class ContinueTests
             .Select(m => (x: m.Groups[1].Value, y: m.Groups[2].Value))
             .OrderBy(c => Math.Pow(double.Parse(c.x, System.Globalization.CultureInfo.InvariantCulture), 2) + Math.Pow(double.Parse(c.y, System.Globalization.CultureInfo.InvariantCulture), 2));
         var cell = cells.Take(40).First(c => session.Send("mouse " + c.x + " " + c.y, "wait 1", "screen").Contains("outResourcesPivotTr/resourcePopUp0/textUI: 4"));
-        Assert.Contains("msg_building_built", session.Send("mouse " + cell.x + " " + cell.y + " click", "wait 1", "screen"));
+        Assert.Contains("textUI: Camp is built", session.Send("mouse " + cell.x + " " + cell.y + " click", "wait 1", "screen"));
         // two clicks on the elder's last words, then the turn: the first press warns of the idle pips, the second passes it
         string left = session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton",
             "wait 2", "key Space", "wait 2", "key Space", "wait 70", "screen", "objects Creature");
