@@ -413,7 +413,7 @@ namespace TribeCodePlayer
             var repositioner = game.interfaceRepositioner = Wiring.NewObject("interfaceRepositioner", game.transform).AddComponent<InterfaceRepositioner>();
             repositioner.hiddenCanvasTr = Wiring.NewObject("hiddenCanvasTr", repositioner.transform).transform;
             repositioner.hiddenCanvasTr.gameObject.AddComponent<Canvas>().enabled = false;
-            // the highscores screen after it: its rows, and a tab for each elder
+            // the highscores screen, shown after the score panel: its rows, and a tab for each elder
             var scores = game.highScoreHandler = Wiring.NewObject("highScoreHandler", game.transform).AddComponent<HighscoreHandler>();
             var scoresScreen = scores.screen = Wiring.NewObject("screen", scores.transform).AddComponent<HighscoresScreen>();
             foreach (Transform row in Children(scoresScreen, "highscoreInstance", 10)) row.gameObject.AddComponent<HighscoreInstance>();
