@@ -395,6 +395,10 @@ namespace TribeCodePlayer
             game.pauseMenu = Wiring.NewObject("pauseMenu", game.guiMain.transform).AddComponent<PauseMenu>();
             Wiring.NewObject("titleScreenButton", game.pauseMenu.transform).AddComponent<TitleScreenMenuButton>();
             game.gameObject.AddComponent<ClickAnywhereActions>().pauseMenu = game.pauseMenu;
+            // the next-day button, and the panel the code shows when it suggests waiting, with the button that confirms
+            Wiring.NewObject("nextDayButton", game.guiMain.transform).AddComponent<NextDayButton>();
+            game.confirmNextTurnPanel = Wiring.NewObject("confirmNextTurnPanel", game.guiMain.transform).AddComponent<ConfirmNextTurnPanel>();
+            Wiring.NewObject("confirmButton", game.confirmNextTurnPanel.transform).AddComponent<ConfirmNextTurnButton>();
             // the end of a game's score and unlocks: a panel in the scene from the start (its rows are found among its active
             // children when it first opens), each column a header and a row per score type and one for the difficulty
             var unlockMenu = game.endGameUnlockMenu = Wiring.NewObject("endGameUnlockMenu", game.guiMain.transform).AddComponent<EndGameUnlockMenu>();

@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 // Passing turns as a user does: the pass-turn key (a first press shows the warning of idle pips, a second passes the
-// turn); presses while a turn passes do nothing more.
+// turn) or the next-day button (then the confirming one); presses while a turn passes do nothing more.
 public class PassTurnTests
 {
     [Fact]
@@ -20,9 +20,10 @@ public class PassTurnTests
         Assert.Contains("PoolResource_Berries/textUI: 2", second);
         // the day's messages in the game log: two pips have no berries left for the next meal
         Assert.Equal(2, Regex.Matches(second, @"Game/gameLogGUI/instancePrefab\(Clone\)/textUI: \w+: Hungry").Count);
-        // the unlock it showed closed, a third turn: the game started 22 days into YearData's seasons (spring's 12 and
-        // summer's 18 days), so the autumn comes on day 09
-        string third = session.Send("click UnlockMessage/FocusGroup/CloseButton", "wait 3", "key Space", "wait 2", "key Space", "wait 70", "screen");
+        // the unlock it showed closed, a third turn by the next-day button and the confirming one: the game started 22
+        // days into YearData's seasons (spring's 12 and summer's 18 days), so the autumn comes on day 09
+        string third = session.Send("click UnlockMessage/FocusGroup/CloseButton", "wait 3", "click Game/guiMain/nextDayButton", "wait 2",
+            "click Game/guiMain/confirmNextTurnPanel/confirmButton", "wait 70", "screen");
         Assert.Contains("TurnUI/text1UI: 09", third);
         Assert.Contains("TurnUI/text2UI: Autumn", third);
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
