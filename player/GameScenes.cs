@@ -289,6 +289,9 @@ namespace TribeCodePlayer
                     foreach (Transform popUp in Children(pivot, "resourcePopUp", 2))
                         popUp.gameObject.AddComponent<ResourcePopUpInOut>().gameObject.AddComponent<OutputArrowPopUp>();
                 }
+                // its workers' icons, shown up to the building's needed workers (the code clamps them to five at most)
+                var workers = Wiring.NewObject("assignedPipoPopUp", feedback.transform).AddComponent<AssignedPipoPopUp>();
+                workers.icons = Children(workers, "workerUI", 5).Select(t => t.gameObject.AddComponent<WorkerUI>()).ToArray();
                 var warning = Wiring.NewObject("WarningPopUp", feedback.transform).AddComponent<WarningPopUp>();
                 Wiring.NewObject("contextualButton", warning.transform).AddComponent<WarningPopUpContextualButton>();
             }).GetComponent<BuildingFeedback>();
@@ -391,6 +394,11 @@ namespace TribeCodePlayer
             viewer.buildingType2ButtonPrefab = Prefab<BuildingViewer_BuildingType2Button>("buildingType2ButtonPrefab");
             viewer.buildingColumnPrefab = Prefab<BuildingViewer_BuildingColumn>("buildingColumnPrefab");
             viewer.buildingButtonPrefab = Prefab<BuildingViewer_BuildingButton>("buildingButtonPrefab");
+            // the hovered building's production: pop-ups for its two inputs and two outputs, read by index
+            var production = Get<BuildingViewerInfo>(made).BuildingProductionUI = Wiring.NewObject("BuildingProductionUI", Get<BuildingViewerInfo>(made).transform).AddComponent<BuildingProductionUI>();
+            foreach (var dummy in new[] { production.inPopUpsDummyTr = Wiring.NewObject("inPopUpsDummyTr", production.transform).transform,
+                production.outPopUpsDummyTr = Wiring.NewObject("outPopUpsDummyTr", production.transform).transform })
+                foreach (Transform popUp in Children(dummy, "ResourcePopUp", 2)) popUp.gameObject.AddComponent<ResourcePopUp>();
             // the pause menu (the pause key opens it in play) with its exit to the title
             game.pauseMenu = Wiring.NewObject("pauseMenu", game.guiMain.transform).AddComponent<PauseMenu>();
             Wiring.NewObject("titleScreenButton", game.pauseMenu.transform).AddComponent<TitleScreenMenuButton>();

@@ -62,7 +62,7 @@ public class BackToTitleTests
         string[] screens = output.Split("> screen");
         // the village: its starting resources (PConfig.StartingResources) in the resources bar
         Assert.Contains("phase: LEVEL", screens[1]);
-        Assert.Contains("PoolResource_Berries/textUI: 10", screens[1]);
+        Assert.True(screens[1].Contains("PoolResource_Berries/textUI: 10"), screens[1]); // the whole screen when it fails (once on CI)
         Assert.Contains("PoolResource_Wood/textUI: 6", screens[1]);
         Assert.Contains("ConfirmationMessage/questionTextUI: Back to the title?", screens[2]);
         Assert.Contains("[button] ConfirmationMessage/yesButton/textUINew: Yes", screens[2]);

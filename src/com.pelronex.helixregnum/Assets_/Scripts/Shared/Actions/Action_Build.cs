@@ -8,7 +8,7 @@ public class Action_Build : ActionLogic
 	{
 		BuildingDefinition def = building.definition;
 		ActionCost c = new ActionCost { Resources = new List<Resource>(), Turns = def.MaxBuildingStages };
-		def.buildCost.ForEach(r => c.Resources.Add(Resource.Copy(r)));
+		def.buildCost.ForEach(r => c.Resources.Add(new Resource(r.type, r.max))); // the whole cost, to reserve and pay
 		if (withAdditionalCosts && BuildingPlacementHandler.PAVEMENT_MERGE_BUILD && def.CanAutoBuildPavement && !def.buildableTrait.CanBuildOn_IgnorePavements(building.terrain))
 		{
 			BuildingDefinition pavementTask = def.buildableTrait.Task;
