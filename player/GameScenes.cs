@@ -111,6 +111,8 @@ namespace TribeCodePlayer
             (typeof(UIPip), "CreatureDefinition", "'" + Defs + "CreatureDefinition/Pip'"),
             (typeof(GConfig), "defaultElderDefinition", "'" + Defs + "ElderDefinition/Matus'"),
             (typeof(GConfig), "enableStartPipTraits", "false"),
+            // the in-game tutorial's sections: the first game's start marks them done (a building acts only after Start1)
+            (typeof(GConfig), "enableTutorialInGame", "true"),
             (typeof(GConfig), "baseTerrainDef", "'" + Defs + "TerrainDefinition/Plains'"),
             (typeof(GConfig), "grassLayer", Layer("Grass", 0.5f)),
             (typeof(GConfig), "forestLayer", Layer("Forest", 0.6f)),

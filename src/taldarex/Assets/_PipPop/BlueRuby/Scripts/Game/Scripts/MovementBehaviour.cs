@@ -771,7 +771,7 @@ public class MovementBehaviour : MonoBehaviour
         var sqrDist = (GetVillagePos(_context) - targetVillagePos).sqrMagnitude;
         var defaultSpeed = _context.creature.currentSpeedPx;
         var newSpeed = Mathf.RoundToInt(sqrDist * defaultSpeed);
-        newSpeed = Mathf.Clamp(newSpeed, 0, defaultSpeed);
+        newSpeed = Mathf.Clamp(newSpeed, 1, defaultSpeed); // at least a pixel a second: a pip a few pixels away rounded to 0 and never arrived
 		
         //Change speed
         _context.creature.SetSpeed(newSpeed, true);
