@@ -1,0 +1,36 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// Building as a user does: a building chosen in the build menu, placed on a cell whose planning shows what it gives,
+// built by a pip over the turns its stages take, then set to work by a click.
+public class BuildTests
+{
+    [Fact]
+    public void AWoodCollector_IsPaidWhenPlaced_BuiltInTwoTurns_AndProducesWoodOnceClicked()
+    {
+        using var session = new ContinueTests.Session();
+        ContinueTests.FirstTurn(session); // day 07, the camp built, 6 wood
+        var cells = Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
+            .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value)
+            .OrderBy(c => c.Split(' ').Sum(v => System.Math.Pow(double.Parse(v, System.Globalization.CultureInfo.InvariantCulture), 2))).ToList();
+        session.Send("click Game/buildingViewer/buildingType1ButtonsPivot/BuildingType1_Button_Raw", "wait 1",
+            "click Game/buildingViewer/buildingButtonsPivot/Building_Column_WoodCollector/BuildingsPivot/Building_Button_WoodCollector", "wait 1");
+        // a cell where the planned collector gives its 2 wood
+        string cell = cells.Take(40).First(c => session.Send("mouse " + c, "wait 1", "screen").Contains("outResourcesPivotTr/resourcePopUp0/textUI: 2"));
+        Assert.Contains("PoolResource_Wood/textUI: 4", session.Send("mouse " + cell + " click", "wait 3", "screen"));
+
+        // its two building stages, a turn each (an unlock, shown during a turn or after it, closed)
+        string Turn() => session.Send("click UnlockMessage/FocusGroup/CloseButton", "wait 3", "key Space", "wait 2", "key Space", "wait 70",
+            "click UnlockMessage/FocusGroup/CloseButton", "wait 70", "screen");
+        Turn();
+        string built = Turn();
+        Assert.Contains("TurnUI/text1UI: 09", built);
+        Assert.Contains("textUI: Wood Collector is built", built);
+        Assert.Contains("PoolResource_Wood/textUI: 4", built);
+        // a click sets it to work: a pip goes there, and the turn brings its wood
+        session.Send("mouse 0 0", "wait 1", "mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 2");
+        Assert.Contains("PoolResource_Wood/textUI: 6", Turn());
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
+    }
+}
