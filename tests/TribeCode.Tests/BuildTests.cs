@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -11,13 +10,10 @@ public class BuildTests
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session); // day 07, the camp built, 6 wood
-        var cells = Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
-            .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value)
-            .OrderBy(c => c.Split(' ').Sum(v => System.Math.Pow(double.Parse(v, System.Globalization.CultureInfo.InvariantCulture), 2))).ToList();
         session.Send("click Game/buildingViewer/buildingType1ButtonsPivot/BuildingType1_Button_Raw", "wait 1",
             "click Game/buildingViewer/buildingButtonsPivot/Building_Column_WoodCollector/BuildingsPivot/Building_Button_WoodCollector", "wait 1");
         // a cell where the planned collector gives its 2 wood
-        string cell = cells.Take(40).First(c => session.Send("mouse " + c, "wait 1", "screen").Contains("outResourcesPivotTr/resourcePopUp0/textUI: 2"));
+        string cell = ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2");
         Assert.Contains("PoolResource_Wood/textUI: 4", session.Send("mouse " + cell + " click", "wait 3", "screen"));
 
         // its two building stages, a turn each (an unlock, shown during a turn or after it, closed)

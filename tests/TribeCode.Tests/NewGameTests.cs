@@ -114,17 +114,23 @@ public class ContinueTests
 
     static string Creatures(string output) => string.Join(",", Regex.Matches(output, @"C_\w+").Select(m => m.Value).OrderBy(n => n));
 
+    /// <summary>The cell ("x y"), of the 40 nearest the elder, where the mouse over it shows that text (a planned
+    /// building's planning).</summary>
+    internal static string NearestCellShowing(Session session, string shown)
+    {
+        return Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
+            .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value)
+            .OrderBy(c => c.Split(' ').Sum(v => Math.Pow(double.Parse(v, System.Globalization.CultureInfo.InvariantCulture), 2)))
+            .Take(40).First(c => session.Send("mouse " + c, "wait 1", "screen").Contains(shown));
+    }
+
     /// <summary>A new village up to the end of its first turn (the first that is saved); returns the screen and creatures then.</summary>
     internal static string FirstTurn(Session session)
     {
-        var commands = BackToTitleTests.ToTheVillage();
-        commands.Add("objects MapTerrain");
-        // the first dwelling goes where the planning shows what it gives (its 4 pips): the cells nearest the elder first
-        var cells = Regex.Matches(session.Send(commands.ToArray()), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
-            .Select(m => (x: m.Groups[1].Value, y: m.Groups[2].Value))
-            .OrderBy(c => Math.Pow(double.Parse(c.x, System.Globalization.CultureInfo.InvariantCulture), 2) + Math.Pow(double.Parse(c.y, System.Globalization.CultureInfo.InvariantCulture), 2));
-        var cell = cells.Take(40).First(c => session.Send("mouse " + c.x + " " + c.y, "wait 1", "screen").Contains("outResourcesPivotTr/resourcePopUp0/textUI: 4"));
-        Assert.Contains("textUI: Camp is built", session.Send("mouse " + cell.x + " " + cell.y + " click", "wait 1", "screen"));
+        session.Send(BackToTitleTests.ToTheVillage().ToArray());
+        // the first dwelling goes where the planning shows what it gives (its 4 pips)
+        string cell = NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 4");
+        Assert.Contains("textUI: Camp is built", session.Send("mouse " + cell + " click", "wait 1", "screen"));
         // two clicks on the elder's last words, then the turn: the first press warns of the idle pips, the second passes it
         string left = session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton",
             "wait 2", "key Space", "wait 2", "key Space", "wait 70", "screen", "objects Creature");
