@@ -397,7 +397,8 @@ namespace TribeCodePlayer
             viewer.buildingColumnPrefab = Prefab<BuildingViewer_BuildingColumn>("buildingColumnPrefab");
             viewer.buildingButtonPrefab = Prefab<BuildingViewer_BuildingButton>("buildingButtonPrefab");
             // the hovered building's production: pop-ups for its two inputs and two outputs, read by index
-            var production = Get<BuildingViewerInfo>(made).BuildingProductionUI = Wiring.NewObject("BuildingProductionUI", Get<BuildingViewerInfo>(made).transform).AddComponent<BuildingProductionUI>();
+            var info = Get<BuildingViewerInfo>(made);
+            var production = info.BuildingProductionUI = Wiring.NewObject("BuildingProductionUI", info.transform).AddComponent<BuildingProductionUI>();
             foreach (var dummy in new[] { production.inPopUpsDummyTr = Wiring.NewObject("inPopUpsDummyTr", production.transform).transform,
                 production.outPopUpsDummyTr = Wiring.NewObject("outPopUpsDummyTr", production.transform).transform })
                 foreach (Transform popUp in Children(dummy, "ResourcePopUp", 2)) popUp.gameObject.AddComponent<ResourcePopUp>();
