@@ -107,12 +107,15 @@ namespace TribeCodePlayer
             (typeof(TConfig), "isMainConfig", "true"),
             (typeof(TitleScreenMenuButton), "isEnabledDuringPause", "true"), // it sits in the pause menu
             (typeof(HighscoresScreen), "disableOnHidden", "false"), // its rows are found among its active children
+            (typeof(EventsTreeMenu), "MessagePanel.disableOnHidden", "false"), // its page tabs are found among its active children
             (typeof(EndCreditsScreen), "disableOnHidden", "false"), // PauseMenu finds it (FindObjectOfType) while it is hidden
             (typeof(UIPip), "CreatureDefinition", "'" + Defs + "CreatureDefinition/Pip'"),
             (typeof(GConfig), "defaultElderDefinition", "'" + Defs + "ElderDefinition/Matus'"),
             (typeof(GConfig), "enableStartPipTraits", "false"),
             // the in-game tutorial's sections: the first game's start marks them done (a building acts only after Start1)
             (typeof(GConfig), "enableTutorialInGame", "true"),
+            // a building's next turn of production is reserved each day (CheckReservingProduction) and only a commit clears it
+            (typeof(GConfig), "spendOnCommit", "true"),
             (typeof(GConfig), "baseTerrainDef", "'" + Defs + "TerrainDefinition/Plains'"),
             (typeof(GConfig), "grassLayer", Layer("Grass", 0.5f)),
             (typeof(GConfig), "forestLayer", Layer("Forest", 0.6f)),

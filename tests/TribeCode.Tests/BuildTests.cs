@@ -14,12 +14,15 @@ public class BuildTests
             "click Game/buildingViewer/buildingButtonsPivot/Building_Column_WoodCollector/BuildingsPivot/Building_Button_WoodCollector", "wait 1");
         // a cell where the planned collector gives its 2 wood
         string cell = ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2");
-        Assert.Contains("PoolResource_Wood/textUI: 4", session.Send("mouse " + cell + " click", "wait 3", "screen"));
+        // its cost is reserved (shown as this turn's cost) and paid when the turn passes
+        string placed = session.Send("mouse " + cell + " click", "wait 3", "screen");
+        Assert.Contains("PoolResource_Wood/modThisTurnCost/textUI: -2", placed);
+        Assert.Contains("PoolResource_Wood/textUI: 6", placed);
 
         // its two building stages, a turn each (an unlock, shown during a turn or after it, closed)
         string Turn() => session.Send("click UnlockMessage/FocusGroup/CloseButton", "wait 3", "key Space", "wait 2", "key Space", "wait 70",
             "click UnlockMessage/FocusGroup/CloseButton", "wait 70", "screen");
-        Turn();
+        Assert.Contains("PoolResource_Wood/textUI: 4", Turn());
         string built = Turn();
         Assert.Contains("TurnUI/text1UI: 09", built);
         Assert.Contains("textUI: Wood Collector is built", built);
