@@ -405,6 +405,20 @@ namespace TribeCodePlayer
             foreach (var dummy in new[] { production.inPopUpsDummyTr = Wiring.NewObject("inPopUpsDummyTr", production.transform).transform,
                 production.outPopUpsDummyTr = Wiring.NewObject("outPopUpsDummyTr", production.transform).transform })
                 foreach (Transform popUp in Children(dummy, "ResourcePopUp", 2)) popUp.gameObject.AddComponent<ResourcePopUp>();
+            // the arrived event's panel, a focus group (the input focuses it while shown), with its details below it (found
+            // among its active children)
+            game.eventGui = Wiring.NewObject("eventGui", game.transform).AddComponent<ArrivedEventUI>();
+            game.eventGui.gameObject.AddComponent<SelectableFocusGroup>();
+            Wiring.NewObject("UIArrivedEventDetails", game.eventGui.transform).AddComponent<UIArrivedEventDetails>();
+            // the apocalypse's effect, a compound of particles (the cutscenes remove it through its SpecialFX)
+            game.specialFXHandler = Wiring.NewObject("specialFXHandler", game.transform).AddComponent<SpecialFXHandler>();
+            game.specialFXHandler.apocalypseFX = Prefab<FXNoLogic>("apocalypseFX");
+            // the prophecy: its page tabs (the first, selected, which the menu clones for the others, a roman number in each)
+            var tree = game.EventsTreeMenu = Wiring.NewObject("EventsTreeMenu", game.transform).AddComponent<EventsTreeMenu>();
+            tree.tabGroupPages = Wiring.NewObject("tabGroupPages", tree.transform).AddComponent<TabButtonsGroup>();
+            tree.tabGroupPages.currentSelection = Wiring.NewObject("page", tree.tabGroupPages.transform).AddComponent<TabButton>();
+            Wiring.NewObject("number", tree.tabGroupPages.currentSelection.transform).AddComponent<TMPro.TextMeshProUGUI>();
+            tree.turnLines.Add(Wiring.NewObject("turnLine", tree.transform).GetComponent<RectTransform>()); // a turn's line, cloned for the others
             // the pause menu (the pause key opens it in play) with its exit to the title
             game.pauseMenu = Wiring.NewObject("pauseMenu", game.guiMain.transform).AddComponent<PauseMenu>();
             Wiring.NewObject("titleScreenButton", game.pauseMenu.transform).AddComponent<TitleScreenMenuButton>();

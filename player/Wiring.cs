@@ -54,6 +54,10 @@ namespace TribeCodePlayer
             // a control shows its state on its own image (Button.image), as Unity sets it when the control is added
             if (c is Selectable control && control.targetGraphic == null)
                 control.targetGraphic = c.GetComponent<Image>() ?? c.gameObject.AddComponent<Image>();
+            // a list of UIs (GenericListUI) clones the first one placed under it: the scene files place one there
+            for (Type t = c.GetType(); t != null && depth < MaxDepth; t = t.BaseType)
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(GenericListUI<,>) && c.GetComponentInChildren(t.GetGenericArguments()[0], true) == null)
+                    Wire(NewObject("item", c.transform).AddComponent(t.GetGenericArguments()[0]), depth + 1);
             if (c is MoveFloatHandler floating && floating.pivots.Length == 0)
             {
                 floating.pivots = new[] { NewObject("pivot0", c.transform).transform, NewObject("pivot1", c.transform).transform };

@@ -492,12 +492,12 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 
         DLog("Event arrival UI for event: " + eDef.name);
         if (!FasterEventsAfterFirstTime || !eDef.IsSeenThisGame()) {
+            arrivedEventGUI.SetActive(true);
+
             if (_arrivedEventDetails.isNull) {
                 _arrivedEventDetails.Set(arrivedEventGUI.GetComponentInChildren<UIArrivedEventDetails>());
             }
             _arrivedEventDetails.reference.SetEventPrediction(justPassedPrediction);
-
-            arrivedEventGUI.SetActive(true);
 
             EventSeverity severity = eDef.Severity;
             _arrivedEventDetails.reference.RectTr.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, severity == EventSeverity.minor ? 172 : 316);
