@@ -1,8 +1,9 @@
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Building as a user does: a building chosen in the build menu, placed on a cell whose planning shows what it gives,
-// built by a pip over the turns its stages take, then set to work by a click.
+// Building as a user does: a building chosen in the build menu, placed on a cell whose planning shows what it gives
+// (a second kind beside it, refused on the first's cell), built by a pip over the turns its stages take, then set to
+// work by a click.
 public class BuildTests
 {
     [Fact]
@@ -18,18 +19,29 @@ public class BuildTests
         string placed = session.Send("mouse " + cell + " click", "wait 3", "screen");
         Assert.Contains("PoolResource_Wood/modThisTurnCost/textUI: -2", placed);
         Assert.Contains("PoolResource_Wood/textUI: 6", placed);
+        // a second kind beside it: the berry bush, refused on the collector's own cell (nothing more reserved), placed
+        // where its planning shows its 2 berries (its 1 wood reserved too)
+        session.Send("mouse 0 0", "click Game/buildingViewer/buildingType1ButtonsPivot/BuildingType1_Button_Food", "wait 1",
+            "click Game/buildingViewer/buildingButtonsPivot/Building_Column_BerriesBush/BuildingsPivot/Building_Button_BerriesBush", "wait 1");
+        string refused = session.Send("mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 2", "screen", "objects Building");
+        Assert.Contains("PoolResource_Wood/modThisTurnCost/textUI: -2", refused);
+        Assert.DoesNotContain("B_BerriesBush", refused);
+        string bush = ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2");
+        Assert.Contains("PoolResource_Wood/modThisTurnCost/textUI: -3", session.Send("mouse " + bush + " click", "wait 3", "screen"));
 
         // its two building stages, a turn each (an unlock, shown during a turn or after it, closed)
         string Turn() => session.Send("click UnlockMessage/FocusGroup/CloseButton", "wait 3", "key Space", "wait 2", "key Space", "wait 70",
             "click UnlockMessage/FocusGroup/CloseButton", "wait 70", "screen");
-        Assert.Contains("PoolResource_Wood/textUI: 4", Turn());
+        string first = Turn();
+        Assert.Contains("PoolResource_Wood/textUI: 3", first);
+        Assert.Contains("textUI: Berry Bush is built", first);
         string built = Turn();
         Assert.Contains("TurnUI/text1UI: 09", built);
         Assert.Contains("textUI: Wood Collector is built", built);
-        Assert.Contains("PoolResource_Wood/textUI: 4", built);
+        Assert.Contains("PoolResource_Wood/textUI: 3", built);
         // a click sets it to work: a pip goes there, and the turn brings its wood
         session.Send("mouse 0 0", "wait 1", "mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 2");
-        Assert.Contains("PoolResource_Wood/textUI: 6", Turn());
+        Assert.Contains("PoolResource_Wood/textUI: 5", Turn());
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
 }
