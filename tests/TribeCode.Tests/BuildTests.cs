@@ -7,7 +7,7 @@ using Xunit;
 public class BuildTests
 {
     [Fact]
-    public void AWoodCollector_IsPaidWhenPlaced_BuiltInTwoTurns_AndProducesWoodOnceClicked()
+    public void AWoodCollector_ReservedWhenPlaced_ABerryBushBesideIt_BuiltInTwoTurns_AndProducesWoodOnceClicked()
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session); // day 07, the camp built, 6 wood
