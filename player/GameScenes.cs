@@ -104,10 +104,10 @@ namespace TribeCodePlayer
         {
             (typeof(MessagePanel), "startHidden", "true"),
             (typeof(EndGameUnlockMenu), "MessagePanel.startHidden", "false"), // its rows are found while it waits out of sight
+            (typeof(EventsTreeMenu), "MessagePanel.startHidden", "false"), // its page tabs' numbers are found while it waits so
             (typeof(TConfig), "isMainConfig", "true"),
             (typeof(TitleScreenMenuButton), "isEnabledDuringPause", "true"), // it sits in the pause menu
             (typeof(HighscoresScreen), "disableOnHidden", "false"), // its rows are found among its active children
-            (typeof(EventsTreeMenu), "MessagePanel.disableOnHidden", "false"), // its page tabs are found among its active children
             (typeof(EndCreditsScreen), "disableOnHidden", "false"), // PauseMenu finds it (FindObjectOfType) while it is hidden
             (typeof(UIPip), "CreatureDefinition", "'" + Defs + "CreatureDefinition/Pip'"),
             (typeof(GConfig), "defaultElderDefinition", "'" + Defs + "ElderDefinition/Matus'"),
@@ -382,6 +382,8 @@ namespace TribeCodePlayer
             cutscenes.elderTalkingTutorialInstance = Talking("elderTalking", GameDefinitionType.ElderDefinition);
             cutscenes.pipTalkingTutorialInstance = Talking("pipTalking", GameDefinitionType.PipDefinition);
             cutscenes.scaleTalkingTutorialInstance = Talking("scaleTalking", GameDefinitionType.ScaleDefinition);
+            // the prophecy's lessons in the vision, which the cutscene finds by name
+            foreach (string lesson in new[] { "tutorial_prophecy_day", "tutorial_prophecy_event", "tutorial_prophecy_doom" }) Talking(lesson, default);
             Wiring.NewObject("tutorialMessage", game.guiMain.transform).AddComponent<TutorialMessage>();
             made[typeof(SelectionPrompt)].gameObject.AddComponent<GameUIElement>(); // the prompt the tutorial message shows and hides
             game.MainCamera = Wiring.NewObject("MainCamera", game.transform).AddComponent<Camera>();
@@ -418,7 +420,19 @@ namespace TribeCodePlayer
             tree.tabGroupPages = Wiring.NewObject("tabGroupPages", tree.transform).AddComponent<TabButtonsGroup>();
             tree.tabGroupPages.currentSelection = Wiring.NewObject("page", tree.tabGroupPages.transform).AddComponent<TabButton>();
             Wiring.NewObject("number", tree.tabGroupPages.currentSelection.transform).AddComponent<TMPro.TextMeshProUGUI>();
-            tree.turnLines.Add(Wiring.NewObject("turnLine", tree.transform).GetComponent<RectTransform>()); // a turn's line, cloned for the others
+            var turnLine = Wiring.NewObject("turnLine", tree.transform); // a turn's line with its day, cloned for the others
+            turnLine.AddComponent<TextUI>();
+            tree.turnLines.Add(turnLine.GetComponent<RectTransform>());
+            // its parts, templates in the menu that its pooled lists copy beside them, and an image at its top for each of the data's five scales
+            tree.instancePrefab = Wiring.NewObject("instancePrefab", tree.transform).AddComponent<EventTreeInstanceUI>();
+            tree.seasonPrefab = Wiring.NewObject("seasonPrefab", tree.transform).AddComponent<EventTreeSeasonPanelUI>();
+            tree.timelineBotPrefab = Wiring.NewObject("timelineBotPrefab", tree.transform).AddComponent<EventTreeTimelineBotUI>();
+            tree.timelineTopPrefab = Wiring.NewObject("timelineTopPrefab", tree.transform).AddComponent<EventTreeTimelineTopUI>();
+            tree.timelineOutPrefab = Wiring.NewObject("timelineOutPrefab", tree.transform).AddComponent<EventTreeTimelineOutUI>();
+            tree.flowBarPrefab = Wiring.NewObject("flowBarPrefab", tree.transform).AddComponent<UnityEngine.UI.Image>();
+            tree.dottedLineUiPrefab = Wiring.NewObject("dottedLineUiPrefab", tree.transform).AddComponent<UIDottedLine>();
+            tree.scrollTop = Wiring.NewObject("scrollTop", tree.transform).transform;
+            foreach (Transform scale in Children(tree.scrollTop, "scale", 5)) scale.gameObject.AddComponent<ClassImageUI>();
             // the pause menu (the pause key opens it in play) with its exit to the title
             game.pauseMenu = Wiring.NewObject("pauseMenu", game.guiMain.transform).AddComponent<PauseMenu>();
             Wiring.NewObject("titleScreenButton", game.pauseMenu.transform).AddComponent<TitleScreenMenuButton>();

@@ -29,3 +29,36 @@ public class PassTurnTests
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
 }
+
+// The autumn's arrival (day 10 into 11) brings the elder's vision: the event's panel, the vision's words, the prophecy
+// (its seasons) that the user closes, then the turns go on.
+public class VisionTests
+{
+    [Fact]
+    public void TheAutumnsVision_ShowsTheProphecy_AndOnceItIsClosedTheTurnsGoOn()
+    {
+        using var session = new ContinueTests.Session();
+        ContinueTests.FirstTurn(session);
+        string Turn() => session.Send("click UnlockMessage/FocusGroup/CloseButton", "wait 2", "key Space", "wait 2", "key Space", "wait 70", "screen");
+        Turn();
+        Turn();
+        Assert.Contains("TurnUI/text1UI: 10", Turn());
+        Assert.Contains("Game/eventGui/eventNameTextUI/textUI: Autumn", Turn());
+        string shown = "", now = "";
+        for (int i = 0; i < 80 && !(now.Contains("TurnUI/text1UI: 11") && !now.Contains("tutorialMessage/textUI")); i++)
+        {
+            now = session.Send("wait 5", "screen");
+            shown += now;
+            if (now.Contains("tutorialMessage/textUI")) session.Send("click Game/guiMain/tutorialMessage/advanceButton");
+            else if (now.Contains("EventsTreeMenu/seasonPrefab")) session.Send("click Game/EventsTreeMenu/closeButton");
+            else if (now.Contains("eventNameTextUI")) session.Send("click Game/eventGui/actionButton");
+        }
+        Assert.Contains("tutorialMessage/textUI: tutorial_apocalypticVision_prophecy_0", shown);
+        Assert.Contains("Game/EventsTreeMenu/seasonPrefab/nameUI: Winter", shown);
+        Assert.Contains("tutorialMessage/textUI: tutorial_apocalypticVision_prophecy_end_0", shown);
+        string next = Turn();
+        Assert.Contains("TurnUI/text1UI: 12", next);
+        Assert.DoesNotContain("ERROR DETECTED", next);
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
+    }
+}

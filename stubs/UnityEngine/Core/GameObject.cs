@@ -116,12 +116,14 @@ namespace UnityEngine
         public Component[] GetComponents(Type type) { return components.Where(type.IsInstanceOfType).ToArray(); }
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(components.OfType<T>()); }
 
-        IEnumerable<GameObject> Subtree(bool includeInactive)
+        IEnumerable<GameObject> Subtree(bool includeInactive, bool asked = true)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            // the object asked is searched even when just hidden (the game reads its hidden lines' texts)
+            if (!includeInactive && !activeInHierarchy && !asked) yield break;
             yield return this;
+            if (!includeInactive && !activeInHierarchy) yield break;
             foreach (Transform child in m_Transform.children.ToArray())
-                foreach (var go in child.gameObject.Subtree(includeInactive)) yield return go;
+                foreach (var go in child.gameObject.Subtree(includeInactive, false)) yield return go;
         }
 
         IEnumerable<GameObject> Ancestry(bool includeInactive)
