@@ -1,20 +1,26 @@
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Building as a user does: a building chosen in the build menu, placed on a cell whose planning shows what it gives
-// (a second kind beside it, refused on the first's cell), built by a pip over the turns its stages take, then set to
-// work by a click.
+// Building as a user does: a building chosen in the build menu (the back cancels its placing), placed on a cell whose
+// planning shows what it gives (a second kind beside it, refused on the first's cell), built by a pip over the turns its
+// stages take, then set to work by a click.
 public class BuildTests
 {
     [Fact]
-    public void AWoodCollector_ReservedWhenPlaced_ABerryBushBesideIt_BuiltInTwoTurns_AndProducesWoodOnceClicked()
+    public void AWoodCollector_CancelledByBack_ReservedWhenPlaced_ABerryBushBesideIt_BuiltInTwoTurns_AndProducesWoodOnceClicked()
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session); // day 07, the camp built, 6 wood
-        session.Send("click Game/buildingViewer/buildingType1ButtonsPivot/BuildingType1_Button_Raw", "wait 1",
-            "click Game/buildingViewer/buildingButtonsPivot/Building_Column_WoodCollector/BuildingsPivot/Building_Button_WoodCollector", "wait 1");
-        // a cell where the planned collector gives its 2 wood
+        string[] collector = { "click Game/buildingViewer/buildingType1ButtonsPivot/BuildingType1_Button_Raw", "wait 1",
+            "click Game/buildingViewer/buildingButtonsPivot/Building_Column_WoodCollector/BuildingsPivot/Building_Button_WoodCollector", "wait 1" };
+        session.Send(collector);
+        // a cell where the planned collector gives its 2 wood; the back cancels the placing (no pause menu), then it is
+        // chosen again
         string cell = ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2");
+        string cancelled = session.Send("key Escape", "wait 1", "screen", "objects Building");
+        Assert.DoesNotContain("B_WoodCollector", cancelled);
+        Assert.DoesNotContain("pauseMenu", cancelled);
+        session.Send(collector);
         // its cost is reserved (shown as this turn's cost) and paid when the turn passes
         string placed = session.Send("mouse " + cell + " click", "wait 3", "screen");
         Assert.Contains("PoolResource_Wood/modThisTurnCost/textUI: -2", placed);

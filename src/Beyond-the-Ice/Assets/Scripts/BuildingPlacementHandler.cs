@@ -6,6 +6,7 @@ using UnityEngine;
 // definition, then a terrain (choosing position) where a planning building follows the cursor; confirming
 // places it (Building.ConfirmPlacementAction, which starts its build action). It also keeps which terrains
 // the roads reach: each present road post reaches the terrains within its road distance over walkable ground.
+[DefaultExecutionOrder(-1)] // a back that cancels the placing is read before ClickAnywhereActions opens the pause menu on it
 public class BuildingPlacementHandler : MonoBehaviour
 {
     public class PostData
@@ -61,6 +62,7 @@ public class BuildingPlacementHandler : MonoBehaviour
         if (IsChoosingPosition() && !forcedPlacement && StaticInput.InputDown(GameInput.back))
         {
             HideAndDeselect();
+            ClickAnywhereActions.hasClosedSomething = true;
         }
     }
 
