@@ -104,7 +104,7 @@ namespace TribeCodePlayer
         {
             (typeof(MessagePanel), "startHidden", "true"),
             (typeof(EndGameUnlockMenu), "MessagePanel.startHidden", "false"), // its rows are found while it waits out of sight
-            (typeof(EventsTreeMenu), "MessagePanel.startHidden", "false"), // its page tabs' numbers are found while it waits so
+            (typeof(EventsTreeMenu), "MessagePanel.startHidden", "false"), // its tabs' numbers are found as it first opens
             (typeof(TConfig), "isMainConfig", "true"),
             (typeof(TitleScreenMenuButton), "isEnabledDuringPause", "true"), // it sits in the pause menu
             (typeof(HighscoresScreen), "disableOnHidden", "false"), // its rows are found among its active children
@@ -423,7 +423,8 @@ namespace TribeCodePlayer
             var turnLine = Wiring.NewObject("turnLine", tree.transform); // a turn's line with its day, cloned for the others
             turnLine.AddComponent<TextUI>();
             tree.turnLines.Add(turnLine.GetComponent<RectTransform>());
-            // its parts, templates in the menu that its pooled lists copy beside them, and an image at its top for each of the data's five scales
+            // its parts, templates in the menu that its pooled lists copy beside them, and an image at its top for each of
+            // the data's five scales
             tree.instancePrefab = Wiring.NewObject("instancePrefab", tree.transform).AddComponent<EventTreeInstanceUI>();
             tree.seasonPrefab = Wiring.NewObject("seasonPrefab", tree.transform).AddComponent<EventTreeSeasonPanelUI>();
             tree.timelineBotPrefab = Wiring.NewObject("timelineBotPrefab", tree.transform).AddComponent<EventTreeTimelineBotUI>();
