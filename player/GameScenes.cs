@@ -10,6 +10,13 @@ using Object = UnityEngine.Object;
 
 namespace TribeCodePlayer
 {
+    /// <summary>The scene's part of a map cell: its right button calls the cell's secondary action (MapTerrain.SecondaryAction),
+    /// which opens the side menu of the cell's building.</summary>
+    public sealed class SideMenuOnRightButton : MonoBehaviour
+    {
+        void Awake() { GetComponent<RightButtonEvent>().onRightDown += GetComponent<MapTerrain>().SecondaryAction; }
+    }
+
     public static class GameScenes
     {
         public const string Boot = "Boot";
@@ -281,6 +288,9 @@ namespace TribeCodePlayer
                 entry.callback.AddPersistentListener(cell, method);
                 pointer.triggers.Add(entry);
             }
+            // and its right button (the game's RightButtonEvent, on the secondary action's key) opens its side menu of actions
+            map.terrainPrefab.AddComponent<RightButtonEvent>();
+            map.terrainPrefab.AddComponent<SideMenuOnRightButton>();
             // a building's feedback finds its production arrow and its warning by name
             Get<GameElementsInfosController>(made).buildingFeedbackPrefab = Prefab<BuildingFeedback>("buildingFeedbackPrefab", feedback =>
             {
@@ -319,7 +329,9 @@ namespace TribeCodePlayer
         {
             Get<DifficultyHandler>(made).difficulties = Enum.GetValues(typeof(DifficultyChoice)).Cast<DifficultyChoice>()
                 .Where(d => d < DifficultyChoice.TUTORIAL).Select(d => Asset<DifficultyData>("Difficulties/" + d)).ToArray();
-            Get<RadialBuildingActionMenu>(made).btnPrefab = Prefab<SideActionButton>("btnPrefab");
+            // the side menu's button, a template in it that its buttons copy beside it (the code hides it)
+            var sideMenu = Get<RadialBuildingActionMenu>(made);
+            (sideMenu.btnPrefab = Wiring.NewObject("btnPrefab", sideMenu.transform)).AddComponent<SideActionButton>();
             var intro = Get<CameraIntroController>(made);
             intro.introPhaseGos = Children(intro, "introPhase", Enum.GetValues(typeof(CameraIntroController.IntroPhase)).Length).Select(t => t.gameObject).ToArray();
             // where the camera stands for each phase: the logo and title where it starts, the menus on the sea below (the game
@@ -351,6 +363,11 @@ namespace TribeCodePlayer
             predictions.activeMinorUI = Running("activeMinorUI");
             Game game = Get<Game>(made);
             game.gameObject.AddComponent<PassTurnController>();
+            // the creatures' part of each special action, a child named after the action (NONE the generic one); their
+            // mini animations (art) are left out, so each does the action's work without one
+            var specialActions = game.specialCreatureActionLibrary = Wiring.NewObject("specialCreatureActionLibrary", game.transform).AddComponent<SpecialCreatureActionLibrary>();
+            foreach (WorkAction action in Enum.GetValues(typeof(WorkAction)).Cast<WorkAction>().Where(a => a != WorkAction.MAX))
+                Wiring.NewObject(action.ToString(), specialActions.transform).AddComponent<MiniAnims_SpecialCreatureAction>();
             var creatures = Wiring.NewObject("creaturesHandler", game.transform).AddComponent<CreaturesHandler>();
             game.creaturesHandler = creatures;
             creatures.pipoPrefab = Prefab<Pipo>("pipoPrefab");

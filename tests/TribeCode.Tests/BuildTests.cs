@@ -3,11 +3,11 @@ using Xunit;
 
 // Building as a user does: a building chosen in the build menu (the back cancels its placing), placed on a cell whose
 // planning shows what it gives (a second kind beside it, refused on the first's cell), built by a pip over the turns its
-// stages take, then set to work by a click.
+// stages take, then set to work by a click; the bush dismantled from its side menu.
 public class BuildTests
 {
     [Fact]
-    public void AWoodCollector_CancelledByBack_ReservedWhenPlaced_ABerryBushBesideIt_BuiltInTwoTurns_AndProducesWoodOnceClicked()
+    public void AWoodCollector_CancelledByBack_ReservedWhenPlaced_ABerryBushBesideIt_BuiltInTwoTurns_AndProducesWoodOnceClicked_TheBushDismantled()
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session); // day 07, the camp built, 6 wood
@@ -45,9 +45,12 @@ public class BuildTests
         Assert.Contains("TurnUI/text1UI: 09", built);
         Assert.Contains("textUI: Wood Collector is built", built);
         Assert.Contains("PoolResource_Wood/textUI: 3", built);
-        // a click sets it to work: a pip goes there, and the turn brings its wood
+        // a click sets it to work: a pip goes there; the bush's side menu (its right button) dismantles it, and the turn
+        // brings the collector's 2 wood and half the bush's wood back, with the bush gone
         session.Send("mouse 0 0", "wait 1", "mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 2");
-        Assert.Contains("PoolResource_Wood/textUI: 5", Turn());
+        session.Send("mouse " + bush, "wait 1", "key Mouse1", "wait 2", "click RadialBuildingActionMenu/SideAction_dismantle", "wait 2");
+        Assert.Contains("PoolResource_Wood/textUI: 6", Turn());
+        Assert.DoesNotContain("B_BerriesBush", session.Send("objects Building"));
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
 }
