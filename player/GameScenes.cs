@@ -441,7 +441,7 @@ namespace TribeCodePlayer
             turnLine.AddComponent<TextUI>();
             tree.turnLines.Add(turnLine.GetComponent<RectTransform>());
             // its parts, templates in the menu that its pooled lists copy beside them, and an image at its top for each of
-            // the data's five scales
+            // the data's scales
             tree.instancePrefab = Wiring.NewObject("instancePrefab", tree.transform).AddComponent<EventTreeInstanceUI>();
             tree.seasonPrefab = Wiring.NewObject("seasonPrefab", tree.transform).AddComponent<EventTreeSeasonPanelUI>();
             tree.timelineBotPrefab = Wiring.NewObject("timelineBotPrefab", tree.transform).AddComponent<EventTreeTimelineBotUI>();
@@ -450,7 +450,8 @@ namespace TribeCodePlayer
             tree.flowBarPrefab = Wiring.NewObject("flowBarPrefab", tree.transform).AddComponent<UnityEngine.UI.Image>();
             tree.dottedLineUiPrefab = Wiring.NewObject("dottedLineUiPrefab", tree.transform).AddComponent<UIDottedLine>();
             tree.scrollTop = Wiring.NewObject("scrollTop", tree.transform).transform;
-            foreach (Transform scale in Children(tree.scrollTop, "scale", 5)) scale.gameObject.AddComponent<ClassImageUI>();
+            foreach (Transform scale in Children(tree.scrollTop, "scale", Resources.LoadAll<ScaleDefinition>(Defs + "ScaleDefinition").Length))
+                scale.gameObject.AddComponent<ClassImageUI>();
             // the pause menu (the pause key opens it in play) with its exit to the title
             game.pauseMenu = Wiring.NewObject("pauseMenu", game.guiMain.transform).AddComponent<PauseMenu>();
             Wiring.NewObject("titleScreenButton", game.pauseMenu.transform).AddComponent<TitleScreenMenuButton>();
