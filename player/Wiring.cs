@@ -302,6 +302,7 @@ namespace TribeCodePlayer
             (typeof(TerrainSelection), "neutralSprites", 1),
             (typeof(TerrainSelection), "badSprites", 1),
             (typeof(TerrainSelection), "whiteSprites", 1),
+            (typeof(RoadController), "RoadSprites", 1), // a road's look by its cell's TerrainDefinition.RoadIndex (0 in the data)
         };
 
         /// <summary>Fills a data asset read from a file: its strings, arrays, lists and [Serializable] classes, and

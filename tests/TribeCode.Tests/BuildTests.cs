@@ -3,11 +3,11 @@ using Xunit;
 
 // Building as a user does: a building chosen in the build menu (the back cancels its placing), placed on a cell whose
 // planning shows what it gives (a second kind beside it, refused on the first's cell), built by a pip over the turns its
-// stages take, then set to work by a click; the bush dismantled from its side menu.
+// stages take, then set to work by a click; the bush dismantled from its side menu; the collector upgraded.
 public class BuildTests
 {
     [Fact]
-    public void AWoodCollector_CancelledByBack_ReservedWhenPlaced_ABerryBushBesideIt_BuiltInTwoTurns_AndProducesWoodOnceClicked_TheBushDismantled()
+    public void AWoodCollector_CancelledByBack_ReservedWhenPlaced_ABerryBushBesideIt_BuiltInTwoTurns_AndProducesWoodOnceClicked_TheBushDismantled_TheCollectorUpgraded()
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session); // day 07, the camp built, 6 wood
@@ -51,6 +51,16 @@ public class BuildTests
         session.Send("mouse " + bush, "wait 1", "key Mouse1", "wait 2", "click RadialBuildingActionMenu/SideAction_dismantle", "wait 2");
         Assert.Contains("PoolResource_Wood/textUI: 6", Turn());
         Assert.DoesNotContain("B_BerriesBush", session.Send("objects Building"));
+        // the woodcutter, the collector's upgrade (in its column), placed on it: what it costs more (4 wood less the 2
+        // paid) is reserved, and after the turn its stage more takes the woodcutter stands in the collector's place
+        string upgrade = session.Send(collector[0], "wait 1",
+            "click Game/buildingViewer/buildingButtonsPivot/Building_Column_WoodCollector/BuildingsPivot/Building_Button_Woodcutter", "wait 1",
+            "mouse 0 0", "wait 1", "mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 2", "screen");
+        Assert.Contains("PoolResource_Wood/modThisTurnCost/textUI: -2", upgrade);
+        Assert.Contains("textUI: Woodcutter is built", Turn());
+        string upgraded = session.Send("objects Building");
+        Assert.Contains("B_Woodcutter", upgraded);
+        Assert.DoesNotContain("B_WoodCollector", upgraded);
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
 }

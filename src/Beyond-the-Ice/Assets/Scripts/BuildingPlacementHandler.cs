@@ -264,7 +264,30 @@ public class BuildingPlacementHandler : MonoBehaviour
             ClearAllInnerTraits();
             RefreshBorders(false);
         }
-        terrain.SetGoodness(CanBuildOnCurrentTerrain() ? TerrainSelectionState.Good : TerrainSelectionState.Bad);
+        bool good = CanBuildOnCurrentTerrain() || UpgradedOn(terrain) != null;
+        terrain.SetGoodness(good ? TerrainSelectionState.Good : TerrainSelectionState.Bad);
+    }
+
+    // The built building on the terrain that the chosen definition upgrades (an upgrade is placed on its base), if any
+    private Building UpgradedOn(MapTerrain terrain)
+    {
+        Building b = terrain.Building;
+        return SelectedDefinition != null && b != null && b.IsBuilt && SelectedDefinition.IsUpgradeOf(b.definition) ? b : null;
+    }
+
+    // The base performs the upgrade action (Action_Upgrade: the cost and turns the upgrade adds), which replaces it by the
+    // upgrade once done
+    private void TryUpgrade(Building upgraded)
+    {
+        ActionLogic upgrade = upgraded.ActionLogicFor(WorkAction.Upgrade);
+        upgraded.actionBuildingDef = SelectedDefinition;
+        if (!upgrade.SupportsAction(true) || !upgrade.TryPerform(true))
+        {
+            upgraded.actionBuildingDef = null;
+            Game.I.audioController.Play("ui_error");
+            return;
+        }
+        HideAndDeselect();
     }
 
     // A planning building of def on the terrain (also used to show an upgrade in place of the hidden building)
@@ -314,6 +337,12 @@ public class BuildingPlacementHandler : MonoBehaviour
         {
             return;
         }
+        Building upgraded = UpgradedOn(planningTerrain);
+        if (upgraded != null)
+        {
+            TryUpgrade(upgraded);
+            return;
+        }
         if (!CanBuildOnCurrentTerrain())
         {
             Game.I.audioController.Play("ui_error");
@@ -341,7 +370,11 @@ public class BuildingPlacementHandler : MonoBehaviour
         foreach (MapTerrain t in Game.I.mapController.GetAllInnerTerrains())
         {
             var state = TerrainSelectionState.None;
-            if (t.CanBuildHere_Something())
+            if (UpgradedOn(t) != null)
+            {
+                state = TerrainSelectionState.Upgrade;
+            }
+            else if (t.CanBuildHere_Something())
             {
                 state = TerrainSelectionState.Unbuildable;
                 if (t.IsDefBuildableOn(def))
