@@ -53,6 +53,7 @@ namespace TribeCodePlayer
             typeof(BuildingsFeedbackContainer), typeof(GodAnimation), typeof(SelectionPrompt), typeof(FrontCoverLayer),
             typeof(InGameSidesUILayer), typeof(UICanvasesMain), typeof(CreaturesRecapMenu), typeof(UnlocksRecapMenu),
             typeof(StaticInput), typeof(PCInputController), typeof(NewsMessage), typeof(Eventopedia), typeof(AudioListenerMover),
+            typeof(ChangelogMessage),
         };
 
         static readonly string[] loadedByGameLoader =
@@ -202,6 +203,12 @@ namespace TribeCodePlayer
             ("TitleMessagePanel/TitleScreenButtonsHandler/playButton/textUINew", "title_play"),
             ("TitleMessagePanel/TitleScreenButtonsHandler/newGameButton/textUINew", "title_new_game"),
             ("TitleMessagePanel/TitleScreenButtonsHandler/deleteGameButton/textUINew", "title_delete_game"),
+            ("TitleMessagePanel/TitleScreenButtonsHandler/creditsButton/textUINew", "title_credits"),
+            ("TitleMessagePanel/TitleScreenButtonsHandler/changelogButton/textUINew", "title_changelog"),
+            ("TitleMessagePanel/TitleScreenButtonsHandler/newsButton/textUINew", "title_news"),
+            ("TitleMessagePanel/TitleScreenButtonsHandler/quitButton/textUINew", "title_quit"),
+            ("ChangelogMessage/textUI", "changelog"),
+            ("CreditsMenu/textUI", "credits"),
         };
 
         static void SetSceneTexts(GameObject scene)
@@ -323,12 +330,21 @@ namespace TribeCodePlayer
             title.logoTweenController = logo;
             logo.sequencers = Children(logo, "sequencer", 4).Select(t => t.gameObject.AddComponent<TweenSequencer>()).ToArray();
             Get<TitleScreenButtonsHandler>(made).transform.SetParent(title.transform, false);
+            // the title's buttons that nothing holds: the credits, the changelog, the news and the quit (asking first)
+            var titleButtons = Get<TitleScreenButtonsHandler>(made).transform;
+            Wiring.NewObject("creditsButton", titleButtons).AddComponent<CreditsMenuButton>();
+            Wiring.NewObject("changelogButton", titleButtons).AddComponent<ChangelogMenuButton>().mainMenu = true;
+            Wiring.NewObject("newsButton", titleButtons).AddComponent<NewsMenuButton>().isEnabledDuringPause = true;
+            Wiring.NewObject("quitButton", titleButtons).AddComponent<QuitMenuButton>().isTitleQuit = true;
         }
 
         static void MainScene(Dictionary<Type, Component> made)
         {
             Get<DifficultyHandler>(made).difficulties = Enum.GetValues(typeof(DifficultyChoice)).Cast<DifficultyChoice>()
                 .Where(d => d < DifficultyChoice.TUTORIAL).Select(d => Asset<DifficultyData>("Difficulties/" + d)).ToArray();
+            // the changelog's and the credits' texts, the panels' own
+            Wiring.NewObject("textUI", Get<ChangelogMessage>(made).transform).AddComponent<TextUI>();
+            Wiring.NewObject("textUI", Get<CreditsMenu>(made).transform).AddComponent<TextUI>();
             // the side menu's button, a template in it that its buttons copy beside it (the code hides it)
             var sideMenu = Get<RadialBuildingActionMenu>(made);
             (sideMenu.btnPrefab = Wiring.NewObject("btnPrefab", sideMenu.transform)).AddComponent<SideActionButton>();
@@ -452,9 +468,10 @@ namespace TribeCodePlayer
             tree.scrollTop = Wiring.NewObject("scrollTop", tree.transform).transform;
             foreach (Transform scale in Children(tree.scrollTop, "scale", Resources.LoadAll<ScaleDefinition>(Defs + "ScaleDefinition").Length))
                 scale.gameObject.AddComponent<ClassImageUI>();
-            // the pause menu (the pause key opens it in play) with its exit to the title
+            // the pause menu (the pause key opens it in play) with its exit to the title and its quit
             game.pauseMenu = Wiring.NewObject("pauseMenu", game.guiMain.transform).AddComponent<PauseMenu>();
             Wiring.NewObject("titleScreenButton", game.pauseMenu.transform).AddComponent<TitleScreenMenuButton>();
+            Wiring.NewObject("quitButton", game.pauseMenu.transform).AddComponent<QuitMenuButton>();
             game.gameObject.AddComponent<ClickAnywhereActions>().pauseMenu = game.pauseMenu;
             // the next-day button, and the panel the code shows when it suggests waiting, with the button that confirms
             Wiring.NewObject("nextDayButton", game.guiMain.transform).AddComponent<NextDayButton>();

@@ -52,3 +52,32 @@ public class StartTests
         Assert.DoesNotContain("can't be read", log);
     }
 }
+
+// The title's other buttons: the credits (and back), the changelog, the news, each closed, then quit (asked first), which
+// ends the program.
+public class TitleMenusTests
+{
+    [Fact]
+    public void CreditsChangelogAndNews_ShowAndClose_AndQuitEndsTheProgram()
+    {
+        const string buttons = "click TitleMessagePanel/TitleScreenButtonsHandler/";
+        string output = StartTests.RunPlayer(out string log, "wait 5", "key Space", "wait 6", "key Space", "wait 2",
+            buttons + "creditsButton", "wait 6", "screen", "click CreditsMenu/BtnBack", "wait 6", "key Space", "wait 3", "screen",
+            buttons + "changelogButton", "wait 3", "screen", "click ChangelogMessage/SelectableFocusGroup/CloseButton", "wait 3",
+            buttons + "newsButton", "wait 3", "screen", "click NewsMessage/SelectableFocusGroup/CloseButton", "wait 3",
+            buttons + "quitButton", "wait 2", "screen", "click ConfirmationMessage/yesButton", "wait 2", "screen");
+
+        string[] screens = output.Split("> screen");
+        Assert.Contains("phase: CREDITS", screens[1]);
+        Assert.Contains("CreditsMenu/textUI: dotAGE", screens[1]);
+        Assert.Contains("phase: TITLE", screens[2]);
+        Assert.Contains("TitleScreenButtonsHandler/creditsButton/textUINew: Credits", screens[2]);
+        Assert.Contains("ChangelogMessage/textUI: 0.2.3", screens[3]);
+        // the news sheet's entries, the newest first
+        Assert.Matches("NewsMessage/textUI: Balance update.*The village of dotAGE opens its gates", screens[4]);
+        Assert.DoesNotContain("ChangelogMessage/textUI", screens[4]);
+        Assert.Contains("ConfirmationMessage/questionTextUI: Quit the game?", screens[5]);
+        Assert.Equal(6, screens.Length); // the yes ended the program: the screen after it never ran
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), log);
+    }
+}
