@@ -81,9 +81,9 @@ public class ContinueTests
         readonly System.Diagnostics.Process player;
         readonly System.Threading.Tasks.Task<string> errors;
 
-        public Session()
+        public Session(string savedFiles = null)
         {
-            player = StartTests.StartPlayer();
+            player = StartTests.StartPlayer(savedFiles);
             errors = player.StandardError.ReadToEndAsync();
         }
 
@@ -112,7 +112,7 @@ public class ContinueTests
         }
     }
 
-    static string Creatures(string output) => string.Join(",", Regex.Matches(output, @"C_\w+").Select(m => m.Value).OrderBy(n => n));
+    internal static string Creatures(string output) => string.Join(",", Regex.Matches(output, @"C_\w+").Select(m => m.Value).OrderBy(n => n));
 
     /// <summary>The cell ("x y"), of the 40 nearest the elder, where the mouse over it shows that text (a planned
     /// building's planning).</summary>
@@ -138,6 +138,15 @@ public class ContinueTests
         return left;
     }
 
+    /// <summary>The game slot's play, then the narrator's messages: the saved village's screen, creatures and buildings.</summary>
+    internal static string FromTheSlot(Session session)
+    {
+        var commands = new System.Collections.Generic.List<string> { "click CurrentSlotMenu/BtnPlay", "wait 10" };
+        for (int i = 0; i < 6; i++) commands.AddRange(new[] { "click Game/guiMain/tutorialMessage/advanceButton", "wait 2" });
+        commands.AddRange(new[] { "wait 10", "screen", "objects Creature", "objects Building" });
+        return session.Send(commands.ToArray());
+    }
+
     [Fact]
     public void AVillageLeftAfterItsFirstTurn_ComesBackTheSameFromTheTitlesPlay()
     {
@@ -153,16 +162,40 @@ public class ContinueTests
         Assert.Contains("CurrentSlotMenu/CurrentProgress/pipsUI/textUI: 4", slot);
         Assert.Contains("CurrentSlotMenu/CurrentProgress/buildingsUI/textUI: 1", slot);
 
-        var commands = new System.Collections.Generic.List<string> { "click CurrentSlotMenu/BtnPlay", "wait 10" };
-        for (int i = 0; i < 6; i++) commands.AddRange(new[] { "click Game/guiMain/tutorialMessage/advanceButton", "wait 2" });
-        commands.AddRange(new[] { "wait 10", "screen", "objects Creature", "objects Building" });
-        string back = session.Send(commands.ToArray());
+        string back = FromTheSlot(session);
         Assert.Contains("phase: LEVEL", back);
         Assert.Contains("TurnUI/text1UI: 07", back);
         Assert.Contains(berries, back);
         Assert.Equal(Creatures(left), Creatures(back));
         Assert.Contains("B_Bivacco", back);
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
+    }
+}
+
+// The program ended by its quit in a village, then started again: the village saved on quitting comes back.
+public class RestartTests
+{
+    [Fact]
+    public void AVillageSavedWhenTheProgramQuits_ComesBackAfterARestart()
+    {
+        string savedFiles = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tribecode-restart-" + System.IO.Path.GetRandomFileName());
+        string left;
+        using (var session = new ContinueTests.Session(savedFiles))
+        {
+            left = ContinueTests.FirstTurn(session);
+            Assert.False(System.IO.File.Exists(System.IO.Path.Combine(savedFiles, "game0.age")));
+            session.Log(); // quit
+        }
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(savedFiles, "game0.age")));
+
+        using var restarted = new ContinueTests.Session(savedFiles);
+        restarted.Send("wait 5", "key Space", "wait 6", "key Space", "wait 2", "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5");
+        string back = ContinueTests.FromTheSlot(restarted);
+        Assert.Contains("TurnUI/text1UI: 07", back);
+        Assert.Contains(Regex.Match(left, @"PoolResource_Berries/textUI: \d+").Value, back);
+        Assert.Equal(ContinueTests.Creatures(left), ContinueTests.Creatures(back));
+        Assert.Contains("B_Bivacco", back);
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), restarted.Log());
     }
 }
 

@@ -7,8 +7,9 @@ using Xunit;
 // The start as a user runs it: the player (player/) as its own program, with the shipped Data, commands on its input.
 public class StartTests
 {
-    /// <summary>Starts the player with its input and outputs redirected and a saved-files folder of its own.</summary>
-    internal static Process StartPlayer()
+    /// <summary>Starts the player with its input and outputs redirected and a saved-files folder of its own (or the
+    /// one given, as a restart finds its files again).</summary>
+    internal static Process StartPlayer(string savedFiles = null)
     {
         string dll = Path.Combine(AppContext.BaseDirectory, "Player.dll");
         var start = new ProcessStartInfo("dotnet", "\"" + dll + "\"")
@@ -16,7 +17,7 @@ public class StartTests
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
             WorkingDirectory = AppContext.BaseDirectory,
         };
-        start.Environment["TRIBECODE_PERSISTENT_DATA"] = Path.Combine(Path.GetTempPath(), "tribecode-start-" + Path.GetRandomFileName());
+        start.Environment["TRIBECODE_PERSISTENT_DATA"] = savedFiles ?? Path.Combine(Path.GetTempPath(), "tribecode-start-" + Path.GetRandomFileName());
         return Process.Start(start);
     }
 
