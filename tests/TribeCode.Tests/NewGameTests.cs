@@ -179,14 +179,16 @@ public class RestartTests
     public void AVillageSavedWhenTheProgramQuits_ComesBackAfterARestart()
     {
         string savedFiles = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tribecode-restart-" + System.IO.Path.GetRandomFileName());
+        string slot = System.IO.Path.Combine(savedFiles, "game0.age");
         string left;
+        DateTime savedBefore;
         using (var session = new ContinueTests.Session(savedFiles))
         {
             left = ContinueTests.FirstTurn(session);
-            Assert.False(System.IO.File.Exists(System.IO.Path.Combine(savedFiles, "game0.age")));
+            savedBefore = System.IO.File.Exists(slot) ? System.IO.File.GetLastWriteTimeUtc(slot) : DateTime.MinValue;
             session.Log(); // quit
         }
-        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(savedFiles, "game0.age")));
+        Assert.True(System.IO.File.Exists(slot) && System.IO.File.GetLastWriteTimeUtc(slot) > savedBefore, "the quit saved the village");
 
         using var restarted = new ContinueTests.Session(savedFiles);
         restarted.Send("wait 5", "key Space", "wait 6", "key Space", "wait 2", "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5");
