@@ -128,9 +128,16 @@ public class ContinueTests
     internal static string FirstTurn(Session session)
     {
         session.Send(BackToTitleTests.ToTheVillage().ToArray());
+        // a slow machine may still be in the intro: its messages go on until none comes for a while
+        for (int quiet = 0, i = 0; quiet < 3 && i < 30; i++)
+        {
+            bool talking = session.Send("screen").Contains("tutorialMessage/textUI");
+            quiet = talking ? 0 : quiet + 1;
+            session.Send(talking ? "click Game/guiMain/tutorialMessage/advanceButton" : "wait 1", "wait 2");
+        }
         // the first dwelling goes where the planning shows what it gives (its 4 pips)
         string cell = NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 4");
-        Assert.Contains("textUI: Camp is built", session.Send("mouse " + cell + " click", "wait 1", "screen"));
+        Assert.Contains("textUI: Camp is built", session.Send("mouse " + cell + " click", "wait 3", "screen"));
         // two clicks on the elder's last words, then the turn: the first press warns of the idle pips, the second passes it
         string left = session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton",
             "wait 2", "key Space", "wait 2", "key Space", "wait 70", "screen", "objects Creature");
