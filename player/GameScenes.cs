@@ -476,6 +476,14 @@ namespace TribeCodePlayer
             game.gameObject.AddComponent<ClickAnywhereActions>().pauseMenu = game.pauseMenu;
             // the next-day button, and the panel the code shows when it suggests waiting, with the button that confirms
             Wiring.NewObject("nextDayButton", game.guiMain.transform).AddComponent<NextDayButton>();
+            // the media buttons: a screenshot, and the last GIF's preview (the handler's), its viewer and close button in a
+            // panel that the handler activates as each GIF loads, so that hidden it stays in place rather than on the hidden canvas
+            Wiring.NewObject("takeScreenshotButton", game.guiMain.transform).AddComponent<TakeScreenshotButton>();
+            var media = game.mediaHandler = Wiring.NewObject("mediaHandler", game.guiMain.transform).AddComponent<MediaHandler>();
+            var preview = media.gifViewerPanel = Wiring.NewObject("gifViewerPanel", media.transform).AddComponent<MessagePanel>();
+            preview.doNotReparentOnHidden = true;
+            media.gifViewer = Wiring.NewObject("gifViewer", preview.transform).AddComponent<UniGifImage>();
+            Wiring.NewObject("closeButton", preview.transform).AddComponent<CloseMessageMenuButton>();
             game.confirmNextTurnPanel = Wiring.NewObject("confirmNextTurnPanel", game.guiMain.transform).AddComponent<ConfirmNextTurnPanel>();
             Wiring.NewObject("confirmButton", game.confirmNextTurnPanel.transform).AddComponent<ConfirmNextTurnButton>();
             // the end of a game's score and unlocks: a panel in the scene from the start (its rows are found among its active

@@ -44,6 +44,11 @@ public class MediaHandler : MonoBehaviour
 
     private void InitGifs()
     {
+        gifRecorder.SaveFolder = this.SaveFolder;
+        gifRecorder.OnPreProcessingDone = OnGifProcessingDone;
+        gifRecorder.OnFileSaveProgress = OnGifFileSaveProgress;
+        gifRecorder.OnFileSaved = OnGifFileSaved;
+        gifViewer.OnLoadCompleted = OnPreviewLoadCompleted;
     }
 
     public void ToggleRecordingGif()
