@@ -85,6 +85,7 @@ namespace TribeCodePlayer
                     case "call": Call(words[1], words.Skip(2).ToArray()); break;
                     case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); break;
                     case "type": InputHost.Type(line.Trim().Substring(4).Trim()); break;
+                    case "mouse" when words.Length == 2: PointerHost.Enter(GameObject.Find(words[1]) ?? throw new ArgumentException("no active object " + words[1])); break;
                     case "mouse": Mouse(Number(words[1]), Number(words[2]), words.Length > 3 && words[3] == "click"); break;
                     case "wait": Frames((int)Math.Ceiling(Number(words[1]) / EngineLoop.FrameStep)); break;
                     case "frames": Frames(int.Parse(words[1], CultureInfo.InvariantCulture)); break;

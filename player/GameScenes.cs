@@ -39,6 +39,7 @@ namespace TribeCodePlayer
             typeof(HistoryHelper), typeof(CameraMover), typeof(IntroAreaController), typeof(TitleMessagePanel), typeof(TitleScreenButtonsHandler),
             typeof(IntroBonusPropController), typeof(HiResScreenShots), typeof(BalanceHelper), typeof(LabelsHandler),
             typeof(MechanicsHandler), typeof(MetaDefsHandler), typeof(RulesHandler), typeof(VersionChecker), typeof(CameraUnzooming),
+            typeof(Eventopedia),
         };
 
         /// <summary>Level Main's: Game, then what reads Game.I from its first Awake or Update on.</summary>
@@ -52,7 +53,7 @@ namespace TribeCodePlayer
             typeof(PredictionBattleHandler), typeof(UIScalesHandler), typeof(BuildingViewerInfo), typeof(SeaCreator),
             typeof(BuildingsFeedbackContainer), typeof(GodAnimation), typeof(SelectionPrompt), typeof(FrontCoverLayer),
             typeof(InGameSidesUILayer), typeof(UICanvasesMain), typeof(CreaturesRecapMenu), typeof(UnlocksRecapMenu),
-            typeof(StaticInput), typeof(PCInputController), typeof(NewsMessage), typeof(Eventopedia), typeof(AudioListenerMover),
+            typeof(StaticInput), typeof(PCInputController), typeof(NewsMessage), typeof(AudioListenerMover),
             typeof(ChangelogMessage),
         };
 
@@ -272,6 +273,24 @@ namespace TribeCodePlayer
 
         static void WorldScene(Dictionary<Type, Component> made)
         {
+            // the Agepedia: its list, a row a definition, each an entry button that shows the definition's details; its
+            // search field; the elder beside the details, its two animations of two blank frames each (art left out)
+            var agepedia = Get<Eventopedia>(made);
+            agepedia.ListView = Wiring.NewObject("ListView", agepedia.transform).AddComponent<RecyclingListView>();
+            agepedia.ListView.ChildPrefab = Prefab<RecyclingListViewItem>("listInstance", row => row.gameObject.AddComponent<EventopediaListInstance>())
+                .GetComponent<RecyclingListViewItem>();
+            Wiring.NewObject("searchAgepediaUI", agepedia.transform).AddComponent<SearchAgepediaUI>();
+            agepedia.description = Wiring.NewObject("description", agepedia.transform).AddComponent<EventopediaDescription>();
+            var elder = agepedia.description.elder = Wiring.NewObject("elder", agepedia.description.transform).AddComponent<EventopediaElder>();
+            elder.ssAnimator = elder.gameObject.AddComponent<SpriteSwapAnimator>();
+            elder.ssAnimator.animations = new[] { "Yell", "Idle" }.Select(name => Wiring.NewObject(name, elder.transform).AddComponent<SpriteSwapAnimation>()).ToArray();
+            foreach (SpriteSwapAnimation animation in elder.ssAnimator.animations)
+            {
+                animation.animationName = animation.name;
+                animation.frames = new Sprite[2];
+            }
+            // the event's details float beside the prediction the pointer is over (UIPrediction.Enter places them)
+            Get<UIEventDetails>(made).gameObject.AddComponent<Hoverer>();
             // the pools the editor filled ("Refill All"), one a prefab
             Get<ObjectPoolsHandler>(made).RegeneratePool(Prefab<TraitGUI>("TraitUI"), 10, PoolGenerationPhase.Editor);
             Transform world = Get<WorldReposition>(made).transform;
@@ -435,12 +454,6 @@ namespace TribeCodePlayer
             viewer.buildingType2ButtonPrefab = Prefab<BuildingViewer_BuildingType2Button>("buildingType2ButtonPrefab");
             viewer.buildingColumnPrefab = Prefab<BuildingViewer_BuildingColumn>("buildingColumnPrefab");
             viewer.buildingButtonPrefab = Prefab<BuildingViewer_BuildingButton>("buildingButtonPrefab");
-            // the hovered building's production: pop-ups for its two inputs and two outputs, read by index
-            var info = Get<BuildingViewerInfo>(made);
-            var production = info.BuildingProductionUI = Wiring.NewObject("BuildingProductionUI", info.transform).AddComponent<BuildingProductionUI>();
-            foreach (var dummy in new[] { production.inPopUpsDummyTr = Wiring.NewObject("inPopUpsDummyTr", production.transform).transform,
-                production.outPopUpsDummyTr = Wiring.NewObject("outPopUpsDummyTr", production.transform).transform })
-                foreach (Transform popUp in Children(dummy, "ResourcePopUp", 2)) popUp.gameObject.AddComponent<ResourcePopUp>();
             // the arrived event's panel, a focus group (the input focuses it while shown), with its details below it (found
             // among its active children)
             game.eventGui = Wiring.NewObject("eventGui", game.transform).AddComponent<ArrivedEventUI>();

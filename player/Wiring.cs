@@ -303,6 +303,8 @@ namespace TribeCodePlayer
             (typeof(TerrainSelection), "badSprites", 1),
             (typeof(TerrainSelection), "whiteSprites", 1),
             (typeof(RoadController), "RoadSprites", 1), // a road's look by its cell's TerrainDefinition.RoadIndex (0 in the data)
+            (typeof(BuildingProductionUI), "inPopUpsDummyTr", 2), // a building's inputs and outputs, two each at most
+            (typeof(BuildingProductionUI), "outPopUpsDummyTr", 2),
         };
 
         /// <summary>Fills a data asset read from a file: its strings, arrays, lists and [Serializable] classes, and
@@ -331,7 +333,13 @@ namespace TribeCodePlayer
                 }
                 if (!ReferenceEquals(filled, value)) f.SetValue(target, filled);
                 if (value == null && filled is Transform holder)
-                    for (int i = holder.childCount; i < count; i++) NewObject(f.Name + i, holder);
+                    for (int i = holder.childCount; i < count; i++)
+                    {
+                        // each child that the code walks carries what the code gets from the holder's children
+                        GameObject child = NewObject(f.Name + i, holder);
+                        if (GottenComponents(target.GetType()).TryGetValue(f.Name + "/", out var each))
+                            foreach (Type needed in each) Wire(child.AddComponent(needed), depth + 1);
+                    }
                 GameObject go = filled as GameObject ?? (filled as Component)?.gameObject;
                 if (value == null && nesting == 0 && go != null)
                 {

@@ -2,7 +2,7 @@ using UnityEngine.UI;
 
 // One prophecy of the events tree: the icon of the predicted event in its circle, placed by the tree on a branch
 // (branchIndex, -1 until placed), with the bars of a weather's duration and of the turns until it is known.
-// Hovering it shows the prediction's details.
+// Hovering it shows the prediction's details once its event is known (a scale's alone has none).
 public class EventTreeInstanceUI : InteractableUIElement
 {
     public Image iconUI;
@@ -27,7 +27,7 @@ public class EventTreeInstanceUI : InteractableUIElement
     public override void Enter()
     {
         base.Enter();
-        if (prediction == null || tree == null || tree.eventDetailsUI == null) return;
+        if (prediction == null || !prediction.PredictedAlsoTheEvent() || tree == null || tree.eventDetailsUI == null) return;
         tree.eventDetailsUI.SetEventPrediction(prediction, prediction.IsPassed());
         tree.eventDetailsUI.Show();
     }
