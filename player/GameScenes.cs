@@ -207,6 +207,7 @@ namespace TribeCodePlayer
             ("TitleMessagePanel/TitleScreenButtonsHandler/creditsButton/textUINew", "title_credits"),
             ("TitleMessagePanel/TitleScreenButtonsHandler/changelogButton/textUINew", "title_changelog"),
             ("TitleMessagePanel/TitleScreenButtonsHandler/newsButton/textUINew", "title_news"),
+            ("TitleMessagePanel/TitleScreenButtonsHandler/optionsButton/textUINew", "title_options"),
             ("TitleMessagePanel/TitleScreenButtonsHandler/quitButton/textUINew", "title_quit"),
             ("ChangelogMessage/textUI", "changelog"),
             ("CreditsMenu/textUI", "credits"),
@@ -349,12 +350,13 @@ namespace TribeCodePlayer
             title.logoTweenController = logo;
             logo.sequencers = Children(logo, "sequencer", 4).Select(t => t.gameObject.AddComponent<TweenSequencer>()).ToArray();
             Get<TitleScreenButtonsHandler>(made).transform.SetParent(title.transform, false);
-            // the title's buttons that nothing holds: the credits, the changelog, the news and the quit (asking first); the
+            // the title's buttons that nothing holds: the credits, the changelog, the news, the options and the quit (asking first); the
             // title is paused, and the news button, unlike the others, does not enable itself during the pause
             var titleButtons = Get<TitleScreenButtonsHandler>(made).transform;
             Wiring.NewObject("creditsButton", titleButtons).AddComponent<CreditsMenuButton>();
             Wiring.NewObject("changelogButton", titleButtons).AddComponent<ChangelogMenuButton>().mainMenu = true;
             Wiring.NewObject("newsButton", titleButtons).AddComponent<NewsMenuButton>().isEnabledDuringPause = true;
+            Wiring.NewObject("optionsButton", titleButtons).AddComponent<OptionsMenuButton>().mainMenu = true;
             Wiring.NewObject("quitButton", titleButtons).AddComponent<QuitMenuButton>().isTitleQuit = true;
         }
 
@@ -482,9 +484,10 @@ namespace TribeCodePlayer
             tree.scrollTop = Wiring.NewObject("scrollTop", tree.transform).transform;
             foreach (Transform scale in Children(tree.scrollTop, "scale", Resources.LoadAll<ScaleDefinition>(Defs + "ScaleDefinition").Length))
                 scale.gameObject.AddComponent<ClassImageUI>();
-            // the pause menu (the pause key opens it in play) with its exit to the title and its quit
+            // the pause menu (the pause key opens it in play) with its exit to the title, the options and its quit
             game.pauseMenu = Wiring.NewObject("pauseMenu", game.guiMain.transform).AddComponent<PauseMenu>();
             Wiring.NewObject("titleScreenButton", game.pauseMenu.transform).AddComponent<TitleScreenMenuButton>();
+            Wiring.NewObject("optionsButton", game.pauseMenu.transform).AddComponent<OptionsMenuButton>().mainMenu = true;
             Wiring.NewObject("quitButton", game.pauseMenu.transform).AddComponent<QuitMenuButton>();
             game.gameObject.AddComponent<ClickAnywhereActions>().pauseMenu = game.pauseMenu;
             // the next-day button, and the panel the code shows when it suggests waiting, with the button that confirms

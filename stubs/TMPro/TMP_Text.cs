@@ -34,7 +34,7 @@ namespace TMPro
         void Set<T>(ref T field, T value) { if (!EqualityComparer<T>.Default.Equals(field, value)) { field = value; m_dirty = true; } }
 
         public virtual string text { get { return m_text; } set { Set(ref m_text, value); } }
-        public TMP_FontAsset font { get { return m_fontAsset; } set { Set(ref m_fontAsset, value); } }
+        public TMP_FontAsset font { get { return m_fontAsset != null ? m_fontAsset : TMP_FontAsset.Default; } set { Set(ref m_fontAsset, value); } }
         public override Color color { get { return m_fontColor; } set { m_fontColor = value; } }
         /// <summary>The size in use: with auto-sizing, the largest size between min and max whose text fits the rectangle.</summary>
         public float fontSize { get { return m_enableAutoSizing ? AutoSize() : m_fontSize; } set { Set(ref m_fontSize, value); } }

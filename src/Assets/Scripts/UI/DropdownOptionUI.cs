@@ -14,7 +14,7 @@ public class DropdownOptionUI : OptionUI
     {
         var values = StringHolder.values;
         if (values == null || values.Length == 0) return;
-        int i = Array.IndexOf(values, StringHolder.Value);
+        int i = IndexOf(StringHolder);
         StringHolder.SetValue(values[(i + 1) % values.Length]);
         ChangedByPlayer();
     }
@@ -25,9 +25,15 @@ public class DropdownOptionUI : OptionUI
         if (valueText != null) valueText.Text = ShownText(StringHolder);
     }
 
+    // the value as the option reads it may differ in case from the values (a language: English, english)
+    private static int IndexOf(OptionsStringHolder h)
+    {
+        return h.values == null ? -1 : Array.FindIndex(h.values, v => string.Equals(v, h.Value, StringComparison.OrdinalIgnoreCase));
+    }
+
     private static string ShownText(OptionsStringHolder h)
     {
-        int i = h.values == null ? -1 : Array.IndexOf(h.values, h.Value);
+        int i = IndexOf(h);
         if (i < 0) return h.Value;
         if (h.locValues != null && i < h.locValues.Length) return h.locValues[i];
         if (h.locValuesKeys != null && i < h.locValuesKeys.Length) return LocalizationEngine.GetText(h.locValuesKeys[i]);

@@ -304,7 +304,7 @@ public class OptionsMessage : MessagePanel
             if (!StaticInput.IsForSystem(kc, currentBindingUI.InputSystem))
                 continue;
 
-            if (!StaticInput.DetectSharedKey(kc, StaticInput.CurrentInputSystem))
+            if (!StaticInput.DetectSharedKey(kc, StaticInput.CurrentInputSystem, ignoreSpecialFocus: true))
                 continue;
 
             Debug.LogError($"Detected key {kc}");
