@@ -114,14 +114,15 @@ public class ContinueTests
 
     internal static string Creatures(string output) => string.Join(",", Regex.Matches(output, @"C_\w+").Select(m => m.Value).OrderBy(n => n));
 
-    /// <summary>The cell ("x y"), of the 40 nearest the elder, where the mouse over it shows that text (a planned
-    /// building's planning).</summary>
+    /// <summary>The cell ("x y") nearest the elder where the mouse over it shows that text (a planned building's
+    /// planning); when none of the 120 nearest does, the failure shows the screen.</summary>
     internal static string NearestCellShowing(Session session, string shown)
     {
         return Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
             .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value)
             .OrderBy(c => c.Split(' ').Sum(v => Math.Pow(double.Parse(v, System.Globalization.CultureInfo.InvariantCulture), 2)))
-            .Take(40).First(c => session.Send("mouse " + c, "wait 1", "screen").Contains(shown));
+            .Take(120).FirstOrDefault(c => session.Send("mouse " + c, "wait 1", "screen").Contains(shown))
+            ?? throw new Xunit.Sdk.XunitException("no cell shows " + shown + ":\n" + session.Send("screen"));
     }
 
     /// <summary>A new village up to the end of its first turn (the first that is saved); returns the screen and creatures then.</summary>
