@@ -101,6 +101,8 @@ namespace TribeCodePlayer
 
         static void BootScene(Dictionary<Type, Component> made)
         {
+            // the event system runs the game's input module (it moves the selection on the arrow keys)
+            made[typeof(UnityEngine.EventSystems.EventSystem)].gameObject.AddComponent<CustomInputModule>();
             Wiring.NewObject("UI Camera - UnZooming", null).AddComponent<Camera>()
                 .gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>();
         }

@@ -1,5 +1,5 @@
 // Stand-in for Unity UI (UnityEngine.EventSystems): the data that travels with an event (BaseEventData) and with a
-// pointer event (PointerEventData).
+// pointer event (PointerEventData) or with a move of the selection (AxisEventData).
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -55,5 +55,14 @@ namespace UnityEngine.EventSystems
         public InputButton button { get; set; }
         public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
         public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
+    }
+
+    public enum MoveDirection { Left = 0, Up = 1, Right = 2, Down = 3, None = 4 }
+
+    public class AxisEventData : BaseEventData
+    {
+        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public Vector2 moveVector { get; set; }
+        public MoveDirection moveDir { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Unity UI (UnityEngine.EventSystems): the input modules that the EventSystem runs each frame. There is
-// no device here: pointer events come from the host through PointerHost; Process sends the selected object its update.
+// no device here: pointer events come from the host through PointerHost; Process sends the selected object its update,
+// and a move when an arrow key goes down (the input manager's Horizontal and Vertical axes' keys).
 namespace UnityEngine.EventSystems
 {
     [RequireComponent(typeof(EventSystem))]
@@ -40,6 +41,12 @@ namespace UnityEngine.EventSystems
             var es = eventSystem;
             if (es == null || es.currentSelectedGameObject == null) return;
             ExecuteEvents.Execute(es.currentSelectedGameObject, GetBaseEventData(), ExecuteEvents.updateSelectedHandler);
+            if (!es.sendNavigationEvents || es.currentSelectedGameObject == null) return;
+            var move = new AxisEventData(es) { moveDir = Input.GetKeyDown(KeyCode.LeftArrow) ? MoveDirection.Left : Input.GetKeyDown(KeyCode.RightArrow) ? MoveDirection.Right
+                : Input.GetKeyDown(KeyCode.UpArrow) ? MoveDirection.Up : Input.GetKeyDown(KeyCode.DownArrow) ? MoveDirection.Down : MoveDirection.None };
+            if (move.moveDir == MoveDirection.None) return;
+            move.moveVector = move.moveDir == MoveDirection.Left ? Vector2.left : move.moveDir == MoveDirection.Right ? Vector2.right : move.moveDir == MoveDirection.Up ? Vector2.up : Vector2.down;
+            ExecuteEvents.Execute(es.currentSelectedGameObject, move, ExecuteEvents.moveHandler);
         }
     }
 }

@@ -1,11 +1,12 @@
 // Stand-in for Unity UI (UnityEngine.UI): Slider, a value between minValue and maxValue (whole numbers if asked),
-// calling onValueChanged when it changes; its fill and handle rectangles are anchored at the value as Unity does.
+// calling onValueChanged when it changes; its fill and handle rectangles are anchored at the value as Unity does. Selected,
+// a move along its direction steps it (1 for whole numbers, else a tenth of its range).
 using System;
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public class Slider : Selectable
+    public class Slider : Selectable, UnityEngine.EventSystems.IMoveHandler
     {
         public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
         [Serializable] public class SliderEvent : UnityEvent<float> { }
@@ -71,6 +72,13 @@ namespace UnityEngine.UI
                 m_HandleRect.anchorMin = min;
                 m_HandleRect.anchorMax = max;
             }
+        }
+
+        public virtual void OnMove(UnityEngine.EventSystems.AxisEventData eventData)
+        {
+            if (!IsActive() || !IsInteractable()) return;
+            float step = m_WholeNumbers ? 1f : (m_MaxValue - m_MinValue) * 0.1f, along = Axis == 0 ? eventData.moveVector.x : eventData.moveVector.y;
+            if (along != 0f) Set(value + (Reversed ? -along : along) * step, true);
         }
 
         void Put(ref Vector2 v, float f) { if (Axis == 0) v.x = f; else v.y = f; }

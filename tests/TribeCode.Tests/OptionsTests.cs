@@ -3,12 +3,13 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The options from the title: the language and a key binding changed, applied and confirmed, are in force at once
-// and again after the program restarts (the title's texts, the pause menu on its new key and not on the old).
+// The options from the title: the language, a key binding and the music's level changed, applied and confirmed, are in
+// force at once and again after the program restarts (the title's texts, the level, the pause menu on its new key and
+// not on the old).
 public class OptionsTests
 {
     [Fact]
-    public void ALanguageAndAKeyChosenInTheOptions_TakeEffect_AndAreBackAfterARestart()
+    public void ALanguageAKeyAndALevelChosenInTheOptions_TakeEffect_AndAreBackAfterARestart()
     {
         string savedFiles = Path.Combine(Path.GetTempPath(), "tribecode-options-" + Path.GetRandomFileName());
         var toTitle = new[] { "wait 5", "key Space", "wait 6", "key Space", "wait 2" };
@@ -18,14 +19,17 @@ public class OptionsTests
             session.Send(toTitle);
             string chosen = session.Send("click TitleMessagePanel/TitleScreenButtonsHandler/optionsButton", "wait 2",
                 "click " + options + "newPivot_UI/Option_language", "click " + options + "controlsPivotsKeyboard0/Option_bind_pause", "wait 0.2",
-                "key M", "wait 0.5", "click " + options + "ApplyButton", "wait 1", "click ConfirmationMessage/yesButton", "wait 1", "screen");
+                "key M", "wait 0.5", "click " + options + "newPivot_Audio/Option_music_level/slider", "key RightArrow", "wait 0.5", "click " + options + "ApplyButton", "wait 1", "click ConfirmationMessage/yesButton", "wait 1", "screen");
             Assert.Contains("TitleScreenButtonsHandler/playButton/textUINew: Gioca", chosen);
             Assert.Contains("controlsPivotsKeyboard0/Option_bind_pause/keyText: M", chosen);
+            Assert.Contains("Option_music_level/valueText: 6", chosen);
             Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
         }
 
         using var restarted = new ContinueTests.Session(savedFiles);
         Assert.Contains("TitleScreenButtonsHandler/playButton/textUINew: Gioca", restarted.Send(toTitle.Append("screen").ToArray()));
+        Assert.Contains("Option_music_level/valueText: 6", restarted.Send("click TitleMessagePanel/TitleScreenButtonsHandler/optionsButton", "wait 2", "screen",
+            "click " + options + "BackButton", "wait 1"));
         restarted.Send(BackToTitleTests.ToTheVillage().Skip(toTitle.Length).ToArray());
         Assert.DoesNotContain("pauseMenu/difficultyUI", restarted.Send("key Escape", "wait 2", "screen"));
         Assert.Contains("pauseMenu/difficultyUI", restarted.Send("key M", "wait 2", "screen"));
