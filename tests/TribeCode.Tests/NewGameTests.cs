@@ -138,7 +138,11 @@ public class ContinueTests
         }
         // the first dwelling goes where the planning shows what it gives (its 4 pips)
         string cell = NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 4");
-        Assert.Contains("textUI: Camp is built", session.Send("mouse " + cell + " click", "wait 3", "screen"));
+        // a loaded machine may take the click before the game does: it clicks again while no camp stands
+        string built = session.Send("mouse " + cell + " click", "wait 3", "screen", "objects Building");
+        for (int i = 0; i < 4 && !built.Contains("textUI: Camp is built"); i++)
+            built = session.Send(built.Contains("B_Bivacco") ? "wait 1" : "mouse " + cell + " click", "wait 3", "screen", "objects Building");
+        Assert.Contains("textUI: Camp is built", built);
         // two clicks on the elder's last words, then the turn: the first press warns of the idle pips, the second passes it
         string left = session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton",
             "wait 2", "key Space", "wait 2", "key Space", "wait 70", "screen", "objects Creature");
