@@ -443,6 +443,10 @@ namespace TribeCodePlayer
             foreach (string lesson in new[] { "tutorial_prophecy_day", "tutorial_prophecy_event", "tutorial_prophecy_doom" }) Talking(lesson, default);
             Wiring.NewObject("tutorialMessage", game.guiMain.transform).AddComponent<TutorialMessage>();
             made[typeof(SelectionPrompt)].gameObject.AddComponent<GameUIElement>(); // the prompt the tutorial message shows and hides
+            // the loading layer's curtain (a lost game's end closes it on the elder)
+            var input = Get<InputEnabler>(made);
+            input.hideBelowLayers = new[] { InputEnabler.InputLayer.LOADING };
+            input.hideBelowPanels = new[] { Wiring.NewObject("siparioLoading", input.transform).AddComponent<SiparioPanelController>() };
             game.MainCamera = Wiring.NewObject("MainCamera", game.transform).AddComponent<Camera>();
             game.MainCamera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>();
             game.cameraResizer = Wiring.NewObject("cameraResizer", game.transform).AddComponent<CameraResizer>();
