@@ -352,8 +352,8 @@ namespace TribeCodePlayer
             title.logoTweenController = logo;
             logo.sequencers = Children(logo, "sequencer", 4).Select(t => t.gameObject.AddComponent<TweenSequencer>()).ToArray();
             Get<TitleScreenButtonsHandler>(made).transform.SetParent(title.transform, false);
-            // the title's buttons that nothing holds: the credits, the changelog, the news, the options and the quit (asking first); the
-            // title is paused, and the news button, unlike the others, does not enable itself during the pause
+            // the title's buttons that nothing holds: the credits, the changelog, the news, the options and the quit (asking
+            // first); the title is paused, and the news button, unlike the others, does not enable itself during the pause
             var titleButtons = Get<TitleScreenButtonsHandler>(made).transform;
             Wiring.NewObject("creditsButton", titleButtons).AddComponent<CreditsMenuButton>();
             Wiring.NewObject("changelogButton", titleButtons).AddComponent<ChangelogMenuButton>().mainMenu = true;
