@@ -42,11 +42,20 @@ namespace UnityEngine.EventSystems
             if (es == null || es.currentSelectedGameObject == null) return;
             ExecuteEvents.Execute(es.currentSelectedGameObject, GetBaseEventData(), ExecuteEvents.updateSelectedHandler);
             if (!es.sendNavigationEvents || es.currentSelectedGameObject == null) return;
-            var move = new AxisEventData(es) { moveDir = Input.GetKeyDown(KeyCode.LeftArrow) ? MoveDirection.Left : Input.GetKeyDown(KeyCode.RightArrow) ? MoveDirection.Right
-                : Input.GetKeyDown(KeyCode.UpArrow) ? MoveDirection.Up : Input.GetKeyDown(KeyCode.DownArrow) ? MoveDirection.Down : MoveDirection.None };
-            if (move.moveDir == MoveDirection.None) return;
-            move.moveVector = move.moveDir == MoveDirection.Left ? Vector2.left : move.moveDir == MoveDirection.Right ? Vector2.right : move.moveDir == MoveDirection.Up ? Vector2.up : Vector2.down;
-            ExecuteEvents.Execute(es.currentSelectedGameObject, move, ExecuteEvents.moveHandler);
+            foreach (var (key, dir, vector) in Moves)
+            {
+                if (Input.GetKeyDown(key))
+                {
+                    ExecuteEvents.Execute(es.currentSelectedGameObject, new AxisEventData(es) { moveDir = dir, moveVector = vector }, ExecuteEvents.moveHandler);
+                    return;
+                }
+            }
         }
+
+        static readonly (KeyCode, MoveDirection, Vector2)[] Moves =
+        {
+            (KeyCode.LeftArrow, MoveDirection.Left, Vector2.left), (KeyCode.RightArrow, MoveDirection.Right, Vector2.right),
+            (KeyCode.UpArrow, MoveDirection.Up, Vector2.up), (KeyCode.DownArrow, MoveDirection.Down, Vector2.down),
+        };
     }
 }

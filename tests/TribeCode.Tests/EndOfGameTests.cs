@@ -15,11 +15,7 @@ public class EndOfGameTests
         {
             string now = session.Send("wait 3", "screen");
             shown += now;
-            if (now.Contains("tutorialMessage/textUI")) session.Send("click Game/guiMain/tutorialMessage/advanceButton");
-            else if (now.Contains("EventsTreeMenu/seasonPrefab")) session.Send("click Game/EventsTreeMenu/closeButton");
-            else if (now.Contains("eventNameTextUI")) session.Send("click Game/eventGui/actionButton");
-            else if (now.Contains("UnlockMessage/unlockTextUI")) session.Send("click UnlockMessage/FocusGroup/CloseButton");
-            else if (!now.Contains("The village is lost")) session.Send("key Space", "wait 2", "key Space", "wait 60");
+            if (!ContinueTests.ClosePopup(session, now) && !now.Contains("The village is lost")) session.Send("key Space", "wait 2", "key Space", "wait 60");
         }
         Assert.Matches(@"gameLogGUI/instancePrefab\(Clone\)/textUI: \w+ died: Hungry", shown);
         Assert.Contains("textUI: The village is lost", shown);

@@ -9,14 +9,13 @@ public class NewGameTests
     [Fact]
     public void NewGameFromTheTitle_AsksTheTutorialQuestion_TakesTheName_AndLoadsTheVillage()
     {
-        string output = StartTests.RunPlayer(out string log,
-            "wait 5", "key Space", "wait 6", "key Space", "wait 2",
+        string output = StartTests.RunPlayer(out string log, BackToTitleTests.ToTheTitle.Concat(new[] {
             "click TitleMessagePanel/TitleScreenButtonsHandler/newGameButton", "wait 3", "screen",
             "click ConfirmationMessage/noButton", "wait 5",
             "click NewGameMenu/enterPlayerNameGui", "key Return", "screen",
             "click NewGameMenu/enterPlayerNameGui", "type Ada", "key Return",
             "click NewGameMenu/DifficultyTabs/EASY", "click NewGameMenu/DifficultyTabs/VERYHARD", "screen",
-            "click NewGameMenu/BtnPlay", "wait 20", "screen", "objects Creature", "call DifficultyHandler.GetCurrentDifficultyChoice", "quit");
+            "click NewGameMenu/BtnPlay", "wait 20", "screen", "objects Creature", "call DifficultyHandler.GetCurrentDifficultyChoice", "quit" }).ToArray());
 
         string[] screens = output.Split("> screen");
         Assert.Contains("ConfirmationMessage/questionTextUI: Your first village?", screens[1]);
@@ -39,10 +38,13 @@ public class NewGameTests
 // Back to the title from a running village: the pause key, the pause menu's exit, its question answered yes.
 public class BackToTitleTests
 {
+    /// <summary>The splash screens, each passed by a key, up to the title.</summary>
+    internal static readonly string[] ToTheTitle = { "wait 5", "key Space", "wait 6", "key Space", "wait 2" };
+
     /// <summary>A new game from the title, without the tutorial, up to the village after the intro.</summary>
     internal static System.Collections.Generic.List<string> ToTheVillage()
     {
-        var commands = new System.Collections.Generic.List<string> { "wait 5", "key Space", "wait 6", "key Space", "wait 2",
+        var commands = new System.Collections.Generic.List<string>(ToTheTitle) {
             "click TitleMessagePanel/TitleScreenButtonsHandler/newGameButton", "wait 3", "click ConfirmationMessage/noButton", "wait 5",
             "click NewGameMenu/BtnPlay", "wait 20" };
         // the intro's messages, each a click to finish its text and one to go on
@@ -132,22 +134,33 @@ public class ContinueTests
         // a slow machine may still be in the intro: its messages go on until none comes for a while
         for (int quiet = 0, i = 0; quiet < 3 && i < 30; i++)
         {
-            bool talking = session.Send("screen").Contains("tutorialMessage/textUI");
-            quiet = talking ? 0 : quiet + 1;
-            session.Send(talking ? "click Game/guiMain/tutorialMessage/advanceButton" : "wait 1", "wait 2");
+            quiet = ClosePopup(session, session.Send("screen")) ? 0 : quiet + 1;
+            session.Send(quiet == 0 ? "wait 2" : "wait 3");
         }
         // the first dwelling goes where the planning shows what it gives (its 4 pips)
         string cell = NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 4");
-        // a loaded machine may take the click before the game does: it clicks again while no camp stands
-        string built = session.Send("mouse " + cell + " click", "wait 3", "screen", "objects Building");
-        for (int i = 0; i < 4 && !built.Contains("textUI: Camp is built"); i++)
-            built = session.Send(built.Contains("B_Bivacco") ? "wait 1" : "mouse " + cell + " click", "wait 3", "screen", "objects Building");
-        Assert.Contains("textUI: Camp is built", built);
+        // it clicks again while no camp stands (a CI run once saw none after the click); the camp is looked for among
+        // the buildings, as the log's "Camp is built" did not show on another CI run (an unlock clears the log's queue)
+        string built = session.Send("mouse " + cell + " click", "wait 3", "objects Building");
+        for (int i = 0; i < 4 && !built.Contains("B_Bivacco"); i++) built = session.Send("mouse " + cell + " click", "wait 3", "objects Building");
+        Assert.True(built.Contains("B_Bivacco"), session.Send("screen"));
         // two clicks on the elder's last words, then the turn: the first press warns of the idle pips, the second passes it
         string left = session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton",
             "wait 2", "key Space", "wait 2", "key Space", "wait 70", "screen", "objects Creature");
         Assert.Contains("TurnUI/text1UI: 07", left);
         return left;
+    }
+
+    /// <summary>Closes what shows over the village (the elder's message, the prophecy, the event's panel, an unlock);
+    /// false when the screen shows none of them.</summary>
+    internal static bool ClosePopup(Session session, string screen)
+    {
+        string button = screen.Contains("tutorialMessage/textUI") ? "Game/guiMain/tutorialMessage/advanceButton"
+            : screen.Contains("EventsTreeMenu/seasonPrefab") ? "Game/EventsTreeMenu/closeButton"
+            : screen.Contains("eventNameTextUI") ? "Game/eventGui/actionButton"
+            : screen.Contains("UnlockMessage/unlockTextUI") ? "UnlockMessage/FocusGroup/CloseButton" : null;
+        if (button != null) session.Send("click " + button);
+        return button != null;
     }
 
     /// <summary>The game slot's play, then the narrator's messages: the saved village's screen, creatures and buildings.</summary>
@@ -203,7 +216,7 @@ public class RestartTests
         Assert.True(System.IO.File.Exists(slot) && System.IO.File.GetLastWriteTimeUtc(slot) > savedBefore, "the quit saved the village");
 
         using var restarted = new ContinueTests.Session(savedFiles);
-        restarted.Send("wait 5", "key Space", "wait 6", "key Space", "wait 2", "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5");
+        restarted.Send(BackToTitleTests.ToTheTitle.Concat(new[] { "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5" }).ToArray());
         string back = ContinueTests.FromTheSlot(restarted);
         Assert.Contains("TurnUI/text1UI: 07", back);
         Assert.Contains(Regex.Match(left, @"PoolResource_Berries/textUI: \d+").Value, back);

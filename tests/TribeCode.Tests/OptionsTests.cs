@@ -12,14 +12,14 @@ public class OptionsTests
     public void ALanguageAKeyAndALevelChosenInTheOptions_TakeEffect_AndAreBackAfterARestart()
     {
         string savedFiles = Path.Combine(Path.GetTempPath(), "tribecode-options-" + Path.GetRandomFileName());
-        var toTitle = new[] { "wait 5", "key Space", "wait 6", "key Space", "wait 2" };
         const string options = "Game/guiMain/optionsMessage/";
         using (var session = new ContinueTests.Session(savedFiles))
         {
-            session.Send(toTitle);
+            session.Send(BackToTitleTests.ToTheTitle);
             string chosen = session.Send("click TitleMessagePanel/TitleScreenButtonsHandler/optionsButton", "wait 2",
                 "click " + options + "newPivot_UI/Option_language", "click " + options + "controlsPivotsKeyboard0/Option_bind_pause", "wait 0.2",
-                "key M", "wait 0.5", "click " + options + "newPivot_Audio/Option_music_level/slider", "key RightArrow", "wait 0.5", "click " + options + "ApplyButton", "wait 1", "click ConfirmationMessage/yesButton", "wait 1", "screen");
+                "key M", "wait 0.5", "click " + options + "newPivot_Audio/Option_music_level/slider", "key RightArrow", "wait 0.5",
+                "click " + options + "ApplyButton", "wait 1", "click ConfirmationMessage/yesButton", "wait 1", "screen");
             Assert.Contains("TitleScreenButtonsHandler/playButton/textUINew: Gioca", chosen);
             Assert.Contains("controlsPivotsKeyboard0/Option_bind_pause/keyText: M", chosen);
             Assert.Contains("Option_music_level/valueText: 6", chosen);
@@ -27,10 +27,10 @@ public class OptionsTests
         }
 
         using var restarted = new ContinueTests.Session(savedFiles);
-        Assert.Contains("TitleScreenButtonsHandler/playButton/textUINew: Gioca", restarted.Send(toTitle.Append("screen").ToArray()));
+        Assert.Contains("TitleScreenButtonsHandler/playButton/textUINew: Gioca", restarted.Send(BackToTitleTests.ToTheTitle.Append("screen").ToArray()));
         Assert.Contains("Option_music_level/valueText: 6", restarted.Send("click TitleMessagePanel/TitleScreenButtonsHandler/optionsButton", "wait 2", "screen",
             "click " + options + "BackButton", "wait 1"));
-        restarted.Send(BackToTitleTests.ToTheVillage().Skip(toTitle.Length).ToArray());
+        restarted.Send(BackToTitleTests.ToTheVillage().Skip(BackToTitleTests.ToTheTitle.Length).ToArray());
         Assert.DoesNotContain("pauseMenu/difficultyUI", restarted.Send("key Escape", "wait 2", "screen"));
         Assert.Contains("pauseMenu/difficultyUI", restarted.Send("key M", "wait 2", "screen"));
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), restarted.Log());

@@ -49,9 +49,7 @@ public class VisionTests
         {
             now = session.Send("wait 5", "screen");
             shown += now;
-            if (now.Contains("tutorialMessage/textUI")) session.Send("click Game/guiMain/tutorialMessage/advanceButton");
-            else if (now.Contains("EventsTreeMenu/seasonPrefab")) session.Send("click Game/EventsTreeMenu/closeButton");
-            else if (now.Contains("eventNameTextUI")) session.Send("click Game/eventGui/actionButton");
+            ContinueTests.ClosePopup(session, now);
         }
         Assert.Contains("tutorialMessage/textUI: tutorial_apocalypticVision_prophecy_0", shown);
         Assert.Contains("Game/EventsTreeMenu/seasonPrefab/nameUI: Winter", shown);

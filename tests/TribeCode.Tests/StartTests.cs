@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -62,11 +63,11 @@ public class TitleMenusTests
     public void CreditsChangelogAndNews_ShowAndClose_AndQuitEndsTheProgram()
     {
         const string buttons = "click TitleMessagePanel/TitleScreenButtonsHandler/";
-        string output = StartTests.RunPlayer(out string log, "wait 5", "key Space", "wait 6", "key Space", "wait 2",
+        string output = StartTests.RunPlayer(out string log, BackToTitleTests.ToTheTitle.Concat(new[] {
             buttons + "creditsButton", "wait 6", "screen", "click CreditsMenu/BtnBack", "wait 6", "key Space", "wait 3", "screen",
             buttons + "changelogButton", "wait 3", "screen", "click ChangelogMessage/SelectableFocusGroup/CloseButton", "wait 3",
             buttons + "newsButton", "wait 3", "screen", "click NewsMessage/SelectableFocusGroup/CloseButton", "wait 3",
-            buttons + "quitButton", "wait 2", "screen", "click ConfirmationMessage/yesButton", "wait 2", "screen");
+            buttons + "quitButton", "wait 2", "screen", "click ConfirmationMessage/yesButton", "wait 2", "screen" }).ToArray());
 
         string[] screens = output.Split("> screen");
         Assert.Contains("phase: CREDITS", screens[1]);
