@@ -127,6 +127,9 @@ namespace TribeCodePlayer
             (typeof(GConfig), "enableTutorialInGame", "true"),
             // a building's next turn of production is reserved each day (CheckReservingProduction) and only a commit clears it
             (typeof(GConfig), "spendOnCommit", "true"),
+            // the food apart from the buildings (foodSeparatedFromBuildings): a dwelling may grow while it has room
+            // (CheckGenerationStep_CouldProcreate; else a cooldown that only self-growing dwellings count down)
+            (typeof(GConfig), "newFoodMechanics", "true"),
             (typeof(GConfig), "baseTerrainDef", "'" + Defs + "TerrainDefinition/Plains'"),
             (typeof(GConfig), "grassLayer", Layer("Grass", 0.5f)),
             (typeof(GConfig), "forestLayer", Layer("Forest", 0.6f)),
