@@ -21,7 +21,7 @@ public interface IPlatform
 /// <summary>
 /// Connects the game to the store platform it runs on. Game.Awake calls Initialise; everything else asks Initialized first.
 /// A platform is there only when its client runs and has a logged-on user: Steam's user id is nil otherwise, and the game
-/// then runs with no platform (no achievements, stats or leaderboards; StubScoreKeeper keeps the scores).
+/// then runs with no platform (no achievements, stats or leaderboards: OnlineScoreKeeper posts and gets no scores).
 /// </summary>
 public class PlatformManager : MonoBehaviour
 {
