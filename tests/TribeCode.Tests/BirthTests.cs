@@ -4,7 +4,8 @@ using Xunit;
 
 // A birth as a user brings it: three berry bushes and a hut placed on the first day; the hut's growth (its side menu)
 // refused while no berries are to spare; the bushes given a worker each (a click), so that berries are to spare on day
-// 10, when one bush's worker is taken back (a click) for the two pips the growth needs; the turn brings the child.
+// 10, when one bush's worker is taken back (a click) for the two pips the growth needs; with no pip left free the bush's
+// click is refused; the turn brings the child.
 public class BirthTests
 {
     [Fact]
@@ -26,25 +27,23 @@ public class BirthTests
         string hut = ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2");
         session.Send("mouse " + hut + " click", "wait 3");
 
-        string Turn()
-        {
-            string shown = session.Send("key Space", "wait 2", "key Space", "wait 70", "screen");
-            for (int i = 0; i < 20 && ContinueTests.ClosePopup(session, shown); i++) shown = session.Send("wait 3", "screen");
-            return shown;
-        }
         string Click(string cell) => session.Send("mouse 0 0", "wait 1", "mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 2", "screen");
         string Growth() => session.Send("mouse 0 0", "wait 1", "mouse " + hut, "wait 1", "key Mouse1", "wait 2",
             "click RadialBuildingActionMenu/SideAction_growth", "wait 2", "screen");
 
-        Turn();
+        ContinueTests.PassTurn(session);
         Assert.Contains("textUI: Not enough Food", Growth());
         foreach (string bush in bushes) Click(bush);
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 3", session.Send("screen"));
-        Turn();
-        Assert.Contains("TurnUI/text1UI: 10", Turn());
+        ContinueTests.PassTurn(session);
+        Assert.Contains("TurnUI/text1UI: 10", ContinueTests.PassTurn(session));
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 2", Click(bushes[0]));
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 4", Growth());
-        string born = Turn() + session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen", "objects Creature");
+        // no pip is left free: the bush's click is refused, and says why
+        string refused = Click(bushes[0]);
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 4", refused);
+        Assert.Contains("textUI: No free pip for this", refused);
+        string born = ContinueTests.PassTurn(session) + session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen", "objects Creature");
         Assert.Matches(@"gameLogGUI/instancePrefab\(Clone\)/textUI: \w+ is born", born);
         Assert.Contains("ActionsUi/childrenPips/textUI: 1", born);
         Assert.Matches(@"C_PipChild_\w+ ", born);

@@ -116,14 +116,15 @@ public class ContinueTests
 
     internal static string Creatures(string output) => string.Join(",", Regex.Matches(output, @"C_\w+").Select(m => m.Value).OrderBy(n => n));
 
-    /// <summary>The cell ("x y") nearest the elder where the mouse over it shows that text (a planned building's
-    /// planning); when none of the 120 nearest does, the failure shows the screen.</summary>
-    internal static string NearestCellShowing(Session session, string shown)
+    /// <summary>The cell ("x y") nearest the elder where the mouse over it (and its click, when asked) shows that text
+    /// (a planned building's planning, a placed one's reserved cost); when none of the 120 nearest does, the failure
+    /// shows the screen.</summary>
+    internal static string NearestCellShowing(Session session, string shown, bool click = false)
     {
         return Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
             .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value)
             .OrderBy(c => c.Split(' ').Sum(v => Math.Pow(double.Parse(v, System.Globalization.CultureInfo.InvariantCulture), 2)))
-            .Take(120).FirstOrDefault(c => session.Send("mouse " + c, "wait 1", "screen").Contains(shown))
+            .Take(120).FirstOrDefault(c => session.Send("mouse " + c, "wait 1", click ? "mouse " + c + " click" : "wait 0", "wait 1", "screen").Contains(shown))
             ?? throw new Xunit.Sdk.XunitException("no cell shows " + shown + ":\n" + session.Send("screen"));
     }
 
@@ -149,6 +150,15 @@ public class ContinueTests
             "wait 2", "key Space", "wait 2", "key Space", "wait 70", "screen", "objects Creature");
         Assert.Contains("TurnUI/text1UI: 07", left);
         return left;
+    }
+
+    /// <summary>Passes the turn (the first press warns of the idle pips, the second passes it), then closes what shows
+    /// over the village; returns the screen then.</summary>
+    internal static string PassTurn(Session session)
+    {
+        string shown = session.Send("key Space", "wait 2", "key Space", "wait 70", "screen");
+        for (int i = 0; i < 20 && ClosePopup(session, shown); i++) shown = session.Send("wait 3", "screen");
+        return shown;
     }
 
     /// <summary>Closes what shows over the village (the elder's message, the prophecy, the event's panel, an unlock);

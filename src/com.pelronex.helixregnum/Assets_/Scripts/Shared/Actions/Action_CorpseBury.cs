@@ -1,12 +1,13 @@
 using System.Collections;
 using System.Collections.Generic;
 
-// A worker drags a corpse of the village into the building, where it is buried.
+// A worker drags a corpse of the village (a pip that died, not one gone without a trace) into the building, where it
+// is buried.
 public class Action_CorpseBury : CustomActionLogic
 {
 	public override bool _TryPerform(bool pop = false)
 	{
-		List<Creature> corpses = Game.I.creaturesHandler.GetAllCreatures().LWhere((Creature c) => c.definition.IsWorker() && c.InVillage && !c.IsAlive && !c.HasPlacedInsideBuilding);
+		List<Creature> corpses = Game.I.creaturesHandler.GetAllCreatures().LWhere((Creature c) => c.definition.IsWorker() && c.InVillage && c.IsDead(DeathType.Death) && !c.HasPlacedInsideBuilding);
 		if (EH.If(corpses.Count == 0, "notarget", pop))
 		{
 			return false;
