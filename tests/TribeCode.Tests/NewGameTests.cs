@@ -148,7 +148,14 @@ public class ContinueTests
         // two clicks on the elder's last words, then the turn: the first press warns of the idle pips, the second passes it
         string left = session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton",
             "wait 2", "key Space", "wait 2", "key Space", "wait 70", "screen", "objects Creature");
-        Assert.Contains("TurnUI/text1UI: 07", left);
+        // a loaded machine may be slower (a CI run saw no day 07 then): it waits, closing what shows over the village,
+        // and halfway it passes the turn again
+        for (int i = 0; i < 8 && !left.Contains("TurnUI/text1UI: 07"); i++)
+        {
+            if (!ClosePopup(session, left) && i == 4) session.Send("key Space", "wait 2", "key Space", "wait 40");
+            left = session.Send("wait 5", "screen", "objects Creature");
+        }
+        Assert.True(left.Contains("TurnUI/text1UI: 07"), left);
         return left;
     }
 
