@@ -10,11 +10,17 @@ using Object = UnityEngine.Object;
 
 namespace TribeCodePlayer
 {
-    /// <summary>The scene's part of a map cell: its right button calls the cell's secondary action (MapTerrain.SecondaryAction),
-    /// which opens the side menu of the cell's building.</summary>
+    /// <summary>The scene's part of a map cell or a pip: its right button opens its side menu. A cell's calls its secondary
+    /// action (MapTerrain.SecondaryAction), the menu of the cell's building; a pip's sets the menu on the pip, as the menu
+    /// takes a creature (its actions on creatures, and the details of what the pip is and does).</summary>
     public sealed class SideMenuOnRightButton : MonoBehaviour
     {
-        void Awake() { GetComponent<RightButtonEvent>().onRightDown += GetComponent<MapTerrain>().SecondaryAction; }
+        void Awake()
+        {
+            var cell = GetComponent<MapTerrain>();
+            GetComponent<RightButtonEvent>().onRightDown += cell != null ? cell.SecondaryAction
+                : (Action)(() => { if (Game.I.IsPlayTime()) Game.I.buildingActionMenu.SetTarget(GetComponent<Creature>()); });
+        }
     }
 
     public static class GameScenes
@@ -414,6 +420,8 @@ namespace TribeCodePlayer
             var creatures = Wiring.NewObject("creaturesHandler", game.transform).AddComponent<CreaturesHandler>();
             game.creaturesHandler = creatures;
             creatures.pipoPrefab = Prefab<Pipo>("pipoPrefab");
+            creatures.pipoPrefab.gameObject.AddComponent<RightButtonEvent>();
+            creatures.pipoPrefab.gameObject.AddComponent<SideMenuOnRightButton>();
             creatures.elderPrefab = Prefab<Elder>("elderPrefab");
             creatures.animalPrefab = Prefab<FarmAnimal>("animalPrefab");
             creatures.machinePrefab = Prefab<Creature>("machinePrefab");

@@ -1,0 +1,41 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// A profession as a user trains it: a carpentry (the build menu's crafts) placed on the first day and built by the turn
+// wants a carpenter, so a click on it finds no pip for it; its side menu's "Train" takes a pip for a turn, who comes out
+// a carpenter (his details, on his right button, show it) and works there on a click; his own side menu's "Untrain",
+// confirmed, takes the profession back and frees him.
+public class ProfessionTests
+{
+    [Fact]
+    public void ACarpentrysTraining_MakesACarpenter_WhoWorksThere_AndUntrainingTakesItBack()
+    {
+        using var session = new ContinueTests.Session();
+        ContinueTests.FirstTurn(session);
+        const string viewer = "click Game/buildingViewer/";
+        session.Send("mouse 0 0", viewer + "buildingType1ButtonsPivot/BuildingType1_Button_Crafts", "wait 1",
+            viewer + "buildingButtonsPivot/Building_Column_Carpentry/BuildingsPivot/Building_Button_Carpentry", "wait 1");
+        string carpentry = ContinueTests.NearestCellShowing(session, "PoolResource_Wood/modThisTurnCost/textUI: -3", click: true);
+        Assert.Contains("TurnUI/text1UI: 08", ContinueTests.PassTurn(session));
+
+        string Click() => session.Send("mouse 0 0", "wait 1", "mouse " + carpentry, "wait 1", "mouse " + carpentry + " click", "wait 2", "screen");
+        string RightButton(string target) => session.Send("mouse 0 0", "wait 1", "mouse " + target, "wait 1", "key Mouse1", "wait 2", "screen");
+        Assert.Contains("gameLogGUI/instancePrefab(Clone)/textUI: No free pip for this", Click());
+        RightButton(carpentry);
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", session.Send("click RadialBuildingActionMenu/SideAction_trainprofession", "wait 3", "screen"));
+        ContinueTests.PassTurn(session);
+        string[] pips = Regex.Matches(session.Send("objects Creature"), @"WorldReposition/C_Pip_\w+").Select(m => m.Value).ToArray();
+        string carpenter = pips.Single(pip => RightButton(pip).Contains("AssignedDefsInfo/feedbackListUI/item(Clone)/textUI: Carpenter"));
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", Click());
+
+        RightButton(carpenter);
+        Assert.Contains("ConfirmationMessage/questionTextUI: Untrain",
+            session.Send("click RadialBuildingActionMenu/SideAction_untrainprofession_creature", "wait 2", "screen"));
+        session.Send("click ConfirmationMessage/yesButton", "wait 2");
+        string untrained = RightButton(carpenter);
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 0", untrained);
+        Assert.DoesNotContain("textUI: Carpenter", untrained);
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
+    }
+}
