@@ -81,9 +81,11 @@ public class HistoryHelper : MonoSingleton<HistoryHelper>
         e.values.Add(value);
     }
 
+    // Every save writes the history, so a saved game without one is a bad save: the load throws here, and Game's start
+    // takes it as a load bug (hadLoadBug)
     public void LoadHistory()
     {
-        data = Game.I.saveSystemGame.GetSerializedOrNew<HistorySaveData>(SAVE_KEY);
+        data = Game.I.saveSystemGame.GetSerialized<HistorySaveData>(SAVE_KEY);
         entriesByKey.Clear();
         foreach (Entry e in data.entries)
         {

@@ -214,11 +214,12 @@ public class ContinueTests
     }
 }
 
-// The program ended by its quit in a village, then started again: the village saved on quitting comes back.
+// The program ended by its quit in a village, then started again: the village saved on quitting comes back; a damaged
+// slot, then, is taken as the code takes a load bug.
 public class RestartTests
 {
     [Fact]
-    public void AVillageSavedWhenTheProgramQuits_ComesBackAfterARestart()
+    public void AVillageSavedWhenTheProgramQuits_ComesBackAfterARestart_AndADamagedSlotLeadsBackToTheTitle()
     {
         string savedFiles = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tribecode-restart-" + System.IO.Path.GetRandomFileName());
         string slot = System.IO.Path.Combine(savedFiles, "game0.age");
@@ -240,6 +241,14 @@ public class RestartTests
         Assert.Equal(ContinueTests.Creatures(left), ContinueTests.Creatures(back));
         Assert.Contains("B_Bivacco", back);
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), restarted.Log());
+
+        // the slot cut to half its bytes: its Play reports the load's error and goes back to the title
+        byte[] saved = System.IO.File.ReadAllBytes(slot);
+        System.IO.File.WriteAllBytes(slot, saved.Take(saved.Length / 2).ToArray());
+        using var damaged = new ContinueTests.Session(savedFiles);
+        damaged.Send(BackToTitleTests.ToTheTitle.Concat(new[] { "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5" }).ToArray());
+        Assert.Contains("phase: TITLE", ContinueTests.FromTheSlot(damaged));
+        Assert.Contains("Sending error report: Error while loading game state.", damaged.Log());
     }
 }
 
