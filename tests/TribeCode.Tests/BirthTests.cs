@@ -13,23 +13,19 @@ public class BirthTests
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session);
-        const string viewer = "click Game/buildingViewer/";
         var bushes = new List<string>();
         for (int i = 0; i < 3; i++)
         {
-            session.Send("mouse 0 0", viewer + "buildingType1ButtonsPivot/BuildingType1_Button_Food", "wait 1",
-                viewer + "buildingButtonsPivot/Building_Column_BerriesBush/BuildingsPivot/Building_Button_BerriesBush", "wait 1");
+            ContinueTests.Choose(session, "Food", "BerriesBush");
             bushes.Add(ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2"));
             session.Send("mouse " + bushes[i] + " click", "wait 3");
         }
-        session.Send("mouse 0 0", viewer + "buildingType1ButtonsPivot/BuildingType1_Button_Dwelling", "wait 1",
-            viewer + "buildingButtonsPivot/Building_Column_Hut/BuildingsPivot/Building_Button_Hut", "wait 1");
+        ContinueTests.Choose(session, "Dwelling", "Hut");
         string hut = ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2");
         session.Send("mouse " + hut + " click", "wait 3");
 
         string Click(string cell) => session.Send("mouse 0 0", "wait 1", "mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 2", "screen");
-        string Growth() => session.Send("mouse 0 0", "wait 1", "mouse " + hut, "wait 1", "key Mouse1", "wait 2",
-            "click RadialBuildingActionMenu/SideAction_growth", "wait 2", "screen");
+        string Growth() => ContinueTests.SideAction(session, hut, "growth");
 
         ContinueTests.PassTurn(session);
         Assert.Contains("textUI: Not enough Food", Growth());

@@ -27,8 +27,7 @@ public class BuildTests
         Assert.Contains("PoolResource_Wood/textUI: 6", placed);
         // a second kind beside it: the berry bush, refused on the collector's own cell (nothing more reserved), placed
         // where its planning shows its 2 berries (its 1 wood reserved too)
-        session.Send("mouse 0 0", "click Game/buildingViewer/buildingType1ButtonsPivot/BuildingType1_Button_Food", "wait 1",
-            "click Game/buildingViewer/buildingButtonsPivot/Building_Column_BerriesBush/BuildingsPivot/Building_Button_BerriesBush", "wait 1");
+        ContinueTests.Choose(session, "Food", "BerriesBush");
         string refused = session.Send("mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 2", "screen", "objects Building");
         Assert.Contains("PoolResource_Wood/modThisTurnCost/textUI: -2", refused);
         Assert.DoesNotContain("B_BerriesBush", refused);
@@ -50,7 +49,7 @@ public class BuildTests
         // a click sets it to work: a pip goes there; the bush's side menu (its right button) dismantles it, and the turn
         // brings the collector's 2 wood and half the bush's wood back, with the bush gone
         session.Send("mouse 0 0", "wait 1", "mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 2");
-        session.Send("mouse " + bush, "wait 1", "key Mouse1", "wait 2", "click RadialBuildingActionMenu/SideAction_dismantle", "wait 2");
+        ContinueTests.SideAction(session, bush, "dismantle");
         Assert.Contains("PoolResource_Wood/textUI: 6", Turn());
         Assert.DoesNotContain("B_BerriesBush", session.Send("objects Building"));
         // the woodcutter, the collector's upgrade (in its column), placed on it: what it costs more (4 wood less the 2

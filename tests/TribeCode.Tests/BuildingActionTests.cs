@@ -12,43 +12,37 @@ public class BuildingActionTests
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session);
-        const string viewer = "click Game/buildingViewer/";
         // the culture's buildings on the nearest free cells (a click there reserves their wood), the hut where its
         // planning shows its two dwellers
         string Place(string type2, string building, string reserved)
         {
-            session.Send("mouse 0 0", viewer + "buildingType1ButtonsPivot/BuildingType1_Button_Culture", "wait 1",
-                viewer + "buildingType2ButtonsPivot/BuildingType2_Button_" + type2, "wait 1",
-                viewer + "buildingButtonsPivot/Building_Column_" + building + "/BuildingsPivot/Building_Button_" + building, "wait 1");
+            ContinueTests.Choose(session, "Culture", building, type2);
             return ContinueTests.NearestCellShowing(session, "PoolResource_Wood/modThisTurnCost/textUI: " + reserved, click: true);
         }
         string gate = Place("Culture_Justice", "Gate", "-2");
         string gallows = Place("Culture_Justice", "Gallows", "-3");
         string graveyard = Place("Culture_Services", "Graveyard", "-4");
-        session.Send("mouse 0 0", viewer + "buildingType1ButtonsPivot/BuildingType1_Button_Dwelling", "wait 1",
-            viewer + "buildingButtonsPivot/Building_Column_Hut/BuildingsPivot/Building_Button_Hut", "wait 1");
+        ContinueTests.Choose(session, "Dwelling", "Hut");
         string hut = ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2");
         session.Send("mouse " + hut + " click", "wait 3");
         Assert.Contains("TurnUI/text1UI: 08", ContinueTests.PassTurn(session));
 
-        string SideAction(string cell, string action) => session.Send("mouse 0 0", "wait 1", "mouse " + cell, "wait 1", "key Mouse1", "wait 2",
-            "click RadialBuildingActionMenu/SideAction_" + action, "wait 3", "screen");
         string Pips(string shown) => Regex.Matches(shown.Substring(shown.LastIndexOf("> objects Creature")), @"C_Pip_\w+").Count.ToString();
         string Turn() => ContinueTests.PassTurn(session) + session.Send("mouse 0 0", "wait 1", "mouse " + hut, "wait 2", "screen",
             "click Game/gameLogGUI/toggleActionButton", "wait 1", "screen", "click Game/gameLogGUI/toggleActionButton", "objects Creature");
-        Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", SideAction(hut, "changehome"));
-        Assert.Contains("ActionsUi/busyPipsUI/textUI: 3", SideAction(gate, "exile"));
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.SideAction(session, hut, "changehome"));
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 3", ContinueTests.SideAction(session, gate, "exile"));
         string exiled = Turn();
         Assert.Contains("outResourcesPivotTr/resourcePopUp0/textUI: 1/2", exiled);
         Assert.Matches(@"gameLogGUI/instancePrefab\(Clone\)/textUI: \w+ died: Exiled", exiled);
         Assert.Equal("3", Pips(exiled));
 
-        Assert.Contains("ActionsUi/busyPipsUI/textUI: 2", SideAction(gallows, "execution"));
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 2", ContinueTests.SideAction(session, gallows, "execution"));
         string executed = Turn();
         Assert.Contains("ActionsUi/totalPipsUI/textUI: 2", executed);
         Assert.Matches(@"gameLogGUI/instancePrefab\(Clone\)/textUI: \w+ died: Killed", executed);
         Assert.Equal("3", Pips(executed)); // his corpse
-        Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", SideAction(graveyard, "corpsebury"));
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.SideAction(session, graveyard, "corpsebury"));
         Assert.Equal("2", Pips(Turn()));
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }

@@ -159,6 +159,23 @@ public class ContinueTests
         return left;
     }
 
+    /// <summary>Chooses a building in the build menu: its type, the type's kind when the type has several, the building.</summary>
+    internal static void Choose(Session session, string type1, string building, string type2 = null)
+    {
+        const string viewer = "click Game/buildingViewer/";
+        session.Send("mouse 0 0", viewer + "buildingType1ButtonsPivot/BuildingType1_Button_" + type1, "wait 1",
+            type2 == null ? "wait 0" : viewer + "buildingType2ButtonsPivot/BuildingType2_Button_" + type2, "wait 1",
+            viewer + "buildingButtonsPivot/Building_Column_" + building + "/BuildingsPivot/Building_Button_" + building, "wait 1");
+    }
+
+    /// <summary>Opens the side menu of a cell ("x y") or a pip (its path) with its right button and clicks the action
+    /// there; returns the screen then.</summary>
+    internal static string SideAction(Session session, string target, string action)
+    {
+        return session.Send("mouse 0 0", "wait 1", "mouse " + target, "wait 1", "key Mouse1", "wait 2",
+            "click RadialBuildingActionMenu/SideAction_" + action, "wait 3", "screen");
+    }
+
     /// <summary>Passes the turn (the first press warns of the idle pips, the second passes it), then closes what shows
     /// over the village; returns the screen then.</summary>
     internal static string PassTurn(Session session)

@@ -13,25 +13,20 @@ public class ProfessionTests
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session);
-        const string viewer = "click Game/buildingViewer/";
-        session.Send("mouse 0 0", viewer + "buildingType1ButtonsPivot/BuildingType1_Button_Crafts", "wait 1",
-            viewer + "buildingButtonsPivot/Building_Column_Carpentry/BuildingsPivot/Building_Button_Carpentry", "wait 1");
+        ContinueTests.Choose(session, "Crafts", "Carpentry");
         string carpentry = ContinueTests.NearestCellShowing(session, "PoolResource_Wood/modThisTurnCost/textUI: -3", click: true);
         Assert.Contains("TurnUI/text1UI: 08", ContinueTests.PassTurn(session));
 
         string Click() => session.Send("mouse 0 0", "wait 1", "mouse " + carpentry, "wait 1", "mouse " + carpentry + " click", "wait 2", "screen");
         string RightButton(string target) => session.Send("mouse 0 0", "wait 1", "mouse " + target, "wait 1", "key Mouse1", "wait 2", "screen");
         Assert.Contains("gameLogGUI/instancePrefab(Clone)/textUI: No free pip for this", Click());
-        RightButton(carpentry);
-        Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", session.Send("click RadialBuildingActionMenu/SideAction_trainprofession", "wait 3", "screen"));
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.SideAction(session, carpentry, "trainprofession"));
         ContinueTests.PassTurn(session);
         string[] pips = Regex.Matches(session.Send("objects Creature"), @"WorldReposition/C_Pip_\w+").Select(m => m.Value).ToArray();
         string carpenter = pips.Single(pip => RightButton(pip).Contains("AssignedDefsInfo/feedbackListUI/item(Clone)/textUI: Carpenter"));
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", Click());
 
-        RightButton(carpenter);
-        Assert.Contains("ConfirmationMessage/questionTextUI: Untrain",
-            session.Send("click RadialBuildingActionMenu/SideAction_untrainprofession_creature", "wait 2", "screen"));
+        Assert.Contains("ConfirmationMessage/questionTextUI: Untrain", ContinueTests.SideAction(session, carpenter, "untrainprofession_creature"));
         session.Send("click ConfirmationMessage/yesButton", "wait 2");
         string untrained = RightButton(carpenter);
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 0", untrained);
