@@ -24,19 +24,18 @@ public class BirthTests
         string hut = ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2");
         session.Send("mouse " + hut + " click", "wait 3");
 
-        string Click(string cell) => session.Send("mouse 0 0", "wait 1", "mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 2", "screen");
         string Growth() => ContinueTests.SideAction(session, hut, "growth");
 
         ContinueTests.PassTurn(session);
         Assert.Contains("textUI: Not enough Food", Growth());
-        foreach (string bush in bushes) Click(bush);
+        foreach (string bush in bushes) ContinueTests.Click(session, bush);
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 3", session.Send("screen"));
         ContinueTests.PassTurn(session);
         Assert.Contains("TurnUI/text1UI: 10", ContinueTests.PassTurn(session));
-        Assert.Contains("ActionsUi/busyPipsUI/textUI: 2", Click(bushes[0]));
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 2", ContinueTests.Click(session, bushes[0]));
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 4", Growth());
         // no pip is left free: the bush's click is refused, and says why
-        string refused = Click(bushes[0]);
+        string refused = ContinueTests.Click(session, bushes[0]);
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 4", refused);
         Assert.Contains("textUI: No free pip for this", refused);
         string born = ContinueTests.PassTurn(session) + session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen", "objects Creature");

@@ -170,12 +170,25 @@ public class ContinueTests
             viewer + "buildingButtonsPivot/Building_Column_" + building + "/BuildingsPivot/Building_Button_" + building, "wait 1");
     }
 
+    /// <summary>Clicks a cell ("x y"), the mouse coming onto it from off the map; returns the screen then.</summary>
+    internal static string Click(Session session, string cell)
+    {
+        return session.Send("mouse 0 0", "wait 1", "mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 2", "screen");
+    }
+
+    /// <summary>The right button on a cell ("x y") or a pip (its path): its side menu, and a pip's details; returns the
+    /// screen then.</summary>
+    internal static string RightButton(Session session, string target)
+    {
+        return session.Send("mouse 0 0", "wait 1", "mouse " + target, "wait 1", "key Mouse1", "wait 2", "screen");
+    }
+
     /// <summary>Opens the side menu of a cell ("x y") or a pip (its path) with its right button and clicks the action
     /// there; returns the screen then.</summary>
     internal static string SideAction(Session session, string target, string action)
     {
-        return session.Send("mouse 0 0", "wait 1", "mouse " + target, "wait 1", "key Mouse1", "wait 2",
-            "click RadialBuildingActionMenu/SideAction_" + action, "wait 3", "screen");
+        RightButton(session, target);
+        return session.Send("click RadialBuildingActionMenu/SideAction_" + action, "wait 3", "screen");
     }
 
     /// <summary>Passes the turn (the first press warns of the idle pips, the second passes it), then closes what shows

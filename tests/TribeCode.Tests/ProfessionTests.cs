@@ -17,18 +17,16 @@ public class ProfessionTests
         string carpentry = ContinueTests.NearestCellShowing(session, "PoolResource_Wood/modThisTurnCost/textUI: -3", click: true);
         Assert.Contains("TurnUI/text1UI: 08", ContinueTests.PassTurn(session));
 
-        string Click() => session.Send("mouse 0 0", "wait 1", "mouse " + carpentry, "wait 1", "mouse " + carpentry + " click", "wait 2", "screen");
-        string RightButton(string target) => session.Send("mouse 0 0", "wait 1", "mouse " + target, "wait 1", "key Mouse1", "wait 2", "screen");
-        Assert.Contains("gameLogGUI/instancePrefab(Clone)/textUI: No free pip for this", Click());
+        Assert.Contains("gameLogGUI/instancePrefab(Clone)/textUI: No free pip for this", ContinueTests.Click(session, carpentry));
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.SideAction(session, carpentry, "trainprofession"));
         ContinueTests.PassTurn(session);
         string[] pips = Regex.Matches(session.Send("objects Creature"), @"WorldReposition/C_Pip_\w+").Select(m => m.Value).ToArray();
-        string carpenter = pips.Single(pip => RightButton(pip).Contains("AssignedDefsInfo/feedbackListUI/item(Clone)/textUI: Carpenter"));
-        Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", Click());
+        string carpenter = pips.Single(pip => ContinueTests.RightButton(session, pip).Contains("AssignedDefsInfo/feedbackListUI/item(Clone)/textUI: Carpenter"));
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.Click(session, carpentry));
 
         Assert.Contains("ConfirmationMessage/questionTextUI: Untrain", ContinueTests.SideAction(session, carpenter, "untrainprofession_creature"));
         session.Send("click ConfirmationMessage/yesButton", "wait 2");
-        string untrained = RightButton(carpenter);
+        string untrained = ContinueTests.RightButton(session, carpenter);
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 0", untrained);
         Assert.DoesNotContain("textUI: Carpenter", untrained);
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
