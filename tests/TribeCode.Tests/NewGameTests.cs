@@ -142,10 +142,11 @@ public class ContinueTests
         string cell = NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 4");
         // it clicks again while no camp stands (a CI run once saw none after the click); the camp is looked for among
         // the buildings, as the log's "Camp is built" did not show on another CI run (an unlock clears the log's queue),
-        // with the mouse off the cell, as the planned camp follows the mouse there (a CI run took it for the built one)
-        string built = session.Send("mouse " + cell + " click", "wait 3", "mouse 0 0", "wait 1", "objects Building");
+        // with the mouse off the map, as the planned camp follows the mouse over any cell (a CI run took it for the built
+        // one, the mouse at 0 0 being over a cell where a camp may go)
+        string built = session.Send("mouse " + cell + " click", "wait 3", "mouse 99 99", "wait 1", "objects Building");
         for (int i = 0; i < 4 && !built.Contains("B_Bivacco"); i++)
-            built = session.Send("mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 3", "mouse 0 0", "wait 1", "objects Building");
+            built = session.Send("mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 3", "mouse 99 99", "wait 1", "objects Building");
         Assert.True(built.Contains("B_Bivacco"), session.Send("screen"));
         // two clicks on the elder's last words, then the turn: the first press warns of the idle pips, the second passes it
         string left = session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton",
