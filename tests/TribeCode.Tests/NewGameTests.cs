@@ -119,10 +119,10 @@ public class ContinueTests
     /// <summary>The cell ("x y") nearest the elder where the mouse over it (and its click, when asked) shows that text
     /// (a planned building's planning, a placed one's reserved cost); when none of the 120 nearest does, the failure
     /// shows the screen.</summary>
-    internal static string NearestCellShowing(Session session, string shown, bool click = false)
+    internal static string NearestCellShowing(Session session, string shown, bool click = false, params string[] except)
     {
         return Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
-            .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value)
+            .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).Except(except)
             .OrderBy(c => c.Split(' ').Sum(v => Math.Pow(double.Parse(v, System.Globalization.CultureInfo.InvariantCulture), 2)))
             .Take(120).FirstOrDefault(c => session.Send("mouse " + c, "wait 1", click ? "mouse " + c + " click" : "wait 0", "wait 1", "screen").Contains(shown))
             ?? throw new Xunit.Sdk.XunitException("no cell shows " + shown + ":\n" + session.Send("screen"));
@@ -138,15 +138,19 @@ public class ContinueTests
             quiet = ClosePopup(session, session.Send("screen")) ? 0 : quiet + 1;
             session.Send(quiet == 0 ? "wait 2" : "wait 3");
         }
-        // the first dwelling goes where the planning shows what it gives (its 4 pips)
-        string cell = NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 4");
-        // it clicks again while no camp stands (a CI run once saw none after the click); the camp is looked for among
-        // the buildings, as the log's "Camp is built" did not show on another CI run (an unlock clears the log's queue),
-        // with the mouse off the map, as the planned camp follows the mouse over any cell (a CI run took it for the built
-        // one, the mouse at 0 0 being over a cell where a camp may go)
-        string built = session.Send("mouse " + cell + " click", "wait 3", "mouse 99 99", "wait 1", "objects Building");
-        for (int i = 0; i < 4 && !built.Contains("B_Bivacco"); i++)
-            built = session.Send("mouse " + cell, "wait 1", "mouse " + cell + " click", "wait 3", "mouse 99 99", "wait 1", "objects Building");
+        // the first dwelling goes where the planning shows what it gives (its 4 pips); it clicks again while no camp
+        // stands (a CI run once saw none after the click), and after two clicks it tries the next such cell, as a cell
+        // may show the planning where the placement is refused, as where the roads don't reach (a CI run clicked one five times).
+        // The camp is looked for among the buildings, as the log's "Camp is built" did not show on another CI run (an
+        // unlock clears the log's queue), with the mouse off the map, as the planned camp follows the mouse over any
+        // cell (a CI run took it for the built one, the mouse at 0 0 being over a cell where a camp may go)
+        var cells = new System.Collections.Generic.List<string>();
+        string built = "";
+        for (int i = 0; i < 6 && !built.Contains("B_Bivacco"); i++)
+        {
+            if (i % 2 == 0) cells.Add(NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 4", false, cells.ToArray()));
+            built = session.Send("mouse " + cells[^1], "wait 1", "mouse " + cells[^1] + " click", "wait 3", "mouse 99 99", "wait 1", "objects Building");
+        }
         Assert.True(built.Contains("B_Bivacco"), session.Send("screen"));
         // two clicks on the elder's last words, then the turn: the first press warns of the idle pips, the second passes it
         string left = session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton",
