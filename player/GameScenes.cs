@@ -155,6 +155,7 @@ namespace TribeCodePlayer
             (typeof(ResourcesHandler), "unknownResourceType", "'" + Defs + "ResourceType/Unknown'"),
             (typeof(ResourcesHandler), "elderResourceType", "'" + Defs + "ResourceType/Elder'"),
             (typeof(ResourcesHandler), "scienceResourceType", "'" + Defs + "ResourceType/Science'"),
+            (typeof(ResearchHandler), "scienceResourceType", "'" + Defs + "ResourceType/Science'"),
             (typeof(ResourcesHandler), "noFoodResourceType", "'" + Defs + "ResourceType/NoFood'"),
             (typeof(ResourcesHandler), "hitpointResourceType", "'" + Defs + "ResourceType/Hitpoint'"),
             (typeof(ResourcesHandler), "foodTraits", "['" + Defs + "TraitDefinition/ResourceTraits/FoodBasic']"),
