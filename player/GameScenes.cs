@@ -427,6 +427,13 @@ namespace TribeCodePlayer
             creatures.animalPrefab = Prefab<FarmAnimal>("animalPrefab");
             creatures.machinePrefab = Prefab<Creature>("machinePrefab");
             creatures.creaturePrefab = Prefab<Creature>("creaturePrefab");
+            // the research tree's empty place, which keeps a tier's free slots in its columns
+            var research = game.researchTree = Wiring.NewObject("researchTree", game.transform).AddComponent<ResearchTree>();
+            research.instanceEmptyPrefab = Prefab<ResearchTreeInstance_Empty>("instanceEmptyPrefab");
+            // its section (the tree finds it among its children), scrolled by a bar that the tree sets back to the top
+            var section = Wiring.NewObject("ResearchTreeSection", research.transform).AddComponent<ResearchTreeSection>();
+            Wiring.NewObject("Scrollbar", Wiring.NewObject("ScrollRect", section.transform).AddComponent<UnityEngine.UI.ScrollRect>().transform)
+                .AddComponent<UnityEngine.UI.Scrollbar>();
             game.guiMain = Wiring.NewObject("guiMain", game.transform);
             // the gauge of the next unlock sits in a panel that hides and shows it
             var unlocksPanel = Wiring.NewObject("unlocksPanel", game.guiMain.transform).AddComponent<HidingMenuHandler>();
