@@ -434,6 +434,8 @@ namespace TribeCodePlayer
             var section = Wiring.NewObject("ResearchTreeSection", research.transform).AddComponent<ResearchTreeSection>();
             Wiring.NewObject("Scrollbar", Wiring.NewObject("ScrollRect", section.transform).AddComponent<UnityEngine.UI.ScrollRect>().transform)
                 .AddComponent<UnityEngine.UI.Scrollbar>();
+            // and its close button, as a message panel has
+            Wiring.NewObject("closeButton", research.transform).AddComponent<CloseMessageMenuButton>();
             game.guiMain = Wiring.NewObject("guiMain", game.transform);
             // the gauge of the next unlock sits in a panel that hides and shows it
             var unlocksPanel = Wiring.NewObject("unlocksPanel", game.guiMain.transform).AddComponent<HidingMenuHandler>();
