@@ -434,6 +434,9 @@ namespace TribeCodePlayer
             var section = Wiring.NewObject("ResearchTreeSection", research.transform).AddComponent<ResearchTreeSection>();
             Wiring.NewObject("Scrollbar", Wiring.NewObject("ScrollRect", section.transform).AddComponent<UnityEngine.UI.ScrollRect>().transform)
                 .AddComponent<UnityEngine.UI.Scrollbar>();
+            // its section's tab (SetSection selects it when the tree opens on a chosen research)
+            research.sectionsTabGroup = Wiring.NewObject("sectionsTabGroup", research.transform).AddComponent<TabButtonsGroup>();
+            Wiring.NewObject("sectionTab", research.sectionsTabGroup.transform).AddComponent<TabButton>();
             // and its close button, as a message panel has
             Wiring.NewObject("closeButton", research.transform).AddComponent<CloseMessageMenuButton>();
             game.guiMain = Wiring.NewObject("guiMain", game.transform);
