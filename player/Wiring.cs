@@ -172,6 +172,8 @@ namespace TribeCodePlayer
                         if (mi.Name != "GetComponent" && mi.Name != "GetComponentInParent" && !inChildren) continue;
                         Type needed = ComponentNeeded(mi);
                         if (needed == null) continue;
+                        // a presence test (GetComponent<T>() != null) asks whether the object has T, not for T
+                        if (i + 10 < il.Length && il[i + 5] == 0x14 && Called(t, il, i + 6) is MethodInfo test && (test.Name == "op_Inequality" || test.Name == "op_Equality")) continue;
                         string key = null;
                         int p = il[i - 1] == 0x16 || il[i - 1] == 0x17 ? i - 1 : i; // an includeInactive argument
                         // "this" is ldarg.0 in the class, ldarg.0; ldfld <>4__this in a nested one
