@@ -427,8 +427,8 @@ namespace TribeCodePlayer
             creatures.animalPrefab = Prefab<FarmAnimal>("animalPrefab");
             creatures.machinePrefab = Prefab<Creature>("machinePrefab");
             creatures.creaturePrefab = Prefab<Creature>("creaturePrefab");
-            // the research tree's empty place, which keeps a tier's free slots in its columns
             var research = game.researchTree = Wiring.NewObject("researchTree", game.transform).AddComponent<ResearchTree>();
+            // the research tree's empty place, which keeps a tier's free slots in its columns
             research.instanceEmptyPrefab = Prefab<ResearchTreeInstance_Empty>("instanceEmptyPrefab");
             // its section (the tree finds it among its children), scrolled by a bar that the tree sets back to the top
             var section = Wiring.NewObject("ResearchTreeSection", research.transform).AddComponent<ResearchTreeSection>();
@@ -439,6 +439,10 @@ namespace TribeCodePlayer
             Wiring.NewObject("sectionTab", research.sectionsTabGroup.transform).AddComponent<TabButton>();
             // and its close button, as a message panel has
             Wiring.NewObject("closeButton", research.transform).AddComponent<CloseMessageMenuButton>();
+            // a scale's crisis animation (crisis_<scale>), which the prediction's battle performs and reverts by name
+            game.CustomEventAnimationsHandler = Wiring.NewObject("CustomEventAnimationsHandler", game.transform).AddComponent<CustomEventAnimationsHandler>();
+            foreach (ScaleDefinition scale in Resources.LoadAll<ScaleDefinition>(Defs + "ScaleDefinition"))
+                Wiring.NewObject("crisis_" + scale.name.ToLower(), game.CustomEventAnimationsHandler.transform).AddComponent<StartSequenceGeneralAnimation>();
             game.guiMain = Wiring.NewObject("guiMain", game.transform);
             // the gauge of the next unlock sits in a panel that hides and shows it
             var unlocksPanel = Wiring.NewObject("unlocksPanel", game.guiMain.transform).AddComponent<HidingMenuHandler>();
