@@ -3,18 +3,28 @@ using Xunit;
 
 // Research as a user does it: a Pensatory with its worker makes the science, the research bar opens the tree, a click
 // on a building of the next tier chooses it (one known already is refused), the tree's close button, then the turns
-// add the science to the bar's points.
+// add the science to the bar's points until the building is researched and can be built.
 public class ResearchTests
 {
     [Fact]
-    public void TheTreesChoice_GrowsWithTheSciencePassTurnAfterTurn()
+    public void TheTreesChoice_GrowsWithTheSciencePassTurnAfterTurn_UntilItIsResearchedAndBuilt()
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session);
         ContinueTests.Choose(session, "Scale", "Pensatory", "Scale_Research");
         string pensatory = ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 1");
         ContinueTests.Click(session, pensatory);
+        // two berry bushes, whose workers keep the four pips fed over the research's turns
+        var bushes = new System.Collections.Generic.List<string> { pensatory };
+        for (int i = 0; i < 2; i++)
+        {
+            ContinueTests.Choose(session, "Food", "BerriesBush");
+            bushes.Add(ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2", false, bushes.ToArray()));
+            ContinueTests.Click(session, bushes[^1]);
+        }
         ContinueTests.PassTurn(session);
+        ContinueTests.Click(session, bushes[1]);
+        ContinueTests.Click(session, bushes[2]);
         // its worker: the bar shows the science it makes, and the turn's warning asks for a research
         Assert.Contains("Game/NextTurnWarningUI/warningTextUI: Nothing is being researched", ContinueTests.Click(session, pensatory));
 
@@ -32,6 +42,23 @@ public class ResearchTests
         Assert.Contains(bar + "pointsCurrentTextUI: 1", ContinueTests.PassTurn(session));
         Assert.Contains(bar + "pointsCurrentTextUI: 2", ContinueTests.PassTurn(session));
         Assert.Contains(tier + "1/RTI_1001 [Orchard]", session.Send("click Game/researchBarGUI/openButton", "wait 2", "screen").Split("> screen")[1]);
+
+        // its ten points reached (the autumn's vision and day 04's crisis on the way), the bar has no research, and the
+        // Orchard is built where it shows what it gives
+        string shown = session.Send("click Game/researchTree/closeButton", "wait 2", "screen");
+        for (int i = 0; i < 16 && Regex.IsMatch(shown, bar + @"pointsCurrentTextUI: \d"); i++)
+        {
+            shown = ContinueTests.PassTurn(session);
+            for (int j = 0; j < 40 && Regex.IsMatch(shown, "eventNameTextUI|tutorialMessage/textUI|phaseText: Night"); j++)
+            {
+                ContinueTests.ClosePopup(session, shown);
+                shown = session.Send("wait 5", "screen");
+            }
+        }
+        Assert.True(shown.Contains(bar + "pointsCurrentTextUI: -"), shown);
+        ContinueTests.Choose(session, "Food", "Orchard", "Food_Fruits");
+        ContinueTests.Click(session, ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 3", false, bushes.ToArray()));
+        Assert.Contains("B_Orchard", session.Send("mouse 99 99", "wait 1", "objects Building"));
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
 }
