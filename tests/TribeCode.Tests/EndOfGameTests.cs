@@ -2,9 +2,31 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 // A village that gathers nothing: its berries run out, its pips go hungry and starve, and the game is lost: the
-// elder's last words, the score, the highscores, then the game slot.
+// elder's last words, the score, the highscores, then the game slot. A village left for a new land from the pause menu
+// starts again: new pips, no building, the first day's turn.
 public class EndOfGameTests
 {
+    [Fact]
+    public void TheNewLandInThePauseMenu_StartsANewVillage()
+    {
+        using var session = new ContinueTests.Session();
+        string left = ContinueTests.FirstTurn(session);
+        string shown = session.Send("key Escape", "wait 2", "click Game/guiMain/pauseMenu/RrerollButton", "wait 2", "screen");
+        Assert.Contains("ConfirmationMessage/questionTextUI: Leave this village", shown);
+        session.Send("click ConfirmationMessage/yesButton", "wait 3");
+        for (int i = 0; i < 20 && !shown.Contains("A new land"); i++)
+        {
+            shown = session.Send("wait 4", "screen");
+            ContinueTests.ClosePopup(session, shown);
+        }
+        string village = session.Send("wait 10", "screen", "objects Creature", "objects Building");
+        Assert.Contains("TurnUI/text1UI: 06", village);
+        Assert.Contains("C_Elder", village);
+        Assert.NotEqual(ContinueTests.Creatures(left), ContinueTests.Creatures(village));
+        Assert.DoesNotContain("B_Bivacco", village);
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
+    }
+
     [Fact]
     public void WhenTheBerriesRunOut_ThePipsStarve_AndTheLostGameShowsItsScoreAndTheHighscores()
     {

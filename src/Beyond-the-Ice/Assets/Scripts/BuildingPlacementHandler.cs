@@ -469,8 +469,9 @@ public class BuildingPlacementHandler : MonoBehaviour
                 }
             }
         }
+        // the last placed building counts while it stands on its terrain (a cleared game's is gone from it)
         if (CurrentBuilding != null && CurrentBuilding != excluded && !posts.Contains(CurrentBuilding) && CurrentBuilding.terrain != null
-            && CurrentBuilding.definition.IsRoadPost && CurrentBuilding.CountsForReachability())
+            && CurrentBuilding.terrain.Building == CurrentBuilding && CurrentBuilding.definition.IsRoadPost && CurrentBuilding.CountsForReachability())
         {
             posts.Add(CurrentBuilding);
         }
