@@ -518,11 +518,18 @@ namespace TribeCodePlayer
             tree.scrollTop = Wiring.NewObject("scrollTop", tree.transform).transform;
             foreach (Transform scale in Children(tree.scrollTop, "scale", Resources.LoadAll<ScaleDefinition>(Defs + "ScaleDefinition").Length))
                 scale.gameObject.AddComponent<ClassImageUI>();
-            // the pause menu (the pause key opens it in play) with its exit to the title, the options and its quit
+            // the pause menu (the pause key opens it in play) with its close, its exit to the title, the options and its quit
             game.pauseMenu = Wiring.NewObject("pauseMenu", game.guiMain.transform).AddComponent<PauseMenu>();
+            Wiring.NewObject("closeButton", game.pauseMenu.transform).AddComponent<CloseMessageMenuButton>();
             Wiring.NewObject("titleScreenButton", game.pauseMenu.transform).AddComponent<TitleScreenMenuButton>();
             Wiring.NewObject("optionsButton", game.pauseMenu.transform).AddComponent<OptionsMenuButton>().mainMenu = true;
             Wiring.NewObject("quitButton", game.pauseMenu.transform).AddComponent<QuitMenuButton>();
+            // its bug report (the DG panel, also on F8) and feedback (the Stomt widget, with the API it sends through)
+            Wiring.NewObject("SendBugButton", game.pauseMenu.transform).AddComponent<SendBugButton>().isEnabledDuringPause = true;
+            var stomt = Wiring.NewObject("stomt", game.guiMain.transform);
+            stomt.AddComponent<Stomt.StomtAPI>();
+            stomt.AddComponent<Stomt.StomtPopup>();
+            Wiring.NewObject("SendSTOMTButton", game.pauseMenu.transform).AddComponent<SendSTOMTButton>().isEnabledDuringPause = true;
             game.gameObject.AddComponent<ClickAnywhereActions>().pauseMenu = game.pauseMenu;
             // the next-day button, and the panel the code shows when it suggests waiting, with the button that confirms
             Wiring.NewObject("nextDayButton", game.guiMain.transform).AddComponent<NextDayButton>();

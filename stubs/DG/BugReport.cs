@@ -1,5 +1,5 @@
-// Stand-in for the DG bug-report tool (reports sent to a Trello board): the report panel opens and closes and draws
-// nothing; the board can't be reached from here, so a report is not sent and the failure is logged.
+// Stand-in for the DG bug-report tool (reports sent to a Trello board): the report panel opens and closes (logged) and
+// draws nothing; the board can't be reached from here, so a report is not sent and the failure is logged.
 using UnityEngine;
 using DG.Util;
 
@@ -14,7 +14,11 @@ namespace DG
     {
         public readonly BugReportToolPanel ToolPanel = new BugReportToolPanel();
 
-        public void Trigger() { ToolPanel.IsOpen = !ToolPanel.IsOpen; }
+        public void Trigger()
+        {
+            ToolPanel.IsOpen = !ToolPanel.IsOpen;
+            Debug.Log("Bug report panel " + (ToolPanel.IsOpen ? "opened: its Trello board can't be reached, so no report can be sent." : "closed."));
+        }
     }
 
     public class UsageExample : Singleton<UsageExample>
