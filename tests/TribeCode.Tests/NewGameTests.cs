@@ -138,18 +138,17 @@ public class ContinueTests
             quiet = ClosePopup(session, session.Send("screen")) ? 0 : quiet + 1;
             session.Send(quiet == 0 ? "wait 2" : "wait 3");
         }
-        // the first dwelling goes where the planning shows what it gives (its 4 pips); it clicks again while no camp
-        // stands (a CI run once saw none after the click), and after two clicks it tries the next such cell, as a cell
-        // may show the planning where the placement is refused, as where the roads don't reach (a CI run clicked one five times).
-        // The camp is looked for among the buildings, as the log's "Camp is built" did not show on another CI run (an
-        // unlock clears the log's queue), with the mouse off the map, as the planned camp follows the mouse over any
-        // cell (a CI run took it for the built one, the mouse at 0 0 being over a cell where a camp may go)
+        // the first dwelling goes where the planning shows what it gives (its 4 pips), clicked at once: a pip walking onto
+        // the cell takes the mouse and the click (a CI run clicked three cells twice each and no camp stood), so each try
+        // takes the next cell that shows it. The camp is looked for among the buildings, as the log's "Camp is built" did
+        // not show on another CI run (an unlock clears the log's queue), with the mouse off the map, as the planned camp
+        // follows the mouse over any cell (a CI run took it for the built one)
         var cells = new System.Collections.Generic.List<string>();
         string built = "";
         for (int i = 0; i < 6 && !built.Contains("B_Bivacco"); i++)
         {
-            if (i % 2 == 0) cells.Add(NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 4", false, cells.ToArray()));
-            built = session.Send("mouse " + cells[^1], "wait 1", "mouse " + cells[^1] + " click", "wait 3", "mouse 99 99", "wait 1", "objects Building");
+            cells.Add(NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 4", false, cells.ToArray()));
+            built = session.Send("mouse " + cells[^1] + " click", "wait 3", "mouse 99 99", "wait 1", "objects Building");
         }
         Assert.True(built.Contains("B_Bivacco"), session.Send("screen"));
         // two clicks on the elder's last words, then the turn: the first press warns of the idle pips, the second passes it
