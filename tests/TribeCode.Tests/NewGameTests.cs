@@ -250,8 +250,8 @@ public class ContinueTests
     }
 }
 
-// The program ended by its quit in a village, then started again: the village saved on quitting comes back; a damaged
-// slot, then, is taken as the code takes a load bug.
+// The program ended by its quit in a village, then started again: the village and the profile saved on quitting come
+// back; a damaged slot, then, is taken as the code takes a load bug.
 public class RestartTests
 {
     [Fact]
@@ -270,7 +270,9 @@ public class RestartTests
         Assert.True(System.IO.File.Exists(slot) && System.IO.File.GetLastWriteTimeUtc(slot) > savedBefore, "the quit saved the village");
 
         using var restarted = new ContinueTests.Session(savedFiles);
-        restarted.Send(BackToTitleTests.ToTheTitle.Concat(new[] { "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5" }).ToArray());
+        string profile = restarted.Send(BackToTitleTests.ToTheTitle.Concat(new[] { "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5", "screen" }).ToArray());
+        // the profile came back too: the slot shows its play time (a fresh one's is 0h 00m)
+        Assert.Matches(@"CurrentSlotMenu/UIPlayTime/textUI: 0h 0[1-9]m", profile);
         string back = ContinueTests.FromTheSlot(restarted);
         Assert.Contains("TurnUI/text1UI: 07", back);
         Assert.Contains(Regex.Match(left, @"PoolResource_Berries/textUI: \d+").Value, back);
