@@ -2,7 +2,8 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 // The Agepedia in play: its key over a build button opens the building's entry, its search lists what matches part
-// of a name, and the key over the season's prediction opens the events, the season seen in play among them.
+// of a name (and all of them once the term is erased), and the key over the season's prediction opens the events,
+// the season seen in play among them.
 public class AgepediaTests
 {
     [Fact]
@@ -19,6 +20,9 @@ public class AgepediaTests
         string found = session.Send("click Eventopedia/searchAgepediaUI", "wait 0.5", "type cut", "wait 1", "screen");
         Assert.Contains("Content/Inst_0_Woodcutter/textUINew: Woodcutter", found);
         Assert.DoesNotContain("textUINew: Wood Collector", found);
+        // the term erased, every entry shows again
+        string all = session.Send("key Backspace", "wait 0.2", "key Backspace", "wait 0.2", "key Backspace", "wait 1", "screen");
+        Assert.Contains("textUINew: Wood Collector", all);
 
         string events = session.Send("click Eventopedia/CloseButton", "wait 1", "mouse UIPredictionsList/UIPrediction_Season_Start",
             "key Mouse1", "wait 1", "screen");
