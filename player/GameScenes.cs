@@ -498,11 +498,12 @@ namespace TribeCodePlayer
             // the apocalypse's effect, a compound of particles (the cutscenes remove it through its SpecialFX)
             game.specialFXHandler = Wiring.NewObject("specialFXHandler", game.transform).AddComponent<SpecialFXHandler>();
             game.specialFXHandler.apocalypseFX = Prefab<FXNoLogic>("apocalypseFX");
-            // the prophecy: its page tabs (the first, selected, which the menu clones for the others, a roman number in each)
+            // the prophecy: its page tabs (the first, selected, which the menu clones for the others, numbering them from II;
+            // a roman number in each, the first's I)
             var tree = game.EventsTreeMenu = Wiring.NewObject("EventsTreeMenu", game.transform).AddComponent<EventsTreeMenu>();
             tree.tabGroupPages = Wiring.NewObject("tabGroupPages", tree.transform).AddComponent<TabButtonsGroup>();
             tree.tabGroupPages.currentSelection = Wiring.NewObject("page", tree.tabGroupPages.transform).AddComponent<TabButton>();
-            Wiring.NewObject("number", tree.tabGroupPages.currentSelection.transform).AddComponent<TMPro.TextMeshProUGUI>();
+            Wiring.NewObject("number", tree.tabGroupPages.currentSelection.transform).AddComponent<TMPro.TextMeshProUGUI>().text = "I";
             var turnLine = Wiring.NewObject("turnLine", tree.transform); // a turn's line with its day, cloned for the others
             turnLine.AddComponent<TextUI>();
             tree.turnLines.Add(turnLine.GetComponent<RectTransform>());

@@ -31,7 +31,7 @@ public class PassTurnTests
 }
 
 // The autumn's arrival (day 10 into 11) brings the elder's vision: the event's panel, the vision's words, the prophecy
-// (its seasons) that the user closes, then the turns go on.
+// (its seasons, its first page's on its tab) that the user closes, then the turns go on.
 public class VisionTests
 {
     [Fact]
@@ -44,15 +44,21 @@ public class VisionTests
         Turn();
         Assert.Contains("TurnUI/text1UI: 10", Turn());
         Assert.Contains("Game/eventGui/eventNameTextUI/textUI: Autumn", Turn());
-        string shown = "", now = "";
+        string shown = "", now = "", firstPage = null;
         for (int i = 0; i < 80 && !(now.Contains("TurnUI/text1UI: 11") && !now.Contains("tutorialMessage/textUI")); i++)
         {
             now = session.Send("wait 5", "screen");
+            // the prophecy opens on the page of the days to come; once its words are done, its first page's tab shows the
+            // first days' seasons
+            if (firstPage == null && now.Contains("EventsTreeMenu/seasonPrefab") && !now.Contains("tutorialMessage/textUI"))
+                now = firstPage = session.Send("click Game/EventsTreeMenu/tabGroupPages/page", "wait 2", "screen");
             shown += now;
             ContinueTests.ClosePopup(session, now);
         }
         Assert.Contains("tutorialMessage/textUI: tutorial_apocalypticVision_prophecy_0", shown);
         Assert.Contains("Game/EventsTreeMenu/seasonPrefab/nameUI: Winter", shown);
+        Assert.Contains("Game/EventsTreeMenu/tabGroupPages/page/number: I", firstPage);
+        Assert.Contains("Game/EventsTreeMenu/seasonPrefab/nameUI: Spring", firstPage);
         Assert.Contains("tutorialMessage/textUI: tutorial_apocalypticVision_prophecy_end_0", shown);
         string next = Turn();
         Assert.Contains("TurnUI/text1UI: 12", next);
