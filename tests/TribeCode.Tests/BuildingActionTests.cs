@@ -28,8 +28,15 @@ public class BuildingActionTests
         Assert.Contains("TurnUI/text1UI: 08", ContinueTests.PassTurn(session));
 
         string Pips(string shown) => Regex.Matches(shown.Substring(shown.LastIndexOf("> objects Creature")), @"C_Pip_\w+").Count.ToString();
-        string Turn() => ContinueTests.PassTurn(session) + session.Send("mouse 0 0", "wait 1", "mouse " + hut, "wait 2", "screen",
-            "click Game/gameLogGUI/toggleActionButton", "wait 1", "screen", "click Game/gameLogGUI/toggleActionButton", "objects Creature");
+        string Turn()
+        {
+            string shown = ContinueTests.PassTurn(session), hover = "";
+            // the hut's hover, again while a pip walking over its cell takes the mouse (a CI run saw nothing there)
+            for (int i = 0; i < 5 && !hover.Contains("outResourcesPivotTr/resourcePopUp0/textUI"); i++)
+                hover = session.Send("mouse 0 0", "wait 1", "mouse " + hut, "wait 2", "screen");
+            return shown + hover + session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen",
+                "click Game/gameLogGUI/toggleActionButton", "objects Creature");
+        }
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.SideAction(session, hut, "changehome"));
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 3", ContinueTests.SideAction(session, gate, "exile"));
         string exiled = Turn();
