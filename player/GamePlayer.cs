@@ -115,6 +115,8 @@ namespace TribeCodePlayer
             {
                 string text = go.GetComponent<TMP_Text>()?.text ?? go.GetComponent<Text>()?.text;
                 if (text != null) text = System.Text.RegularExpressions.Regex.Replace(text, "<[^<>]*>", ""); // rich text tags aren't seen
+                var toggle = go.GetComponent<Toggle>();
+                if (toggle != null) text = toggle.isOn ? "on" : "off"; // its check mark, shown or not
                 if (string.IsNullOrWhiteSpace(text)) continue;
                 bool button = go.GetComponentInParent<Selectable>() != null;
                 output.WriteLine((button ? "[button] " : "") + PathOf(go) + ": " + text.Replace("\n", " | "));

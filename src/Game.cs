@@ -845,6 +845,7 @@ public class Game : MonoBehaviour
 
         StartCoroutine(BackgroundTasksPostAwakeCO());
 
+        CameraResizer.IGNORE_RESOLUTION_SETTING_DURING_LOAD = false;
         FinishedPostAwake = true;
     }
     //==========================================================================================================

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): Screen, Resolution, FullScreenMode. There is no display: the values are
-// kept as set (default 1920x1080 at 60 Hz, full-screen window) and SetResolution stores what it is given.
+// kept as set (default 1920x1080 at 60 Hz, full-screen window) and SetResolution stores what it is given. As Unity
+// does, the size and mode set are the window's at the next launch (kept in screen.txt beside the saves).
 using System;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -34,9 +36,18 @@ namespace UnityEngine
             set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
         }
 
+        static Screen()
+        {
+            string[] kept = File.Exists(KeptFile) ? File.ReadAllText(KeptFile).Split(' ') : new string[0];
+            if (kept.Length == 3) { width = int.Parse(kept[0]); height = int.Parse(kept[1]); fullScreenMode = (FullScreenMode)int.Parse(kept[2]); }
+        }
+
+        static string KeptFile => Path.Combine(Application.persistentDataPath, "screen.txt");
+
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
         {
             Screen.width = width; Screen.height = height; fullScreenMode = fullscreenMode;
+            File.WriteAllText(KeptFile, $"{width} {height} {(int)fullscreenMode}");
         }
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) => SetResolution(width, height, fullscreenMode, 0);
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate = 0)
