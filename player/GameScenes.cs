@@ -482,8 +482,14 @@ namespace TribeCodePlayer
             // the scales' "more predictions" float, one for all, in the game's GUI: a hidden scale's object is inactive, and
             // the float is found with GetComponentInChildren when the scales reset (ClearGame)
             var morePredictions = Wiring.NewObject("morePredictionsUI", game.guiMain.transform).AddComponent<MoveFloatHandler>();
-            Get<UIScalesHandler>(made).uiScaleBalancePrefab = Prefab<UIScaleBalance>("uiScaleBalancePrefab", b => b.morePredictionsUI = morePredictions)
-                .GetComponent<UIScaleBalance>();
+            // a scale's threat: a tick a point up to the highest (Config.MAX_SCALE_VALUE), told by the scale's hover
+            Get<UIScalesHandler>(made).uiScaleBalancePrefab = Prefab<UIScaleBalance>("uiScaleBalancePrefab", b =>
+            {
+                b.morePredictionsUI = morePredictions;
+                b.scaleTicksPivotTr = Wiring.NewObject("scaleTicksPivotTr", b.transform).transform;
+                foreach (Transform tick in Children(b.scaleTicksPivotTr, "scaleTick", Config.MAX_SCALE_VALUE)) tick.gameObject.AddComponent<UIScaleTick>();
+                b.onHoverTooltipTexts = new[] { b.gameObject.AddComponent<OnHoverTooltipText>() };
+            }).GetComponent<UIScaleBalance>();
             // the build menu's buttons and columns, cloned from prefabs by a generic GetOrAdd<T>
             var viewer = game.buildingViewer = Wiring.NewObject("buildingViewer", game.transform).AddComponent<SimplerBuildingViewer>();
             viewer.buildingType1ButtonPrefab = Prefab<BuildingViewer_BuildingType1Button>("buildingType1ButtonPrefab");

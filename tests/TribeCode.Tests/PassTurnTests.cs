@@ -26,6 +26,8 @@ public class PassTurnTests
             "click Game/guiMain/confirmNextTurnPanel/confirmButton", "wait 70", "screen");
         Assert.Contains("TurnUI/text1UI: 09", third);
         Assert.Contains("TurnUI/text2UI: Autumn", third);
+        // the scale shown (Heat) tells its threat on hover: its start value, 1 (low)
+        Assert.Contains("Game/toolTipPopUp/textUI: Threat: low", session.Send("mouse UIScaleBalance_Heat", "wait 2", "screen"));
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
 }
