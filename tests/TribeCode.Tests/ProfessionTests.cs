@@ -21,12 +21,23 @@ public class ProfessionTests
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.SideAction(session, carpentry, "trainprofession"));
         ContinueTests.PassTurn(session);
         string[] pips = Regex.Matches(session.Send("objects Creature"), @"WorldReposition/C_Pip_\w+").Select(m => m.Value).ToArray();
-        string carpenter = pips.Single(pip => ContinueTests.RightButton(session, pip).Contains("AssignedDefsInfo/feedbackListUI/item(Clone)/textUI: Carpenter"));
+        // a pip's right button, until the details are its own (titled with its name): another pip walking past it can take
+        // the pointer
+        string Details(string pip)
+        {
+            string shown = "";
+            for (int i = 0; i < 5 && !shown.Contains("UIDynamicDefsAssigned/TitleUI/textUI: " + pip.Split("C_Pip_")[1]); i++)
+                shown = ContinueTests.RightButton(session, pip);
+            return shown;
+        }
+        string carpenter = pips.Single(pip => Details(pip).Contains("AssignedDefsInfo/feedbackListUI/item(Clone)/textUI: Carpenter"));
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.Click(session, carpentry));
 
-        Assert.Contains("ConfirmationMessage/questionTextUI: Untrain", ContinueTests.SideAction(session, carpenter, "untrainprofession_creature"));
+        Details(carpenter);
+        Assert.Contains("ConfirmationMessage/questionTextUI: Untrain",
+            session.Send("click RadialBuildingActionMenu/SideAction_untrainprofession_creature", "wait 3", "screen"));
         session.Send("click ConfirmationMessage/yesButton", "wait 2");
-        string untrained = ContinueTests.RightButton(session, carpenter);
+        string untrained = Details(carpenter);
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 0", untrained);
         Assert.DoesNotContain("textUI: Carpenter", untrained);
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
