@@ -123,6 +123,8 @@ namespace TribeCodePlayer
             (typeof(EndGameUnlockMenu), "MessagePanel.startHidden", "false"), // its rows are found while it waits out of sight
             (typeof(EventsTreeMenu), "MessagePanel.startHidden", "false"), // its tabs' numbers are found as it first opens
             (typeof(TConfig), "isMainConfig", "true"),
+            (typeof(EventController), "stubEvent", "'" + Defs + "EventDefinition/Stub'"), // what comes when no event of a class and nature is there
+            (typeof(TConfig), "testEvent", "'" + Defs + "EventDefinition/Health_Fever'"), // the designers' event for its test commands
             (typeof(TitleScreenMenuButton), "isEnabledDuringPause", "true"), // it sits in the pause menu
             (typeof(HighscoresScreen), "disableOnHidden", "false"), // its rows are found among its active children
             (typeof(EndCreditsScreen), "disableOnHidden", "false"), // PauseMenu finds it (FindObjectOfType) while it is hidden

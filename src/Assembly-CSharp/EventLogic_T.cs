@@ -57,6 +57,27 @@ public abstract class EventLogic<T> : EventLogic where T : GameElement
         return possibleTargets;
     }
 
+    // The logic's animations play on its targets, at its appearance and each turn it lasts; their execution
+    // mini-animation (ExecEffectMiniAnimation) performs the effects
+    public override IEnumerator StartAppearanceAnimationCO(bool skipAnimations)
+    {
+        yield return AnimateCO(EventTimingType.Appearance, skipAnimations);
+    }
+
+    public override IEnumerator ContinuousEachTurnAnimationCO()
+    {
+        yield return AnimateCO(EventTimingType.Continuous, false);
+    }
+
+    IEnumerator AnimateCO(EventTimingType timing, bool skipAnimations)
+    {
+        foreach (EventAnimation animation in animations)
+        {
+            animation.CurrentTiming = timing;
+            yield return animation.AnimateAllGeneralCO(new SSGAData { currentTargets = targets.OfType<GameWorldElement>().ToList() }, false, skipAnimations);
+        }
+    }
+
     public override IEnumerator InternalExecutionCO(EffectType onlyForEffect)
     {
         yield return PerformEffectsCO(Effects, targets, onlyForEffect, true);

@@ -1,0 +1,22 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+// An event in play through TConfig's test commands, as the editor's context menu calls them: Test Event Prediction
+// shows the test event (the fever) coming under its scale next turn; Test Event Execution brings it at once, and its
+// logic's execution (its mini-animation group) kills a pip.
+public class EventTests
+{
+    [Fact]
+    public void TheTestEventsPredictionShowsUnderItsScale_AndItsExecutionKillsAPip()
+    {
+        using var session = new ContinueTests.Session();
+        ContinueTests.FirstTurn(session);
+        Assert.Contains("UIScaleBalance_Health/predictionsPivot/UIPrediction_Health_Fever/valueTextUI: 1",
+            session.Send("call TConfig.TestEventPrediction", "wait 3", "screen"));
+        Assert.Contains("Game/ActionsUi/totalPipsUI/textUI: 4", session.Send("screen"));
+        string struck = session.Send("call TConfig.TestEventExecution", "wait 10", "click Game/gameLogGUI/toggleActionButton", "wait 1", "screen");
+        Assert.Matches(@"gameLogGUI/instancePrefab\(Clone\)/textUI: \w+ died: Killed", struck);
+        Assert.Contains("textUI: The Fever has come", struck);
+        Assert.Contains("Game/ActionsUi/totalPipsUI/textUI: 3", struck);
+    }
+}
