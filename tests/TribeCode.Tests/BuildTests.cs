@@ -34,16 +34,15 @@ public class BuildTests
         string bush = ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2");
         Assert.Contains("PoolResource_Wood/modThisTurnCost/textUI: -3", session.Send("mouse " + bush + " click", "wait 3", "screen"));
 
-        // its two building stages, a turn each (an unlock, shown during a turn or after it, closed), read with the whole
-        // game log open (its toggle), as each turn's "GIF saved" follows the day's messages
-        string Turn() => session.Send("click UnlockMessage/FocusGroup/CloseButton", "wait 3", "key Space", "wait 2", "key Space", "wait 70",
-            "click UnlockMessage/FocusGroup/CloseButton", "wait 70", "click Game/gameLogGUI/toggleActionButton", "wait 1", "screen",
+        // its two building stages, a turn each, read with the whole game log open (its toggle), as each turn's "GIF saved"
+        // follows the day's messages
+        string Turn() => ContinueTests.PassTurn(session) + session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen",
             "click Game/gameLogGUI/toggleActionButton");
         string first = Turn();
         Assert.Contains("PoolResource_Wood/textUI: 3", first);
         Assert.Contains("textUI: Berry Bush is built", first);
         string built = Turn();
-        Assert.Contains("TurnUI/text1UI: 09", built);
+        Assert.True(built.Contains("TurnUI/text1UI: 09"), built);
         Assert.Contains("textUI: Wood Collector is built", built);
         Assert.Contains("PoolResource_Wood/textUI: 3", built);
         // a click sets it to work: a pip goes there; the bush's side menu (its right button) dismantles it, and the turn

@@ -151,16 +151,9 @@ public class ContinueTests
             built = session.Send("mouse " + cells[^1] + " click", "wait 3", "mouse 99 99", "wait 1", "objects Building");
         }
         Assert.True(built.Contains("B_Bivacco"), session.Send("screen"));
-        // two clicks on the elder's last words, then the turn: the first press warns of the idle pips, the second passes it
-        string left = session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton",
-            "wait 2", "key Space", "wait 2", "key Space", "wait 70", "screen", "objects Creature");
-        // a loaded machine may be slower (a CI run saw no day 07 then): it waits, closing what shows over the village,
-        // and halfway it passes the turn again
-        for (int i = 0; i < 8 && !left.Contains("TurnUI/text1UI: 07"); i++)
-        {
-            if (!ClosePopup(session, left) && i == 4) session.Send("key Space", "wait 2", "key Space", "wait 40");
-            left = session.Send("wait 5", "screen", "objects Creature");
-        }
+        // two clicks on the elder's last words, then the turn
+        session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton", "wait 2");
+        string left = PassTurn(session) + session.Send("objects Creature");
         Assert.True(left.Contains("TurnUI/text1UI: 07"), left);
         return left;
     }
@@ -195,12 +188,22 @@ public class ContinueTests
         return session.Send("click RadialBuildingActionMenu/SideAction_" + action, "wait 3", "screen");
     }
 
-    /// <summary>Passes the turn (the first press warns of the idle pips, the second passes it), then closes what shows
-    /// over the village; returns the screen then.</summary>
+    /// <summary>Passes the turn (the first press warns of the idle pips, the second passes it), then waits for the next day,
+    /// closing what shows over the village; returns the screen then. A turn lasts as long as its pips' walks, which the
+    /// map's draw sets (a CI run saw no next day after 140 s), and a popup may take the presses, which are made again
+    /// when the day stays with nothing shown.</summary>
     internal static string PassTurn(Session session)
     {
-        string shown = session.Send("key Space", "wait 2", "key Space", "wait 70", "screen");
-        for (int i = 0; i < 20 && ClosePopup(session, shown); i++) shown = session.Send("wait 3", "screen");
+        string shown = session.Send("screen"), day = Regex.Match(shown, @"TurnUI/text1UI: \d+").Value;
+        ClosePopup(session, shown);
+        shown = session.Send("key Space", "wait 2", "key Space", "wait 70", "screen");
+        for (int i = 1; i < 40; i++)
+        {
+            bool closed = ClosePopup(session, shown);
+            if (!closed && !(day != "" && shown.Contains(day))) break;
+            if (!closed && i % 10 == 0) session.Send("key Space", "wait 2", "key Space", "wait 20");
+            shown = session.Send("wait 3", "screen");
+        }
         return shown;
     }
 

@@ -41,11 +41,10 @@ public class VisionTests
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session);
-        string Turn() => session.Send("click UnlockMessage/FocusGroup/CloseButton", "wait 2", "key Space", "wait 2", "key Space", "wait 70", "screen");
-        Turn();
-        Turn();
-        Assert.Contains("TurnUI/text1UI: 10", Turn());
-        Assert.Contains("Game/eventGui/eventNameTextUI/textUI: Autumn", Turn());
+        ContinueTests.PassTurn(session);
+        ContinueTests.PassTurn(session);
+        Assert.Contains("TurnUI/text1UI: 10", ContinueTests.PassTurn(session));
+        Assert.Contains("Game/eventGui/eventNameTextUI/textUI: Autumn", session.Send("key Space", "wait 2", "key Space", "wait 70", "screen"));
         string shown = "", now = "", firstPage = null;
         for (int i = 0; i < 80 && !(now.Contains("TurnUI/text1UI: 11") && !now.Contains("tutorialMessage/textUI")); i++)
         {
@@ -62,7 +61,7 @@ public class VisionTests
         Assert.Contains("Game/EventsTreeMenu/tabGroupPages/page/number: I", firstPage);
         Assert.Contains("Game/EventsTreeMenu/seasonPrefab/nameUI: Spring", firstPage);
         Assert.Contains("tutorialMessage/textUI: tutorial_apocalypticVision_prophecy_end_0", shown);
-        string next = Turn();
+        string next = ContinueTests.PassTurn(session);
         Assert.Contains("TurnUI/text1UI: 12", next);
         Assert.DoesNotContain("ERROR DETECTED", next);
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
