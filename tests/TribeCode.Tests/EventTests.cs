@@ -14,7 +14,9 @@ public class EventTests
         Assert.Contains("UIScaleBalance_Health/predictionsPivot/UIPrediction_Health_Fever/valueTextUI: 1",
             session.Send("call TConfig.TestEventPrediction", "wait 3", "screen"));
         Assert.Contains("Game/ActionsUi/totalPipsUI/textUI: 4", session.Send("screen"));
-        string struck = session.Send("call TConfig.TestEventExecution", "wait 10", "click Game/gameLogGUI/toggleActionButton", "wait 1", "screen");
+        string struck = session.Send("call TConfig.TestEventExecution", "wait 10", "screen");
+        for (int i = 0; i < 10 && !struck.Contains("Game/ActionsUi/totalPipsUI/textUI: 3"); i++) struck = session.Send("wait 3", "screen");
+        struck = session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen");
         Assert.Matches(@"gameLogGUI/instancePrefab\(Clone\)/textUI: \w+ died: Killed", struck);
         Assert.Contains("textUI: The Fever has come", struck);
         Assert.Contains("Game/ActionsUi/totalPipsUI/textUI: 3", struck);

@@ -480,7 +480,8 @@ public class BuildingPlacementHandler : MonoBehaviour
 
     private Dictionary<Cell, PostData> ComputeReach(Building excluded) => ComputeReach(RoadPosts(excluded));
 
-    // With no post yet (a new map, the first placement) the ground joined to the map's centre is reached
+    // With no post yet (a new map, the first placement) the ground joined to where the elder stands is reached, or to the
+    // map's centre before he comes (a lake through the centre may part it from the elder's side)
     private Dictionary<Cell, PostData> ComputeReach(List<Building> posts)
     {
         var result = new Dictionary<Cell, PostData>();
@@ -500,8 +501,10 @@ public class BuildingPlacementHandler : MonoBehaviour
 
         if (posts.Count == 0)
         {
-            MapTerrain centre = Game.I.mapController.GetTerrain(Grid.GRID_SIZE_X / 2, Grid.GRID_SIZE_Y / 2);
-            Flood(centre, int.MaxValue, 0, (c, d) => Reach(null, c, d));
+            Elder elder = Game.I.elder;
+            MapTerrain start = elder != null ? Game.I.mapController.GetTerrain((Vector2)elder.GetVillagePos()) : null;
+            start = start ?? Game.I.mapController.GetTerrain(Grid.GRID_SIZE_X / 2, Grid.GRID_SIZE_Y / 2);
+            Flood(start, int.MaxValue, 0, (c, d) => Reach(null, c, d));
         }
         foreach (Building post in posts)
         {
