@@ -53,25 +53,37 @@ public class BackToTitleTests
         return commands;
     }
 
+    /// <summary>The same in a session, then, as a slow machine may still be in the intro, its messages closed until none
+    /// comes for a while.</summary>
+    internal static void ToTheVillage(ContinueTests.Session session)
+    {
+        session.Send(ToTheVillage().ToArray());
+        for (int quiet = 0, i = 0; quiet < 3 && i < 30; i++)
+        {
+            quiet = ContinueTests.ClosePopup(session, session.Send("screen")) ? 0 : quiet + 1;
+            session.Send(quiet == 0 ? "wait 2" : "wait 3");
+        }
+    }
+
     [Fact]
     public void PauseMenuExit_AsksFirst_ThenClearsTheVillageAndShowsTheTitle()
     {
-        var commands = ToTheVillage();
-        commands.AddRange(new[] { "screen", "key Escape", "wait 2", "click Game/guiMain/pauseMenu/titleScreenButton", "wait 2",
-            "screen", "click ConfirmationMessage/yesButton", "wait 10", "key Space", "wait 2", "screen", "quit" });
-        string output = StartTests.RunPlayer(out string log, commands.ToArray());
+        using var session = new ContinueTests.Session();
+        ToTheVillage(session);
+        string village = session.Send("screen");
+        string asked = session.Send("key Escape", "wait 2", "click Game/guiMain/pauseMenu/titleScreenButton", "wait 2", "screen");
+        string title = session.Send("click ConfirmationMessage/yesButton", "wait 10", "key Space", "wait 2", "screen");
 
-        string[] screens = output.Split("> screen");
         // the village: its starting resources (PConfig.StartingResources) in the resources bar
-        Assert.Contains("phase: LEVEL", screens[1]);
-        Assert.True(screens[1].Contains("PoolResource_Berries/textUI: 10"), screens[1]); // the whole screen when it fails (once on CI)
-        Assert.Contains("PoolResource_Wood/textUI: 6", screens[1]);
-        Assert.Contains("ConfirmationMessage/questionTextUI: Back to the title?", screens[2]);
-        Assert.Contains("[button] ConfirmationMessage/yesButton/textUINew: Yes", screens[2]);
-        Assert.Contains("phase: TITLE", screens[3]);
-        Assert.Contains("[button] TitleMessagePanel/TitleScreenButtonsHandler/playButton/textUINew: Play", screens[3]);
-        Assert.DoesNotContain("PoolResource_Berries", screens[3]);
-        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), log);
+        Assert.Contains("phase: LEVEL", village);
+        Assert.True(village.Contains("PoolResource_Berries/textUI: 10"), village); // the whole screen when it fails (once on CI)
+        Assert.Contains("PoolResource_Wood/textUI: 6", village);
+        Assert.Contains("ConfirmationMessage/questionTextUI: Back to the title?", asked);
+        Assert.Contains("[button] ConfirmationMessage/yesButton/textUINew: Yes", asked);
+        Assert.Contains("phase: TITLE", title);
+        Assert.Contains("[button] TitleMessagePanel/TitleScreenButtonsHandler/playButton/textUINew: Play", title);
+        Assert.DoesNotContain("PoolResource_Berries", title);
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
 }
 
@@ -131,13 +143,7 @@ public class ContinueTests
     /// <summary>A new village up to the end of its first turn (the first that is saved); returns the screen and creatures then.</summary>
     internal static string FirstTurn(Session session)
     {
-        session.Send(BackToTitleTests.ToTheVillage().ToArray());
-        // a slow machine may still be in the intro: its messages go on until none comes for a while
-        for (int quiet = 0, i = 0; quiet < 3 && i < 30; i++)
-        {
-            quiet = ClosePopup(session, session.Send("screen")) ? 0 : quiet + 1;
-            session.Send(quiet == 0 ? "wait 2" : "wait 3");
-        }
+        BackToTitleTests.ToTheVillage(session);
         // the first dwelling goes where the planning shows what it gives (its 4 pips), clicked at once: a pip walking onto
         // the cell takes the mouse and the click (a CI run clicked three cells twice each and no camp stood), so each try
         // takes the next cell that shows it. The camp is looked for among the buildings, as the log's "Camp is built" did
