@@ -195,9 +195,9 @@ public class ContinueTests
     }
 
     /// <summary>Passes the turn (the first press warns of the idle pips, the second passes it), then waits for the next day,
-    /// closing what shows over the village; returns the screen then. A turn lasts as long as its pips' walks, which the
-    /// map's draw sets (a CI run saw no next day after 140 s), and a popup may take the presses, which are made again
-    /// when the day stays with nothing shown.</summary>
+    /// closing what shows over the village; returns the screen then. A turn's length varies from map to map (a CI run saw
+    /// no next day after 140 s), and a popup may take the presses, which are made again when the day stays with nothing
+    /// shown.</summary>
     internal static string PassTurn(Session session)
     {
         string shown = session.Send("screen"), day = Regex.Match(shown, @"TurnUI/text1UI: \d+").Value;
