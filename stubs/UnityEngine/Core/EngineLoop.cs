@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 
 namespace UnityEngine
@@ -25,22 +26,64 @@ namespace UnityEngine
         /// <summary>True once Application.Quit was called: the host stops its loop.</summary>
         public static bool QuitRequested { get; internal set; }
 
-        static MonoBehaviour[] ordered = new MonoBehaviour[0];
-        static readonly Dictionary<string, (MonoBehaviour b, MethodInfo m)[]> receivers = new Dictionary<string, (MonoBehaviour, MethodInfo)[]>();
-        static bool reorder;
+        // As in Unity, a frame looks only at the enabled behaviours (enabled, their object active in the hierarchy:
+        // between OnEnable and OnDisable), in execution order, then in the order they were made; most of a game's
+        // many behaviours sit on inactive objects or have no Update.
+        static long made;
+        static readonly ByOrder byOrder = new ByOrder();
+        static readonly SortedSet<MonoBehaviour> toStart = new SortedSet<MonoBehaviour>(byOrder);
+        static readonly string[] frameMessages = { "FixedUpdate", "Update", "LateUpdate" };
+        static readonly Dictionary<string, Receivers> running = frameMessages.ToDictionary(m => m, m => new Receivers());
 
-        internal static void Register(MonoBehaviour b) { behaviours.Add(b); reorder = true; }
+        class Receivers
+        {
+            public readonly SortedSet<MonoBehaviour> set = new SortedSet<MonoBehaviour>(byOrder);
+            public (MonoBehaviour b, Func<object, object> m)[] calls; // null once the set has changed
+        }
+
+        class ByOrder : IComparer<MonoBehaviour>
+        {
+            public int Compare(MonoBehaviour x, MonoBehaviour y) { return x.m_Order != y.m_Order ? x.m_Order.CompareTo(y.m_Order) : x.m_Made.CompareTo(y.m_Made); }
+        }
+
+        internal static void Register(MonoBehaviour b) { b.m_Order = ExecutionOrder(b); b.m_Made = ++made; behaviours.Add(b); }
+
+        /// <summary>The behaviour was enabled (its OnEnable): it starts before its first Update and gets the frame's messages.</summary>
+        internal static void Enabled(MonoBehaviour b)
+        {
+            if (!b.m_Started) toStart.Add(b);
+            foreach (var message in frameMessages)
+                if (Message(b.GetType(), message) != null && running[message].set.Add(b)) running[message].calls = null;
+        }
+
+        /// <summary>The behaviour was disabled or destroyed (its OnDisable).</summary>
+        internal static void Disabled(MonoBehaviour b)
+        {
+            toStart.Remove(b);
+            foreach (var r in running.Values)
+                if (r.set.Remove(b)) r.calls = null;
+        }
 
         // ---- Messages ------------------------------------------------------------------------------------------------
 
-        static readonly Dictionary<string, Dictionary<Type, MethodInfo>> messages = new Dictionary<string, Dictionary<Type, MethodInfo>>();
+        static readonly Dictionary<string, Dictionary<Type, Func<object, object>>> messages = new Dictionary<string, Dictionary<Type, Func<object, object>>>();
 
-        /// <summary>A message without parameters, looked up by type alone (the frame's hot path).</summary>
-        static MethodInfo Message(Type type, string name)
+        /// <summary>A message without parameters, looked up by type alone (the frame's hot path), as a compiled call
+        /// (a reflection call on each of the many behaviours every frame was most of a frame's time).</summary>
+        static Func<object, object> Message(Type type, string name)
         {
-            if (!messages.TryGetValue(name, out var byType)) messages[name] = byType = new Dictionary<Type, MethodInfo>();
-            if (!byType.TryGetValue(type, out var m)) byType[type] = m = FindMethod(type, name, 0);
-            return m;
+            if (!messages.TryGetValue(name, out var byType)) messages[name] = byType = new Dictionary<Type, Func<object, object>>();
+            if (!byType.TryGetValue(type, out var f)) byType[type] = f = Compile(FindMethod(type, name, 0));
+            return f;
+        }
+
+        static Func<object, object> Compile(MethodInfo m)
+        {
+            if (m == null) return null;
+            var target = Expression.Parameter(typeof(object));
+            Expression call = Expression.Call(Expression.Convert(target, m.DeclaringType), m);
+            Expression body = m.ReturnType == typeof(void) ? Expression.Block(call, Expression.Constant(null)) : (Expression)Expression.Convert(call, typeof(object));
+            return Expression.Lambda<Func<object, object>>(body, target).Compile();
         }
 
         internal static MethodInfo FindMethod(Type type, string name, int parameterCount)
@@ -58,15 +101,15 @@ namespace UnityEngine
         /// Unity does, and the loop goes on. A message that returns IEnumerator (Start) runs as a coroutine.</summary>
         internal static void Send(Object target, string message) { Send(target, Message(target.GetType(), message)); }
 
-        static void Send(Object target, MethodInfo m)
+        static void Send(Object target, Func<object, object> m)
         {
             if (m == null) return;
             try
             {
-                object result = m.Invoke(target, null);
+                object result = m(target);
                 if (result is IEnumerator routine && target is MonoBehaviour b && b.isActiveAndEnabled) b.StartCoroutine(routine);
             }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            catch (Exception e) { Debug.LogException(e); }
         }
 
         /// <summary>Sends a message to every live, active behaviour (OnApplicationQuit, ...).</summary>
@@ -90,20 +133,14 @@ namespace UnityEngine
             Time.timeSinceLevelLoad += Time.deltaTime;
             Time.frameCount++;
 
-            if (behaviours.RemoveAll(b => b.m_Destroyed) > 0 || reorder)
-            {
-                ordered = behaviours.OrderBy(ExecutionOrder).ToArray();
-                receivers.Clear();
-                reorder = false;
-            }
-            var order = ordered;
-            foreach (var b in order)
-                if (!b.m_Started && IsRunning(b)) { b.m_Started = true; Send(b, "Start"); }
-            SendToRunning(order, "FixedUpdate");
-            SendToRunning(order, "Update");
+            if (Time.frameCount % 600 == 0) behaviours.RemoveAll(b => b.m_Destroyed);
+            foreach (var b in toStart.ToArray())
+                if (!b.m_Started && IsRunning(b)) { b.m_Started = true; toStart.Remove(b); Send(b, "Start"); }
+            SendToRunning("FixedUpdate");
+            SendToRunning("Update");
             RunInvokes();
             ResumeCoroutines(false);
-            SendToRunning(order, "LateUpdate");
+            SendToRunning("LateUpdate");
             ResumeCoroutines(true);
             RunDestroys();
         }
@@ -115,17 +152,18 @@ namespace UnityEngine
             return condition();
         }
 
-        /// <summary>Sends a frame message to the running behaviours whose class has it (those are found once per
-        /// ordering, as most behaviours have no Update).</summary>
-        static void SendToRunning(MonoBehaviour[] order, string message)
+        /// <summary>Sends a frame message to the running behaviours whose class has it (those enabled when the
+        /// message's turn came and still enabled).</summary>
+        static void SendToRunning(string message)
         {
-            if (!receivers.TryGetValue(message, out var list))
-                receivers[message] = list = order.Select(b => (b, Message(b.GetType(), message))).Where(x => x.Item2 != null).ToArray();
-            foreach (var (b, m) in list)
+            Receivers r = running[message];
+            var calls = r.calls ??= r.set.Select(b => (b, Message(b.GetType(), message))).ToArray();
+            foreach (var (b, m) in calls)
                 if (b.m_Started && IsRunning(b)) Send(b, m);
         }
 
-        static bool IsRunning(MonoBehaviour b) { return !b.m_Destroyed && b.m_Enabled && b.m_Awoken && b.gameObject.activeInHierarchy; }
+        /// <summary>Enabled and active in the hierarchy (what OnEnable and OnDisable keep).</summary>
+        static bool IsRunning(MonoBehaviour b) { return b.m_OnEnableCalled && !b.m_Destroyed; }
 
         static readonly Dictionary<Type, int> executionOrders = new Dictionary<Type, int>();
 
@@ -142,7 +180,7 @@ namespace UnityEngine
         {
             foreach (var go in Object.live.OfType<GameObject>().Where(g => g.transform.parent is null).ToList()) Object.DestroyImmediate(go);
             Object.live.Clear();
-            behaviours.Clear(); ordered = new MonoBehaviour[0]; coroutines.Clear(); destroys.Clear(); invokes.Clear();
+            behaviours.Clear(); toStart.Clear(); foreach (var r in running.Values) { r.set.Clear(); r.calls = null; } coroutines.Clear(); destroys.Clear(); invokes.Clear();
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0f;
             Time.frameCount = 0;
             Time.timeScale = 1f;

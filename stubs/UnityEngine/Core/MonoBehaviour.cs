@@ -11,6 +11,8 @@ namespace UnityEngine
     public partial class MonoBehaviour : Behaviour
     {
         [NonSerialized] internal bool m_Awoken, m_Started, m_OnEnableCalled;
+        [NonSerialized] internal int m_Order; // its class's execution order
+        [NonSerialized] internal long m_Made; // when it was made, after the others
 
         public MonoBehaviour() { EngineLoop.Register(this); }
 
@@ -32,6 +34,7 @@ namespace UnityEngine
             if (m_Enabled && !m_OnEnableCalled && !m_Destroyed && gameObject.activeInHierarchy)
             {
                 m_OnEnableCalled = true;
+                EngineLoop.Enabled(this);
                 EngineLoop.Send(this, "OnEnable");
             }
         }
@@ -42,6 +45,7 @@ namespace UnityEngine
             if (m_OnEnableCalled)
             {
                 m_OnEnableCalled = false;
+                EngineLoop.Disabled(this);
                 EngineLoop.Send(this, "OnDisable");
             }
             if (!gameObject.activeInHierarchy || m_Destroyed) StopAllCoroutines();
@@ -49,7 +53,7 @@ namespace UnityEngine
 
         internal void SendDestroy()
         {
-            if (m_OnEnableCalled) { m_OnEnableCalled = false; EngineLoop.Send(this, "OnDisable"); }
+            if (m_OnEnableCalled) { m_OnEnableCalled = false; EngineLoop.Disabled(this); EngineLoop.Send(this, "OnDisable"); }
             StopAllCoroutines();
             CancelInvoke();
             if (m_Awoken) EngineLoop.Send(this, "OnDestroy");
