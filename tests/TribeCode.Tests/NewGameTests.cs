@@ -164,6 +164,24 @@ public class ContinueTests
         return left;
     }
 
+    /// <summary>Places a building chosen by `choose` on the nearest cell where its planning shows that text; returns the
+    /// cell. A pip walking onto the cell takes the click (as in FirstTurn), which places nothing, so the building is
+    /// chosen again for the next cell; the buildings are counted to tell, as a reserved cost may show late.</summary>
+    internal static string Place(Session session, Action choose, string shown, string building, params string[] except)
+    {
+        int Placed() => Regex.Matches(session.Send("mouse 99 99", "wait 1", "objects Building"), building).Count;
+        int before = Placed();
+        var tried = new System.Collections.Generic.List<string>(except);
+        for (int i = 0; i < 4; i++)
+        {
+            choose();
+            tried.Add(NearestCellShowing(session, shown, false, tried.ToArray()));
+            Click(session, tried[^1]);
+            if (Placed() > before) return tried[^1];
+        }
+        throw new Xunit.Sdk.XunitException(building + " not placed:\n" + session.Send("screen"));
+    }
+
     /// <summary>Chooses a building in the build menu: its type, the type's kind when the type has several, the building.</summary>
     internal static void Choose(Session session, string type1, string building, string type2 = null)
     {

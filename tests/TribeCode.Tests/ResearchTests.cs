@@ -11,17 +11,13 @@ public class ResearchTests
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session);
-        ContinueTests.Choose(session, "Scale", "Pensatory", "Scale_Research");
-        string pensatory = ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 1");
-        ContinueTests.Click(session, pensatory);
+        string pensatory = ContinueTests.Place(session, () => ContinueTests.Choose(session, "Scale", "Pensatory", "Scale_Research"),
+            "outResourcesPivotTr/resourcePopUp0/textUI: 1", "B_Pensatory");
         // two berry bushes, whose workers keep the four pips fed over the research's turns
         var bushes = new System.Collections.Generic.List<string> { pensatory };
         for (int i = 0; i < 2; i++)
-        {
-            ContinueTests.Choose(session, "Food", "BerriesBush");
-            bushes.Add(ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2", false, bushes.ToArray()));
-            ContinueTests.Click(session, bushes[^1]);
-        }
+            bushes.Add(ContinueTests.Place(session, () => ContinueTests.Choose(session, "Food", "BerriesBush"),
+                "outResourcesPivotTr/resourcePopUp0/textUI: 2", "B_BerriesBush", bushes.ToArray()));
         ContinueTests.PassTurn(session);
         ContinueTests.Click(session, bushes[1]);
         ContinueTests.Click(session, bushes[2]);
