@@ -506,6 +506,8 @@ namespace TribeCodePlayer
             // the apocalypse's effect, a compound of particles (the cutscenes remove it through its SpecialFX)
             game.specialFXHandler = Wiring.NewObject("specialFXHandler", game.transform).AddComponent<SpecialFXHandler>();
             game.specialFXHandler.apocalypseFX = Prefab<FXNoLogic>("apocalypseFX");
+            // a scale's sparkles, which a scale's floating popup tints with its colour (FloatingPopUp.SpawnSparkle)
+            game.specialFXHandler.scaleSparkleFX = Prefab<ScaleSparkleParticles>("scaleSparkleFX");
             // the prophecy: its page tabs (the first, selected, which the menu clones for the others, numbering them from II;
             // a roman number in each, the first's I)
             var tree = game.EventsTreeMenu = Wiring.NewObject("EventsTreeMenu", game.transform).AddComponent<EventsTreeMenu>();
