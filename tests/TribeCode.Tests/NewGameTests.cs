@@ -182,6 +182,17 @@ public class ContinueTests
         throw new Xunit.Sdk.XunitException(building + " not placed:\n" + session.Send("screen"));
     }
 
+    /// <summary>Two berry bushes placed where their planning shows their 2 berries (not on the cells given), whose workers
+    /// keep the four pips fed over many turns; returns their cells.</summary>
+    internal static System.Collections.Generic.List<string> BerryBushes(Session session, params string[] except)
+    {
+        var bushes = new System.Collections.Generic.List<string>();
+        for (int i = 0; i < 2; i++)
+            bushes.Add(Place(session, () => Choose(session, "Food", "BerriesBush"), "outResourcesPivotTr/resourcePopUp0/textUI: 2", "B_BerriesBush",
+                except.Concat(bushes).ToArray()));
+        return bushes;
+    }
+
     /// <summary>Chooses a building in the build menu: its type, the type's kind when the type has several, the building.</summary>
     internal static void Choose(Session session, string type1, string building, string type2 = null)
     {

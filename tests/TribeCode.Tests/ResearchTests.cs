@@ -15,9 +15,7 @@ public class ResearchTests
             "outResourcesPivotTr/resourcePopUp0/textUI: 1", "B_Pensatory");
         // two berry bushes, whose workers keep the four pips fed over the research's turns
         var bushes = new System.Collections.Generic.List<string> { pensatory };
-        for (int i = 0; i < 2; i++)
-            bushes.Add(ContinueTests.Place(session, () => ContinueTests.Choose(session, "Food", "BerriesBush"),
-                "outResourcesPivotTr/resourcePopUp0/textUI: 2", "B_BerriesBush", bushes.ToArray()));
+        bushes.AddRange(ContinueTests.BerryBushes(session, pensatory));
         ContinueTests.PassTurn(session);
         ContinueTests.Click(session, bushes[1]);
         ContinueTests.Click(session, bushes[2]);

@@ -11,10 +11,7 @@ public class ScalesTests
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session);
         // two berry bushes, whose workers keep the four pips fed up to the winter
-        var bushes = new System.Collections.Generic.List<string>();
-        for (int i = 0; i < 2; i++)
-            bushes.Add(ContinueTests.Place(session, () => ContinueTests.Choose(session, "Food", "BerriesBush"),
-                "outResourcesPivotTr/resourcePopUp0/textUI: 2", "B_BerriesBush", bushes.ToArray()));
+        var bushes = ContinueTests.BerryBushes(session);
         ContinueTests.PassTurn(session);
         foreach (string bush in bushes) ContinueTests.Click(session, bush);
 
