@@ -1,12 +1,13 @@
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The scales over the turns: the autumn's vision shows the winter coming on the Cold scale, whose threat is low, and the
-// winter's arrival raises it (the season's temporary rise), told in the game log.
+// The scales over the turns: the Serenity scale's event (the crows: its threat within the event's condition) comes; the
+// autumn's vision shows the winter coming on the Cold scale, whose threat is low, and the winter's arrival raises it (the
+// season's rise), told in the game log; the raised threat is back after the village is left and played again.
 public class ScalesTests
 {
     [Fact]
-    public void TheWintersArrival_RaisesTheColdScalesThreat()
+    public void TheScalesEventComes_AndTheWintersArrivalRaisesTheColdScalesThreat_KeptThroughALoad()
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session);
@@ -25,6 +26,15 @@ public class ScalesTests
         Assert.Contains("UIScaleBalance_Cold/predictionsPivot/UIPrediction_Season_Winter", coming);
         Assert.Contains("Game/toolTipPopUp/textUI: Threat: low", coming);
         Assert.Contains("Game/gameLogGUI/instancePrefab(Clone)/textUI: Cold rises", shown);
+        Assert.Contains("textUI: The Crows has come", session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen"));
+        Assert.Contains("Game/toolTipPopUp/textUI: Threat: moderate", session.Send("mouse UIScaleBalance_Cold", "wait 2", "screen"));
+
+        // the first Play after an event was predicted asks whether to send the statistics
+        session.Send("mouse 99 99", "key Escape", "wait 2", "click Game/guiMain/pauseMenu/titleScreenButton", "wait 2",
+            "click ConfirmationMessage/yesButton", "wait 10", "key Space", "wait 2", "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5");
+        Assert.Contains("ConfirmationMessage/titleTextUI: Statistics", session.Send("screen"));
+        session.Send("click ConfirmationMessage/noButton", "wait 3");
+        Assert.Contains("TurnUI/text2UI: Winter", ContinueTests.FromTheSlot(session));
         Assert.Contains("Game/toolTipPopUp/textUI: Threat: moderate", session.Send("mouse UIScaleBalance_Cold", "wait 2", "screen"));
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
