@@ -1,9 +1,10 @@
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The scales over the turns: the Serenity scale's event (the crows: its threat within the event's condition) comes; the
-// autumn's vision shows the winter coming on the Cold scale, whose threat is low, and the winter's arrival raises it (the
-// season's rise), told in the game log; the raised threat is back after the village is left and played again.
+// The scales over the turns: a scale's event comes when its threat is within the event's condition (the crows for
+// Serenity, the fever or the healing herbs for Health); the autumn's vision shows the winter coming on the Cold scale,
+// whose threat is low, and the winter's arrival raises it (the season's rise), told in the game log; the raised threat
+// is back after the village is left and played again.
 public class ScalesTests
 {
     [Fact]
@@ -26,7 +27,10 @@ public class ScalesTests
         Assert.Contains("UIScaleBalance_Cold/predictionsPivot/UIPrediction_Season_Winter", coming);
         Assert.Contains("Game/toolTipPopUp/textUI: Threat: low", coming);
         Assert.Contains("Game/gameLogGUI/instancePrefab(Clone)/textUI: Cold rises", shown);
-        Assert.Contains("textUI: The Crows has come", session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen"));
+        string log = session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen");
+        Assert.Contains("textUI: The Crows has come", log);
+        // the day before, Health's first risk: the fever, or, prevented by the village's defence, the healing herbs
+        Assert.Matches("textUI: The (Fever|Healing Herbs) has come", log);
         Assert.Contains("Game/toolTipPopUp/textUI: Threat: moderate", session.Send("mouse UIScaleBalance_Cold", "wait 2", "screen"));
 
         // the first Play after an event was predicted asks whether to send the statistics
