@@ -112,6 +112,19 @@ namespace TribeCodePlayer
                         if (il[i] == 0x7B && i + 9 < il.Length && (il[i + 5] == 0x74 || il[i + 5] == 0x75) && FieldAt(t, il, i + 1) is FieldInfo read
                             && TypeAt(t, il, i + 6) is Type sub && sub != read.FieldType && read.FieldType.IsAssignableFrom(sub) && !sub.IsAbstract && typeof(Component).IsAssignableFrom(sub))
                             castInCode[read] = sub;
+                        // (Sub)this.list.GetItem(i): a UIList's items are clones of its prefab, of the class the code casts them to
+                        if (il[i] == 0x7B && FieldAt(t, il, i + 1) is FieldInfo uiList && uiList.FieldType == typeof(UIList))
+                            for (int j = i + 5; j <= i + 8 && j + 9 < il.Length; j++)
+                                if (Called(t, il, j)?.Name == nameof(UIList.GetItem) && (il[j + 5] == 0x74 || il[j + 5] == 0x75) && TypeAt(t, il, j + 6) is Type item)
+                                {
+                                    listItemInCode[uiList] = (item, new List<Type>());
+                                    // kept in a local (stloc), whose GetComponent<T>() (ldloc; call) asks the item's object for T
+                                    int local = il[j + 10] >= 0x0A && il[j + 10] <= 0x0D ? il[j + 10] - 0x0A : il[j + 10] == 0x13 ? il[j + 11] : -1;
+                                    for (int k = j + 11; local >= 0 && k + 6 < il.Length; k++)
+                                        if ((local < 4 ? il[k] == 0x06 + local : il[k] == 0x11 && il[k + 1] == local)
+                                            && Called(t, il, k + (local < 4 ? 1 : 2)) is MethodInfo get && get.IsGenericMethod && get.Name == "GetComponent" && ComponentNeeded(get) is Type needed)
+                                            listItemInCode[uiList].gotten.Add(needed);
+                                }
                     }
                 }
         }
@@ -131,6 +144,10 @@ namespace TribeCodePlayer
 
         /// <summary>Fields that the code casts to a subclass of their type: the scene holds that subclass there.</summary>
         static readonly Dictionary<FieldInfo, Type> castInCode = new Dictionary<FieldInfo, Type>();
+
+        /// <summary>UIList fields, the class of their items (their prefab's) as the code casts them, and the components
+        /// it gets from an item.</summary>
+        static readonly Dictionary<FieldInfo, (Type item, List<Type> gotten)> listItemInCode = new Dictionary<FieldInfo, (Type, List<Type>)>();
 
         /// <summary>Abstract field types and the class a scene holds there.</summary>
         static readonly Dictionary<Type, Type> concreteInScene = new Dictionary<Type, Type>
@@ -334,6 +351,16 @@ namespace TribeCodePlayer
                     filled = Fill(type, f.Name, value, owner, depth, nesting);
                 }
                 if (!ReferenceEquals(filled, value)) f.SetValue(target, filled);
+                // a UIList clones the item placed under it (wired apart: the list is not the container its parts look for)
+                if (value == null && filled is UIList items && listItemInCode.TryGetValue(f, out var listed) && depth < MaxDepth)
+                {
+                    GameObject item = NewObject("item", null, false);
+                    items.prefab = (MonoBehaviour)item.AddComponent(listed.item);
+                    foreach (Type needed in listed.gotten) item.AddComponent(needed);
+                    WireHierarchy(item, depth + 1);
+                    item.transform.SetParent(items.transform, false);
+                    item.SetActive(true);
+                }
                 if (value == null && filled is Transform holder)
                     for (int i = holder.childCount; i < count; i++)
                     {
