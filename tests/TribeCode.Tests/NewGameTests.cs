@@ -41,6 +41,10 @@ public class BackToTitleTests
     /// <summary>The splash screens, each passed by a key, up to the title.</summary>
     internal static readonly string[] ToTheTitle = { "wait 5", "key Space", "wait 6", "key Space", "wait 2" };
 
+    /// <summary>From the village to the title: the pause menu's exit, its question answered yes, the splash passed.</summary>
+    internal static readonly string[] LeaveTheVillage = { "key Escape", "wait 2", "click Game/guiMain/pauseMenu/titleScreenButton", "wait 2",
+        "click ConfirmationMessage/yesButton", "wait 10", "key Space", "wait 2" };
+
     /// <summary>A new game from the title, without the tutorial, up to the village after the intro.</summary>
     internal static System.Collections.Generic.List<string> ToTheVillage()
     {
@@ -242,12 +246,13 @@ public class ContinueTests
         return shown;
     }
 
-    /// <summary>Closes what shows over the village (the elder's message, the prophecy, the event's panel, an unlock);
-    /// false when the screen shows none of them.</summary>
+    /// <summary>Closes what shows over the village (the elder's message, the prophecy, the event's panel, an event's
+    /// choice, taking its first, an unlock); false when the screen shows none of them.</summary>
     internal static bool ClosePopup(Session session, string screen)
     {
         string button = screen.Contains("tutorialMessage/textUI") ? "Game/guiMain/tutorialMessage/advanceButton"
             : screen.Contains("EventsTreeMenu/seasonPrefab") ? "Game/EventsTreeMenu/closeButton"
+            : screen.Contains("choiceMessage/questionTextUI") ? "Game/choiceMessage/uiChoices/item(Clone)/actionButton"
             : screen.Contains("eventNameTextUI") ? "Game/eventGui/actionButton"
             : screen.Contains("UnlockMessage/unlockTextUI") ? "UnlockMessage/FocusGroup/CloseButton" : null;
         if (button != null) session.Send("click " + button);
@@ -270,8 +275,7 @@ public class ContinueTests
         string left = FirstTurn(session);
         string berries = Regex.Match(left, @"PoolResource_Berries/textUI: \d+").Value;
 
-        string slot = session.Send("key Escape", "wait 2", "click Game/guiMain/pauseMenu/titleScreenButton", "wait 2", "click ConfirmationMessage/yesButton",
-            "wait 10", "key Space", "wait 2", "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5", "screen");
+        string slot = session.Send(BackToTitleTests.LeaveTheVillage.Concat(new[] { "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5", "screen" }).ToArray());
         // the game slot tells the saved village: its day, pips and buildings
         Assert.Contains("phase: CurrentGameSlot", slot);
         Assert.Contains("CurrentSlotMenu/CurrentProgress/turnUI/text1UI: 07", slot);
@@ -336,8 +340,7 @@ public class DeleteGameTests
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session);
-        session.Send("key Escape", "wait 2", "click Game/guiMain/pauseMenu/titleScreenButton", "wait 2", "click ConfirmationMessage/yesButton", "wait 10",
-            "key Space", "wait 2");
+        session.Send(BackToTitleTests.LeaveTheVillage);
         Assert.Contains("ConfirmationMessage/questionTextUI: Delete the saved village?",
             session.Send("click TitleMessagePanel/TitleScreenButtonsHandler/deleteGameButton", "wait 2", "screen"));
         // the game's end: its score (here only the difficulty counts), then the highscores, each closed by the user

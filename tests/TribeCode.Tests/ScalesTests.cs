@@ -1,8 +1,9 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
 // The scales over the turns: a scale's event comes when its threat is within the event's condition (the crows for
-// Serenity, the fever or the healing herbs for Health); the autumn's vision shows the winter coming on the Cold scale,
+// Serenity, the fever or the healing herbs, a choice, for Health); the autumn's vision shows the winter coming on the Cold scale,
 // whose threat is low, and the winter's arrival raises it (the season's rise), told in the game log; the raised threat
 // is back after the village is left and played again.
 public class ScalesTests
@@ -31,11 +32,13 @@ public class ScalesTests
         Assert.Contains("textUI: The Crows has come", log);
         // the day before, Health's first risk: the fever, or, prevented by the village's defence, the healing herbs
         Assert.Matches("textUI: The (Fever|Healing Herbs) has come", log);
+        // the herbs' choice: its first path (ClosePopup's click), a remedy, lowers Health's threat
+        if (log.Contains("The Healing Herbs has come")) Assert.Contains("textUI: Sickness falls", log);
         Assert.Contains("Game/toolTipPopUp/textUI: Threat: moderate", session.Send("mouse UIScaleBalance_Cold", "wait 2", "screen"));
 
         // the first Play after an event was predicted asks whether to send the statistics
-        session.Send("mouse 99 99", "key Escape", "wait 2", "click Game/guiMain/pauseMenu/titleScreenButton", "wait 2",
-            "click ConfirmationMessage/yesButton", "wait 10", "key Space", "wait 2", "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5");
+        session.Send("mouse 99 99");
+        session.Send(BackToTitleTests.LeaveTheVillage.Concat(new[] { "click TitleMessagePanel/TitleScreenButtonsHandler/playButton", "wait 5" }).ToArray());
         Assert.Contains("ConfirmationMessage/titleTextUI: Statistics", session.Send("screen"));
         session.Send("click ConfirmationMessage/noButton", "wait 3");
         Assert.Contains("TurnUI/text2UI: Winter", ContinueTests.FromTheSlot(session));
