@@ -4,6 +4,21 @@ using Xunit;
 
 public class DesignDataTests
 {
+    // The jobs' design sheet imported at the title, as the editor's menu runs it: the next new game's carpentry trains its
+    // carpenter as the sheet says (a wood and two turns), not as the shipped definition does (one turn, nothing spent).
+    [Fact]
+    public void TheJobsImport_ChangesTheCarpentersTraining_InTheNextNewGame()
+    {
+        using var session = new ContinueTests.Session();
+        ContinueTests.FirstTurn(session, "call CSVAssetInterpreter.ReadJobs", "wait 1");
+        ContinueTests.Choose(session, "Crafts", "Carpentry");
+        string carpentry = ContinueTests.NearestCellShowing(session, "PoolResource_Wood/modThisTurnCost/textUI: -3", click: true);
+        ContinueTests.PassTurn(session);
+        Assert.Contains("PoolResource_Wood/modThisTurnCost/textUI: -1", ContinueTests.SideAction(session, carpentry, "trainprofession"));
+        Assert.Contains("Game/ActionsUi/busyPipsUI/textUI: 1", ContinueTests.PassTurn(session));
+        Assert.Contains("Game/ActionsUi/busyPipsUI/textUI: 0", ContinueTests.PassTurn(session));
+    }
+
     [Fact]
     public void CSVReader_ReadsADesignSheetFromResources()
     {

@@ -45,10 +45,11 @@ public class BackToTitleTests
     internal static readonly string[] LeaveTheVillage = { "key Escape", "wait 2", "click Game/guiMain/pauseMenu/titleScreenButton", "wait 2",
         "click ConfirmationMessage/yesButton", "wait 10", "key Space", "wait 2" };
 
-    /// <summary>A new game from the title, without the tutorial, up to the village after the intro.</summary>
-    internal static System.Collections.Generic.List<string> ToTheVillage()
+    /// <summary>A new game from the title (after the commands given there), without the tutorial, up to the village after
+    /// the intro.</summary>
+    internal static System.Collections.Generic.List<string> ToTheVillage(params string[] atTheTitle)
     {
-        var commands = new System.Collections.Generic.List<string>(ToTheTitle) {
+        var commands = new System.Collections.Generic.List<string>(ToTheTitle.Concat(atTheTitle)) {
             "click TitleMessagePanel/TitleScreenButtonsHandler/newGameButton", "wait 3", "click ConfirmationMessage/noButton", "wait 5",
             "click NewGameMenu/BtnPlay", "wait 20" };
         // the intro's messages, each a click to finish its text and one to go on
@@ -59,9 +60,9 @@ public class BackToTitleTests
 
     /// <summary>The same in a session, then, as a slow machine may still be in the intro, its messages closed until none
     /// comes for a while.</summary>
-    internal static void ToTheVillage(ContinueTests.Session session)
+    internal static void ToTheVillage(ContinueTests.Session session, params string[] atTheTitle)
     {
-        session.Send(ToTheVillage().ToArray());
+        session.Send(ToTheVillage(atTheTitle).ToArray());
         for (int quiet = 0, i = 0; quiet < 3 && i < 30; i++)
         {
             quiet = ContinueTests.ClosePopup(session, session.Send("screen")) ? 0 : quiet + 1;
@@ -144,10 +145,11 @@ public class ContinueTests
             ?? throw new Xunit.Sdk.XunitException("no cell shows " + shown + ":\n" + session.Send("screen"));
     }
 
-    /// <summary>A new village up to the end of its first turn (the first that is saved); returns the screen and creatures then.</summary>
-    internal static string FirstTurn(Session session)
+    /// <summary>A new village (after the commands given at the title) up to the end of its first turn (the first that is
+    /// saved); returns the screen and creatures then.</summary>
+    internal static string FirstTurn(Session session, params string[] atTheTitle)
     {
-        BackToTitleTests.ToTheVillage(session);
+        BackToTitleTests.ToTheVillage(session, atTheTitle);
         // the first dwelling goes where the planning shows what it gives (its 4 pips), clicked at once: a pip walking onto
         // the cell takes the mouse and the click (a CI run clicked three cells twice each and no camp stood), so each try
         // takes the next cell that shows it. The camp is looked for among the buildings, as the log's "Camp is built" did
