@@ -56,11 +56,11 @@ public class VisionTests
             shown += now;
             ContinueTests.ClosePopup(session, now);
         }
-        Assert.Contains("tutorialMessage/textUI: tutorial_apocalypticVision_prophecy_0", shown);
+        Assert.Contains("tutorialMessage/textUI: But I have seen the days before it too", shown);
         Assert.Contains("Game/EventsTreeMenu/seasonPrefab/nameUI: Winter", shown);
         Assert.Contains("Game/EventsTreeMenu/tabGroupPages/page/number: I", firstPage);
         Assert.Contains("Game/EventsTreeMenu/seasonPrefab/nameUI: Spring", firstPage);
-        Assert.Contains("tutorialMessage/textUI: tutorial_apocalypticVision_prophecy_end_0", shown);
+        Assert.Contains("tutorialMessage/textUI: Close the prophecy", shown);
         string next = ContinueTests.PassTurn(session);
         Assert.Contains("TurnUI/text1UI: 12", next);
         Assert.DoesNotContain("ERROR DETECTED", next);
