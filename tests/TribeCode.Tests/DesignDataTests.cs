@@ -4,19 +4,22 @@ using Xunit;
 
 public class DesignDataTests
 {
-    // The jobs' design sheet imported at the title, as the editor's menu runs it: the next new game's carpentry trains its
-    // carpenter as the sheet says (a wood and two turns), not as the shipped definition does (one turn, nothing spent).
+    // The jobs' and the resources' design sheets imported at the title, as the editor's menu runs them: the next new game's
+    // carpentry trains its carpenter as the sheet says (a wood and two turns), not as the shipped definition does (one
+    // turn, nothing spent), and the balance's print gives wood the sheet's action value (2, not the default 1).
     [Fact]
-    public void TheJobsImport_ChangesTheCarpentersTraining_InTheNextNewGame()
+    public void TheJobsAndResourcesImport_ChangesTheCarpentersTrainingAndWoodsActionValue_InTheNextNewGame()
     {
         using var session = new ContinueTests.Session();
-        ContinueTests.FirstTurn(session, "call CSVAssetInterpreter.ReadJobs", "wait 1");
+        ContinueTests.FirstTurn(session, "call CSVAssetInterpreter.ReadJobs", "call CSVAssetInterpreter.ReadResources", "wait 1");
         ContinueTests.Choose(session, "Crafts", "Carpentry");
         string carpentry = ContinueTests.NearestCellShowing(session, "PoolResource_Wood/modThisTurnCost/textUI: -3", click: true);
         ContinueTests.PassTurn(session);
         Assert.Contains("PoolResource_Wood/modThisTurnCost/textUI: -1", ContinueTests.SideAction(session, carpentry, "trainprofession"));
         Assert.Contains("Game/ActionsUi/busyPipsUI/textUI: 1", ContinueTests.PassTurn(session));
         Assert.Contains("Game/ActionsUi/busyPipsUI/textUI: 0", ContinueTests.PassTurn(session));
+        session.Send("call BalanceHelper.PrintActionValues_Resource", "wait 1");
+        Assert.Contains("\nWood: 2", session.Log());
     }
 
     [Fact]
