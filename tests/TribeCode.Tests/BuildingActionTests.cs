@@ -4,7 +4,8 @@ using Xunit;
 // A building's actions as a user starts them from its side menu: a gate, a gallows, a graveyard (the build menu's
 // culture) and a hut placed on the first day and built by the turn; the hut's "Move in" books a free pip of the camp,
 // the gate's exile a worker (and a pip it leads out): after the turn the hut has its dweller and the village one pip
-// less; the gallows' execution kills a pip, and the graveyard's burial then takes his corpse away.
+// less; the graveyard's burial, with no corpse yet, is refused; the gallows' execution kills a pip, and the burial then
+// takes his corpse away.
 public class BuildingActionTests
 {
     [Fact]
@@ -43,6 +44,9 @@ public class BuildingActionTests
         Assert.Contains("outResourcesPivotTr/resourcePopUp0/textUI: 1/2", exiled);
         Assert.Matches(@"gameLogGUI/instancePrefab\(Clone\)/textUI: \w+ died: Exiled", exiled);
         Assert.Equal("3", Pips(exiled));
+        // the exiled pip left no corpse: the burial is refused, and says why for the 3 s an unlogged message lasts
+        ContinueTests.RightButton(session, graveyard);
+        Assert.Contains("textUI: No one to do this to", session.Send("click RadialBuildingActionMenu/SideAction_corpsebury", "wait 1", "screen"));
 
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 2", ContinueTests.SideAction(session, gallows, "execution"));
         string executed = Turn();
