@@ -129,7 +129,7 @@ namespace TribeCodePlayer
             (typeof(HighscoresScreen), "disableOnHidden", "false"), // its rows are found among its active children
             (typeof(EndCreditsScreen), "disableOnHidden", "false"), // PauseMenu finds it (FindObjectOfType) while it is hidden
             (typeof(UIPip), "CreatureDefinition", "'" + Defs + "CreatureDefinition/Pip'"),
-            (typeof(GConfig), "defaultElderDefinition", "'" + Defs + "ElderDefinition/Matus'"),
+            (typeof(GConfig), "defaultElderDefinition", "'" + Defs + "ElderDefinition/Elder_Matus'"),
             (typeof(GConfig), "enableStartPipTraits", "false"),
             // the in-game tutorial's sections: the first game's start marks them done (a building acts only after Start1)
             (typeof(GConfig), "enableTutorialInGame", "true"),
@@ -148,7 +148,7 @@ namespace TribeCodePlayer
             (typeof(PipsHandler), "handymanJobDefinition", "'" + Defs + "JobDefinition/Job_Handyman'"),
             (typeof(PipsHandler), "builderJobDefinition", "'" + Defs + "JobDefinition/Job_Builder'"),
             (typeof(PipsHandler), "planterJobDefinition", "'" + Defs + "JobDefinition/Job_Planter'"),
-            (typeof(PipsHandler), "defaultRaceDef", "'" + Defs + "RaceDefinition/Pipo'"),
+            (typeof(PipsHandler), "defaultRaceDef", "'" + Defs + "RaceDefinition/Race_Pipo'"),
             (typeof(PipsHandler), "defaultClassDef", "'" + Defs + "ClassDefinition/Class_Worker'"),
             (typeof(PipsHandler), "middleClassDef", "'" + Defs + "ClassDefinition/Class_Bourgeois'"),
             (typeof(ResourcesHandler), "pipResourceType", "'" + Defs + "ResourceType/Pip'"),
@@ -192,7 +192,7 @@ namespace TribeCodePlayer
             (typeof(YearController), "grassTerrainDefinition", "'" + Defs + "TerrainDefinition/Grass'"),
             (typeof(YearController), "forestTerrainDefinition", "'" + Defs + "TerrainDefinition/Forest'"),
             (typeof(YearController), "highlyFertileTerrainDefinition", "'" + Defs + "TerrainDefinition/HighlyFertile'"),
-            (typeof(YearController), "seasonTrait", "'" + Defs + "TraitDefinition/EventTraits/Season_EventTrait'"),
+            (typeof(YearController), "seasonTrait", "'" + Defs + "TraitDefinition/EventTraits/Event_Tag_Season'"),
             (typeof(YearController), "initialSeasonEvent", "'" + Defs + "EventDefinition/Season_Start'"),
             (typeof(YearController), "newYearEvent", "'" + Defs + "EventDefinition/NewYear'"),
             (typeof(YearController), "seasonDatas", "[" + string.Join(", ", new[] { "SPRING", "SUMMER", "AUTUMN", "WINTER", "APOCALYPSE" }.Select(s => "{season: '" + s + "'}")) + "]"),

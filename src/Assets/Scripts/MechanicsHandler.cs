@@ -18,7 +18,7 @@ public class MechanicsHandler : MonoSingleton<MechanicsHandler>
 
         mechanicsByName = new Dictionary<string, MechanicDefinition>();
         foreach (var md in allMechanicDefs)
-            mechanicsByName[md.name] = md;
+            mechanicsByName[md.name.Replace("Mechanic_", "")] = md;
     }
 
     public List<MechanicDefinition> GetAllMechanicDefs()
