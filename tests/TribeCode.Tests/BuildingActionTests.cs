@@ -57,4 +57,22 @@ public class BuildingActionTests
         Assert.Equal("2", Pips(Turn()));
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
+
+    // The fire (a Heat risk, the first boss when Heat's turn comes, brought here by the designers' test command) leaves
+    // the village's one dwelling, the camp, in ruins; the ruins' side menu clears them with a worker in a turn.
+    [Fact]
+    public void TheCampBurntByTheFire_IsClearedFromItsRuinsSideMenu()
+    {
+        using var session = new ContinueTests.Session();
+        ContinueTests.FirstTurn(session);
+        session.Send("call TConfig.TestEventExecutionCO GameElementDefinitions/EventDefinition/Heat_Fire", "wait 8");
+        for (int i = 0; i < 10 && ContinueTests.ClosePopup(session, session.Send("screen")); i++) session.Send("wait 3");
+        Assert.Contains("textUI: Camp lies in ruins", session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen",
+            "click Game/gameLogGUI/toggleActionButton"));
+
+        Match camp = Regex.Match(session.Send("objects Building"), @"B_Bivacco_\d+ \((-?[\d.]+), (-?[\d.]+),");
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.SideAction(session, camp.Groups[1].Value + " " + camp.Groups[2].Value, "clearruins"));
+        ContinueTests.PassTurn(session);
+        Assert.DoesNotContain("B_Bivacco", session.Send("mouse 99 99", "wait 1", "objects Building"));
+    }
 }
