@@ -45,8 +45,7 @@ public class BuildingActionTests
         Assert.Matches(@"gameLogGUI/instancePrefab\(Clone\)/textUI: \w+ died: Exiled", exiled);
         Assert.Equal("3", Pips(exiled));
         // the exiled pip left no corpse: the burial is refused, and says why for the 3 s an unlogged message lasts
-        ContinueTests.RightButton(session, graveyard);
-        Assert.Contains("textUI: No one to do this to", session.Send("click RadialBuildingActionMenu/SideAction_corpsebury", "wait 1", "screen"));
+        Assert.Contains("textUI: No one to do this to", ContinueTests.SideAction(session, graveyard, "corpsebury", seconds: 1));
 
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 2", ContinueTests.SideAction(session, gallows, "execution"));
         string executed = Turn();

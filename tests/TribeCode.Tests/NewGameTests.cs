@@ -222,11 +222,11 @@ public class ContinueTests
     }
 
     /// <summary>Opens the side menu of a cell ("x y") or a pip (its path) with its right button and clicks the action
-    /// there; returns the screen then.</summary>
-    internal static string SideAction(Session session, string target, string action)
+    /// there; returns the screen the given seconds later.</summary>
+    internal static string SideAction(Session session, string target, string action, int seconds = 3)
     {
         RightButton(session, target);
-        return session.Send("click RadialBuildingActionMenu/SideAction_" + action, "wait 3", "screen");
+        return session.Send("click RadialBuildingActionMenu/SideAction_" + action, "wait " + seconds, "screen");
     }
 
     /// <summary>Passes the turn (the first press warns of the idle pips, the second passes it), then waits for the next day,
