@@ -162,7 +162,7 @@ public class ContinueTests
             cells.Add(NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 4", false, cells.ToArray()));
             built = session.Send("mouse " + cells[^1] + " click", "wait 3", "mouse 99 99", "wait 1", "objects Building");
         }
-        Assert.True(built.Contains("B_Bivacco"), session.Send("screen"));
+        Assert.True(built.Contains("B_Bivacco"), string.Join(", ", cells) + "\n" + session.Send("screen", "objects Creature"));
         // two clicks on the elder's last words, then the turn
         session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton", "wait 2");
         string left = PassTurn(session) + session.Send("objects Creature");
@@ -185,7 +185,7 @@ public class ContinueTests
             Click(session, tried[^1]);
             if (Placed() > before) return tried[^1];
         }
-        throw new Xunit.Sdk.XunitException(building + " not placed:\n" + session.Send("screen"));
+        throw new Xunit.Sdk.XunitException(building + " not placed on " + string.Join(", ", tried) + ":\n" + session.Send("screen", "objects Creature"));
     }
 
     /// <summary>Two berry bushes placed where their planning shows their 2 berries (not on the cells given), whose workers
