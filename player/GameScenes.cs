@@ -306,8 +306,8 @@ namespace TribeCodePlayer
             }
             // the event's details float beside the prediction the pointer is over (UIPrediction.Enter places them)
             Get<UIEventDetails>(made).gameObject.AddComponent<Hoverer>();
-            // the pools the editor filled ("Refill All"), one a prefab
-            Get<ObjectPoolsHandler>(made).RegeneratePool(Prefab<TraitGUI>("TraitUI"), 10, PoolGenerationPhase.Editor);
+            // the pools the editor filled ("Refill All"), one a prefab (a trait's with the fitter TraitsAreaUI triggers on it)
+            Get<ObjectPoolsHandler>(made).RegeneratePool(Prefab<TraitGUI>("TraitUI", trait => trait.gameObject.AddComponent<ActualContentFitter>()), 10, PoolGenerationPhase.Editor);
             Transform world = Get<WorldReposition>(made).transform;
             Get<Grid>(made).transform.SetParent(world, false);
             Wiring.NewObject("SideMists", world).AddComponent<SideMistsController>();

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -73,5 +75,33 @@ public class BuildingActionTests
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.SideAction(session, camp.Groups[1].Value + " " + camp.Groups[2].Value, "clearruins"));
         ContinueTests.PassTurn(session);
         Assert.DoesNotContain("B_Bivacco", session.Send("mouse 99 99", "wait 1", "objects Building"));
+    }
+
+    // A sick pip (the sickness, a Health risk, brought by the designers' test command with its animation, whose view
+    // follows the pip: the healer's cell moves as the healer does) is cured at the healer (the build menu's Health scale):
+    // its side menu's cure takes a worker and the patient, and after the turn the pip is no longer sick.
+    [Fact]
+    public void ASickPip_IsCuredAtTheHealer()
+    {
+        using var session = new ContinueTests.Session();
+        ContinueTests.FirstTurn(session);
+        ContinueTests.Choose(session, "Scale", "Healer", "Scale_Health");
+        string[] cell = ContinueTests.NearestCellShowing(session, "PoolResource_Wood/modThisTurnCost/textUI: -1", click: true).Split(' ');
+        ContinueTests.PassTurn(session);
+        double Num(string v) => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
+        double[] Healer() => Regex.Match(session.Send("mouse 99 99", "wait 1", "objects Building"), @"B_Healer_\d+ \((-?[\d.]+), (-?[\d.]+),")
+            .Groups.Values.Skip(1).Select(g => Num(g.Value)).ToArray();
+        string Log() => session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen", "click Game/gameLogGUI/toggleActionButton");
+        double[] before = Healer();
+        session.Send("call TConfig.TestEventExecutionWithAnimCO GameElementDefinitions/EventDefinition/Health_Sickness", "wait 8");
+        for (int i = 0; i < 10 && ContinueTests.ClosePopup(session, session.Send("screen")); i++) session.Send("wait 3");
+        string sick = Regex.Match(Log(), @"instancePrefab\(Clone\)/textUI: (\w+): Sick").Groups[1].Value;
+        Assert.NotEqual("", sick);
+        double[] after = Healer();
+        string healer = FormattableString.Invariant($"{Num(cell[0]) + after[0] - before[0]:0.00} {Num(cell[1]) + after[1] - before[1]:0.00}");
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 2", ContinueTests.SideAction(session, healer, "curecss"));
+        ContinueTests.PassTurn(session);
+        Assert.Contains("textUI: " + sick + ": no longer Sick", Log());
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
 }

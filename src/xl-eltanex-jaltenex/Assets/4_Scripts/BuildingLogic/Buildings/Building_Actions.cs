@@ -749,7 +749,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget {
 		ActionAssignment assignment = new ActionAssignment(action, param);
 		BookWorkers(assignment, nWorkers);
 
-		if (ActionLogicFor(action, 0).RequiresPlayerInput) {
+		if (ActionLogicFor(action, param).RequiresPlayerInput) {
 			isAnimatingAction = true;
 			if (PERFORM_ACTION_VERBOSE) Debug.LogError($"[Action] AnimateActionCO_WithActionLogic {action} {name}");
 			StartCoroutine(AnimateActionCO_WithActionLogic(action, () => MoveInputCO(action, param), ()=> ApplyActionCO(action, param, actionFunc)));
