@@ -37,8 +37,7 @@ public class BuildingActionTests
             // the hut's hover, again while a pip walking over its cell takes the mouse (a CI run saw nothing there)
             for (int i = 0; i < 5 && !hover.Contains("outResourcesPivotTr/resourcePopUp0/textUI"); i++)
                 hover = session.Send("mouse 0 0", "wait 1", "mouse " + hut, "wait 2", "screen");
-            return shown + hover + session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen",
-                "click Game/gameLogGUI/toggleActionButton", "objects Creature");
+            return shown + hover + GameLog(session) + session.Send("objects Creature");
         }
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.SideAction(session, hut, "changehome"));
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 3", ContinueTests.SideAction(session, gate, "exile"));
@@ -66,10 +65,7 @@ public class BuildingActionTests
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session);
-        session.Send("call TConfig.TestEventExecutionCO GameElementDefinitions/EventDefinition/Heat_Fire", "wait 8");
-        for (int i = 0; i < 10 && ContinueTests.ClosePopup(session, session.Send("screen")); i++) session.Send("wait 3");
-        Assert.Contains("textUI: Camp lies in ruins", session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen",
-            "click Game/gameLogGUI/toggleActionButton"));
+        Assert.Contains("textUI: Camp lies in ruins", TestEvent(session, "TestEventExecutionCO", "Heat_Fire"));
 
         Match camp = Regex.Match(session.Send("objects Building"), @"B_Bivacco_\d+ \((-?[\d.]+), (-?[\d.]+),");
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.SideAction(session, camp.Groups[1].Value + " " + camp.Groups[2].Value, "clearruins"));
@@ -91,17 +87,29 @@ public class BuildingActionTests
         double Num(string v) => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
         double[] Healer() => Regex.Match(session.Send("mouse 99 99", "wait 1", "objects Building"), @"B_Healer_\d+ \((-?[\d.]+), (-?[\d.]+),")
             .Groups.Values.Skip(1).Select(g => Num(g.Value)).ToArray();
-        string Log() => session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen", "click Game/gameLogGUI/toggleActionButton");
         double[] before = Healer();
-        session.Send("call TConfig.TestEventExecutionWithAnimCO GameElementDefinitions/EventDefinition/Health_Sickness", "wait 8");
-        for (int i = 0; i < 10 && ContinueTests.ClosePopup(session, session.Send("screen")); i++) session.Send("wait 3");
-        string sick = Regex.Match(Log(), @"instancePrefab\(Clone\)/textUI: (\w+): Sick").Groups[1].Value;
+        string sick = Regex.Match(TestEvent(session, "TestEventExecutionWithAnimCO", "Health_Sickness"), @"instancePrefab\(Clone\)/textUI: (\w+): Sick").Groups[1].Value;
         Assert.NotEqual("", sick);
         double[] after = Healer();
         string healer = FormattableString.Invariant($"{Num(cell[0]) + after[0] - before[0]:0.00} {Num(cell[1]) + after[1] - before[1]:0.00}");
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 2", ContinueTests.SideAction(session, healer, "curecss"));
         ContinueTests.PassTurn(session);
-        Assert.Contains("textUI: " + sick + ": no longer Sick", Log());
+        Assert.Contains("textUI: " + sick + ": no longer Sick", GameLog(session));
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
+    }
+
+    /// <summary>The screen with the game log open (closed again after).</summary>
+    static string GameLog(ContinueTests.Session session)
+    {
+        return session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen", "click Game/gameLogGUI/toggleActionButton");
+    }
+
+    /// <summary>Brings an event with one of the designers' test commands (TConfig's), closes what it shows; returns the
+    /// game log then.</summary>
+    static string TestEvent(ContinueTests.Session session, string command, string eventName)
+    {
+        session.Send("call TConfig." + command + " GameElementDefinitions/EventDefinition/" + eventName, "wait 8");
+        for (int i = 0; i < 10 && ContinueTests.ClosePopup(session, session.Send("screen")); i++) session.Send("wait 3");
+        return GameLog(session);
     }
 }
