@@ -42,12 +42,16 @@ public class ResearchTests
         string shown = session.Send("click Game/researchTree/closeButton", "wait 2", "screen");
         for (int i = 0; i < 16 && Regex.IsMatch(shown, bar + @"pointsCurrentTextUI: \d"); i++)
         {
+            string points = Regex.Match(shown, bar + @"pointsCurrentTextUI: \d+").Value;
             shown = ContinueTests.PassTurn(session);
             for (int j = 0; j < 40 && Regex.IsMatch(shown, "eventNameTextUI|tutorialMessage/textUI|phaseText: Night"); j++)
             {
                 ContinueTests.ClosePopup(session, shown);
                 shown = session.Send("wait 5", "screen");
             }
+            // the fever may kill the Pensatory's worker: no science came, and a free pip goes there, as a user sends it
+            if (Regex.Match(shown, bar + @"pointsCurrentTextUI: \d+").Value == points && Regex.IsMatch(shown, "availablePipsUI/textUI: [1-9]"))
+                shown = ContinueTests.Click(session, pensatory);
         }
         Assert.True(shown.Contains(bar + "pointsCurrentTextUI: -"), shown);
         ContinueTests.Choose(session, "Food", "Orchard", "Food_Fruits");
