@@ -38,7 +38,7 @@ public class BirthTests
         string refused = ContinueTests.Click(session, bushes[0]);
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 4", refused);
         Assert.Contains("textUI: No free pip for this", refused);
-        string born = ContinueTests.PassTurn(session) + session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen", "objects Creature");
+        string born = ContinueTests.PassTurn(session) + ContinueTests.GameLog(session) + session.Send("objects Creature");
         Assert.Matches(@"gameLogGUI/instancePrefab\(Clone\)/textUI: \w+ is born", born);
         Assert.Contains("ActionsUi/childrenPips/textUI: 1", born);
         Assert.Matches(@"C_PipChild_\w+ ", born);

@@ -36,8 +36,7 @@ public class BuildTests
 
         // its two building stages, a turn each, read with the whole game log open (its toggle), as each turn's "GIF saved"
         // follows the day's messages
-        string Turn() => ContinueTests.PassTurn(session) + session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen",
-            "click Game/gameLogGUI/toggleActionButton");
+        string Turn() => ContinueTests.PassTurn(session) + ContinueTests.GameLog(session);
         string first = Turn();
         Assert.Contains("PoolResource_Wood/textUI: 3", first);
         Assert.Contains("textUI: Berry Bush is built", first);

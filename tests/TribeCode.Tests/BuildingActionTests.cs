@@ -37,7 +37,7 @@ public class BuildingActionTests
             // the hut's hover, again while a pip walking over its cell takes the mouse (a CI run saw nothing there)
             for (int i = 0; i < 5 && !hover.Contains("outResourcesPivotTr/resourcePopUp0/textUI"); i++)
                 hover = session.Send("mouse 0 0", "wait 1", "mouse " + hut, "wait 2", "screen");
-            return shown + hover + GameLog(session) + session.Send("objects Creature");
+            return shown + hover + ContinueTests.GameLog(session) + session.Send("objects Creature");
         }
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.SideAction(session, hut, "changehome"));
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 3", ContinueTests.SideAction(session, gate, "exile"));
@@ -94,14 +94,8 @@ public class BuildingActionTests
         string healer = FormattableString.Invariant($"{Num(cell[0]) + after[0] - before[0]:0.00} {Num(cell[1]) + after[1] - before[1]:0.00}");
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 2", ContinueTests.SideAction(session, healer, "curecss"));
         ContinueTests.PassTurn(session);
-        Assert.Contains("textUI: " + sick + ": no longer Sick", GameLog(session));
+        Assert.Contains("textUI: " + sick + ": no longer Sick", ContinueTests.GameLog(session));
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
-    }
-
-    /// <summary>The screen with the game log open (closed again after).</summary>
-    static string GameLog(ContinueTests.Session session)
-    {
-        return session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen", "click Game/gameLogGUI/toggleActionButton");
     }
 
     /// <summary>Brings an event with one of the designers' test commands (TConfig's), closes what it shows; returns the
@@ -110,6 +104,6 @@ public class BuildingActionTests
     {
         session.Send("call TConfig." + command + " GameElementDefinitions/EventDefinition/" + eventName, "wait 8");
         for (int i = 0; i < 10 && ContinueTests.ClosePopup(session, session.Send("screen")); i++) session.Send("wait 3");
-        return GameLog(session);
+        return ContinueTests.GameLog(session);
     }
 }

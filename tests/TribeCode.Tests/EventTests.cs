@@ -18,7 +18,7 @@ public class EventTests
         Assert.Contains("Game/ActionsUi/totalPipsUI/textUI: 4", session.Send("screen"));
         string struck = session.Send("call TConfig.TestEventExecution", "wait 10", "screen");
         for (int i = 0; i < 10 && !struck.Contains("Game/ActionsUi/totalPipsUI/textUI: 3"); i++) struck = session.Send("wait 3", "screen");
-        struck = session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen");
+        struck = ContinueTests.GameLog(session);
         Assert.Matches(@"gameLogGUI/instancePrefab\(Clone\)/textUI: \w+ died: Killed", struck);
         Assert.Contains("textUI: The Fever has come", struck);
         Assert.Contains("Game/ActionsUi/totalPipsUI/textUI: 3", struck);

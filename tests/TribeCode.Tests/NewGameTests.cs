@@ -248,6 +248,12 @@ public class ContinueTests
         return shown;
     }
 
+    /// <summary>The screen with the game log open (closed again after).</summary>
+    internal static string GameLog(Session session)
+    {
+        return session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen", "click Game/gameLogGUI/toggleActionButton");
+    }
+
     /// <summary>Closes what shows over the village (the elder's message, the prophecy, the event's panel, an event's
     /// choice, taking its first, an unlock); false when the screen shows none of them.</summary>
     internal static bool ClosePopup(Session session, string screen)

@@ -28,7 +28,7 @@ public class ScalesTests
         Assert.Contains("UIScaleBalance_Cold/predictionsPivot/UIPrediction_Season_Winter", coming);
         Assert.Contains("Game/toolTipPopUp/textUI: Threat: low", coming);
         Assert.Contains("Game/gameLogGUI/instancePrefab(Clone)/textUI: Cold rises", shown);
-        string log = session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen");
+        string log = ContinueTests.GameLog(session);
         Assert.Contains("textUI: The Crows has come", log);
         // the day before, Health's first risk: the fever, or, prevented by the village's defence, the healing herbs
         Assert.Matches("textUI: The (Fever|Healing Herbs) has come", log);
