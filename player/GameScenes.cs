@@ -60,7 +60,7 @@ namespace TribeCodePlayer
             typeof(BuildingsFeedbackContainer), typeof(GodAnimation), typeof(SelectionPrompt), typeof(FrontCoverLayer),
             typeof(InGameSidesUILayer), typeof(UICanvasesMain), typeof(CreaturesRecapMenu), typeof(UnlocksRecapMenu),
             typeof(StaticInput), typeof(PCInputController), typeof(NewsMessage), typeof(AudioListenerMover),
-            typeof(ChangelogMessage),
+            typeof(ChangelogMessage), typeof(Age.Exploration.ExplorationBarUI),
         };
 
         static readonly string[] loadedByGameLoader =
@@ -122,6 +122,7 @@ namespace TribeCodePlayer
             (typeof(MessagePanel), "startHidden", "true"),
             (typeof(EndGameUnlockMenu), "MessagePanel.startHidden", "false"), // its rows are found while it waits out of sight
             (typeof(EventsTreeMenu), "MessagePanel.startHidden", "false"), // its tabs' numbers are found as it first opens
+            (typeof(Age.Exploration.ExplorationResultPanelUI), "startHidden", "false"), // its pips are found before it opens
             (typeof(TConfig), "isMainConfig", "true"),
             (typeof(EventController), "stubEvent", "'" + Defs + "EventDefinition/Stub'"), // what comes when no event of a class and nature is there
             (typeof(TConfig), "testEvent", "'" + Defs + "EventDefinition/Health_Fever'"), // the designers' event for its test commands
@@ -579,6 +580,24 @@ namespace TribeCodePlayer
             scoresScreen.eldersTabsGroup = Wiring.NewObject("eldersTabsGroup", scoresScreen.transform).AddComponent<TabButtonsGroup>();
             foreach (Transform tab in Children(scoresScreen.eldersTabsGroup, "elderButton", Resources.LoadAll<ElderDefinition>(Defs + "ElderDefinition").Length))
                 tab.gameObject.AddComponent<TabButton>().gameObject.AddComponent<HighscoreElderButton>();
+            // the exploration: its panel (the bar's button opens it), a pack's card cloned from a prefab, a button (its
+            // Button's listener selects the pack) with its costs, and what the chosen pack may find; the result panel with its pips and resources, each
+            // panel with its close button
+            var exploration = game.ExplorationPanelUI = Wiring.NewObject("ExplorationPanelUI", game.guiMain.transform).AddComponent<Age.Exploration.ExplorationPanelUI>();
+            exploration.explorationBarUI = Get<Age.Exploration.ExplorationBarUI>(made);
+            exploration.packUIprefab = Prefab<Age.Exploration.ExplorationPackUI>("packUIprefab", pack =>
+            {
+                pack.gameObject.AddComponent<ActionButton>();
+                pack.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(pack, nameof(Age.Exploration.ExplorationPackUI.SelectThisPack));
+                foreach (Transform cost in Children(pack, "costUI", 2)) cost.gameObject.AddComponent<Age.Exploration.ExplorationCostUI>();
+            }).GetComponent<Age.Exploration.ExplorationPackUI>();
+            exploration.resultPoolUI = Wiring.NewObject("resultPoolUI", exploration.transform).AddComponent<Age.Exploration.PackResultPoolUI>();
+            foreach (Transform result in Children(exploration.resultPoolUI, "resultUI", 2)) result.gameObject.AddComponent<OhTooltip>().gameObject.AddComponent<Age.Exploration.PackResultUI>();
+            Wiring.NewObject("closeButton", exploration.transform).AddComponent<CloseMessageMenuButton>();
+            var results = game.ExplorationResultPanelUI = Wiring.NewObject("ExplorationResultPanelUI", game.guiMain.transform).AddComponent<Age.Exploration.ExplorationResultPanelUI>();
+            foreach (Transform pip in Children(results, "resultPipUI", 2)) pip.gameObject.AddComponent<Age.Exploration.ResultPipUI>();
+            foreach (Transform resource in Children(results, "resourceUI", 2)) resource.gameObject.AddComponent<ValuedIconUI>();
+            Wiring.NewObject("closeButton", results.transform).AddComponent<CloseMessageMenuButton>();
             var options = Wiring.NewObject("optionsMessage", game.guiMain.transform).AddComponent<OptionsMessage>().gameObject.AddComponent<OptionsGenerator>();
             options.controlsPivotsController = Children(options, "controlsPivotsController", 4);
             options.controlsPivotsKeyboard = Children(options, "controlsPivotsKeyboard", 4);

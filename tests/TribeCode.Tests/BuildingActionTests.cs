@@ -100,7 +100,7 @@ public class BuildingActionTests
 
     /// <summary>Brings an event with one of the designers' test commands (TConfig's), closes what it shows; returns the
     /// game log then.</summary>
-    static string TestEvent(ContinueTests.Session session, string command, string eventName)
+    internal static string TestEvent(ContinueTests.Session session, string command, string eventName)
     {
         session.Send("call TConfig." + command + " GameElementDefinitions/EventDefinition/" + eventName, "wait 8");
         for (int i = 0; i < 10 && ContinueTests.ClosePopup(session, session.Send("screen")); i++) session.Send("wait 3");

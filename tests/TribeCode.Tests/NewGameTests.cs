@@ -255,14 +255,15 @@ public class ContinueTests
     }
 
     /// <summary>Closes what shows over the village (the elder's message, the prophecy, the event's panel, an event's
-    /// choice, taking its first, an unlock); false when the screen shows none of them.</summary>
+    /// choice, taking its first, an unlock, an exploration's results); false when the screen shows none of them.</summary>
     internal static bool ClosePopup(Session session, string screen)
     {
         string button = screen.Contains("tutorialMessage/textUI") ? "Game/guiMain/tutorialMessage/advanceButton"
             : screen.Contains("EventsTreeMenu/seasonPrefab") ? "Game/EventsTreeMenu/closeButton"
             : screen.Contains("choiceMessage/questionTextUI") ? "Game/choiceMessage/uiChoices/item(Clone)/actionButton"
             : screen.Contains("eventNameTextUI") ? "Game/eventGui/actionButton"
-            : screen.Contains("UnlockMessage/unlockTextUI") ? "UnlockMessage/FocusGroup/CloseButton" : null;
+            : screen.Contains("UnlockMessage/unlockTextUI") ? "UnlockMessage/FocusGroup/CloseButton"
+            : screen.Contains("ExplorationResultPanelUI/") ? "Game/guiMain/ExplorationResultPanelUI/closeButton" : null;
         if (button != null) session.Send("click " + button);
         return button != null;
     }
