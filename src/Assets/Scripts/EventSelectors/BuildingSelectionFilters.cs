@@ -21,7 +21,7 @@ public class BuildingSelectionFilters
     public bool onlyWithWorker = false;
     public Alignment onlyWithAnySS = Alignment.None;
     public BuildingSpecialStateDefinition onlyWithBSS = null;
-    public BuildingState onlyOfState = BuildingState.Planned; // Planned: any state (MatchesFilter)
+    public BuildingState onlyOfState;
     public BuildingFamily onlyOfFamily;
     public BuildingSpecialCategory onlyOfSpecialCategory;
 

@@ -79,6 +79,7 @@ public class MoveToBuildingMiniAnimation : AbstractMiniAnimation
                 buildingFilters = new BuildingSelectionFilters();
 
                 buildingFilters.onlyOfDefinitions = new BuildingDefinition[] { bDef };
+                buildingFilters.onlyOfState = BuildingState.Planned; // any state: a new filter asks for None, which no building is
                 buildingFilters.checkUpgradesToo = checkUpgradesToo;
 
                 targetBuilding = Game.I.buildingsHandler.GetClosestBuilding(creatures[0].transform.position, buildingFilters.GetFromAll());
