@@ -134,14 +134,16 @@ public class ContinueTests
     internal static string Creatures(string output) => string.Join(",", Regex.Matches(output, @"C_\w+").Select(m => m.Value).OrderBy(n => n));
 
     /// <summary>The cell ("x y") nearest the elder where the mouse over it (and its click, when asked) shows that text
-    /// (a planned building's planning, a placed one's reserved cost); when none of the 120 nearest does, the failure
-    /// shows the screen.</summary>
+    /// (a planned building's planning, a placed one's reserved cost) and, without a click, the game would place the planned
+    /// building (its green: a cell that the roads do not reach shows the planning too, and a CI run clicked six such cells);
+    /// when none of the 300 nearest does, the failure shows the screen.</summary>
     internal static string NearestCellShowing(Session session, string shown, bool click = false, params string[] except)
     {
         return Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
             .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).Except(except)
             .OrderBy(c => c.Split(' ').Sum(v => Math.Pow(double.Parse(v, System.Globalization.CultureInfo.InvariantCulture), 2)))
-            .Take(120).FirstOrDefault(c => session.Send("mouse " + c, "wait 1", click ? "mouse " + c + " click" : "wait 0", "wait 1", "screen").Contains(shown))
+            .Take(300).FirstOrDefault(c => session.Send("mouse " + c, "wait 1", click ? "mouse " + c + " click" : "call BuildingPlacementHandler.CanBuildOnCurrentTerrain",
+                "wait 1", "screen") is string seen && seen.Contains(shown) && (click || seen.Contains("\nTrue\n")))
             ?? throw new Xunit.Sdk.XunitException("no cell shows " + shown + ":\n" + session.Send("screen"));
     }
 
