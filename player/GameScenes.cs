@@ -592,7 +592,7 @@ namespace TribeCodePlayer
                 foreach (Transform cost in Children(pack, "costUI", 2)) cost.gameObject.AddComponent<Age.Exploration.ExplorationCostUI>();
             }).GetComponent<Age.Exploration.ExplorationPackUI>();
             exploration.resultPoolUI = Wiring.NewObject("resultPoolUI", exploration.transform).AddComponent<Age.Exploration.PackResultPoolUI>();
-            foreach (Transform result in Children(exploration.resultPoolUI, "resultUI", 2)) result.gameObject.AddComponent<OhTooltip>().gameObject.AddComponent<Age.Exploration.PackResultUI>();
+            foreach (Transform result in Children(exploration.resultPoolUI, "resultUI", 2)) result.gameObject.AddComponent<Age.Exploration.PackResultUI>();
             Wiring.NewObject("closeButton", exploration.transform).AddComponent<CloseMessageMenuButton>();
             var results = game.ExplorationResultPanelUI = Wiring.NewObject("ExplorationResultPanelUI", game.guiMain.transform).AddComponent<Age.Exploration.ExplorationResultPanelUI>();
             foreach (Transform pip in Children(results, "resultPipUI", 2)) pip.gameObject.AddComponent<Age.Exploration.ResultPipUI>();

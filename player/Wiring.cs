@@ -243,12 +243,13 @@ namespace TribeCodePlayer
             return null;
         }
 
-        /// <summary>Whether the code sets a field of the component it just got (GetComponent<T>().field = ...), within
-        /// the few instructions that make the value: then it counts on finding one.</summary>
+        /// <summary>Whether the code sets a field or a property of the component it just got (GetComponent<T>().field = ...),
+        /// within the few instructions that make the value: then it counts on finding one.</summary>
         static bool SetOnResult(Type t, byte[] il, int from, Type component)
         {
             for (int j = from; j < Math.Min(il.Length - 4, from + 40); j++)
-                if (il[j] == 0x7D && FieldAt(t, il, j + 1) is FieldInfo f && f.DeclaringType.IsAssignableFrom(component)) return true;
+                if (il[j] == 0x7D && FieldAt(t, il, j + 1) is FieldInfo f && f.DeclaringType.IsAssignableFrom(component)
+                    || Called(t, il, j) is MethodInfo m && m.Name.StartsWith("set_") && m.DeclaringType.IsAssignableFrom(component)) return true;
             return false;
         }
 
