@@ -515,6 +515,18 @@ namespace TribeCodePlayer
             tree.tabGroupPages = Wiring.NewObject("tabGroupPages", tree.transform).AddComponent<TabButtonsGroup>();
             tree.tabGroupPages.currentSelection = Wiring.NewObject("page", tree.tabGroupPages.transform).AddComponent<TabButton>();
             Wiring.NewObject("number", tree.tabGroupPages.currentSelection.transform).AddComponent<TMPro.TextMeshProUGUI>().text = "I";
+            // its lists' tabs, by their place in the group (HandleTabSelection): the first, selected, shows neither list, the
+            // second the elder's traits (shown only with the prophecy's powers), the third the branching list
+            tree.tabGroup = Wiring.NewObject("tabGroup", tree.transform).AddComponent<TabButtonsGroup>();
+            tree.tabGroup.currentSelection = Wiring.NewObject("noListButton", tree.tabGroup.transform).AddComponent<TabButton>();
+            tree.elderTraitsButton = Wiring.NewObject("elderTraitsButton", tree.tabGroup.transform).AddComponent<TabButton>();
+            Wiring.NewObject("branchingListButton", tree.tabGroup.transform).AddComponent<TabButton>();
+            // each list in its panel, away (inactive) until its tab shows it
+            tree.elderTraitsPanel = Wiring.NewObject("elderTraitsPanel", tree.transform).AddComponent<UIPanel>();
+            tree.elderTraitsUI = Wiring.NewObject("elderTraitsUI", tree.elderTraitsPanel.transform).AddComponent<ValuedTraitListUI>();
+            tree.branchingListPanel = Wiring.NewObject("branchingListPanel", tree.transform).AddComponent<UIPanel>();
+            tree.branchingListUI = Wiring.NewObject("branchingListUI", tree.branchingListPanel.transform).AddComponent<ValuedIconListUI>();
+            tree.elderTraitsPanel.disableOnHidden = tree.branchingListPanel.disableOnHidden = true;
             var turnLine = Wiring.NewObject("turnLine", tree.transform); // a turn's line with its day, cloned for the others
             turnLine.AddComponent<TextUI>();
             tree.turnLines.Add(turnLine.GetComponent<RectTransform>());

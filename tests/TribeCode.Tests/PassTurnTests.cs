@@ -45,14 +45,19 @@ public class VisionTests
         ContinueTests.PassTurn(session);
         Assert.Contains("TurnUI/text1UI: 10", ContinueTests.PassTurn(session));
         Assert.Contains("Game/eventGui/eventNameTextUI/textUI: Autumn", session.Send("key Space", "wait 2", "key Space", "wait 70", "screen"));
-        string shown = "", now = "", firstPage = null;
+        string shown = "", now = "", firstPage = null, lists = "";
         for (int i = 0; i < 80 && !(now.Contains("TurnUI/text1UI: 11") && !now.Contains("tutorialMessage/textUI")); i++)
         {
             now = session.Send("wait 5", "screen");
             // the prophecy opens on the page of the days to come; once its words are done, its first page's tab shows the
             // first days' seasons
             if (firstPage == null && now.Contains("EventsTreeMenu/seasonPrefab") && !now.Contains("tutorialMessage/textUI"))
+            {
                 now = firstPage = session.Send("click Game/EventsTreeMenu/tabGroupPages/page", "wait 2", "screen");
+                // its lists' tabs: the branching list's shows that list's panel, the first tab puts it away again
+                lists = session.Send("click Game/EventsTreeMenu/tabGroup/branchingListButton", "wait 2", "objects UIPanel",
+                    "click Game/EventsTreeMenu/tabGroup/noListButton", "wait 2", "objects UIPanel");
+            }
             shown += now;
             ContinueTests.ClosePopup(session, now);
         }
@@ -60,6 +65,8 @@ public class VisionTests
         Assert.Contains("Game/EventsTreeMenu/seasonPrefab/nameUI: Winter", shown);
         Assert.Contains("Game/EventsTreeMenu/tabGroupPages/page/number: I", firstPage);
         Assert.Contains("Game/EventsTreeMenu/seasonPrefab/nameUI: Spring", firstPage);
+        Assert.Single(Regex.Matches(lists, "EventsTreeMenu/branchingListPanel "));
+        Assert.Matches("branchingListPanel [^>]*> click Game/EventsTreeMenu/tabGroup/noListButton", lists);
         Assert.Contains("tutorialMessage/textUI: Close the prophecy", shown);
         string next = ContinueTests.PassTurn(session);
         Assert.Contains("TurnUI/text1UI: 12", next);
