@@ -224,10 +224,16 @@ public class ContinueTests
     }
 
     /// <summary>Opens the side menu of a cell ("x y") or a pip (its path) with its right button and clicks the action
-    /// there; returns the screen the given seconds later.</summary>
+    /// there; returns the screen the given seconds later. A pip standing nearer the pointer than the building takes the
+    /// right button (the pips of a burnt camp stand around its ruins, and a CI run's clearing took no worker), so the
+    /// button is pressed again, up to five times, until the menu offers the action.</summary>
     internal static string SideAction(Session session, string target, string action, int seconds = 3)
     {
-        RightButton(session, target);
+        for (int i = 0; i < 5; i++)
+        {
+            RightButton(session, target);
+            if (session.Send("objects SideActionButton").Contains("/SideAction_" + action + " ")) break;
+        }
         return session.Send("click RadialBuildingActionMenu/SideAction_" + action, "wait " + seconds, "screen");
     }
 
