@@ -3,9 +3,9 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 // The scales over the turns: a scale's event comes when its threat is within the event's condition (the crows for
-// Serenity, the fever or the healing herbs, a choice, for Health); the autumn's vision shows the winter coming on the Cold scale,
-// whose threat is low, and the winter's arrival raises it (the season's rise), told in the game log; the raised threat
-// is back after the village is left and played again.
+// Serenity, the fever, the sickness or the healing herbs, a choice, for Health); the autumn's vision shows the winter
+// coming on the Cold scale, whose threat is low, and the winter's arrival raises it (the season's rise), told in the game
+// log; the raised threat is back after the village is left and played again.
 public class ScalesTests
 {
     [Fact]
@@ -30,8 +30,8 @@ public class ScalesTests
         Assert.Contains("Game/gameLogGUI/instancePrefab(Clone)/textUI: Cold rises", shown);
         string log = ContinueTests.GameLog(session);
         Assert.Contains("textUI: The Crows has come", log);
-        // the day before, Health's first risk: the fever, or, prevented by the village's defence, the healing herbs
-        Assert.Matches("textUI: The (Fever|Healing Herbs) has come", log);
+        // the day before, Health's first risk: the fever or the sickness, or, prevented by the village's defence, the herbs
+        Assert.Matches("textUI: The (Fever|Sickness|Healing Herbs) has come", log);
         // the herbs' choice: its first path (ClosePopup's click), a remedy, lowers Health's threat
         if (log.Contains("The Healing Herbs has come")) Assert.Contains("textUI: Sickness falls", log);
         Assert.Contains("Game/toolTipPopUp/textUI: Threat: moderate", session.Send("mouse UIScaleBalance_Cold", "wait 2", "screen"));
