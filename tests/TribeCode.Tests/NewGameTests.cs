@@ -223,17 +223,26 @@ public class ContinueTests
         return session.Send("mouse 0 0", "wait 1", "mouse " + target, "wait 1", "key Mouse1", "wait 2", "screen");
     }
 
+    /// <summary>The right button on a cell or a pip, pressed again (up to five times) until the screen then, or what the
+    /// `look` command prints, shows that text: a pip walking past, or standing nearer the pointer, takes it; returns
+    /// what was printed last.</summary>
+    internal static string RightButtonUntil(Session session, string target, string shown, string look = null)
+    {
+        string seen = "";
+        for (int i = 0; i < 5 && !seen.Contains(shown); i++)
+        {
+            seen = RightButton(session, target);
+            if (look != null) seen = session.Send(look);
+        }
+        return seen;
+    }
+
     /// <summary>Opens the side menu of a cell ("x y") or a pip (its path) with its right button and clicks the action
-    /// there; returns the screen the given seconds later. A pip standing nearer the pointer than the building takes the
-    /// right button (the pips of a burnt camp stand around its ruins, and a CI run's clearing took no worker), so the
-    /// button is pressed again, up to five times, until the menu offers the action.</summary>
+    /// there; returns the screen the given seconds later. The button is pressed again until the menu offers the action
+    /// (the pips of a burnt camp stand around its ruins, and a CI run's clearing took no worker).</summary>
     internal static string SideAction(Session session, string target, string action, int seconds = 3)
     {
-        for (int i = 0; i < 5; i++)
-        {
-            RightButton(session, target);
-            if (session.Send("objects SideActionButton").Contains("/SideAction_" + action + " ")) break;
-        }
+        RightButtonUntil(session, target, "/SideAction_" + action + " ", "objects SideActionButton");
         return session.Send("click RadialBuildingActionMenu/SideAction_" + action, "wait " + seconds, "screen");
     }
 

@@ -23,13 +23,7 @@ public class ProfessionTests
         string[] pips = Regex.Matches(session.Send("objects Creature"), @"WorldReposition/C_Pip_\w+").Select(m => m.Value).ToArray();
         // a pip's right button, until the details are its own (titled with its name): another pip walking past it can take
         // the pointer
-        string Details(string pip)
-        {
-            string shown = "";
-            for (int i = 0; i < 5 && !shown.Contains("UIDynamicDefsAssigned/TitleUI/textUI: " + pip.Split("C_Pip_")[1]); i++)
-                shown = ContinueTests.RightButton(session, pip);
-            return shown;
-        }
+        string Details(string pip) => ContinueTests.RightButtonUntil(session, pip, "UIDynamicDefsAssigned/TitleUI/textUI: " + pip.Split("C_Pip_")[1]);
         string carpenter = pips.Single(pip => Details(pip).Contains("AssignedDefsInfo/feedbackListUI/item(Clone)/textUI: Carpenter"));
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.Click(session, carpentry));
 
