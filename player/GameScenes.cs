@@ -307,6 +307,8 @@ namespace TribeCodePlayer
             }
             // the event's details float beside the prediction the pointer is over (UIPrediction.Enter places them)
             Get<UIEventDetails>(made).gameObject.AddComponent<Hoverer>();
+            // its effects' recap, set in the scene (the code's GetComponentInChildren, its fallback, finds nothing while they are hidden)
+            Get<UIEventDetails>(made).effectRecapUI = Wiring.NewObject("effectRecapUI", made[typeof(UIEventDetails)].transform).AddComponent<EffectRecapUI>();
             // the pools the editor filled ("Refill All"), one a prefab (a trait's with the fitter TraitsAreaUI triggers on it)
             Get<ObjectPoolsHandler>(made).RegeneratePool(Prefab<TraitGUI>("TraitUI", trait => trait.gameObject.AddComponent<ActualContentFitter>()), 10, PoolGenerationPhase.Editor);
             Transform world = Get<WorldReposition>(made).transform;
@@ -548,6 +550,12 @@ namespace TribeCodePlayer
             Wiring.NewObject("titleScreenButton", game.pauseMenu.transform).AddComponent<TitleScreenMenuButton>();
             Wiring.NewObject("optionsButton", game.pauseMenu.transform).AddComponent<OptionsMenuButton>().mainMenu = true;
             Wiring.NewObject("quitButton", game.pauseMenu.transform).AddComponent<QuitMenuButton>();
+            // the prophecy's buttons, the pause menu's and the common buttons' (shown once the prophecy can be seen): each opens the tree
+            var common = (CommonButtonsMenu)(game.commonButtonsMenu = Wiring.NewObject("commonButtonsMenu", game.transform).AddComponent<CommonButtonsMenu>());
+            common.prophecyButtonGO = Wiring.NewObject("prophecyButton", common.transform);
+            game.pauseMenu.ProphecyButton = Wiring.NewObject("ProphecyButton", game.pauseMenu.transform).AddComponent<OpenMenuButton>();
+            game.pauseMenu.ProphecyButton.panel = common.prophecyButtonGO.AddComponent<OpenMenuButton>().panel = tree.gameObject.AddComponent<MessagePanel>();
+            game.pauseMenu.ProphecyButton.isEnabledDuringPause = true;
             // its bug report (the DG panel, also on F8) and feedback (the Stomt widget, with the API it sends through)
             Wiring.NewObject("SendBugButton", game.pauseMenu.transform).AddComponent<SendBugButton>().isEnabledDuringPause = true;
             var stomt = Wiring.NewObject("stomt", game.guiMain.transform);

@@ -5,7 +5,7 @@ using Xunit;
 // The scales over the turns: a scale's event comes when its threat is within the event's condition (the crows for
 // Serenity, the fever, the sickness or the healing herbs, a choice, for Health); the autumn's vision shows the winter
 // coming on the Cold scale, whose threat is low, and the winter's arrival raises it (the season's rise), told in the game
-// log; the raised threat is back after the village is left and played again.
+// log; the raised threat is back after the village is left and played again. The prophecy's tree shows the crows' details.
 public class ScalesTests
 {
     [Fact]
@@ -34,6 +34,10 @@ public class ScalesTests
         Assert.Matches("textUI: The (Fever|Sickness|Healing Herbs) has come", log);
         // the herbs' choice: its first path (ClosePopup's click), a remedy, lowers Health's threat
         if (log.Contains("The Healing Herbs has come")) Assert.Contains("textUI: Sickness falls", log);
+        // the prophecy's button opens the tree, where the crows, come, show their details under the pointer
+        string details = session.Send("click Game/commonButtonsMenu/prophecyButton", "wait 3",
+            "mouse Game/EventsTreeMenu/EventTreeInstanceUI_Scale_Fear_CrowAppear", "wait 1", "screen", "mouse 99 99", "click Game/EventsTreeMenu/closeButton", "wait 2");
+        Assert.Contains("UIEventDetails/nameText: The Crows", details);
         Assert.Contains("Game/toolTipPopUp/textUI: Threat: moderate", session.Send("mouse UIScaleBalance_Cold", "wait 2", "screen"));
 
         // the first Play after an event was predicted asks whether to send the statistics
