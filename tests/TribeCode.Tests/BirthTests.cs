@@ -28,7 +28,10 @@ public class BirthTests
 
         ContinueTests.PassTurn(session);
         Assert.Contains("textUI: Not enough Food", Growth());
-        foreach (string bush in bushes) ContinueTests.Click(session, bush);
+        // a bush's click again only when, a while later, it took no worker: a pip walking onto the cell takes the click
+        // (a CI run's three clicks left fewer than three busy)
+        for (int b = 0; b < 3; b++)
+            for (int i = 0; i < 3 && !(ContinueTests.Click(session, bushes[b]) + session.Send("wait 2", "screen")).Contains("busyPipsUI/textUI: " + (b + 1)); i++) { }
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 3", session.Send("screen"));
         ContinueTests.PassTurn(session);
         Assert.Contains("TurnUI/text1UI: 10", ContinueTests.PassTurn(session));
