@@ -13,16 +13,11 @@ public class BirthTests
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session);
+        // each placed on another cell while its click places nothing (a pip walking onto the cell takes it)
         var bushes = new List<string>();
         for (int i = 0; i < 3; i++)
-        {
-            ContinueTests.Choose(session, "Food", "BerriesBush");
-            bushes.Add(ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2"));
-            session.Send("mouse " + bushes[i] + " click", "wait 3");
-        }
-        ContinueTests.Choose(session, "Dwelling", "Hut");
-        string hut = ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2");
-        session.Send("mouse " + hut + " click", "wait 3");
+            bushes.Add(ContinueTests.Place(session, () => ContinueTests.Choose(session, "Food", "BerriesBush"), "outResourcesPivotTr/resourcePopUp0/textUI: 2", "B_BerriesBush", bushes.ToArray()));
+        string hut = ContinueTests.Place(session, () => ContinueTests.Choose(session, "Dwelling", "Hut"), "outResourcesPivotTr/resourcePopUp0/textUI: 2", "B_Hut", bushes.ToArray());
 
         string Growth() => ContinueTests.SideAction(session, hut, "growth");
 
