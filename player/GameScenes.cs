@@ -307,8 +307,6 @@ namespace TribeCodePlayer
             }
             // the event's details float beside the prediction the pointer is over (UIPrediction.Enter places them)
             Get<UIEventDetails>(made).gameObject.AddComponent<Hoverer>();
-            // its effects' recap, set in the scene (the code's GetComponentInChildren, its fallback, finds nothing while they are hidden)
-            Get<UIEventDetails>(made).effectRecapUI = Wiring.NewObject("effectRecapUI", made[typeof(UIEventDetails)].transform).AddComponent<EffectRecapUI>();
             // the pools the editor filled ("Refill All"), one a prefab (a trait's with the fitter TraitsAreaUI triggers on it)
             Get<ObjectPoolsHandler>(made).RegeneratePool(Prefab<TraitGUI>("TraitUI", trait => trait.gameObject.AddComponent<ActualContentFitter>()), 10, PoolGenerationPhase.Editor);
             Transform world = Get<WorldReposition>(made).transform;

@@ -90,7 +90,7 @@ namespace TribeCodePlayer
                     catch (Exception) { continue; }
                     for (int i = 0; il != null && i + 4 < il.Length; i++)
                     {
-                        if (il[i] == 0x7D && FieldAt(t, il, i + 1) is FieldInfo f && !f.IsStatic)
+                        if (il[i] == 0x7D && FieldAt(t, il, i + 1) is FieldInfo f && !f.IsStatic && !LazyFallback(t, il, i, f))
                             assignedInCode.Add(f.DeclaringType.IsGenericType ? f.DeclaringType.GetGenericTypeDefinition().GetField(f.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? f : f);
                         // x.field.GetComponent<T>() in any class: the field's object has T (or a child with it)
                         if (il[i] == 0x7B && FieldAt(t, il, i + 1) is FieldInfo from && !from.IsStatic)
@@ -127,6 +127,16 @@ namespace TribeCodePlayer
                                 }
                     }
                 }
+        }
+
+        /// <summary>Whether the store at that place is a fallback for a field the scene sets (if (x == null) x =
+        /// GetComponent*&lt;X&gt;(): the field is read before, and set from a GetComponent-like call).</summary>
+        static bool LazyFallback(Type t, byte[] il, int store, FieldInfo f)
+        {
+            if (!(Called(t, il, store - 5) is MethodInfo get && get.IsGenericMethod && get.Name == "GetComponentInChildren")) return false;
+            for (int i = 0; i < store - 5; i++)
+                if (il[i] == 0x7B && FieldAt(t, il, i + 1) == f) return true;
+            return false;
         }
 
         /// <summary>The component that a GetComponent&lt;T&gt;-like call asks for, as the scene holds it (an abstract type's
