@@ -124,6 +124,10 @@ namespace TribeCodePlayer
             (typeof(EventsTreeMenu), "MessagePanel.startHidden", "false"), // its tabs' numbers are found as it first opens
             (typeof(Age.Exploration.ExplorationResultPanelUI), "startHidden", "false"), // its pips are found before it opens
             (typeof(TConfig), "isMainConfig", "true"),
+            // a preventable risk's battle is fought on its scale's own UI: the only place the attack meets the defence and
+            // the roll is made (else every risk counts as prevented); the roll is judged by the chance that its bar shows
+            (typeof(PredictionBattleHandler), "ReuseScaleForBattleUI", "true"),
+            (typeof(PredictionBattleHandler), "AttackAndDefenseWeighTheSame", "true"),
             (typeof(EventController), "stubEvent", "'" + Defs + "EventDefinition/Stub'"), // what comes when no event of a class and nature is there
             (typeof(TConfig), "testEvent", "'" + Defs + "EventDefinition/Health_Fever'"), // the designers' event for its test commands
             (typeof(TitleScreenMenuButton), "isEnabledDuringPause", "true"), // it sits in the pause menu
@@ -333,6 +337,8 @@ namespace TribeCodePlayer
             // and its right button (the game's RightButtonEvent, on the secondary action's key) opens its side menu of actions
             map.terrainPrefab.AddComponent<RightButtonEvent>();
             map.terrainPrefab.AddComponent<SideMenuOnRightButton>();
+            // a dotted line's dot (the prophecy tree's links between chained events) is an image
+            Get<GameElementsInfosController>(made).dotUIPrefab = Prefab<FloatingUIElement>("dotUIPrefab", dot => dot.gameObject.AddComponent<UnityEngine.UI.Image>()).GetComponent<FloatingUIElement>();
             // a building's feedback finds its production arrow and its warning by name
             Get<GameElementsInfosController>(made).buildingFeedbackPrefab = Prefab<BuildingFeedback>("buildingFeedbackPrefab", feedback =>
             {
@@ -492,7 +498,17 @@ namespace TribeCodePlayer
                 b.scaleTicksPivotTr = Wiring.NewObject("scaleTicksPivotTr", b.transform).transform;
                 foreach (Transform tick in Children(b.scaleTicksPivotTr, "scaleTick", Config.MAX_SCALE_VALUE)) tick.gameObject.AddComponent<UIScaleTick>();
                 b.onHoverTooltipTexts = new[] { b.gameObject.AddComponent<OnHoverTooltipText>() };
+                // a risk's battle: its UI (hidden until then) holds the roll's button, shown while the roll waits for a click;
+                // the scale is a focus group, focused for the roll
+                b.BattleUI = Wiring.NewObject("BattleUI", b.transform);
+                b.rollButton = Wiring.NewObject("rollButton", b.BattleUI.transform, false).AddComponent<ActionButton>();
+                b.gameObject.AddComponent<SelectableFocusGroup>();
             }).GetComponent<UIScaleBalance>();
+            // the scales sit in a row that lays them out (a risk's battle stops the layout while its scale moves out of it)
+            var scaleUIs = Wiring.NewObject("scaleUIs", Get<UIScalesHandler>(made).transform);
+            scaleUIs.AddComponent<UnityEngine.UI.ContentSizeFitter>();
+            scaleUIs.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+            Get<UIScalesHandler>(made).uiScaleBalancePrefab.transform.SetParent(scaleUIs.transform, false);
             // the build menu's buttons and columns, cloned from prefabs by a generic GetOrAdd<T>
             var viewer = game.buildingViewer = Wiring.NewObject("buildingViewer", game.transform).AddComponent<SimplerBuildingViewer>();
             viewer.buildingType1ButtonPrefab = Prefab<BuildingViewer_BuildingType1Button>("buildingType1ButtonPrefab");

@@ -92,6 +92,10 @@ namespace TribeCodePlayer
                     {
                         if (il[i] == 0x7D && FieldAt(t, il, i + 1) is FieldInfo f && !f.IsStatic && !LazyFallback(t, il, i, f))
                             assignedInCode.Add(f.DeclaringType.IsGenericType ? f.DeclaringType.GetGenericTypeDefinition().GetField(f.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? f : f);
+                        // this.copy = x.field: what the code gets from the copy's object, it gets from the field's
+                        if (il[i] == 0x7D && i >= 5 && il[i - 5] == 0x7B && FieldAt(t, il, i - 4) is FieldInfo source && !source.IsStatic && FieldAt(t, il, i + 1) is FieldInfo copy
+                            && copy.FieldType == source.FieldType && typeof(Component).IsAssignableFrom(source.FieldType) && source.FieldType != typeof(Transform))
+                            copies.Add((copy, source));
                         // x.field.GetComponent<T>() in any class: the field's object has T (or a child with it)
                         if (il[i] == 0x7B && FieldAt(t, il, i + 1) is FieldInfo from && !from.IsStatic)
                         {
@@ -127,7 +131,16 @@ namespace TribeCodePlayer
                                 }
                     }
                 }
+            foreach (var (copy, source) in copies)
+                if (gottenFromField.TryGetValue(copy, out var byKey))
+                    foreach (var (key, types) in byKey)
+                    {
+                        if (!gottenFromField.TryGetValue(source, out var sourceByKey)) gottenFromField[source] = sourceByKey = new Dictionary<string, List<Type>>();
+                        if (!sourceByKey.TryGetValue(key, out var list)) sourceByKey[key] = list = new List<Type>();
+                        list.AddRange(types.Except(list).ToList());
+                    }
         }
+        static readonly List<(FieldInfo copy, FieldInfo source)> copies = new List<(FieldInfo, FieldInfo)>();
 
         /// <summary>Whether the store at that place is a fallback for a field the scene sets (if (x == null) x =
         /// GetComponent*&lt;X&gt;(): the field is read before, and set from a GetComponent-like call).</summary>

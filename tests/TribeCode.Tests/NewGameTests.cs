@@ -272,7 +272,8 @@ public class ContinueTests
     }
 
     /// <summary>Closes what shows over the village (the elder's message, the prophecy, the event's panel, an event's
-    /// choice, taking its first, an unlock, an exploration's results); false when the screen shows none of them.</summary>
+    /// choice, taking its first, an unlock, an exploration's results) or a risk's roll waiting for its button; false when
+    /// none of them shows.</summary>
     internal static bool ClosePopup(Session session, string screen)
     {
         string button = screen.Contains("tutorialMessage/textUI") ? "Game/guiMain/tutorialMessage/advanceButton"
@@ -280,7 +281,8 @@ public class ContinueTests
             : screen.Contains("choiceMessage/questionTextUI") ? "Game/choiceMessage/uiChoices/item(Clone)/actionButton"
             : screen.Contains("eventNameTextUI") ? "Game/eventGui/actionButton"
             : screen.Contains("UnlockMessage/unlockTextUI") ? "UnlockMessage/FocusGroup/CloseButton"
-            : screen.Contains("ExplorationResultPanelUI/") ? "Game/guiMain/ExplorationResultPanelUI/closeButton" : null;
+            : screen.Contains("ExplorationResultPanelUI/") ? "Game/guiMain/ExplorationResultPanelUI/closeButton"
+            : Regex.Match(session.Send("objects ActionButton"), @"\S*/BattleUI/rollButton") is var roll && roll.Success ? roll.Value : null;
         if (button != null) session.Send("click " + button);
         return button != null;
     }

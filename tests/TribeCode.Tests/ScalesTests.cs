@@ -3,7 +3,8 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 // The scales over the turns: a scale's event comes when its threat is within the event's condition (the crows for
-// Serenity, the fever, the sickness or the healing herbs, a choice, for Health); the autumn's vision shows the winter
+// Serenity, the fever, the sickness or the healing herbs, a choice, for Health), a risk's roll deciding whether the
+// village's defence prevents it; the autumn's vision shows the winter
 // coming on the Cold scale, whose threat is low, and the winter's arrival raises it (the season's rise), told in the game
 // log; the raised threat is back after the village is left and played again. The prophecy's tree shows the crows' details.
 public class ScalesTests
@@ -47,6 +48,9 @@ public class ScalesTests
         session.Send("click ConfirmationMessage/noButton", "wait 3");
         Assert.Contains("TurnUI/text2UI: Winter", ContinueTests.FromTheSlot(session));
         Assert.Contains("Game/toolTipPopUp/textUI: Threat: moderate", session.Send("mouse UIScaleBalance_Cold", "wait 2", "screen"));
-        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
+        string gameLog = session.Log();
+        // a risk's battle waited for its roll (ClosePopup's click on the scale's roll button), which decided it
+        Assert.Matches(@"Rolled: [\d.]+\s+(Warning: )?Attack threshold", gameLog);
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), gameLog);
     }
 }
