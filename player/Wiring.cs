@@ -104,12 +104,7 @@ namespace TribeCodePlayer
                             {
                                 Type needed = ComponentNeeded(get);
                                 string key = get.Name == "GetComponent" ? "" : "/";
-                                if (needed != null && !needed.IsGenericParameter)
-                                {
-                                    if (!gottenFromField.TryGetValue(from, out var byKey)) gottenFromField[from] = byKey = new Dictionary<string, List<Type>>();
-                                    if (!byKey.TryGetValue(key, out var list)) byKey[key] = list = new List<Type>();
-                                    if (!list.Contains(needed)) list.Add(needed);
-                                }
+                                if (needed != null && !needed.IsGenericParameter) AddGottenFromField(from, key, needed);
                             }
                         }
                         // this.field as Sub / (Sub)this.field
@@ -133,14 +128,18 @@ namespace TribeCodePlayer
                 }
             foreach (var (copy, source) in copies)
                 if (gottenFromField.TryGetValue(copy, out var byKey))
-                    foreach (var (key, types) in byKey)
-                    {
-                        if (!gottenFromField.TryGetValue(source, out var sourceByKey)) gottenFromField[source] = sourceByKey = new Dictionary<string, List<Type>>();
-                        if (!sourceByKey.TryGetValue(key, out var list)) sourceByKey[key] = list = new List<Type>();
-                        list.AddRange(types.Except(list).ToList());
-                    }
+                    foreach (var (key, types) in byKey.ToList())
+                        foreach (Type needed in types.ToList()) AddGottenFromField(source, key, needed);
         }
         static readonly List<(FieldInfo copy, FieldInfo source)> copies = new List<(FieldInfo, FieldInfo)>();
+
+        /// <summary>Records that the code gets a component from a field's object (key "") or its children ("/").</summary>
+        static void AddGottenFromField(FieldInfo field, string key, Type needed)
+        {
+            if (!gottenFromField.TryGetValue(field, out var byKey)) gottenFromField[field] = byKey = new Dictionary<string, List<Type>>();
+            if (!byKey.TryGetValue(key, out var list)) byKey[key] = list = new List<Type>();
+            if (!list.Contains(needed)) list.Add(needed);
+        }
 
         /// <summary>Whether the store at that place is a fallback for a field the scene sets (if (x == null) x =
         /// GetComponent*&lt;X&gt;(): the field is read before, and set from a GetComponent-like call).</summary>
