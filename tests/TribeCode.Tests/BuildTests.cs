@@ -1,9 +1,11 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Building as a user does: a building chosen in the build menu (the back cancels its placing), placed on a cell whose
-// planning shows what it gives (a second kind beside it, refused on the first's cell), built by a pip over the turns its
-// stages take, then set to work by a click; the bush dismantled from its side menu; the collector upgraded.
+// Building as a user does: a building chosen in the build menu (refused beyond the camp's roads; the back cancels its
+// placing), placed on a cell whose planning shows what it gives (a second kind beside it, refused on the first's cell),
+// built by a pip over the turns its stages take, then set to work by a click; the bush dismantled from its side menu;
+// the collector upgraded.
 public class BuildTests
 {
     [Fact]
@@ -14,6 +16,16 @@ public class BuildTests
         string[] collector = { "click Game/buildingViewer/buildingType1ButtonsPivot/BuildingType1_Button_Raw", "wait 1",
             "click Game/buildingViewer/buildingButtonsPivot/Building_Column_WoodCollector/BuildingsPivot/Building_Button_WoodCollector", "wait 1" };
         session.Send(collector);
+        // the camp, the one road post, reaches four steps: no cell farther takes the collector (a stale reach, the one
+        // computed while the camp was planned, let cells anywhere on the elder's ground take it)
+        double Num(string v) => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
+        Match camp = Regex.Match(session.Send("mouse 99 99", "wait 1", "objects Building"), @"B_Bivacco_\d+ \((-?[\d.]+), (-?[\d.]+),");
+        double FromCamp(Match m) => System.Math.Sqrt(System.Math.Pow(Num(m.Groups[1].Value) - Num(camp.Groups[1].Value), 2)
+            + System.Math.Pow(Num(m.Groups[2].Value) - Num(camp.Groups[2].Value), 2));
+        foreach (Match far in Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
+            .Where(m => FromCamp(m) > 4.7).OrderBy(FromCamp).Take(12))
+            Assert.DoesNotContain("\nTrue\n", session.Send("mouse " + far.Groups[1].Value + " " + far.Groups[2].Value, "wait 1",
+                "call BuildingPlacementHandler.CanBuildOnCurrentTerrain", "wait 1"));
         // a cell where the planned collector gives its 2 wood; the back cancels the placing (no pause menu), then it is
         // chosen again
         string cell = ContinueTests.NearestCellShowing(session, "outResourcesPivotTr/resourcePopUp0/textUI: 2");

@@ -419,8 +419,9 @@ public class BuildingPlacementHandler : MonoBehaviour
             lastPosts.AddRange(signature);
             computedOnce = true;
             roadReachable = ComputeReach(posts);
-            reachWithoutPlanned = posts.Contains(CurrentBuilding) ? ComputeReach(posts.FindAll(b => b != CurrentBuilding)) : roadReachable;
         }
+        // the planning building changes with the posts unchanged (the camp just placed, then a healer chosen)
+        reachWithoutPlanned = posts.Contains(CurrentBuilding) ? ComputeReach(posts.FindAll(b => b != CurrentBuilding)) : roadReachable;
         if (showNotReachable && IsChoosingPosition())
         {
             foreach (MapTerrain t in Game.I.mapController.GetAllInnerTerrains())
