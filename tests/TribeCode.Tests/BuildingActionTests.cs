@@ -68,7 +68,17 @@ public class BuildingActionTests
         Assert.Contains("textUI: Camp lies in ruins", TestEvent(session, "TestEventExecutionCO", "Heat_Fire"));
 
         Match camp = Regex.Match(session.Send("objects Building"), @"B_Bivacco_\d+ \((-?[\d.]+), (-?[\d.]+),");
-        Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", ContinueTests.SideAction(session, camp.Groups[1].Value + " " + camp.Groups[2].Value, "clearruins"));
+        double x = double.Parse(camp.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+        double y = double.Parse(camp.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
+        // its homeless pips stand around the ruins, and the one nearest the pointer takes the right button (two local
+        // runs of four pressed a pip five times): the press moves over the ruins' cell until their menu opens
+        string cleared = "";
+        foreach (var (dx, dy) in new[] { (0.0, 0.0), (0.3, 0.0), (-0.3, 0.0), (0.0, 0.25), (0.0, -0.25) })
+        {
+            cleared = ContinueTests.SideAction(session, FormattableString.Invariant($"{x + dx:0.00} {y + dy:0.00}"), "clearruins");
+            if (cleared.Contains("ActionsUi/busyPipsUI/textUI: 1")) break;
+        }
+        Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", cleared);
         ContinueTests.PassTurn(session);
         Assert.DoesNotContain("B_Bivacco", session.Send("mouse 99 99", "wait 1", "objects Building"));
     }
