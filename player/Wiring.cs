@@ -178,6 +178,10 @@ namespace TribeCodePlayer
             { typeof(TMPro.TMP_Text), typeof(TMPro.TextMeshProUGUI) },
         };
 
+        /// <summary>Classes with subclasses that the scene files hold as themselves wherever the code gets one (a
+        /// text is a TextUI; AnimatedTextUI is one kind of it).</summary>
+        static readonly HashSet<Type> heldAsItself = new HashSet<Type> { typeof(TextUI) };
+
         static Type TypeAt(Type t, byte[] il, int at)
         {
             try { return t.Module.ResolveType(BitConverter.ToInt32(il, at), t.IsGenericType ? t.GetGenericArguments() : null, null); }
@@ -226,7 +230,7 @@ namespace TribeCodePlayer
                         if (key == null || (key == "" && needed == type && !inChildren)) continue;
                         // from its own object: a class that has subclasses only when it keeps it in a field (stfld, or a Ref's
                         // Set); else the code may be after a subclass that it adds itself
-                        if (key == "" && HasSubclasses(needed) && (i + 9 >= il.Length || !(il[i + 5] == 0x7D || Called(t, il, i + 5)?.Name == "Set" || SetOnResult(t, il, i + 5, needed)))) continue;
+                        if (key == "" && HasSubclasses(needed) && !heldAsItself.Contains(needed) && (i + 9 >= il.Length || !(il[i + 5] == 0x7D || Called(t, il, i + 5)?.Name == "Set" || SetOnResult(t, il, i + 5, needed)))) continue;
                         // field = GetComponent<T>(): that field's object is the class's own
                         if (key == "" && !inChildren && i + 9 < il.Length && il[i + 5] == 0x7D && FieldAt(t, il, i + 6) is FieldInfo own) ownObject.Add(own.Name);
                         if (inChildren) key = key + "/";
