@@ -136,6 +136,9 @@ namespace TribeCodePlayer
             (typeof(UIPip), "CreatureDefinition", "'" + Defs + "CreatureDefinition/Pip'"),
             (typeof(GConfig), "defaultElderDefinition", "'" + Defs + "ElderDefinition/Elder_Matus'"),
             (typeof(GConfig), "enableStartPipTraits", "false"),
+            // what each figure of a game's score is worth, in ScoreType's order (a row of the end menu shows only where
+            // it is above 0; no domain is vanquished in this game)
+            (typeof(GConfig), "ScoreParams", "{multipliers: [1, 10, 10, 1, 10, 10, 0, 1000, 1000]}"),
             // the in-game tutorial's sections: the first game's start marks them done (a building acts only after Start1)
             (typeof(GConfig), "enableTutorialInGame", "true"),
             // a building's next turn of production is reserved each day (CheckReservingProduction) and only a commit clears it
