@@ -68,8 +68,8 @@ public class BuildingActionTests
         Assert.Contains("textUI: Camp lies in ruins", TestEvent(session, "TestEventExecutionCO", "Heat_Fire"));
 
         Match camp = Regex.Match(session.Send("objects Building"), @"B_Bivacco_\d+ \((-?[\d.]+), (-?[\d.]+),");
-        double x = double.Parse(camp.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
-        double y = double.Parse(camp.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
+        double x = ContinueTests.Number(camp.Groups[1].Value);
+        double y = ContinueTests.Number(camp.Groups[2].Value);
         // its homeless pips stand around the ruins, and the one nearest the pointer takes the right button (two local
         // runs of four pressed a pip five times): the press moves over the ruins' cell until their menu opens
         string cleared = "";
@@ -94,14 +94,13 @@ public class BuildingActionTests
         ContinueTests.Choose(session, "Scale", "Healer", "Scale_Health");
         string[] cell = ContinueTests.NearestCellShowing(session, "PoolResource_Wood/modThisTurnCost/textUI: -1", click: true).Split(' ');
         ContinueTests.PassTurn(session);
-        double Num(string v) => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
         double[] Healer() => Regex.Match(session.Send("mouse 99 99", "wait 1", "objects Building"), @"B_Healer_\d+ \((-?[\d.]+), (-?[\d.]+),")
-            .Groups.Values.Skip(1).Select(g => Num(g.Value)).ToArray();
+            .Groups.Values.Skip(1).Select(g => ContinueTests.Number(g.Value)).ToArray();
         double[] before = Healer();
         string sick = Regex.Match(TestEvent(session, "TestEventExecutionWithAnimCO", "Health_Sickness"), @"instancePrefab\(Clone\)/textUI: (\w+): Sick").Groups[1].Value;
         Assert.NotEqual("", sick);
         double[] after = Healer();
-        string healer = FormattableString.Invariant($"{Num(cell[0]) + after[0] - before[0]:0.00} {Num(cell[1]) + after[1] - before[1]:0.00}");
+        string healer = FormattableString.Invariant($"{ContinueTests.Number(cell[0]) + after[0] - before[0]:0.00} {ContinueTests.Number(cell[1]) + after[1] - before[1]:0.00}");
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 2", ContinueTests.SideAction(session, healer, "curecss"));
         ContinueTests.PassTurn(session);
         Assert.Contains("textUI: " + sick + ": no longer Sick", ContinueTests.GameLog(session));

@@ -133,6 +133,9 @@ public class ContinueTests
 
     internal static string Creatures(string output) => string.Join(",", Regex.Matches(output, @"C_\w+").Select(m => m.Value).OrderBy(n => n));
 
+    /// <summary>A number as the player prints it (a position's coordinate).</summary>
+    internal static double Number(string printed) => double.Parse(printed, System.Globalization.CultureInfo.InvariantCulture);
+
     /// <summary>The cell ("x y") nearest the elder where the mouse over it (and its click, when asked) shows that text
     /// (a planned building's planning, a placed one's reserved cost) and, without a click, the game would place the planned
     /// building (its green: a cell that the roads do not reach shows the planning too, and a CI run clicked six such cells);
@@ -141,7 +144,7 @@ public class ContinueTests
     {
         return Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
             .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).Except(except)
-            .OrderBy(c => c.Split(' ').Sum(v => Math.Pow(double.Parse(v, System.Globalization.CultureInfo.InvariantCulture), 2)))
+            .OrderBy(c => c.Split(' ').Sum(v => Math.Pow(Number(v), 2)))
             .Take(300).FirstOrDefault(c => session.Send("mouse " + c, "wait 1", click ? "mouse " + c + " click" : "call BuildingPlacementHandler.CanBuildOnCurrentTerrain",
                 "wait 1", "screen") is string seen && seen.Contains(shown) && (click || seen.Contains("\nTrue\n")))
             ?? throw new Xunit.Sdk.XunitException("no cell shows " + shown + ":\n" + session.Send("screen"));
