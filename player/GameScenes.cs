@@ -481,6 +481,13 @@ namespace TribeCodePlayer
             cutscenes.scaleTalkingTutorialInstance = Talking("scaleTalking", GameDefinitionType.ScaleDefinition);
             // the prophecy's lessons in the vision, which the cutscene finds by name
             foreach (string lesson in new[] { "tutorial_prophecy_day", "tutorial_prophecy_event", "tutorial_prophecy_doom" }) Talking(lesson, default);
+            // the in-game tutorial's steps, which the game shows by name, each alone: the elder's words (the key of its name),
+            // closed by the advance button, or, for the first placement's, once the building is placed
+            foreach (string step in new[] { "tutorial_intro_start", "tutorial_intro_building_placed", "tutorial_memories_pre", "tutorial_build_type",
+                "tutorial_growth_intro1", "tutorial_research_building", "tutorial_evPrediction_predictionUI", "tutorial_evPrediction_openResearch",
+                "tutorial_evFirstOmen_arrival", "tutorial_evRisk_appears" })
+                Talking(step, GameDefinitionType.ElderDefinition).tutorialTrigger = step.EndsWith("_placed") ? TutorialTrigger.Building_Placed : TutorialTrigger.None;
+            tutorial.globalSkipButtonGO = Wiring.NewObject("tutorialSkipButton", game.guiMain.transform).AddComponent<SkipButton>().gameObject;
             Wiring.NewObject("tutorialMessage", game.guiMain.transform).AddComponent<TutorialMessage>();
             made[typeof(SelectionPrompt)].gameObject.AddComponent<GameUIElement>(); // the prompt the tutorial message shows and hides
             // the loading layer's curtain (a lost game's end closes it on the elder)
