@@ -59,13 +59,14 @@ public class BackToTitleTests
     }
 
     /// <summary>The same in a session, then, as a slow machine may still be in the intro, its messages closed until none
-    /// comes for a while.</summary>
+    /// comes for a while (the tutorial's step that waits for the camp stays whatever is clicked).</summary>
     internal static void ToTheVillage(ContinueTests.Session session, params string[] atTheTitle)
     {
         session.Send(ToTheVillage(atTheTitle).ToArray());
         for (int quiet = 0, i = 0; quiet < 3 && i < 30; i++)
         {
-            quiet = ContinueTests.ClosePopup(session, session.Send("screen")) ? 0 : quiet + 1;
+            string shown = session.Send("screen");
+            quiet = ContinueTests.ClosePopup(session, shown) && session.Send("wait 1", "screen") != shown ? 0 : quiet + 1;
             session.Send(quiet == 0 ? "wait 2" : "wait 3");
         }
     }
@@ -155,6 +156,17 @@ public class ContinueTests
     internal static string FirstTurn(Session session, params string[] atTheTitle)
     {
         BackToTitleTests.ToTheVillage(session, atTheTitle);
+        PlaceTheCamp(session);
+        // two clicks on the elder's last words, then the turn
+        session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton", "wait 2");
+        string left = PassTurn(session) + session.Send("objects Creature");
+        Assert.True(left.Contains("TurnUI/text1UI: 07"), left);
+        return left;
+    }
+
+    /// <summary>The village's first dwelling, the camp, placed as the game asks at its start.</summary>
+    internal static void PlaceTheCamp(Session session)
+    {
         // the first dwelling goes where the planning shows what it gives (its 4 pips), clicked at once: a pip walking onto
         // the cell takes the mouse and the click (a CI run clicked three cells twice each and no camp stood), so each try
         // takes the next cell that shows it. The camp is looked for among the buildings, as the log's "Camp is built" did
@@ -168,11 +180,6 @@ public class ContinueTests
             built = session.Send("mouse " + cells[^1] + " click", "wait 3", "mouse 99 99", "wait 1", "objects Building");
         }
         Assert.True(built.Contains("B_Bivacco"), string.Join(", ", cells) + "\n" + session.Send("screen", "objects Creature"));
-        // two clicks on the elder's last words, then the turn
-        session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton", "wait 2");
-        string left = PassTurn(session) + session.Send("objects Creature");
-        Assert.True(left.Contains("TurnUI/text1UI: 07"), left);
-        return left;
     }
 
     /// <summary>Places a building chosen by `choose` on the nearest cell where its planning shows that text; returns the
