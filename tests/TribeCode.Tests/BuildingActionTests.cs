@@ -68,16 +68,12 @@ public class BuildingActionTests
         Assert.Contains("textUI: Camp lies in ruins", TestEvent(session, "TestEventExecutionCO", "Heat_Fire"));
 
         Match camp = Regex.Match(session.Send("objects Building"), @"B_Bivacco_\d+ \((-?[\d.]+), (-?[\d.]+),");
-        double x = ContinueTests.Number(camp.Groups[1].Value);
-        double y = ContinueTests.Number(camp.Groups[2].Value);
-        // its homeless pips stand around the ruins, and the one nearest the pointer takes the right button (two local
-        // runs of four pressed a pip five times): the press moves over the ruins' cell until their menu opens
-        string cleared = "";
-        foreach (var (dx, dy) in new[] { (0.0, 0.0), (0.3, 0.0), (-0.3, 0.0), (0.0, 0.25), (0.0, -0.25) })
-        {
-            cleared = ContinueTests.SideAction(session, FormattableString.Invariant($"{x + dx:0.00} {y + dy:0.00}"), "clearruins");
-            if (cleared.Contains("ActionsUi/busyPipsUI/textUI: 1")) break;
-        }
+        double Off(Match m, int i) => ContinueTests.Number(m.Groups[i].Value) - ContinueTests.Number(camp.Groups[i].Value);
+        // its homeless pips stand around the ruins, and the one nearest the pointer takes the right button: pressed at the
+        // ruins' own point (the camp stands off its cell's centre) one was nearer in CI runs; at the cell's centre the cell is
+        Match cell = Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
+            .OrderBy(m => Off(m, 1) * Off(m, 1) + Off(m, 2) * Off(m, 2)).First();
+        string cleared = ContinueTests.SideAction(session, cell.Groups[1].Value + " " + cell.Groups[2].Value, "clearruins");
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", cleared);
         ContinueTests.PassTurn(session);
         Assert.DoesNotContain("B_Bivacco", session.Send("mouse 99 99", "wait 1", "objects Building"));
