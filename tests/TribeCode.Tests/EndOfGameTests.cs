@@ -44,6 +44,7 @@ public class EndOfGameTests
         Assert.Contains("tutorialMessage/textUI: No one is left", shown);
         Assert.Contains("endGameUnlockMenu/namesTr/row10/textUI: Difficulty", shown);
         Assert.Contains("endGameUnlockMenu/namesTr/row1/textUI: Turns", shown);
+        Assert.DoesNotContain("textUI: Doomsday called", shown); // its row waits for the tower, which a won game unlocks
         Assert.Contains("highScoreHandler/screen/dropdownElder",
             session.Send("click Game/guiMain/endGameUnlockMenu/SelectableFocusGroup/CloseButton", "wait 10", "screen"));
         string slot = session.Send("click Game/highScoreHandler/screen/SelectableFocusGroup/CloseButton", "wait 5", "screen");
