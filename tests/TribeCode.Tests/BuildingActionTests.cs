@@ -70,7 +70,7 @@ public class BuildingActionTests
         Match camp = Regex.Match(session.Send("objects Building"), @"B_Bivacco_\d+ \((-?[\d.]+), (-?[\d.]+),");
         double Off(Match m, int i) => ContinueTests.Number(m.Groups[i].Value) - ContinueTests.Number(camp.Groups[i].Value);
         // its homeless pips stand around the ruins, and the one nearest the pointer takes the right button: pressed at the
-        // ruins' own point (the camp stands off its cell's centre) one was nearer in CI runs; at the cell's centre the cell is
+        // ruins' own point (the camp stands off its cell's centre) one was nearer in CI runs; at the cell's centre the cell itself is nearest
         Match cell = Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
             .OrderBy(m => Off(m, 1) * Off(m, 1) + Off(m, 2) * Off(m, 2)).First();
         string cleared = ContinueTests.SideAction(session, cell.Groups[1].Value + " " + cell.Groups[2].Value, "clearruins");
