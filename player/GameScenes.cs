@@ -487,6 +487,15 @@ namespace TribeCodePlayer
                 "tutorial_growth_intro1", "tutorial_research_building", "tutorial_evPrediction_predictionUI", "tutorial_evPrediction_openResearch",
                 "tutorial_evFirstOmen_arrival", "tutorial_evRisk_appears" })
                 Talking(step, GameDefinitionType.ElderDefinition).tutorialTrigger = step.EndsWith("_placed") ? TutorialTrigger.Building_Placed : TutorialTrigger.None;
+            // the hints' frame: a hint shows in its pivot (found by name), with its number, its title and the buttons to
+            // the next hint (the last closes the frame) and the one before
+            var hints = Get<InstructionsHandler>(made);
+            var hintFrame = hints.tutorialFramePanel = Wiring.NewObject("tutorialFramePanel", hints.transform).AddComponent<MessagePanel>();
+            Wiring.NewObject("InstructionsPivot", hintFrame.transform);
+            hints.tutorialNumberTextUI = Wiring.NewObject("tutorialNumberTextUI", hintFrame.transform).AddComponent<TextUI>();
+            hints.tutorialTitleTextUI = Wiring.NewObject("tutorialTitleTextUI", hintFrame.transform).AddComponent<TextUI>();
+            hints.NextButton = Wiring.NewObject("NextButton", hintFrame.transform).AddComponent<ActionButton>();
+            hints.PrevButton = Wiring.NewObject("PrevButton", hintFrame.transform).AddComponent<ActionButton>();
             tutorial.globalSkipButtonGO = Wiring.NewObject("tutorialSkipButton", game.guiMain.transform).AddComponent<SkipButton>().gameObject;
             Wiring.NewObject("tutorialMessage", game.guiMain.transform).AddComponent<TutorialMessage>();
             made[typeof(SelectionPrompt)].gameObject.AddComponent<GameUIElement>(); // the prompt the tutorial message shows and hides

@@ -257,13 +257,13 @@ public class ContinueTests
     }
 
     /// <summary>Passes the turn (the first press warns of the idle pips, the second passes it), then waits for the next day,
-    /// closing what shows over the village; returns the screen then. A turn's length varies from map to map (a CI run saw
-    /// no next day after 140 s), and a popup may take the presses, which are made again when the day stays with nothing
-    /// shown.</summary>
+    /// closing what shows over the village (before the presses too, as a hint's frame would take them); returns the screen
+    /// then. A turn's length varies from map to map (a CI run saw no next day after 140 s), and a popup may take the
+    /// presses, which are made again when the day stays with nothing shown.</summary>
     internal static string PassTurn(Session session)
     {
         string shown = session.Send("screen"), day = Regex.Match(shown, @"TurnUI/text1UI: \d+").Value;
-        ClosePopup(session, shown);
+        for (int i = 0; i < 20 && ClosePopup(session, shown); i++) shown = session.Send("wait 1", "screen");
         shown = session.Send("key Space", "wait 2", "key Space", "wait 70", "screen");
         for (int i = 1; i < 40; i++)
         {
@@ -281,12 +281,13 @@ public class ContinueTests
         return session.Send("click Game/gameLogGUI/toggleActionButton", "wait 1", "screen", "click Game/gameLogGUI/toggleActionButton");
     }
 
-    /// <summary>Closes what shows over the village (the elder's message, the prophecy, the event's panel, an event's
-    /// choice, taking its first, an unlock, an exploration's results) or a risk's roll waiting for its button; false when
-    /// none of them shows.</summary>
+    /// <summary>Closes what shows over the village (the elder's message, a hint (going to the next), the prophecy, the
+    /// event's panel, an event's choice, taking its first, an unlock, an exploration's results) or a risk's roll waiting
+    /// for its button; false when none of them shows.</summary>
     internal static bool ClosePopup(Session session, string screen)
     {
         string button = screen.Contains("tutorialMessage/textUI") ? "Game/guiMain/tutorialMessage/advanceButton"
+            : screen.Contains("tutorialFramePanel/tutorialTitleTextUI") ? "InstructionsHandler/tutorialFramePanel/NextButton"
             : screen.Contains("EventsTreeMenu/seasonPrefab") ? "Game/EventsTreeMenu/closeButton"
             : screen.Contains("choiceMessage/questionTextUI") ? "Game/choiceMessage/uiChoices/item(Clone)/actionButton"
             : screen.Contains("eventNameTextUI") ? "Game/eventGui/actionButton"

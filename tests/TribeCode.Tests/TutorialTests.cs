@@ -2,11 +2,11 @@ using System.Linq;
 using Xunit;
 
 // The title's tutorial question answered yes: the elder's steps in the village, each going on when it is done as it asks,
-// the skip button that ends the tutorial, and the pause menu's short hints.
+// the hints, the skip button that ends the tutorial, and the pause menu's short hints.
 public class TutorialTests
 {
     [Fact]
-    public void TheTutorialsStepsGoOnAsTheyAreDone_AndItsSkipButtonEndsIt_ThePlayGoingOn()
+    public void TheTutorialsStepsGoOnAsTheyAreDone_ItsHintsShowOneByOne_AndItsSkipButtonEndsIt_ThePlayGoingOn()
     {
         using var session = new ContinueTests.Session();
         session.Send(BackToTitleTests.ToTheTitle.Concat(new[] {
@@ -19,7 +19,17 @@ public class TutorialTests
         string asked = session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "screen");
         Assert.Contains("textUI: First, our camp", asked);
         ContinueTests.PlaceTheCamp(session);
-        Assert.DoesNotContain("First, our camp", session.Send("wait 2", "screen"));
+        // then the hints unlocked so far show in the hints' frame, one by one, its next button going on (the last closes it)
+        string hints = "";
+        const string frame = "tutorialFramePanel/tutorialTitleTextUI", next = "click InstructionsHandler/tutorialFramePanel/NextButton";
+        for (int i = 0; i < 10 && !hints.Contains(frame); i++) hints = session.Send("wait 2", "screen");
+        Assert.DoesNotContain("First, our camp", hints);
+        Assert.Contains("tutorialNumberTextUI: 1/", hints);
+        Assert.Contains("tutorialTitleTextUI: Homeless pips", hints);
+        Assert.Contains("4-HomelessPips/textUI: A pip without a home", hints);
+        Assert.Contains("tutorialNumberTextUI: 2/", hints = session.Send(next, "wait 1", "screen"));
+        for (int i = 0; i < 15 && hints.Contains(frame); i++) hints = session.Send(next, "wait 1", "screen");
+        Assert.DoesNotContain(frame, hints);
 
         // the first turn's steps: the elder's memories (closed), then how to build, which the skip button ends
         shown = session.Send("click Game/guiMain/tutorialMessage/advanceButton", "wait 2", "click Game/guiMain/tutorialMessage/advanceButton", "wait 2",
