@@ -491,6 +491,9 @@ namespace TribeCodePlayer
             // the next hint (the last closes the frame) and the one before
             var hints = Get<InstructionsHandler>(made);
             var hintFrame = hints.tutorialFramePanel = Wiring.NewObject("tutorialFramePanel", hints.transform).AddComponent<MessagePanel>();
+            // closed, it waits active on the hidden canvas: the hint last shown stays in it, and the next opening hides the
+            // hints left there first, which an inactive frame would keep from hiding (they would show again with the next)
+            hintFrame.disableOnHidden = false;
             Wiring.NewObject("InstructionsPivot", hintFrame.transform);
             hints.tutorialNumberTextUI = Wiring.NewObject("tutorialNumberTextUI", hintFrame.transform).AddComponent<TextUI>();
             hints.tutorialTitleTextUI = Wiring.NewObject("tutorialTitleTextUI", hintFrame.transform).AddComponent<TextUI>();

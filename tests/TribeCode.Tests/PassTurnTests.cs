@@ -20,10 +20,10 @@ public class PassTurnTests
         Assert.Contains("PoolResource_Berries/textUI: 2", second);
         // the day's messages in the game log: two pips have no berries left for the next meal
         Assert.Equal(2, Regex.Matches(second, @"Game/gameLogGUI/instancePrefab\(Clone\)/textUI: \w+: Hungry").Count);
-        // the unlock it showed closed, a third turn by the next-day button and the confirming one: the game started 22
-        // days into YearData's seasons (spring's 12 and summer's 18 days), so the autumn comes on day 09
-        string third = session.Send("click UnlockMessage/FocusGroup/CloseButton", "wait 3", "click Game/guiMain/nextDayButton", "wait 2",
-            "click Game/guiMain/confirmNextTurnPanel/confirmButton", "wait 70", "screen");
+        // the unlock and the hints it showed closed, a third turn by the next-day button and the confirming one: the game
+        // started 22 days into YearData's seasons (spring's 12 and summer's 18 days), so the autumn comes on day 09
+        for (int i = 0; i < 15 && ContinueTests.ClosePopup(session, second); i++) second = session.Send("wait 2", "screen");
+        string third = session.Send("click Game/guiMain/nextDayButton", "wait 2", "click Game/guiMain/confirmNextTurnPanel/confirmButton", "wait 70", "screen");
         Assert.Contains("TurnUI/text1UI: 09", third);
         Assert.Contains("TurnUI/text2UI: Autumn", third);
         // the scale shown (Heat) tells its threat on hover: its start value, 1 (low)

@@ -39,8 +39,11 @@ public class TutorialTests
         {
             ContinueTests.ClosePopup(session, shown);
             seen += shown = session.Send("wait 3", "screen");
+            // the hints' frame opened again shows its one hint, not those of the first opening with it
+            Assert.True(System.Text.RegularExpressions.Regex.Matches(shown, "InstructionsPivot/").Count <= 1, shown);
         }
         Assert.Contains("textUI: I remember things", seen);
+        Assert.Contains("tutorialTitleTextUI: Memories", seen);
         Assert.Contains("Skip the whole tutorial?", session.Send("click Game/guiMain/tutorialSkipButton", "wait 2", "screen"));
         string after = session.Send("click ConfirmationMessage/yesButton", "wait 3", "screen");
         Assert.DoesNotContain("Now we can build", after);
