@@ -19,11 +19,9 @@ public class BuildTests
         // the camp, the one road post, reaches four steps: no cell farther takes the collector (a stale reach, the one
         // computed while the camp was planned, let cells anywhere on the elder's ground take it)
         Match camp = Regex.Match(session.Send("mouse 99 99", "wait 1", "objects Building"), @"B_Bivacco_\d+ \((-?[\d.]+), (-?[\d.]+),");
-        double FromCamp(Match m) => System.Math.Sqrt(System.Math.Pow(ContinueTests.Number(m.Groups[1].Value) - ContinueTests.Number(camp.Groups[1].Value), 2)
-            + System.Math.Pow(ContinueTests.Number(m.Groups[2].Value) - ContinueTests.Number(camp.Groups[2].Value), 2));
-        foreach (Match far in Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
-            .Where(m => FromCamp(m) > 4.7).OrderBy(FromCamp).Take(12))
-            Assert.DoesNotContain("\nTrue\n", session.Send("mouse " + far.Groups[1].Value + " " + far.Groups[2].Value, "wait 1",
+        double campX = ContinueTests.Number(camp.Groups[1].Value), campY = ContinueTests.Number(camp.Groups[2].Value);
+        foreach (string far in ContinueTests.CellsFrom(session, campX, campY).Where(c => ContinueTests.Distance(c, campX, campY) > 4.7).Take(12))
+            Assert.DoesNotContain("\nTrue\n", session.Send("mouse " + far, "wait 1",
                 "call BuildingPlacementHandler.CanBuildOnCurrentTerrain", "wait 1"));
         // a cell where the planned collector gives its 2 wood; the back cancels the placing (no pause menu), then it is
         // chosen again

@@ -68,12 +68,10 @@ public class BuildingActionTests
         Assert.Contains("textUI: Camp lies in ruins", TestEvent(session, "TestEventExecutionCO", "Heat_Fire"));
 
         Match camp = Regex.Match(session.Send("objects Building"), @"B_Bivacco_\d+ \((-?[\d.]+), (-?[\d.]+),");
-        double Off(Match m, int i) => ContinueTests.Number(m.Groups[i].Value) - ContinueTests.Number(camp.Groups[i].Value);
         // its homeless pips stand around the ruins, and the one nearest the pointer takes the right button: pressed at the
         // ruins' own point (the camp stands off its cell's centre) one was nearer in CI runs; at the cell's centre the cell itself is nearest
-        Match cell = Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
-            .OrderBy(m => Off(m, 1) * Off(m, 1) + Off(m, 2) * Off(m, 2)).First();
-        string cleared = ContinueTests.SideAction(session, cell.Groups[1].Value + " " + cell.Groups[2].Value, "clearruins");
+        string cell = ContinueTests.CellsFrom(session, ContinueTests.Number(camp.Groups[1].Value), ContinueTests.Number(camp.Groups[2].Value)).First();
+        string cleared = ContinueTests.SideAction(session, cell, "clearruins");
         Assert.Contains("ActionsUi/busyPipsUI/textUI: 1", cleared);
         ContinueTests.PassTurn(session);
         Assert.DoesNotContain("B_Bivacco", session.Send("mouse 99 99", "wait 1", "objects Building"));
@@ -108,7 +106,7 @@ public class BuildingActionTests
     internal static string TestEvent(ContinueTests.Session session, string command, string eventName)
     {
         session.Send("call TConfig." + command + " GameElementDefinitions/EventDefinition/" + eventName, "wait 8");
-        for (int i = 0; i < 10 && ContinueTests.ClosePopup(session, session.Send("screen")); i++) session.Send("wait 3");
+        ContinueTests.CloseAll(session, session.Send("screen"), 10, 3);
         return ContinueTests.GameLog(session);
     }
 }

@@ -143,12 +143,23 @@ public class ContinueTests
     /// when none of the 300 nearest does, the failure shows the screen.</summary>
     internal static string NearestCellShowing(Session session, string shown, bool click = false, params string[] except)
     {
-        return Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
-            .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).Except(except)
-            .OrderBy(c => c.Split(' ').Sum(v => Math.Pow(Number(v), 2)))
-            .Take(300).FirstOrDefault(c => session.Send("mouse " + c, "wait 1", click ? "mouse " + c + " click" : "call BuildingPlacementHandler.CanBuildOnCurrentTerrain",
+        return CellsFrom(session, 0, 0).Except(except).Take(300).FirstOrDefault(c => session.Send("mouse " + c, "wait 1", click ? "mouse " + c + " click" : "call BuildingPlacementHandler.CanBuildOnCurrentTerrain",
                 "wait 1", "screen") is string seen && seen.Contains(shown) && (click || seen.Contains("\nTrue\n")))
             ?? throw new Xunit.Sdk.XunitException("no cell shows " + shown + ":\n" + session.Send("screen"));
+    }
+
+    /// <summary>The map's cells ("x y"), the nearest to the point (x, y) first.</summary>
+    internal static System.Collections.Generic.IEnumerable<string> CellsFrom(Session session, double x, double y)
+    {
+        return Regex.Matches(session.Send("objects MapTerrain"), @"terrainPrefab \((-?[\d.]+), (-?[\d.]+),")
+            .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).OrderBy(c => Distance(c, x, y));
+    }
+
+    /// <summary>How far the cell ("x y") is from the point (x, y).</summary>
+    internal static double Distance(string cell, double x, double y)
+    {
+        string[] at = cell.Split(' ');
+        return Math.Sqrt(Math.Pow(Number(at[0]) - x, 2) + Math.Pow(Number(at[1]) - y, 2));
     }
 
     /// <summary>A new village (after the commands given at the title) up to the end of its first turn (the first that is
@@ -263,7 +274,7 @@ public class ContinueTests
     internal static string PassTurn(Session session)
     {
         string shown = session.Send("screen"), day = Regex.Match(shown, @"TurnUI/text1UI: \d+").Value;
-        for (int i = 0; i < 20 && ClosePopup(session, shown); i++) shown = session.Send("wait 1", "screen");
+        CloseAll(session, shown, 20, 1);
         shown = session.Send("key Space", "wait 2", "key Space", "wait 70", "screen");
         for (int i = 1; i < 40; i++)
         {
@@ -272,6 +283,14 @@ public class ContinueTests
             if (!closed && i % 10 == 0) session.Send("key Space", "wait 2", "key Space", "wait 20");
             shown = session.Send("wait 3", "screen");
         }
+        return shown;
+    }
+
+    /// <summary>Closes what shows (ClosePopup) until nothing does, at most the given times, waiting the given seconds
+    /// after each; returns the screen then.</summary>
+    internal static string CloseAll(Session session, string shown, int tries, int seconds)
+    {
+        for (int i = 0; i < tries && ClosePopup(session, shown); i++) shown = session.Send("wait " + seconds, "screen");
         return shown;
     }
 

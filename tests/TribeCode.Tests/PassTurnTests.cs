@@ -22,7 +22,7 @@ public class PassTurnTests
         Assert.Equal(2, Regex.Matches(second, @"Game/gameLogGUI/instancePrefab\(Clone\)/textUI: \w+: Hungry").Count);
         // the unlock and the hints it showed closed, a third turn by the next-day button and the confirming one: the game
         // started 22 days into YearData's seasons (spring's 12 and summer's 18 days), so the autumn comes on day 09
-        for (int i = 0; i < 15 && ContinueTests.ClosePopup(session, second); i++) second = session.Send("wait 2", "screen");
+        ContinueTests.CloseAll(session, second, 15, 2);
         string third = session.Send("click Game/guiMain/nextDayButton", "wait 2", "click Game/guiMain/confirmNextTurnPanel/confirmButton", "wait 70", "screen");
         Assert.Contains("TurnUI/text1UI: 09", third);
         Assert.Contains("TurnUI/text2UI: Autumn", third);
