@@ -2,6 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class DesignDataTests
 {
     // The jobs' and the resources' design sheets imported at the title, as the editor's menu runs them: the next new game's

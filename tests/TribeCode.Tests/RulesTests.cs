@@ -6,6 +6,7 @@ using Xunit;
 
 // Rules the game's jobs rest on, through the first commit's code: the saved collections over the game and
 // profile save files, the resource pools' reservations, the design sheets' cell parsing and the season calendar.
+[Collection("Engine")]
 public class RulesTests
 {
     static readonly Game game;

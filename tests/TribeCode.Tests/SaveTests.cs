@@ -2,6 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class SaveTests
 {
     static SaveTests()
