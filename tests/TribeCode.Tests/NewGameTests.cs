@@ -143,7 +143,8 @@ public class ContinueTests
     /// when none of the 300 nearest does, the failure shows the screen.</summary>
     internal static string NearestCellShowing(Session session, string shown, bool click = false, params string[] except)
     {
-        return CellsFrom(session, 0, 0).Except(except).Take(300).FirstOrDefault(c => session.Send("mouse " + c, "wait 1", click ? "mouse " + c + " click" : "call BuildingPlacementHandler.CanBuildOnCurrentTerrain",
+        return CellsFrom(session, 0, 0).Except(except)
+            .Take(300).FirstOrDefault(c => session.Send("mouse " + c, "wait 1", click ? "mouse " + c + " click" : "call BuildingPlacementHandler.CanBuildOnCurrentTerrain",
                 "wait 1", "screen") is string seen && seen.Contains(shown) && (click || seen.Contains("\nTrue\n")))
             ?? throw new Xunit.Sdk.XunitException("no cell shows " + shown + ":\n" + session.Send("screen"));
     }
