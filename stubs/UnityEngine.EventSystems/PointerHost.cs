@@ -2,6 +2,7 @@
 // GameObject as Unity's StandaloneInputModule does for the mouse's left button: enter and exit reach the object and
 // its parents up to the common parent with what the pointer left; down goes up the parents to the first down (else
 // click) handler; up goes to what was pressed, and a click follows when the release is over the pressed object.
+// An object drawn over the whole screen (Cover) takes the pointer from what lies under it.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -16,6 +17,15 @@ namespace UnityEngine.EventSystems
 
         /// <summary>The GameObject that the pointer last entered and hasn't left (null if none, or destroyed).</summary>
         public static GameObject Over { get { var d = s_Data; return d != null && d.pointerEnter != null ? d.pointerEnter : null; } }
+
+        /// <summary>An object drawn over the whole screen (an overlay's panel): while it is active, the pointer reaches it
+        /// instead of anything outside it, as the topmost raycast target takes the pointer in Unity.</summary>
+        public static GameObject Cover;
+
+        static GameObject Reached(GameObject go)
+        {
+            return Cover != null && Cover.activeInHierarchy && (go == null || !go.transform.IsChildOf(Cover.transform)) ? Cover : go;
+        }
 
         static PointerEventData Data()
         {
@@ -55,12 +65,13 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public static void Enter(GameObject go) { MoveTo(Data(), go); }
+        public static void Enter(GameObject go) { MoveTo(Data(), Reached(go)); }
 
         /// <summary>The pointer leaves go: if the pointer was over it, it leaves everything it was over.</summary>
         public static void Exit(GameObject go)
         {
             var data = Data();
+            go = Reached(go);
             if (data.hovered.Contains(go)) { MoveTo(data, null); return; }
             for (Transform t = go != null ? go.transform : null; t != null; t = t.parent)
                 ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerExitHandler);
@@ -68,6 +79,7 @@ namespace UnityEngine.EventSystems
 
         public static void Down(GameObject go)
         {
+            go = Reached(go);
             var data = Data();
             data.eligibleForClick = true;
             data.delta = Vector2.zero;
@@ -90,6 +102,7 @@ namespace UnityEngine.EventSystems
         /// click if go leads to the pressed object's click handler.</summary>
         public static void Up(GameObject go)
         {
+            go = Reached(go);
             var data = Data();
             if (data.pointerPress != null) ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
             else ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
