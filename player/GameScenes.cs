@@ -599,6 +599,21 @@ namespace TribeCodePlayer
             stomt.AddComponent<Stomt.StomtPopup>();
             Wiring.NewObject("SendSTOMTButton", game.pauseMenu.transform).AddComponent<SendSTOMTButton>().isEnabledDuringPause = true;
             game.gameObject.AddComponent<ClickAnywhereActions>().pauseMenu = game.pauseMenu;
+            // the recaps' buttons beside the common buttons: the unlocks' recap (its opener finds it) and the pips' (the creatures recap's panel)
+            game.recapButtonsMenu = Wiring.NewObject("recapButtonsMenu", game.transform).AddComponent<RecapButtonsMenu>();
+            Wiring.NewObject("unlocksRecapButton", game.recapButtonsMenu.transform).AddComponent<OpenUnlockRecapButton>();
+            Wiring.NewObject("creaturesRecapButton", game.recapButtonsMenu.transform).AddComponent<OpenMenuButton>().panel = Get<CreaturesRecapMenu>(made).gameObject.AddComponent<MessagePanel>();
+            // the unlocks' recap's templates, in the scene as the menu clones each beside itself: the title row with its header
+            // cell, the row with its cell (a row's clones keep their own cells); then its close button
+            var unlocksRecap = Get<UnlocksRecapMenu>(made);
+            unlocksRecap.titleRowPrefab = Wiring.NewObject("titleRow", unlocksRecap.transform).AddComponent<TableRowUI>();
+            unlocksRecap.headerCellPrefab = Wiring.NewObject("headerCell", unlocksRecap.titleRowPrefab.transform).AddComponent<ValuedIconUI>();
+            unlocksRecap.rowPrefab = Wiring.NewObject("row", unlocksRecap.transform).AddComponent<TableRowUI>();
+            unlocksRecap.rowCellPrefab = Wiring.NewObject("cell", unlocksRecap.rowPrefab.transform, false).AddComponent<ValuedIconUI>();
+            Wiring.NewObject("closeButton", unlocksRecap.transform).AddComponent<CloseMessageMenuButton>();
+            // the pips' recap: a pip's details, in the scene in the list that its clones join
+            var pipsRecap = Get<CreaturesRecapMenu>(made);
+            pipsRecap.creatureInfoUIPrefab = Wiring.NewObject("creatureRecapInfoUI", Wiring.NewObject("list", pipsRecap.transform).transform).AddComponent<CreatureRecapInfoUI>();
             // the next-day button, and the panel the code shows when it suggests waiting, with the button that confirms
             Wiring.NewObject("nextDayButton", game.guiMain.transform).AddComponent<NextDayButton>();
             // the media buttons: a screenshot, and the last GIF's preview (the handler's), its viewer and close button in a

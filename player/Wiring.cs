@@ -351,6 +351,7 @@ namespace TribeCodePlayer
             (typeof(RoadController), "RoadSprites", 1), // a road's look by its cell's TerrainDefinition.RoadIndex (0 in the data)
             (typeof(BuildingProductionUI), "inPopUpsDummyTr", 2), // a building's inputs and outputs, two each at most
             (typeof(BuildingProductionUI), "outPopUpsDummyTr", 2),
+            (typeof(UnlocksRecapMenu), "Tables", 2), // the unlocks' recap's rows in two tables
         };
 
         /// <summary>Fills a data asset read from a file: its strings, arrays, lists and [Serializable] classes, and
