@@ -37,6 +37,12 @@ public class OptionsTests
         Assert.Contains("Option_fastpassturn_on/toggle: on", reopened);
         Assert.Contains("Option_resolution/valueText: 1280x720 60Hz", reopened);
         Assert.Contains("> call Screen.get_width\n1280", reopened);
+        // the next language offered, French, has its texts too
+        string french = restarted.Send("click TitleMessagePanel/TitleScreenButtonsHandler/optionsButton", "wait 2",
+            "click " + options + "newPivot_UI/Option_language", "click " + options + "ApplyButton", "wait 1",
+            "click ConfirmationMessage/yesButton", "wait 1", "screen", "click " + options + "BackButton", "wait 1");
+        Assert.Contains("TitleScreenButtonsHandler/playButton/textUINew: Jouer", french);
+        Assert.Contains("newPivot_UI/Option_language/valueText: Français", french);
         restarted.Send(BackToTitleTests.ToTheVillage().Skip(BackToTitleTests.ToTheTitle.Length).ToArray());
         Assert.DoesNotContain("pauseMenu/difficultyUI", restarted.Send("key Escape", "wait 2", "screen"));
         Assert.Contains("pauseMenu/difficultyUI", restarted.Send("key M", "wait 2", "screen"));
