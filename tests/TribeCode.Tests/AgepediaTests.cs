@@ -28,6 +28,9 @@ public class AgepediaTests
             "key Mouse1", "wait 1", "screen");
         Assert.Contains("Eventopedia/sectionTitleTextUI: Events", events);
         Assert.Contains("textUINew: Season Start", events);
+        // its entry's texts are words: the rarity's title, its trait's name
+        Assert.Contains("rarityUI/titleUI/textUI: Rarity", events);
+        Assert.Contains("traitsInfoUI/feedbackListUI/item/textUI: Season", events);
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
 }
