@@ -347,6 +347,9 @@ public class ContinueTests
         Assert.Contains(berries, back);
         Assert.Equal(Creatures(left), Creatures(back));
         Assert.Contains("B_Bivacco", back);
+        // a building planned and placed there (its feedback one the first village's clear left): only it stands beside the camp
+        Place(session, () => Choose(session, "Raw", "WoodCollector"), "outResourcesPivotTr/resourcePopUp0/textUI: 2", "B_WoodCollector");
+        Assert.Equal(2, Regex.Matches(session.Send("mouse 99 99", "wait 1", "objects Building"), @"/B_\w+ ").Count);
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
 }

@@ -110,6 +110,7 @@ public class GameElementsInfosController : MonoBehaviour, IClearable
         pool_terrainInfos?.FreeAll();
         pool_terrainFeedbacks?.FreeAll();
         pool_dots?.FreeAll();
-        pool_buildingFeedbacks?.FreeAll();
+        // the buildings' feedbacks stay taken: BuildingsHandler keeps each by its cell and initialises it once (its
+        // planning info, hidden since, would not find its costs' UI again)
     }
 }
