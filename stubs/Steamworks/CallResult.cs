@@ -1,8 +1,12 @@
-// Stand-in for Steamworks.NET: CallResult<T> waits for the answer to one API call. With no Steam client running no
-// answer ever arrives, so the handle and the delegate are kept but the delegate is never called.
+// Stand-in for Steamworks.NET: CallResult<T> waits for the answer to one API call. The answer comes on the next
+// SteamAPI.RunCallbacks, to the delegate; a new Set gives up the call set before, as Steamworks.NET's does.
+using System.Collections.Generic;
+
 namespace Steamworks
 {
-    public sealed class CallResult<T> where T : struct
+    interface ICallResult { void Answer(Dictionary<ulong, object> due); }
+
+    public sealed class CallResult<T> : ICallResult where T : struct
     {
         public delegate void APIDispatchDelegate(T param, bool bIOFailure);
 
@@ -17,6 +21,15 @@ namespace Steamworks
         {
             if (func != null) this.func = func;
             handle = hAPICall;
+            if (!SteamAPI.waiting.Contains(this)) SteamAPI.waiting.Add(this);
+        }
+
+        void ICallResult.Answer(Dictionary<ulong, object> due)
+        {
+            if (!due.TryGetValue(handle.m_SteamAPICall, out object answer)) return;
+            handle = SteamAPICall_t.Invalid;
+            SteamAPI.waiting.Remove(this);
+            func?.Invoke((T)answer, false);
         }
     }
 }
