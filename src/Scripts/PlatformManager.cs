@@ -20,8 +20,9 @@ public interface IPlatform
 
 /// <summary>
 /// Connects the game to the store platform it runs on. Game.Awake calls Initialise; everything else asks Initialized first.
-/// A platform is there only when its client runs and has a logged-on user: Steam's user id is nil otherwise, and the game
-/// then runs with no platform (no achievements, stats or leaderboards: OnlineScoreKeeper posts and gets no scores).
+/// A platform is there only when its client runs and has a logged-on user: with Steam on (GConfig) and its user logged on,
+/// the Steam platform, whose callbacks run each frame; else the game runs with no platform (no achievements, stats or
+/// leaderboards: OnlineScoreKeeper posts and gets no scores).
 /// </summary>
 public class PlatformManager : MonoBehaviour
 {
@@ -39,13 +40,19 @@ public class PlatformManager : MonoBehaviour
         Platform = null;
         Initialized = false;
 
-        if (Steamworks.SteamUser.GetSteamID().m_SteamID == 0)
+        if (!GConfig.I.IsSteamEnabled() || Steamworks.SteamUser.GetSteamID().m_SteamID == 0)
         {
             if (DConfig.I.steamVerbose) Debug.LogWarning("[Platform] Steam is not running: playing without a platform.");
             return;
         }
 
-        Debug.LogError("[Platform] A Steam user is logged on, but this build holds no Steam platform.");
+        Platform = new SteamPlatform();
+        Initialized = true;
+    }
+
+    void Update()
+    {
+        if (Initialized) Steamworks.SteamAPI.RunCallbacks();
     }
 
     public static bool IsOnSteamDeck => Initialized && Instance.Platform.IsOnSteamDeck;
