@@ -22,7 +22,7 @@ public class HighscoreInstance : MonoBehaviour
         orderText.Text = (index + 1).ToString();
         nameText.Text = highscore.playerName;
         ElderDefinition elder = Game.I.elderDefinitionHandler.GetElderDefinitionByID(highscore.elderKey);
-        elderText.Text = elder != null ? elder.Name : "";
+        elderText.Text = elder != null ? elder.GetPrettyName(true) : "";
         dayText.Text = highscore.day.ToString();
         scoreText.Text = highscore.score.ToString();
         if (avatarGO != null) avatarGO.SetActive(showAvatar);
