@@ -394,7 +394,8 @@ public class RestartTests
     }
 }
 
-// Deleting the saved game from the title (its question answered yes), then a new game from the empty slot.
+// Deleting the saved game from the title (its question answered yes), then a new game from the empty slot. The Steam
+// stand-in's user is logged on: the game's score goes to its leaderboard, and the story started is Steam's achievement.
 public class DeleteGameTests
 {
     [Fact]
@@ -406,9 +407,12 @@ public class DeleteGameTests
         Assert.Contains("ConfirmationMessage/questionTextUI: Delete the saved village?",
             session.Send("click TitleMessagePanel/TitleScreenButtonsHandler/deleteGameButton", "wait 2", "screen"));
         // the game's end: its score (here only the difficulty counts), then the highscores, each closed by the user
-        Assert.Contains("Game/guiMain/endGameUnlockMenu/namesTr/row10/textUI: Difficulty", session.Send("click ConfirmationMessage/yesButton", "wait 10", "screen"));
+        string end = session.Send("click ConfirmationMessage/yesButton", "wait 10", "screen");
+        Assert.Contains("Game/guiMain/endGameUnlockMenu/namesTr/row10/textUI: Difficulty", end);
         string scores = session.Send("click Game/guiMain/endGameUnlockMenu/SelectableFocusGroup/CloseButton", "wait 5", "screen");
         Assert.Contains("Game/highScoreHandler/screen/dropdownElder/valueText: Matus", scores);
+        Assert.Contains("Game/highScoreHandler/screen/highscoreInstance0/nameText: Player", scores);
+        Assert.Contains("highscoreInstance0/scoreText: " + Regex.Match(end, @"totScoreUI/textUI: (\d+)").Groups[1].Value + "\n", scores);
         Assert.DoesNotContain("endGameUnlockMenu/namesTr", scores);
         // the slot has no game left: no progress shown, and its play button starts a new game
         string slot = session.Send("click Game/highScoreHandler/screen/SelectableFocusGroup/CloseButton", "wait 5",
@@ -421,6 +425,8 @@ public class DeleteGameTests
         Assert.Contains("Game/guiMain/tutorialMessage/textUI: Long ago", fresh);
         Assert.Equal(4, Regex.Matches(fresh, @"WorldReposition/C_Pip_\w+ ").Count);
         Assert.DoesNotContain("B_Bivacco", fresh);
-        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
+        string log = session.Log();
+        Assert.Contains("Completed achievement: StoryStarted\n[Steam] Achievement set: StoryStarted\n", log);
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), log);
     }
 }
