@@ -32,6 +32,8 @@ public class EndOfGameTests
     {
         using var session = new ContinueTests.Session();
         ContinueTests.FirstTurn(session);
+        // at HARD (set as the designers' debug key sets it), the score's difficulty row is worth a quarter more
+        session.Send("call DifficultyHandler.SetDifficultyChoice HARD");
         string shown = "";
         for (int i = 0; i < 150 && !shown.Contains("endGameUnlockMenu/namesTr"); i++)
         {
@@ -39,10 +41,13 @@ public class EndOfGameTests
             shown += now;
             if (!ContinueTests.ClosePopup(session, now) && !now.Contains("The village is lost")) session.Send("key Space", "wait 2", "key Space", "wait 60");
         }
+        shown += session.Send("wait 10", "screen"); // the score's rows rise to their points
         Assert.Matches(@"gameLogGUI/instancePrefab\(Clone\)/textUI: \w+ died: Hungry", shown);
         Assert.Contains("textUI: The village is lost", shown);
         Assert.Contains("tutorialMessage/textUI: No one is left", shown);
         Assert.Contains("endGameUnlockMenu/namesTr/row10/textUI: Difficulty", shown);
+        Assert.Contains("endGameUnlockMenu/multTr/row10/textUI: x1.25", shown);
+        Assert.Matches(@"endGameUnlockMenu/scoreTr/row10/textUI: [1-9]", shown);
         Assert.Contains("endGameUnlockMenu/namesTr/row1/textUI: Turns", shown);
         Assert.DoesNotContain("textUI: Doomsday called", shown); // its row waits for the tower, which a won game unlocks
         Assert.Contains("highScoreHandler/screen/dropdownElder",
