@@ -47,6 +47,7 @@ public class ActionsHandler
         ui.SetUnworkable(pips.NUnworkableAdultPips);
         ui.SetAllSSAffected(pips.NAffectedPips);
         ui.SetElder(Game.I.elder != null && Game.I.elder.IsWorkableAndFree());
+        ui.RefreshCounts(force); // its lists' counts: the notables, professions, states...
 
         bool animate = AvailableActions == 0;
         if (force || animate != nextTurnAnimated)
