@@ -101,6 +101,30 @@ public class BuildingActionTests
         Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
     }
 
+    // A notable: the herbalist's event (a lucky Health event, brought by the designers' test command with its animation)
+    // makes a pip the village's herbalist, whose gem lowers Health's scale, whose Agepedia entry tells it, counted among
+    // the notables.
+    [Fact]
+    public void TheHerbalistsEvent_MakesAPipANotable_WhoseGemLowersHealthsScale()
+    {
+        using var session = new ContinueTests.Session();
+        ContinueTests.FirstTurn(session);
+        const string gems = "call ScalesHandler.GetGemValue Creatures GameElementDefinitions/ScaleDefinition/Health True";
+        Assert.Contains(gems + "\n0\n", session.Send(gems));
+        string herbalist = Regex.Match(TestEvent(session, "TestEventExecutionWithAnimCO", "Health_Herbalist"), @"textUI: (\w+) is now the village's Herbalist").Groups[1].Value;
+        Assert.NotEqual("", herbalist);
+        Assert.Contains(gems + "\n1\n", session.Send(gems));
+        ContinueTests.RightButtonUntil(session, "WorldReposition/C_Pip_" + herbalist, "feedbackListUI/item(Clone)/textUI: Herbalist");
+        string entry = session.Send("mouse UIDynamicDefsAssigned/AssignedDefsInfo/feedbackListUI/item(Clone)", "wait 1", "key Mouse1", "wait 2", "screen");
+        Assert.Contains("Eventopedia/sectionTitleTextUI: Notables", entry);
+        Assert.Contains("Eventopedia/description/textName: Herbalist", entry);
+        Assert.Contains("scaleBonusUI/feedbackListUI/item/textUI: 1 Care on its scale", entry);
+        // the actions UI counts him among the notables once it counts again (after an action, or the turn)
+        session.Send("click Eventopedia/CloseButton", "wait 1");
+        Assert.Contains("vipsDict/ActionsUI_Pips_VIP_Herbalist/textUI: 1", ContinueTests.PassTurn(session));
+        Assert.DoesNotMatch(new Regex(@"^\w+Exception\b", RegexOptions.Multiline), session.Log());
+    }
+
     /// <summary>Brings an event with one of the designers' test commands (TConfig's), closes what it shows; returns the
     /// game log then.</summary>
     internal static string TestEvent(ContinueTests.Session session, string command, string eventName)

@@ -31,8 +31,9 @@ public class ScalesTests
         Assert.Contains("Game/gameLogGUI/instancePrefab(Clone)/textUI: Cold rises", shown);
         string log = ContinueTests.GameLog(session);
         Assert.Contains("textUI: The Crows has come", log);
-        // the day before, Health's first risk: the fever or the sickness, or, prevented by the village's defence, the herbs
-        Assert.Matches("textUI: The (Fever|Sickness|Healing Herbs) has come", log);
+        // the day before, Health's first risk: the fever or the sickness, or, prevented by the village's defence, a lucky
+        // event, the herbs or the herbalist
+        Assert.Matches("textUI: The (Fever|Sickness|Healing Herbs|Herbalist) has come", log);
         // the herbs' choice: its first path (ClosePopup's click), a remedy, lowers Health's threat
         if (log.Contains("The Healing Herbs has come")) Assert.Contains("textUI: Sickness falls", log);
         // the prophecy's button opens the tree, where the crows, come, show their details under the pointer
