@@ -602,7 +602,8 @@ namespace TribeCodePlayer
             // the recaps' buttons beside the common buttons: the unlocks' recap (its opener finds it) and the pips' (the creatures recap's panel)
             game.recapButtonsMenu = Wiring.NewObject("recapButtonsMenu", game.transform).AddComponent<RecapButtonsMenu>();
             Wiring.NewObject("unlocksRecapButton", game.recapButtonsMenu.transform).AddComponent<OpenUnlockRecapButton>();
-            Wiring.NewObject("creaturesRecapButton", game.recapButtonsMenu.transform).AddComponent<OpenMenuButton>().panel = Get<CreaturesRecapMenu>(made).gameObject.AddComponent<MessagePanel>();
+            var pipsRecap = Get<CreaturesRecapMenu>(made);
+            Wiring.NewObject("creaturesRecapButton", game.recapButtonsMenu.transform).AddComponent<OpenMenuButton>().panel = pipsRecap.gameObject.AddComponent<MessagePanel>();
             // the unlocks' recap's templates, in the scene as the menu clones each beside itself: the title row with its header
             // cell, the row with its cell (a row's clones keep their own cells); then its close button
             var unlocksRecap = Get<UnlocksRecapMenu>(made);
@@ -612,7 +613,6 @@ namespace TribeCodePlayer
             unlocksRecap.rowCellPrefab = Wiring.NewObject("cell", unlocksRecap.rowPrefab.transform, false).AddComponent<ValuedIconUI>();
             Wiring.NewObject("closeButton", unlocksRecap.transform).AddComponent<CloseMessageMenuButton>();
             // the pips' recap: a pip's details, in the scene in the list that its clones join
-            var pipsRecap = Get<CreaturesRecapMenu>(made);
             pipsRecap.creatureInfoUIPrefab = Wiring.NewObject("creatureRecapInfoUI", Wiring.NewObject("list", pipsRecap.transform).transform).AddComponent<CreatureRecapInfoUI>();
             // the next-day button, and the panel the code shows when it suggests waiting, with the button that confirms
             Wiring.NewObject("nextDayButton", game.guiMain.transform).AddComponent<NextDayButton>();
