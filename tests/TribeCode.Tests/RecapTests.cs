@@ -21,9 +21,7 @@ public class RecapTests
         int EventsEncountered() => int.Parse(Regex.Match(Open("unlocksRecapButton", "UnlocksRecapMenu/closeButton"),
             @"EventDefinition/textUI: Events\r?\n.*/cell\(Clone\)/textUI: (\d+)").Groups[1].Value);
         int before = EventsEncountered();
-        session.Send("call TConfig.TestEventExecutionCO GameElementDefinitions/EventDefinition/Health_Fever", "wait 20");
-        ContinueTests.CloseAll(session, session.Send("screen"), 10, 2);
-        string died = Regex.Match(ContinueTests.GameLog(session), @"textUI: (\w+) died: Killed").Groups[1].Value;
+        string died = Regex.Match(BuildingActionTests.TestEvent(session, "TestEventExecutionCO", "Health_Fever"), @"textUI: (\w+) died: Killed").Groups[1].Value;
         Assert.Equal(before + 1, EventsEncountered());
         var pips = Regex.Matches(Open("creaturesRecapButton", "CreaturesRecapMenu/CloseMessageMenuButton"), @"nameTextUI/textUi: (\w+)")
             .Select(m => m.Groups[1].Value).ToList();
