@@ -19,6 +19,9 @@ namespace Steamworks
 
         static List<Entry> Sorted(SteamLeaderboard_t board) => boards[(int)board.m_SteamLeaderboard - 1].OrderByDescending(e => e.score).ToList();
 
+        // The user's rank on the board (from 1), 0 with no entry.
+        static int UserRank(SteamLeaderboard_t board) => Sorted(board).FindIndex(e => e.user.m_SteamID == SteamAPI.User.m_SteamID) + 1;
+
         static SteamAPICall_t Downloaded(SteamLeaderboard_t board, IEnumerable<Entry> entries)
         {
             downloads.Add(entries.ToList());
@@ -41,11 +44,11 @@ namespace Steamworks
         public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)
         {
             List<Entry> board = boards[(int)hSteamLeaderboard.m_SteamLeaderboard - 1];
-            int previous = Sorted(hSteamLeaderboard).FindIndex(e => e.user.m_SteamID == SteamAPI.User.m_SteamID) + 1;
+            int previous = UserRank(hSteamLeaderboard);
             board.RemoveAll(e => e.user.m_SteamID == SteamAPI.User.m_SteamID);
             board.Add(new Entry { user = SteamAPI.User, score = nScore, details = pScoreDetails.Take(cScoreDetailsCount).ToArray() });
             return SteamAPI.Call(new LeaderboardScoreUploaded_t { m_bSuccess = 1, m_hSteamLeaderboard = hSteamLeaderboard, m_nScore = nScore, m_bScoreChanged = 1,
-                m_nGlobalRankNew = Sorted(hSteamLeaderboard).FindIndex(e => e.user.m_SteamID == SteamAPI.User.m_SteamID) + 1, m_nGlobalRankPrevious = previous });
+                m_nGlobalRankNew = UserRank(hSteamLeaderboard), m_nGlobalRankPrevious = previous });
         }
 
         // The entries ranked nRangeStart to nRangeEnd (from 1). The user has no friends but themself, who has every entry here.
