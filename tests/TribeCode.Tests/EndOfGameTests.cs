@@ -50,8 +50,9 @@ public class EndOfGameTests
         Assert.Matches(@"endGameUnlockMenu/scoreTr/row10/textUI: [1-9]", shown);
         Assert.Contains("endGameUnlockMenu/namesTr/row1/textUI: Turns", shown);
         Assert.DoesNotContain("textUI: Doomsday called", shown); // its row waits for the tower, which a won game unlocks
-        Assert.Contains("highScoreHandler/screen/dropdownElder",
-            session.Send("click Game/guiMain/endGameUnlockMenu/SelectableFocusGroup/CloseButton", "wait 10", "screen"));
+        string scores = session.Send("click Game/guiMain/endGameUnlockMenu/SelectableFocusGroup/CloseButton", "wait 10", "screen");
+        Assert.Contains("highScoreHandler/screen/dropdownElder", scores);
+        Assert.Contains("highScoreHandler/screen/dropdownDifficulty/valueText: Hard", scores); // the board listed: the game's
         string slot = session.Send("click Game/highScoreHandler/screen/SelectableFocusGroup/CloseButton", "wait 5", "screen");
         Assert.Contains("phase: CurrentGameSlot", slot);
         Assert.DoesNotContain("highScoreHandler/screen/dropdown", slot);

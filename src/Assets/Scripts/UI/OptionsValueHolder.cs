@@ -41,7 +41,20 @@ public abstract class OptionsValueHolder<T> : OptionsValueHolder
         Apply();
     }
 
-    public T Value => currentValue;
+    /// <summary>The value chosen in the menu. An option without key holds none of its own: it reads the game's again
+    /// (InitParameters), unless a choice made in the menu waits for the Apply button.</summary>
+    public T Value
+    {
+        get
+        {
+            if (string.IsNullOrEmpty(options_key) && (!applyManually || EqualityComparer<T>.Default.Equals(currentValue, appliedValue)))
+            {
+                InitParameters();
+                currentValue = appliedValue = defaultValue;
+            }
+            return currentValue;
+        }
+    }
 
     /// <summary>The value chosen in the menu: applied now unless the option waits for the Apply button.</summary>
     public void SetValue(T value)
