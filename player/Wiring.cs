@@ -116,7 +116,7 @@ namespace TribeCodePlayer
                             for (int j = i + 5; j <= i + 8 && j + 9 < il.Length; j++)
                                 if (Called(t, il, j)?.Name == nameof(UIList.GetItem) && (il[j + 5] == 0x74 || il[j + 5] == 0x75) && TypeAt(t, il, j + 6) is Type item)
                                 {
-                                    listItemInCode[uiList] = (item, new List<Type>());
+                                    listItemInCode[uiList] = (item, listItemInCode.TryGetValue(uiList, out var known) ? known.gotten : new List<Type>());
                                     // kept in a local (stloc), whose GetComponent<T>() (ldloc; call) asks the item's object for T
                                     int local = il[j + 10] >= 0x0A && il[j + 10] <= 0x0D ? il[j + 10] - 0x0A : il[j + 10] == 0x13 ? il[j + 11] : -1;
                                     for (int k = j + 11; local >= 0 && k + 6 < il.Length; k++)
