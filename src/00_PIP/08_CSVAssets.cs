@@ -249,7 +249,7 @@ public partial class CSVAssetInterpreter
                 {
                     var t = GetOrGenerateTrait<SSSusceptible_CreatureTrait>(ref trait, path, finalName);
                     if (bonus == 0) bonus = 1;
-                    t.probabilityBonus = -bonus;
+                    t.probabilityBonus = bonus * (traitName == "sssusceptible" ? 1 : -1);
                 }
                 else
                 {
