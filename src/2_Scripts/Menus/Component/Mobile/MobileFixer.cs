@@ -14,7 +14,7 @@ public class MobileFixer : MonoBehaviour {
         if (!(Config.TEST_MOBILE_IN_EDITOR)) {
             gameObject.SetActiveFast(false);
         } else {
-            gameObject.SetActiveFast(false);
+            gameObject.SetActiveFast(true);
         }
     }
 }
