@@ -187,7 +187,7 @@ public static class DataLoader
         bool ignoreExpansions = false, bool forceRegeneration = false)
     {
         yield return LoadAllGameDefinitionsFromBundle("jobs", list,
-            loadedJobs, loadedJobs_ignoreExpansions, ignoreExpansions);
+            loadedJobs, loadedJobs_ignoreExpansions, ignoreExpansions, forceRegeneration);
     }
 
     public static List<JobDefinition> LoadAllJobDefinitions(bool ignoreExpansions = false,
@@ -202,7 +202,7 @@ public static class DataLoader
         bool ignoreExpansions = false, bool forceRegeneration = false)
     {
         yield return LoadAllGameDefinitionsFromBundle("vips", list,
-            loadedVIPs, loadedVIPs_ignoreExpansions, ignoreExpansions);
+            loadedVIPs, loadedVIPs_ignoreExpansions, ignoreExpansions, forceRegeneration);
     }
 
     public static List<VipDefinition> LoadAllVIPDefinitions(bool ignoreExpansions = false,
@@ -217,7 +217,7 @@ public static class DataLoader
         bool ignoreExpansions = false, bool forceRegeneration = false)
     {
         yield return LoadAllGameDefinitionsFromBundle("morphs", list,
-            loadedMorphs, loadedMorphs_ignoreExpansions, ignoreExpansions);
+            loadedMorphs, loadedMorphs_ignoreExpansions, ignoreExpansions, forceRegeneration);
     }
 
     public static List<MorphDefinition> LoadAllMorphDefinitions(bool ignoreExpansions = false,
@@ -232,7 +232,7 @@ public static class DataLoader
         bool ignoreExpansions = false, bool forceRegeneration = false)
     {
         yield return LoadAllGameDefinitionsFromBundle("classes", list,
-            loadedClasses, loadedClasses_ignoreExpansions, ignoreExpansions);
+            loadedClasses, loadedClasses_ignoreExpansions, ignoreExpansions, forceRegeneration);
     }
 
     public static List<ClassDefinition> LoadAllClassDefinitions(bool ignoreExpansions = false,
@@ -247,7 +247,7 @@ public static class DataLoader
         bool ignoreExpansions = false, bool forceRegeneration = false)
     {
         yield return LoadAllGameDefinitionsFromBundle("actions", list,
-            loadedActions, loadedActions_ignoreExpansions, ignoreExpansions);
+            loadedActions, loadedActions_ignoreExpansions, ignoreExpansions, forceRegeneration);
     }
 
     public static List<ActionDefinition> LoadAllActionDefinitions(bool ignoreExpansions = false,
@@ -262,7 +262,7 @@ public static class DataLoader
         bool ignoreExpansions = false, bool forceRegeneration = false)
     {
         yield return LoadAllGameDefinitionsFromBundle("races", list,
-            loadedRaces, loadedRaces_ignoreExpansions, ignoreExpansions);
+            loadedRaces, loadedRaces_ignoreExpansions, ignoreExpansions, forceRegeneration);
     }
 
     public static List<RaceDefinition> LoadAllRaceDefinitions(bool ignoreExpansions = false,
@@ -282,7 +282,7 @@ public static class DataLoader
         bool ignoreExpansions = false, bool forceRegeneration = false)
     {
         yield return LoadAllGameDefinitionsFromBundle("labels", list,
-            loadedLabels, loadedLabels_ignoreExpansions, ignoreExpansions);
+            loadedLabels, loadedLabels_ignoreExpansions, ignoreExpansions, forceRegeneration);
     }
 
     public static List<LabelDefinition> LoadAllLabelDefinitions(bool ignoreExpansions = false,
@@ -302,7 +302,7 @@ public static class DataLoader
         bool ignoreExpansions = false, bool forceRegeneration = false)
     {
         yield return LoadAllGameDefinitionsFromBundle("mechanics", list,
-            loadedMechanics, loadedMechanics_ignoreExpansions, ignoreExpansions);
+            loadedMechanics, loadedMechanics_ignoreExpansions, ignoreExpansions, forceRegeneration);
     }
 
     public static List<MechanicDefinition> LoadAllMechanicsDefinitions(bool ignoreExpansions = false,
@@ -473,7 +473,7 @@ public static class DataLoader
         bool ignoreExpansions = false, bool forceRegeneration = false)
     {
         yield return LoadAllGameDefinitionsFromBundle("elders", list,
-            loadedElders, loadedElders_ignoreExpansions, ignoreExpansions);
+            loadedElders, loadedElders_ignoreExpansions, ignoreExpansions, forceRegeneration);
     }
 
     public static List<ElderDefinition> LoadAllElderDefinitions(bool ignoreExpansions = false,
@@ -613,6 +613,7 @@ public static class DataLoader
             }
 
             Object[] objects = assetsRequest.allAssets;
+            bundle.Unload(false);
 
             list.Clear();
             foreach (Object o in objects)
@@ -624,6 +625,7 @@ public static class DataLoader
                 }
             }
 
+            yield return CheckPostDataDefsLoad(list);
             yield break;
         }
 
@@ -735,6 +737,7 @@ public static class DataLoader
             }
 
             Object[] objects = request.allAssets;
+            bundle.Unload(false);
 
             list.Clear();
             foreach (Object o in objects)

@@ -20,6 +20,8 @@ namespace UnityEngine
             request.Complete();
             return request;
         }
+
+        public void Unload(bool unloadAllLoadedObjects) { }
     }
 
     public class AssetBundleCreateRequest : AsyncOperation
