@@ -28,6 +28,9 @@ public class CreaturePicker : MonoSingleton<CreaturePicker>, IClearable
     // List of all creatures that can be picked.
     private List<Pipo> allPickables;
 
+    // Running building-picking coroutine, if any.
+    private Coroutine buildingPickingCO;
+
 
     // The building associated with this picking stage.
     public Building actionBuilding;
@@ -75,8 +78,8 @@ public class CreaturePicker : MonoSingleton<CreaturePicker>, IClearable
             text = LocalizationEngine.GetText(actionLocKey);
         }
         this.PickingInstructionsUIGo.SetActiveFast(true);
-        this.PickingInstructionsUI.Text = LocalizationEngine.GetText("pick_choice", new string[] { nToPick.ToString(), text });
         nToPick = Mathf.Min(nToPick, workers.Count());
+        this.PickingInstructionsUI.Text = LocalizationEngine.GetText("pick_choice", new string[] { nToPick.ToString(), text });
         this.actionBuilding = actionBuilding;
         this.nToPick = nToPick;
         this.workAction = workAction;
@@ -120,11 +123,10 @@ public class CreaturePicker : MonoSingleton<CreaturePicker>, IClearable
         UnityEngine.Debug.LogError($"[Picking] END CREATURE PICKING");
 
         this.IsCreaturePicking = false;
-        if (actionBuilding != null)
-            foreach (Pipo worker in this.allPickables)
-            {
-                worker.UnsetPickable();
-            }
+        foreach (Pipo worker in this.allPickables)
+        {
+            worker.UnsetPickable();
+        }
         foreach (Creature creature in Game.I.creaturesHandler.GetAllCreatures())
         {
             creature.enabled = true;
@@ -148,7 +150,7 @@ public class CreaturePicker : MonoSingleton<CreaturePicker>, IClearable
         {
             UnityEngine.Debug.LogError($"Must find a building!");
             this.IsBuildingPicking = true;
-            this.StartCoroutine(WaitForBuildingPickingCO());
+            this.buildingPickingCO = this.StartCoroutine(WaitForBuildingPickingCO());
             return;
         }
 
@@ -208,7 +210,7 @@ public class CreaturePicker : MonoSingleton<CreaturePicker>, IClearable
         if (!b.CanBeActivated_NotAlreadyActive(false))
             return false;
 
-        foreach (var pip in this.allPickables)
+        foreach (var pip in this.pickList.OfType<Pipo>())
         {
             if (!b.CanWorkHere(pip, this.workAction))
                 return false;
@@ -225,11 +227,16 @@ public class CreaturePicker : MonoSingleton<CreaturePicker>, IClearable
         this.EndCreaturePicking();
         this.EndBuildingPicking();
         this.FinalizePicking();
+        this.PickingInstructionsUIGo.SetActiveFast(false);
     }
     public void FinalizePicking()
     {
         base.StopCoroutine(this.WaitForCreaturePickingCO());
-        base.StopCoroutine(this.WaitForBuildingPickingCO());
+        if (this.buildingPickingCO != null)
+        {
+            base.StopCoroutine(this.buildingPickingCO);
+            this.buildingPickingCO = null;
+        }
     }
 
 
