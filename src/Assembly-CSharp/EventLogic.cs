@@ -347,6 +347,7 @@ public abstract class EventLogic : MonoBehaviour
                     EventEffect ef = effects[j];
                     choiceActionValue += ef.EstimatedActionValue(targetInstances);
                 }
+                eventActionValue += choiceActionValue;
             }
         } else {
             for (int i = 0; i < effects.Length; i++) {
