@@ -67,6 +67,7 @@ public class UnlocksMenu : MessagePanel, IClearable
 
         var defs = DefinitionsHelper.GetAllDefinitions<MechanicDefinition>(GameDefinitionType.MechanicDefinition, false, true);
         defs.SortBy(x => x.AutoSort);
+        defs = defs.Where(x => x.CheckCanBeUnlocked_ShowInDemo() && x.IsUniqueVersionAvailable()).ToList();
 
         int order = 0;
         Placeholders.Clear();
@@ -112,7 +113,7 @@ public class UnlocksMenu : MessagePanel, IClearable
                     }
                 }
 
-                if (!def.IsUnlocked() && firstLockedPlaceholder == null)
+                if (!sameOrderAsNext && (!def.IsUnlocked() || (sameOrderAsPrevious && !defs[index - 1].IsUnlocked())) && firstLockedPlaceholder == null)
                 {
                     firstLockedPlaceholder = Placeholders.Last();
                 }
