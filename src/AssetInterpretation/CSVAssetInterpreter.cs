@@ -246,7 +246,7 @@ public partial class CSVAssetInterpreter
 
         def.requiredMinPips = ParseInt(eventConstraintMinPips);
 
-        if (def.preferredPips == 100)
+        if (ParseInt(eventConstraintPreferredPips) == 100)
         {
             def.GetExactlyOneOther = true;
             def.preferredPips = 1;
@@ -562,7 +562,7 @@ public partial class CSVAssetInterpreter
         switch (eventEffectTarget == "def" ? (eventEffectParam1 == "building" ? "building" : "pip") : eventEffectTarget)
         {
             case "creature":
-                if (!(currentEventLogic is CreatureEventLogic))
+                if (currentEventLogic != null && !(currentEventLogic is CreatureEventLogic))
                 {
                     Cat.Debug.LogWarning("Event logic " + eventLogicInstance.name + " does not have Creature EL! Instead has " + currentEventLogic.GetType().Name);
                     UnityEngine.Object.DestroyImmediate(currentEventLogic);
@@ -572,7 +572,7 @@ public partial class CSVAssetInterpreter
             case "pip":
             case "resource":
             case "pipchild":
-                if (!(currentEventLogic is PipoEventLogic))
+                if (currentEventLogic != null && !(currentEventLogic is PipoEventLogic))
                 {
                     Cat.Debug.LogWarning("Event logic " + eventLogicInstance.name + " does not have Pipo EL! Instead has " + currentEventLogic.GetType().Name);
                     UnityEngine.Object.DestroyImmediate(currentEventLogic);
@@ -581,7 +581,7 @@ public partial class CSVAssetInterpreter
                 break;
             case "resourcebuilding":
             case "building":
-                if (!(currentEventLogic is BuildingEventLogic))
+                if (currentEventLogic != null && !(currentEventLogic is BuildingEventLogic))
                 {
                     Cat.Debug.LogWarning("Event logic " + eventLogicInstance.name + " does not have Building EL! Instead has " + currentEventLogic.GetType().Name);
                     UnityEngine.Object.DestroyImmediate(currentEventLogic);
@@ -590,7 +590,7 @@ public partial class CSVAssetInterpreter
                 break;
 
             case "terrain":
-                if (!(currentEventLogic is TerrainEventLogic))
+                if (currentEventLogic != null && !(currentEventLogic is TerrainEventLogic))
                 {
                     Cat.Debug.LogWarning("Event logic " + eventLogicInstance.name + " does not have Terrain EL! Instead has " + currentEventLogic.GetType().Name);
                     UnityEngine.Object.DestroyImmediate(currentEventLogic);
@@ -600,7 +600,7 @@ public partial class CSVAssetInterpreter
             case "scale":
                 if (eventEffectSubtype == "pip")
                 {
-                    if (!(currentEventLogic is PipoEventLogic))
+                    if (currentEventLogic != null && !(currentEventLogic is PipoEventLogic))
                     {
                         Cat.Debug.LogWarning("Event logic " + eventLogicInstance.name + " does not have Pipo EL! Instead has " + currentEventLogic.GetType().Name);
                         UnityEngine.Object.DestroyImmediate(currentEventLogic);
@@ -609,7 +609,7 @@ public partial class CSVAssetInterpreter
                 }
                 else
                 {
-                    if (!(currentEventLogic is VoidEventLogic))
+                    if (currentEventLogic != null && !(currentEventLogic is VoidEventLogic))
                     {
                         Cat.Debug.LogWarning("Event logic " + eventLogicInstance.name + " does not have Void EL! Instead has " + currentEventLogic.GetType().Name);
                         UnityEngine.Object.DestroyImmediate(currentEventLogic);
