@@ -27,12 +27,15 @@ public class TitleScreenButtonsHandler : MonoSingleton<TitleScreenButtonsHandler
 
     void HideAll()
     {
+        loadAvailableButtonsGo.SetActive(false);
         loadUnaivalableButtonsGo.SetActive(false);
     }
 
     public void ShowLoadAvailableButtons()
     {
         HideAll();
+
+        loadAvailableButtonsGo.SetActive(true);
 
         HighScore loadedGameStats = Game.I.highScoreHandler.LoadGameProgress(-1);
         loadGameProgress.SetProgress(loadedGameStats);
