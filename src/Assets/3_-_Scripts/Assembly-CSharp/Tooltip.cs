@@ -93,7 +93,10 @@ public class Tooltip : GameUIElement
             if (timeOn > timeForAdditionalInfo)
             {
                 shownAdditionalInfo = true;
-                SetText(baseText + "\n" + additionalText.HTMLColor("#C0C0C0"));
+                if (!string.IsNullOrEmpty(additionalText))
+                {
+                    SetText(baseText + "\n" + additionalText.HTMLColor("#C0C0C0"));
+                }
             }
         }
     }
