@@ -883,7 +883,10 @@ public class ResearchHandler : MonoBehaviour, IClearable
 
         }
 
-        containerCurrentPoints[container.Id] = _currentPoints;
+        if (container != null)
+        {
+            containerCurrentPoints[container.Id] = _currentPoints;
+        }
 
         StartCoroutine(researchBarGUI.AdvanceCompletionCO(rPoints, addedPoints, targetPoints, _currentIsCompleted));
     }
@@ -1032,7 +1035,7 @@ public class ResearchHandler : MonoBehaviour, IClearable
             }
             var def = Game.I.buildingsHandler.GetDefinitionByID(defID);
 
-            if (SkipResearchPaths(def))
+            if (def == null || SkipResearchPaths(def))
             {
                 continue;
             }
