@@ -66,7 +66,7 @@ public class UIEventChoice: InteractableUIElement
         chosenChoiceEffectUI.effectsRecapUI.GetComponent<ActualContentFitter>().Trigger();
         chosenChoiceEffectUI.GetComponent<ActualContentFitter>().Trigger();
 
-        actionButton.SetInteractable(true);
+        if (index == 0) actionButton.SetInteractable(true);
         if (eChoice.name == "yesGo_SANTA" && index ==0) // yes, BAD, but the best I can think of
         {
             DissipateResourcesAtPipoEffect.FORCE_PASS_CHECK = true;
