@@ -186,7 +186,7 @@ public class EventsTreeMenu : MonoBehaviour
 
         int CurrentDay = Game.CurrentDay;
         pageIndex = IndexOfPage(PageForDay(CurrentDay));
-        if (showNextPageToo)
+        if (showNextPageToo && pageIndex != -1)
         {
             pageIndex++;
         }
@@ -387,6 +387,7 @@ public class EventsTreeMenu : MonoBehaviour
         if (InPage(apocStartTurn))
         {
             apocalypseLineUI.anchoredPosition = new Vector2(0f, PadY(Mod(apocStartTurn)));
+            apocalypseLineUI.gameObject.SetActive(true);
         }
         else
         {
@@ -857,7 +858,7 @@ public class EventsTreeMenu : MonoBehaviour
         instanceDict[prediction] = time;
         instanceSequence.Add(time);
 
-        if (prediction.IsPassed() && ShowWeatherBars && prediction.Event.IsWeather())
+        if (prediction.IsPassed() && ShowWeatherBars && prediction.Event != null && prediction.Event.IsWeather())
         {
             time.weatherBar.gameObject.SetActive(true);
             time.weatherBar.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, prediction.TurnsDuration * ySpanPerTurn);
@@ -879,7 +880,7 @@ public class EventsTreeMenu : MonoBehaviour
     private int AddedActualTurnsForApocalypse => YearController.I.SeasonSequence.Periods.Last().ActualTurns;
 
 
-    public bool ShowNextPage { set => showNextPageToo = true; }
+    public bool ShowNextPage { set => showNextPageToo = value; }
 
     public IEnumerator AnimateEntranceCO(bool _showNextPageToo = true, bool _showAllPages = false, bool _popStuffIn = false)
     {
@@ -970,9 +971,9 @@ public class EventsTreeMenu : MonoBehaviour
 
     IEnumerator PopTabsIn(float period)
     {
-        float delay = period / instanceSequence.Count;
         var buttons = tabGroupPages.buttons;
         buttons = buttons.GetRange(0, MaxPages());
+        float delay = period / buttons.Count;
         foreach (var button in buttons)
         {
             button.Show();
