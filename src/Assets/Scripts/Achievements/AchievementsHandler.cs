@@ -28,7 +28,7 @@ public class AchievementsHandler {
 		}
 
 		foreach (AchievementData d in achievementDatas) {
-			if (d.definition.logic == logic && !d.IsComplete()) {
+			if (d.definition.logic == logic && !d.alreadyComplete) {
 				TriggerCompletion (d);
 			}
 		}
