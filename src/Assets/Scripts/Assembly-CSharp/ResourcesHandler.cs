@@ -89,7 +89,7 @@ public class ResourcesHandler : MonoBehaviour, IClearable
         {
             int totalAccumulated = Game.I.resourcesHandler.ThisTurnTotalResources;
             int num = Game.I.resourcesHandler.CurrentResourceCap - totalAccumulated;
-            addedValue = Mathf.Min(addedValue, num);
+            addedValue = Mathf.Min(addedValue, Mathf.Max(0, num));
         }
         return prevValue + addedValue;
     }
@@ -517,7 +517,7 @@ public class ResourcesHandler : MonoBehaviour, IClearable
         {
             foreach (ResourceType resourceType in ResourceType.ExpandTypeIntoCache(_type))
             {
-                if (_type.MatchesExpansions && resourceContainers[_type.ID].Has(amount))
+                if (resourceType.MatchesExpansions && resourceContainers[resourceType.ID].Has(amount))
                     return true;
             }
         }
