@@ -112,6 +112,11 @@ public static class TextAnimationUtils
     /// <param name="indent"></param>
     public static void SetLineIndent(TMP_TextInfo textInfo, int charIndex, float indent)
     {
+        if (charIndex >= textInfo.characterCount || charIndex < 0 || !textInfo.characterInfo[charIndex].isVisible)
+        {
+            return;
+        }
+
         var meshInfoIndex = textInfo.characterInfo[charIndex].materialReferenceIndex;
         var vertices = textInfo.meshInfo[meshInfoIndex].vertices;
 
