@@ -234,7 +234,7 @@ public partial class CSVAssetInterpreter
                 break;
 
             case "css":
-                ParsePipCSS(pipSelectionFilters, selectName, selectSubtype);
+                ParsePipCSS(pipSelectionFilters, selectName, selectBonus);
                 break;
 
             case "state":
@@ -279,7 +279,7 @@ public partial class CSVAssetInterpreter
             }
             else
             {
-                filters.withCSS = creature_ss_dict.SafeGet("css_" + eventSelectType);
+                filters.withCSS = creature_ss_dict.SafeGet("css_" + type);
             }
         }
     }
@@ -398,7 +398,7 @@ public partial class CSVAssetInterpreter
     {
         string[] terrFilters = joinedString.Split('_');
 
-        ParseTerrainFilters(terrainSelectionFilters, terrFilters[0], terrFilters[1], terrFilters.Length > 2 ? terrFilters[2] : "");
+        ParseTerrainFilters(terrainSelectionFilters, terrFilters.Length > 1 ? terrFilters[0] : "def", terrFilters.Length > 1 ? terrFilters[1] : terrFilters[0], terrFilters.Length > 2 ? terrFilters[2] : "");
     }
 
     static void ParseTerrainFilters(TerrainSelectionFilters terrainSelectionFilters, string selectSubtype, string selectName, string eventSelectBonus)
@@ -524,7 +524,10 @@ public partial class CSVAssetInterpreter
                         removeTagEffect.tag = parsedTags[0].ToLower();
 
                         var label = labels_dict.SafeGet("label_" + removeTagEffect.tag);
-                        removeTagEffect.linkType = label.TagLinkType;
+                        if (label != null)
+                        {
+                            removeTagEffect.linkType = label.TagLinkType;
+                        }
 
                         wantedEffects.Add(removeTagEffect);
                     }
@@ -583,7 +586,10 @@ public partial class CSVAssetInterpreter
                         def.ConnectionAssignments = new LabelDefinition[0];
 
                         var addTagEffect = FindOrAddEffect<AddTagEffect>(out EventEffect foundEffect, eventLogicInstance);
-                        addTagEffect.linkType = connAssignments[0].TagLinkType;
+                        if (connAssignments.Count > 0)
+                        {
+                            addTagEffect.linkType = connAssignments[0].TagLinkType;
+                        }
                         addTagEffect.ConnectionAssignments = connAssignments.ToArray();
                         wantedEffects.Add(addTagEffect);
                     }
@@ -615,7 +621,10 @@ public partial class CSVAssetInterpreter
                         def.ConnectionAssignments = new LabelDefinition[0];
 
                         var addTagEffect = FindOrAddEffect<AddTagEffect>(out EventEffect foundEffect, eventLogicInstance);
-                        addTagEffect.linkType = connAssignmentsInv[0].TagLinkType;
+                        if (connAssignmentsInv.Count > 0)
+                        {
+                            addTagEffect.linkType = connAssignmentsInv[0].TagLinkType;
+                        }
                         addTagEffect.ConnectionAssignments = connAssignmentsInv.ToArray();
                         wantedEffects.Add(addTagEffect);
                     }
