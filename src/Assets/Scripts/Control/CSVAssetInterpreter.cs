@@ -184,7 +184,7 @@ public partial class CSVAssetInterpreter
 				bool flag = array[i, 20] == "Choice-Auto";
 				eventDefinition2.isChoice |= flag;
 				string text10 = "";
-				text10 = eventEffectSubtype;
+				text10 = array[i, 46];
 				if (eventDefinition2.isChoice && array[i, 45] != "Choice")
 				{
 					text10 = array[i, 45];
