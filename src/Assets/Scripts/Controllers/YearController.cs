@@ -385,7 +385,7 @@ public class YearControllerData : ScriptableObject
 
                 // For testing purposes, in DEBUG mode this could be negative
                 int offsetDay = day+GConfig.I.FirstSeasonDayOffset;
-                if(offsetDay<0) { offsetDay = MonoSingleton<YearController>.I.SeasonSequence.DayInYearAt(0)+offsetDay; }
+                if(offsetDay<0) { offsetDay = MonoSingleton<YearController>.I.SeasonSequence.TotalTurnsInYearAt(0)+offsetDay; }
 
                 return MonoSingleton<YearController>.I.SeasonSequence.SeasonAt(offsetDay);
             }
@@ -395,7 +395,7 @@ public class YearControllerData : ScriptableObject
                 // For testing purposes, in DEBUG mode this could be negative
 
                 int offsetDay = day+GConfig.I.FirstSeasonDayOffset;
-                if(offsetDay<0) { offsetDay = MonoSingleton<YearController>.I.SeasonSequence.DayInYearAt(0)+offsetDay; }
+                if(offsetDay<0) { offsetDay = MonoSingleton<YearController>.I.SeasonSequence.TotalTurnsInYearAt(0)+offsetDay; }
 
                 SeasonPeriod period = MonoSingleton<YearController>.I.SeasonSequence.PeriodAt(offsetDay);
                 return MonoSingleton<YearController>.I.SeasonSequence.Periods.ToList().IndexOf(period);
