@@ -111,7 +111,7 @@ public class BalanceHelper : MonoSingleton<BalanceHelper>
         {
             if (upToTier < 0 || bDef.tierIndex <= upToTier)
             {
-                totalAction += ScienceToResearch(bDef, sumPrerequisites) * ActionsToProduceScience();
+                totalAction += ActionsToResearch(bDef, sumPrerequisites);
             }
         }
 
@@ -135,7 +135,7 @@ public class BalanceHelper : MonoSingleton<BalanceHelper>
 
     public int ActionsToResearch(BuildingDefinition def, bool sumPrerequisites)
     {
-        int totalAction = ScienceToResearch(def, sumPrerequisites) * ActionsToProduceScience();
+        int totalAction = Mathf.CeilToInt((float)ScienceToResearch(def, sumPrerequisites) / ActionsToProduceScience());
         return totalAction;
     }
 
@@ -344,6 +344,7 @@ public class BalanceHelper : MonoSingleton<BalanceHelper>
 
     static readonly string[] headers = new string[] { "Turn", "Flow", "Pips", "Actions", "Science", "Food", "Wood", "Gems" };
     static List<List<string>> rows = new List<List<string>>();
+    static List<GameSpeedChoice> rowSpeeds = new List<GameSpeedChoice>();
 
     public void PrintTurnRecap()
     {
@@ -427,6 +428,7 @@ public class BalanceHelper : MonoSingleton<BalanceHelper>
         }
 
         rows.Add(newRow);
+        rowSpeeds.Add(Game.I.gameSpeedHandler.CurrentSpeedChoice);
 
         string[] totallySkipped = new string[headers.Length];
         {
@@ -436,7 +438,7 @@ public class BalanceHelper : MonoSingleton<BalanceHelper>
             {
                 csv += rows[i].Select(x => $"\"{x}\"").ToJoinedString(separator: ",") + "\n";
 
-                switch (Game.I.gameSpeedHandler.CurrentSpeedChoice)
+                switch (rowSpeeds[i])
                 {
                     case GameSpeedChoice.FASTEST:
                         csv += totallySkipped.Select(x => $"\"{x}\"").ToJoinedString(separator: ",") + "\n";
