@@ -153,7 +153,7 @@ public class TestEventTree : MonoBehaviour
 					var constraints = logic.GetComponents<EventConstraint>();
 					if (constraints.Any(ec => ec is HasPipsEventConstraint && (ec as HasPipsEventConstraint).pipFilters.vipDefinition != null))
 					{
-						var vipDef = (constraints.FirstOrDefault(ec => ec is HasPipsEventConstraint) as HasPipsEventConstraint).pipFilters.vipDefinition;
+						var vipDef = (constraints.FirstOrDefault(ec => ec is HasPipsEventConstraint && (ec as HasPipsEventConstraint).pipFilters.vipDefinition != null) as HasPipsEventConstraint).pipFilters.vipDefinition;
 						foreach (var otherEventDef in OtherEventDefs(eventDef))
 						{
 							if (logicsDict.ContainsKey(otherEventDef))
@@ -552,7 +552,7 @@ public class TestEventTree : MonoBehaviour
 			{
 				return; // stat for obvious, or chain predictions
 			}
-			if (forcePredicted)
+			if (forcePredicted && !success)
 			{
 				Debug.LogWarning("No class predicted, fallback to a random one");
 				
@@ -681,10 +681,13 @@ public class TestEventTree : MonoBehaviour
 
 		foreach (var eventDef in eventController.lastPapableEvents)
 		{
-			branchesDict[eventDef].Highlight(Color.cyan);
+			if (branchesDict.ContainsKey(eventDef))
+			{
+				branchesDict[eventDef].Highlight(Color.cyan);
+			}
 		}
 
-		if (latestSelectedEvent != null)
+		if (latestSelectedEvent != null && branchesDict.ContainsKey(latestSelectedEvent))
 		{
 			branchesDict[latestSelectedEvent].Highlight(Color.yellow);
 		}
