@@ -34,7 +34,7 @@ public class DifficultyHandler : MonoSingleton<DifficultyHandler>, IClearable
         get
         {
             string text = Cat.Localization.LocalizationEngine.GetText($"difficulty_{difficultyChoice}");
-            if (difficultyChoice == DifficultyChoice.IMPOSSIBLE)
+            if (difficultyChoice == DifficultyChoice.VERYHARD)
             {
                 text += " " + CurrentMasteryLevel();
             }
