@@ -212,7 +212,7 @@ public class PipSelectionFilters
                 {
                     newList.Add(p);
 
-                    var challenger = p.saveData.tagLinks.FirstOrDefault(x => x.labelId == onlyWithTagLink.ID);
+                    var challenger = p.saveData.tagLinks.FirstOrDefault(x => x.labelId == onlyWithTagLink.ID && x.isTarget && x.Other != null && x.CanOtherParticipateInEvents && x.turnsElapsed >= this.onlyWithTagLinkTurns);
                     var challengerOther = challenger.Other;
                     newList.Add(challengerOther);
                     break;
@@ -414,7 +414,7 @@ public class PipSelectionFilters
     bool FilterByClass(Pipo p)
     {
         if (classDefinition.IsNull()) return false;
-        return p.ClassDefinition != classDefinition;
+        return inverted ? p.ClassDefinition == classDefinition : p.ClassDefinition != classDefinition;
     }
 
     bool CheckCanParticipateInEvent(Pipo p)
