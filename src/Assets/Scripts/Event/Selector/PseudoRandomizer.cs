@@ -20,6 +20,7 @@ public class PseudoRandomizer
 
     public void Clear() {
         this.totalRolls = 0;
+        this.successRolls = 0;
     }
 
     public bool Roll()
