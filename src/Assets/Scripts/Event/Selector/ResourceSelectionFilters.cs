@@ -22,6 +22,9 @@ public class ResourceSelectionFilters
     [System.NonSerialized]
     Ref<string> _prettyNameRef;
 
+    [System.NonSerialized]
+    bool _prettyNameUsePlural;
+
     public void ClearLocalization()
     {
         this._prettyNameRef.Unset();
@@ -29,7 +32,7 @@ public class ResourceSelectionFilters
 
     public string GetPrettyName(bool usePlural)
     {
-        if (_prettyNameRef.isNull)
+        if (_prettyNameRef.isNull || _prettyNameUsePlural != usePlural)
         {
             string desc;
             if (selectedRandomResType != null)
@@ -57,8 +60,12 @@ public class ResourceSelectionFilters
                 desc = "TODO";
             }
 
+            if (_prettyNameRef.isNull)
+            {
+                locsToClear.Add(this);
+            }
             _prettyNameRef.Set(desc);
-            locsToClear.Add(this);
+            _prettyNameUsePlural = usePlural;
         }
         return _prettyNameRef.reference;
     }
