@@ -105,6 +105,7 @@ public class AddDefinitionTraitEventEffect : VoidEventEffect, ITagAssignmentEffe
 			if (this.TagAssignment.Trait == null)
 			{
                 Cat.Debug.LogError("UNASSIGNED TAG ASSIGNMENT FOR " + base.name);
+				return new string[0];
 			}
 			string arg0 = this.Global ? Cat.Localization.LocalizationEngine.GetText("all_buildings", new string[0]) : this.Selector.GetPrettyName(false);
 			string arg2 = this.SpecificAssignedTrait != null ? this.SpecificAssignedTrait.GetPrettyName(false) : this.TagAssignment.GetPrettyName_Default();
