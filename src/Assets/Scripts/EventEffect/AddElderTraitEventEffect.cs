@@ -71,7 +71,7 @@ public abstract class AddGameTraitEventEffect<T> : EventEffect<T>, ITagAssignmen
 			if (this.TagAssignment.Trait != null)
 			{
 				this.SpecificAssignedTrait = this.TagAssignment.SelectAndGetParameterizedTrait();
-				target.AddDynamicTrait(this.SpecificAssignedTrait, 0);
+				target.AddDynamicTrait(this.SpecificAssignedTrait, this.duration);
 			}
 		}
 		yield break;
@@ -81,6 +81,7 @@ public abstract class AddGameTraitEventEffect<T> : EventEffect<T>, ITagAssignmen
 	{
 		get
 		{
+			if (this.TagAssignment.Trait == null) return new string[0];
 			string arg0 = (this.SpecificAssignedTrait != null) ? this.SpecificAssignedTrait.GetPrettyName(false) : this.TagAssignment.GetPrettyName_Default();
 			return new string[]
 			{
