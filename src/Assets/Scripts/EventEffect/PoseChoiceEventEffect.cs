@@ -63,7 +63,7 @@ public class PoseChoiceEventEffect : VoidEventEffect
 		}
 		if (DConfig.I.autoAdvanceChoice)
 		{
-			this.PerformForChoice(UnityEngine.Random.Range(0, 1));
+			this.PerformForChoice(UnityEngine.Random.Range(0, this.GatherPaths().Count));
 		}
 		else
 		{
