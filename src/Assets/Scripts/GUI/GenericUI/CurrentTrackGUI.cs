@@ -5,6 +5,7 @@ public class CurrentTrackGUI : HidingMenuHandler
 {
     MusicController musicController;
     public TextUI textUI;
+    Coroutine showCoroutine;
 
     public override void Initialise()
     {
@@ -24,11 +25,13 @@ public class CurrentTrackGUI : HidingMenuHandler
 
     private void ChangeTrackName(object sender, string trackName)
     {
-        if (!Game.I.IsPlayTime())
+        if (!Game.I.IsPlayTime() || !Config.SHOW_CURRENT_TRACK_GUI)
             return;
         textUI.Text = trackName;
         gameObject.SetActive(true);
-        StartCoroutine(ShowRoutine());
+        if (showCoroutine != null)
+            StopCoroutine(showCoroutine);
+        showCoroutine = StartCoroutine(ShowRoutine());
     }
 
     IEnumerator ShowRoutine()
