@@ -638,6 +638,7 @@ public class BuildingDwelling : Building {
 	public Creature GetLureTarget() {
 		float distance = float.MaxValue;
 		List<Creature> allCreatures = Game.I.creaturesHandler.GetAllCreatures();
+		if (CurrentLureTarget != null && (CurrentLureTarget.InVillage || CurrentLureTarget.IsDead())) CurrentLureTarget = null;
 		for (int i = 0; i < allCreatures.Count; i++) {
 			Creature rescued = allCreatures[i];
 			if (!rescued.InVillage && rescued.Free && !rescued.IsDead()) {
