@@ -368,10 +368,11 @@ public class PredictionBattleHandler : MonoBehaviour, IPredictionBattleHandler {
             }
 
             t = 0;
+            pointerAnimPeriod = 1f;
+            if (TConfig.I.SuperFastPassTurn_RemoveWaits) pointerAnimPeriod /= 5f;
             var cbW = pointerTr.parent.GetComponent<RectTransform>().rect.width;
             bool playedAudio2 = false;
             while (t < 1f) {
-                if (TConfig.I.SuperFastPassTurn_RemoveWaits) pointerAnimPeriod /= 5f;
                 t += Time.deltaTime / pointerAnimPeriod;
                 var ratio = chanceResultAnimCurve.Evaluate(t) * (1 - normalizedRoll);
                 if (maxKick % 2 == 1) ratio = 1f - chanceResultAnimCurve.Evaluate(t) * normalizedRoll;
@@ -469,6 +470,7 @@ public class PredictionBattleHandler : MonoBehaviour, IPredictionBattleHandler {
         if (!TConfig.I.SuperFastPassTurn_PrepareAnims)
             yield return new WaitForSeconds(0.5f);
         t = 0f;
+        battleUIAnimPeriod_actual = battleUIAnimPeriod;
         if (TConfig.I.SuperFastPassTurn_RemoveWaits) battleUIAnimPeriod_actual /= 5f;
         while (t < 1f) {
             t += Time.deltaTime / battleUIAnimPeriod_actual;
@@ -581,7 +583,7 @@ public class PredictionBattleHandler : MonoBehaviour, IPredictionBattleHandler {
             actualDiffTo100 = Mathf.Max(0, diffOf100 - (int)diffOpposite);
             if (actualDiffTo100 == 0) valueAbove100 = (int)diffOpposite - diffOf100;
 
-            var difference = (diffOpposite) * ((50f) / (diffOf100 )) / 100f;
+            var difference = diffOpposite == 0 ? 0f : (diffOpposite) * ((50f) / (diffOf100 )) / 100f;
             float center = 0.5f;
             float clamp = 0f;
             return 1f - Mathf.Clamp(center + difference, clamp, 1f - clamp);
