@@ -318,7 +318,7 @@ public class DayColorHandler : MonoBehaviour, IClearable
             Debug.Log( "[DayColor] Refresh Default World Color Data" );
         }
 
-        currentDayWorldColorData = defaultWorldColor;
+        CloneData(currentDayWorldColorData, defaultWorldColor);
         RefreshColorData();
     }
 
@@ -415,6 +415,7 @@ public class DayColorHandler : MonoBehaviour, IClearable
     {
         if (toMerge.Count == 0 || toMerge.Sum(_ => _.weight) == 0)  
         {
+            CloneData(target, defaultWorldColor);
             return;
         }
 
@@ -470,7 +471,7 @@ public class DayColorHandler : MonoBehaviour, IClearable
 
         for( int i = 0; i < c1.length; i ++ )
         {
-            if( !Mathf.Approximately( c1[i].time, c2[i].time ) )
+            if( !Mathf.Approximately( c1[i].time, c2[i].time ) || !Mathf.Approximately( c1[i].value, c2[i].value ) )
             {
                 return false;
             }
@@ -612,7 +613,7 @@ public class DayColorHandler : MonoBehaviour, IClearable
 
         if( toCurve.length != fromCurve.length )
         {
-            toCurve.keys = new Keyframe [ fromCurve.length ];
+            toCurve.keys = new Keyframe [ 0 ];
             clearing = true;
         }
 
