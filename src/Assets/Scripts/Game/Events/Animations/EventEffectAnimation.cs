@@ -75,8 +75,8 @@ public class MiniAnimGroup : MonoBehaviour
                             if (target is Creature)
                             {
                                 var prevSelectedCreatures = new System.Collections.Generic.List<Creature>();
-                                foreach (var prev in data.currentTargets)
-                                    prevSelectedCreatures.Add(prev as Creature);
+                                if (data.selectedCreatures != null)
+                                    prevSelectedCreatures.AddRange(data.selectedCreatures);
                                 data.currentTargets = new System.Collections.Generic.List<GameWorldElement>() { target };
                                 data.selectedCreatures = new System.Collections.Generic.List<Creature>() { target as Creature };
                                 mini.skipAnimations = skipAnimations;
