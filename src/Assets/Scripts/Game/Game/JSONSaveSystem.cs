@@ -106,6 +106,9 @@ public class JSONSaveSystem : ISaveSystem
 
         if(stringValues.ContainsKey(k))
             stringValues.Remove(k);
+
+        if(stringObjectValues.ContainsKey(k))
+            stringObjectValues.Remove(k);
     }
     
     public void SetFloat(string k, float v)
@@ -242,6 +245,7 @@ public class JSONSaveSystem : ISaveSystem
         if (!asyncReadFileTask.IsCompletedSuccessfully)
         {
             Debug.LogError($"Task failed or canceled: {asyncReadFileTask.Exception.InnerExceptions[0]}");
+            yield break;
         }
 
         string encryptedJson = asyncReadFileTask.Result;
@@ -572,7 +576,7 @@ public class JSONSaveSystem : ISaveSystem
         if(USE_ENCRYPTION) decryptedJson = EncryptorDecryptor.EncryptDecrypt(encryptedJson);
 
 
-        Debug.Log("LOCAL - Data loaded: \n" + decryptedJson.Substring(0, 50));
+        Debug.Log("LOCAL - Data loaded: \n" + decryptedJson.Substring(0, Math.Min(50, decryptedJson.Length)));
         Debug.Log(decryptedJson);
     }
 
@@ -598,7 +602,7 @@ public class JSONSaveSystem : ISaveSystem
         {
             Debug.LogError("Exception: " + exception.Message);
             Game.I.bugReportHandler.SendErrorReport("Error while loading at " + path, true);
-            return string.Empty;
+            throw;
         }
     }
 
@@ -640,11 +644,11 @@ public class JSONSaveSystem : ISaveSystem
     public IEnumerator SaveCO()
     {
         List<object> saveList = new List<object>();
-        saveList.Add(intValues);
-        saveList.Add(boolValues);
-        saveList.Add(stringValues);
-        saveList.Add(floatValues);
-        saveList.Add(stringObjectValues);
+        saveList.Add(new Dictionary<string, int>(intValues));
+        saveList.Add(new Dictionary<string, bool>(boolValues));
+        saveList.Add(new Dictionary<string, string>(stringValues));
+        saveList.Add(new Dictionary<string, float>(floatValues));
+        saveList.Add(new Dictionary<string, string>(stringObjectValues));
 
 
         Debug.LogError(string.Format("SAVING JSON  {0} - {1} {2} {3} {4} {5}",SaveFileName, 
