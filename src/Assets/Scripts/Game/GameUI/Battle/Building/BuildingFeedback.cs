@@ -1089,7 +1089,7 @@ public class BuildingFeedback : GameUIElement
                 outputArrowPopUps[i].Hide();
                 UpdateActivationFeedback();
                 if (!building.IsBeingHovered()) HideOutResourcePopUps();
-                return;
+                continue;
             }
             else
             {
@@ -1708,7 +1708,7 @@ public class BuildingFeedback : GameUIElement
         }
         if (showActionOnly && !building.definition.IsDwelling())
         {
-            toBeShownDict[inResourcesContainerPopUp] = false;
+            toBeShownDict[outResourcesContainerPopUp] = false;
             return;
         }
         if (productionHeld) doShow = true;
