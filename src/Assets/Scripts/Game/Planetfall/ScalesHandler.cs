@@ -446,7 +446,7 @@ public class ScalesHandler : MonoBehaviour, IClearable {
 
         if (flowType != FlowType.Temp && scaleBalances[scale].PermanentValue - dValue < scale.Min) {
             Debug.LogWarning($"Trying to decrease scale {scale} below its min! Forcing at min");
-            dValue = scale.Min - scaleBalances[scale].PermanentValue;
+            dValue = scaleBalances[scale].PermanentValue - scale.Min;
             if (dValue == 0) {
                 return;
             }
@@ -486,7 +486,7 @@ public class ScalesHandler : MonoBehaviour, IClearable {
             if (value > 0) {
                 Increase(scale, value, FlowType.Flow);
             } else {
-                Decrease(scale, value, FlowType.Flow);
+                Decrease(scale, -value, FlowType.Flow);
             }
         }
 
@@ -551,7 +551,7 @@ public class ScalesHandler : MonoBehaviour, IClearable {
     public float GetTotGemValue(ScaleDefinition scale, bool forLowering, bool asProduction, bool ignoreAddedWeirdBug = false) {
         int cacheKey = 0;
         if (UIScaleBalance.SHARED_REFRESH_GEM_TOTALS) {
-            cacheKey = (scale.ID * 10000) + (forLowering ? 1000 : 0) + (asProduction ? 100 : 0);
+            cacheKey = (scale.ID * 10000) + (forLowering ? 1000 : 0) + (asProduction ? 100 : 0) + (ignoreAddedWeirdBug ? 10 : 0);
             if (GetTotGemValue_cache.TryGetValue(cacheKey, out var val)) {
                 return val;
             }
