@@ -1719,6 +1719,7 @@ public class Creature: GameWorldElement, ISaveable, IGameplayElement {
 
 		if(!move.CanPerform(_movementBehaviourContext)) {
 			Debug.LogError(name+" cannot perform move "+move.name);
+			move.IsPlaying = false;
 			yield break;
 		}
 
@@ -1930,8 +1931,8 @@ public class Creature: GameWorldElement, ISaveable, IGameplayElement {
 				Debug.LogError($"{name} - Course is now: {nextMove.GetType().Name} duration {nextMove.maxDuration}");
 			}
 
-			currentMoveCo = StartCoroutine(Play_MovementCO(nextMove));
 			nextMove.IsPlaying = true;
+			currentMoveCo = StartCoroutine(Play_MovementCO(nextMove));
 
 			if(DEBUG_COURSES) {
 				Debug.LogError(name+" - Wait for current move... "+nextMove);
@@ -3065,7 +3066,7 @@ public class Creature: GameWorldElement, ISaveable, IGameplayElement {
 			p1.StopSpeaking();
 			p1.SetAnimation(AnimChoice.Idle);
 
-			p1.SetAnimationRandom();
+			p2.SetAnimationRandom();
 			p2.StartSpeakingRandom();
 			yield return new WaitForSeconds(1f);
 			p2.StopSpeaking();
@@ -3562,12 +3563,12 @@ public class Creature: GameWorldElement, ISaveable, IGameplayElement {
 		if(specialStates.Count == 0) return null;
 
 		int hPriority = 0;
-		CreatureSpecialStateLogic hVisualSS = specialStates[0];
+		CreatureSpecialStateLogic hVisualSS = null;
 
 		foreach(var ss in specialStates) {
 			if(!condition.Invoke(ss.cssDef)) continue;
 
-			if(ss.cssDef.visualPriority > hPriority) {
+			if(hVisualSS == null || ss.cssDef.visualPriority > hPriority) {
 				hPriority = ss.cssDef.visualPriority;
 				hVisualSS = ss;
 			}
