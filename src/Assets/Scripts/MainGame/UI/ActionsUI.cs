@@ -554,7 +554,7 @@ public class ActionsUI : HidingMenuHandler, IClearable
         {
             return;
         }
-        availablePipsUI.Pulse();
+        busyPipsUI.Pulse();
         Pulse_Busy(jobDef, classDef);
     }
 
