@@ -41,6 +41,7 @@ public class ActionsUISingle : ValuedIconUI
 		if (!go.activeSelf)
 			return;
 
+		lastTotal = -1;
 		textUI.Text = NumbersHelper.numbers[v1];
 		text2.Text = NumbersHelper.numbers[v2];
 		text3.Text = NumbersHelper.numbers[v3];
