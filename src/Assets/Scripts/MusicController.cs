@@ -136,7 +136,7 @@ public class MusicController : MonoSingleton<MusicController>
 		{
 			PlayNextGame();
 		}
-		else if (CurrentTrackIsBoss && !showBoss)
+		else if (CurrentTrackIsBoss && !this.IsApocalypticPhase)
 		{
 			PlayNextGame();
 		}
