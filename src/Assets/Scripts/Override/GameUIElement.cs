@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -17,6 +18,10 @@ public class GameUIElement : GameVisualElement
     protected bool hidden;
 
     private Ref<RectTransform> rectTrRef;
+    private readonly Dictionary<Image, Material> pulseOriginals = new Dictionary<Image, Material>();
+    private readonly Dictionary<Image, int> pulseRuns = new Dictionary<Image, int>();
+    private readonly Dictionary<Transform, Vector3> restScales = new Dictionary<Transform, Vector3>();
+    private readonly Dictionary<Transform, int> squashRuns = new Dictionary<Transform, int>();
 
     public RectTransform RectTr
     {
@@ -129,7 +134,10 @@ public class GameUIElement : GameVisualElement
     {
         if (image == null) yield break;
         if (period <= 0) period = GConfig.I.floatPopPulsePeriod;
-        Material original = image.material;
+        Material original;
+        if (!pulseOriginals.TryGetValue(image, out original)) pulseOriginals[image] = original = image.material;
+        int pulseCount;
+        pulseRuns[image] = (pulseRuns.TryGetValue(image, out pulseCount) ? pulseCount : 0) + 1;
         Material pulse = Game.I.materialHelper.GetPulseMaterial(color);
         Material end = endColor == PulseColor.NONE ? original : Game.I.materialHelper.GetPulseMaterial(endColor);
         float half = period / (2f * Mathf.Max(1, nPulses));
@@ -141,6 +149,7 @@ public class GameUIElement : GameVisualElement
             yield return new WaitForSeconds(half);
         }
         image.material = resetAtEnd ? original : end;
+        if (--pulseRuns[image] == 0) { pulseRuns.Remove(image); pulseOriginals.Remove(image); }
     }
 
     public void ResetPulseMaterial(Image image)
@@ -158,7 +167,13 @@ public class GameUIElement : GameVisualElement
     {
         var trs = new[] { image != null ? image.transform : null, other != null ? other.transform : null, squashSelf ? transform : null };
         var scales = new Vector3[trs.Length];
-        for (int i = 0; i < trs.Length; i++) if (trs[i] != null) scales[i] = trs[i].localScale;
+        for (int i = 0; i < trs.Length; i++)
+        {
+            if (trs[i] == null) continue;
+            if (!restScales.TryGetValue(trs[i], out scales[i])) restScales[trs[i]] = scales[i] = trs[i].localScale;
+            int squashCount;
+            squashRuns[trs[i]] = (squashRuns.TryGetValue(trs[i], out squashCount) ? squashCount : 0) + 1;
+        }
         float period = GConfig.I.floatPopPulsePeriod * 0.5f;
         for (float t = 0; t < 1f; t += Time.deltaTime / period)
         {
@@ -167,7 +182,12 @@ public class GameUIElement : GameVisualElement
                 if (trs[i] != null) trs[i].localScale = Vector3.Scale(scales[i], new Vector3(1f + k, 1f - k, 1f));
             yield return null;
         }
-        for (int i = 0; i < trs.Length; i++) if (trs[i] != null) trs[i].localScale = scales[i];
+        for (int i = 0; i < trs.Length; i++)
+        {
+            if (trs[i] == null) continue;
+            trs[i].localScale = scales[i];
+            if (--squashRuns[trs[i]] == 0) { squashRuns.Remove(trs[i]); restScales.Remove(trs[i]); }
+        }
     }
     #endregion
 }
