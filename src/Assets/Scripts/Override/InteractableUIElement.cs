@@ -228,11 +228,11 @@ public class InteractableUIElement : GameUIElement, IPointerEnterHandler, IPoint
                 }
             }
 
-            if (verbose)
+            if (verbose && ObjectUtils.NotNull(button))
             {
                 Debug.Log(string.Format("INTERACTABLE: {0}", button.interactable));
             }
-            if (verbose)
+            if (verbose && ObjectUtils.NotNull(button))
             {
                 Debug.Log(string.Format("OVERRIDE SPRITE: {0}", button.image.overrideSprite));
             }
@@ -319,7 +319,10 @@ public class InteractableUIElement : GameUIElement, IPointerEnterHandler, IPoint
             tooltipStr2 = LogicTooltipText2;
         }
 
-        Game.I.toolTipPopUp.StartHover(this, tooltipStr, tooltipStr2);
+        if (ObjectUtils.NotNull(Game.I) && ObjectUtils.NotNull(Game.I.toolTipPopUp))
+        {
+            Game.I.toolTipPopUp.StartHover(this, tooltipStr, tooltipStr2);
+        }
         if (button != null)
         {
             button.OnPointerEnter(eventData);
