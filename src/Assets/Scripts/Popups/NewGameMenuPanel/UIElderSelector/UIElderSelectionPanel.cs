@@ -56,6 +56,12 @@ public class UIElderSelectionPanel : MonoBehaviour, IScrollElementUpDown
         RefreshElders();
     }
 
+    void OnDestroy()
+    {
+        if(initialised)
+            TConfig.I.CheatConfig.onCheatUnlocked -= RefreshElders;
+    }
+
     public void RefreshElders()
     {
         // 1 - fill everything that exists
@@ -90,6 +96,7 @@ public class UIElderSelectionPanel : MonoBehaviour, IScrollElementUpDown
     public void SelectElderItem(ElderDefinition def, bool immediate = false)
     {
         Game.I.elderDefinitionHandler.SetElderDefinition(def, selectAtNewGame: true);
+        selectedIndex = IndexOfElement(def);
 
         RefreshElders();
 
