@@ -276,7 +276,7 @@ public class ResourcePopUpPool : ResourcePopUp
 
     public void RefreshTotalMod(bool resetPostSetting = false)
     {
-        var totalMod = currentNextTurnGain - currentNextTurnCost;
+        var totalMod = currentNextTurnGain + currentNextTurnCost;
         BGBorder.enabled = totalMod != 0;
         BGBorder.color = totalMod > 0 ? ColorHelper.Christi : ColorHelper.Plum;
         if (OConfig.Instance.ShowSingleResMods)
