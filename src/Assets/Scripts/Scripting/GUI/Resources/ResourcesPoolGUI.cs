@@ -82,7 +82,7 @@ public class ResourcesPoolGui : HidingMenuHandler
 
             return rType1.orderInClass - rType2.orderInClass;
         });
-        float maxPercent = 1f;
+        float maxPercent = nResourceTypes;
         Game.I.gameLoader.r.LoadingMessage.SetMessage(LocalizationEngine.GetText("loading_resources"));
         for (var i = 0; i < nResourceTypes; i++)
         {
