@@ -18,6 +18,11 @@ public class MonoSingleton<T> : MonoSingleton
             _instance.Set(gameObject.GetComponent<T>());
     }
 
+    private void OnDestroy()
+    {
+        applicationIsQuitting = true;
+    }
+
     public static void ForceInstance(T _newInstance)
     {
         _instance.Set(_newInstance);
