@@ -234,6 +234,7 @@ public class AIController : MonoBehaviour {
 							yield return new WaitForSeconds(1);
 						} else {
 							ResearchTreeInstance_Tree selectedContainer;
+							int tabsTried = 0;
 							while (true) {
 								if (ResaerchRandomly) {
 									var availableSectionButtons = Game.I.researchTree.sectionsTabGroup.buttons.LWhere(x => x.isActiveAndEnabled);
@@ -279,6 +280,12 @@ public class AIController : MonoBehaviour {
 
 									if (matchingContainer.Count() > 0) {
 										selectedContainer = matchingContainer.ChooseOne();
+										if (selectedContainer != null) break;
+									}
+
+									// After a full cycle of tabs without a match, take any reachable container
+									if (++tabsTried >= availableSectionButtons.Count) {
+										selectedContainer = reachable.ChooseOne();
 										if (selectedContainer != null) break;
 									}
 								}
@@ -357,6 +364,7 @@ public class AIController : MonoBehaviour {
 								for (int i = 0; i < NPipsLeft && limit > 0; i++) {
 									// Roll once for the first pip
 									var building = availableBuildings.ChooseOne();
+									if (building == null) break;
 									var action = (WorkAction) CRandom.I.IntCosmetic(33);
 									switch (action) {
 										case WorkAction.Use: break; // Use
@@ -482,7 +490,7 @@ public class AIController : MonoBehaviour {
 		MatchThreatGems("Serenity", "Serenity_Good_Gem");
 		MatchThreatGems("Health", "Health_Good_Gem");
 		MatchThreatGems("Nature", "Nature_Good_Gem");
-		MatchThreatGems("Heat", "Heat_Bad_Gem");
+		MatchThreatGems("Heat", "Heat_Good_Gem");
 		MatchThreatGems("Cold", "Cold_Good_Gem");
 
 		// Increase the resource desired by an amount depending on the research we are doing
