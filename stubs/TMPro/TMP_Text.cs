@@ -46,7 +46,7 @@ namespace TMPro
 
         // ---- Parsing -------------------------------------------------------------------------------------------------
 
-        struct Glyph { public char c; public int index; }
+        struct Glyph { public char c; public int index, length; }
 
         List<Glyph> Parse(string source)
         {
@@ -56,19 +56,19 @@ namespace TMPro
                 char c = source[i];
                 if (m_parseCtrlCharacters && c == '\\' && i + 1 < source.Length && source[i + 1] == 'n')
                 {
-                    list.Add(new Glyph { c = '\n', index = i++ });
+                    list.Add(new Glyph { c = '\n', index = i++, length = 2 });
                     continue;
                 }
                 int end = m_isRichText && c == '<' ? source.IndexOf('>', i + 1) : -1;
                 string tag = end < 0 ? "" : source.Substring(i + 1, end - i - 1).Trim().ToLowerInvariant().TrimStart('/');
                 if (end > i && tag.Length > 0 && (char.IsLetter(tag[0]) || tag[0] == '#'))
                 {
-                    if (tag == "br") list.Add(new Glyph { c = '\n', index = i });
-                    else if (tag.StartsWith("sprite")) list.Add(new Glyph { c = '\uE000', index = i });
+                    if (tag == "br") list.Add(new Glyph { c = '\n', index = i, length = end - i + 1 });
+                    else if (tag.StartsWith("sprite")) list.Add(new Glyph { c = '\uE000', index = i, length = end - i + 1 });
                     i = end;
                     continue;
                 }
-                list.Add(new Glyph { c = c, index = i });
+                list.Add(new Glyph { c = c, index = i, length = 1 });
             }
             return list;
         }
@@ -212,7 +212,7 @@ namespace TMPro
                     float x = x0 + (i - from) * charW;
                     var ci = new TMP_CharacterInfo
                     {
-                        character = c, index = glyphs[i].index, vertexIndex = 4 * visible, lineNumber = l, isVisible = !char.IsWhiteSpace(c),
+                        character = c, index = glyphs[i].index, stringLength = glyphs[i].length, vertexIndex = 4 * visible, lineNumber = l, isVisible = !char.IsWhiteSpace(c),
                         vertex_BL = new TMP_Vertex { position = new Vector3(x, bottom, 0f), color = col },
                         vertex_TL = new TMP_Vertex { position = new Vector3(x, lineTop, 0f), color = col },
                         vertex_TR = new TMP_Vertex { position = new Vector3(x + charW, lineTop, 0f), color = col },

@@ -21,8 +21,9 @@ namespace TMPro
     public struct TMP_CharacterInfo
     {
         public char character;
-        /// <summary>index: position in the source text; vertexIndex: first of its 4 vertices (BL, TL, TR, BR) in meshInfo.</summary>
-        public int index, vertexIndex, materialReferenceIndex, lineNumber;
+        /// <summary>index: position in the source text, stringLength: how many of its characters this one takes;
+        /// vertexIndex: first of its 4 vertices (BL, TL, TR, BR) in meshInfo.</summary>
+        public int index, stringLength, vertexIndex, materialReferenceIndex, lineNumber;
         public bool isVisible;
         public TMP_Vertex vertex_BL, vertex_TL, vertex_TR, vertex_BR;
     }

@@ -18,6 +18,7 @@ public class AppearingTextUI : MonoBehaviour
 
     public void ShowText(string s)
     {
+        StopAllCoroutines();
         temporaryText = "";
         completeText = s;
 
@@ -43,10 +44,17 @@ public class AppearingTextUI : MonoBehaviour
     private IEnumerator CompleteTextCO()
     {
         textUI.text = completeText;
+        textUI.ForceMeshUpdate();
 
         TMP_TextInfo textInfo = textUI.textInfo;
 
         int totCharacters = textInfo.characterCount;
+
+        int[] characterEnds = new int[totCharacters];
+        for (int i = 0; i < totCharacters; i++)
+        {
+            characterEnds[i] = textInfo.characterInfo[i].index + textInfo.characterInfo[i].stringLength;
+        }
 
         textUI.text = temporaryText;
 
@@ -65,7 +73,7 @@ public class AppearingTextUI : MonoBehaviour
 
                 currentCharacter = Mathf.Min(completeText.Length, currentCharacter);
 
-                temporaryText = completeText.Substring(0, currentCharacter);
+                temporaryText = completeText.Substring(0, Mathf.Min(completeText.Length, characterEnds[currentCharacter - 1]));
 
                 textUI.text = temporaryText;
 
