@@ -192,7 +192,7 @@ public class ArrivedEventUI : GameUIElement
 
         while (t < 1f)
         {
-            if (skippable && skipIt) yield break;
+            if (skippable && skipIt) break;
 
             t += Time.deltaTime * FlowConfig.I.eventui_animSpeed / period;
             SetLocalPos(Vector3.LerpUnclamped(start, end, curve.Evaluate(t)), true);
@@ -225,6 +225,9 @@ public class ArrivedEventUI : GameUIElement
         SetEventSeverity(EventSeverity.strong);
         SetEventName(LocalizationEngine.GetText("you_lose"));
         StopAllCoroutines();
+        if (isAppearing) InputEnabler.Instance.CloseLayer(InputEnabler.InputLayer.FRONT_COVER);
+        isAppearing = false;
+        isDisappearing = false;
         StartCoroutine(TopToMiddleAnimationRoutine(appearenceAnimationCurve_strong, FlowConfig.I.eventui_endgameAppearTime));
     }
 
@@ -234,6 +237,9 @@ public class ArrivedEventUI : GameUIElement
         SetEventSeverity(EventSeverity.good);
         SetEventName(LocalizationEngine.GetText("you_win"));
         StopAllCoroutines();
+        if (isAppearing) InputEnabler.Instance.CloseLayer(InputEnabler.InputLayer.FRONT_COVER);
+        isAppearing = false;
+        isDisappearing = false;
         StartCoroutine(TopToMiddleAnimationRoutine(appearenceAnimationCurve_strong, FlowConfig.I.eventui_endgameAppearTime));
     }
 
