@@ -66,7 +66,7 @@ namespace Age.Exploration
         {
             var handler = Game.I.ExplorationHandler;
 
-            daysUI.SetCurrentDays(handler.DaysLeft);
+            daysUI.SetCurrentDays(handler.DaysElapsed);
             StartCoroutine(AdvanceCompletionCO(handler.DaysElapsed - 1, handler.DaysElapsed, handler.CurrentPack.durationDays, false));
         }
 
