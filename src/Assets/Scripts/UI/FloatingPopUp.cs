@@ -171,8 +171,9 @@ public class FloatingPopUp : FloatingUIElement {
 
         StartCoroutine(PulseMaterialCO(imageUI, PulseColor.WHITE, PulseColor.NONE, GConfig.I.floatPopPulsePeriod, 1, true));
 
+        Vector3 targetOffset = (32 * Vector3.right * dir * (2 + 1 * CRandom.I.FloatCosmetic())) + 32 * Vector3.up * ((CRandom.I.FloatCosmetic() - .5f) * 2);
         while (t < 1) {
-            Vector3 targetUIPos = (Vector3)GetUIPosFromWorldPos(startWorldPos) + (32 * Vector3.right * dir * (2 + 1 * CRandom.I.FloatCosmetic())) + 32 * Vector3.up * ((CRandom.I.FloatCosmetic() - .5f) * 2);
+            Vector3 targetUIPos = (Vector3)GetUIPosFromWorldPos(startWorldPos) + targetOffset;
 
             t += Time.deltaTime / period;
 
