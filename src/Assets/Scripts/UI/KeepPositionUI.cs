@@ -13,6 +13,9 @@ public class KeepPositionUI : AbstractVisualKeeper
     void Awake()
     {
         rectTr = transform as RectTransform;
+    }
+    void OnEnable()
+    {
         StartCoroutine(UpdateCO());
     }
     IEnumerator UpdateCO()
