@@ -53,7 +53,7 @@ public class LoadingMessage : MessagePanel
 
     public void SetLoadingPercent(float v)
     {
-        if (Math.Abs(lastValue - v) < 0.05f)
+        if (Math.Abs(lastValue - v) < 0.05f && v < 1f)
         {
             return;
         }
