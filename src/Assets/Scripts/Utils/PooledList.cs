@@ -36,7 +36,9 @@ public class PooledList<T> where T : Component
 	/// </summary>
     public void Free(T component)
     {
-        component.GetComponent<PooledObject>().Free();
+        var pooled = component.GetComponent<PooledObject>();
+        list.Remove(pooled);
+        pooled.Free();
     }
 
     public void FreeAll()
