@@ -128,7 +128,7 @@ public class TestEventController : MonoBehaviour
         {
             float val = scalesHandler.GetRawValue(sd, true, true);
             GUILayout.BeginVertical();
-            GUILayout.Label($"{sd.name}: {(int)val * 100 / 100}");
+            GUILayout.Label($"{sd.name}: {(int)(val * 100) / 100f}");
             val = GUILayout.HorizontalSlider(val, sd.Min, Config.MAX_SCALE_VALUE);
             GUILayout.EndVertical();
             scalesHandler.SetFlowValue(sd, (int)val);
@@ -334,7 +334,7 @@ public class TestEventController : MonoBehaviour
 
     private void Step(int i)
     {
-        ChangeDay(1);
+        ChangeDay(i);
 
         ChangeEventClass();
 
