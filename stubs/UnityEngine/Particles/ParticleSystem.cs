@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): ParticleSystem. No particle is simulated or drawn: the system keeps
 // its modules' settings (the module structs write through to it), its play state (a play-on-awake system counts as
 // playing once created; a system that doesn't loop stops after its duration and particles' lifetime in Time) and a
-// count of the particles emitted.
+// count of the particles emitted, each with its start colour (GetParticles, SetParticles).
 using System;
 
 namespace UnityEngine
@@ -48,6 +48,7 @@ namespace UnityEngine
         [NonSerialized] State m_State = State.Auto;
         [NonSerialized] float m_Start = Time.time, m_PausedAt;
         [NonSerialized] int m_Count;
+        [NonSerialized] Particle[] m_Particles = new Particle[0];
 
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
@@ -101,7 +102,28 @@ namespace UnityEngine
 
         public void Clear() { Clear(true); }
         public void Clear(bool withChildren) { ForTree(withChildren, ps => ps.m_Count = 0); }
-        public void Emit(int count) { m_Count = Math.Min(m_Main.maxParticles, m_Count + Math.Max(0, count)); }
+        public void Emit(int count)
+        {
+            int had = m_Count;
+            m_Count = Math.Min(m_Main.maxParticles, m_Count + Math.Max(0, count));
+            if (m_Particles.Length < m_Count) Array.Resize(ref m_Particles, m_Count);
+            for (int i = had; i < m_Count; i++) m_Particles[i].startColor = m_Main.startColor.color;
+        }
+
+        // A particle keeps only its start colour: each emitted one has the start colour it was emitted with.
+        public struct Particle { public Color32 startColor { get; set; } }
+        public int GetParticles(Particle[] particles)
+        {
+            int n = Math.Min(m_Count, particles.Length);
+            Array.Copy(m_Particles, particles, n);
+            return n;
+        }
+        public void SetParticles(Particle[] particles, int size)
+        {
+            m_Count = Math.Min(size, particles.Length);
+            m_Particles = new Particle[m_Count];
+            Array.Copy(particles, m_Particles, m_Count);
+        }
         public void Simulate(float t) { Simulate(t, true, true); }
         public void Simulate(float t, bool withChildren, bool restart) { ForTree(withChildren, ps => { ps.m_State = State.Paused; ps.m_PausedAt = Time.time; ps.m_Start = Time.time - t; }); }
         public bool IsAlive() { return IsAlive(true); }
