@@ -54,7 +54,7 @@ public abstract class SpecialFX : MonoBehaviour
             {
                 ParticleSystem.ShapeModule shape = ps.shape;
                 float width = (NoGlobalOnX) ? shape.scale.x : 40;
-                float height = (NoGlobalOnY) ? shape.scale.y : 30;
+                float height = (NoGlobalOnY) ? shape.scale.z : 30;
                 shape.scale = new Vector3(width, 1, height);
             }
         }
