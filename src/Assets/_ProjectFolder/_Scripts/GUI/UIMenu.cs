@@ -71,7 +71,7 @@ public class UIMenu : MonoBehaviour
                     rt.sizeDelta = rt.sizeDelta + new Vector2(-40, -40);
             }
 
-        if (isFullscreen)
+        if (isFullscreen && expandsVertically)
             if (Math.Abs(rt.sizeDelta.y - -40) > 0.01f)
                 if (rt.sizeDelta.y != 0)
                 {
