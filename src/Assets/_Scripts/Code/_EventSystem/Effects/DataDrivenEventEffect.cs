@@ -226,7 +226,7 @@ public class DataDrivenEventEffect : VoidEventEffect {
                         Debug.Log($"[NEXT] Prophecy NEXT found NOTHING");
                     }
 
-                    yield break;
+                    break;
                 }
 
                 if (DConfig.I.eventChainVerbose) {
