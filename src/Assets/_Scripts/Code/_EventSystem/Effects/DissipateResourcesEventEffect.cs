@@ -40,7 +40,7 @@ public class DissipateResourcesEventEffect : VoidEventEffect {
             if (useRandomResources) {
                 var type = Game.I.resourcesHandler.GetRandomResourceTypeFromCurrent();
                 for (int j = 0; j < val; j++) {
-                    Game.I.floatingManager.DissipateResourceToTheVoid(type, value);
+                    Game.I.floatingManager.DissipateResourceToTheVoid(type, 1);
                 }
             }
             else {
