@@ -29,7 +29,8 @@ public class BonusTurnsPipoEffect : PipoEventEffect {
 
 	public override IEnumerator Perform( List<Pipo> targets ) {
 		foreach ( var target in targets ) {
-			yield return target.WorkingBuilding.TryBonusAction();
+			for ( int iTurn = 0; iTurn < turns; iTurn++ )
+				yield return target.WorkingBuilding.TryBonusAction();
 		}
 	}
 }

@@ -195,7 +195,8 @@ public class BonusTurnsBuildingEffect : BuildingEventEffect
     {
         foreach (Building building in targets)
         {
-            yield return building.TryBonusAction();
+            for (int iTurn = 0; iTurn < turns; iTurn++)
+                yield return building.TryBonusAction();
         }
     }
 }
