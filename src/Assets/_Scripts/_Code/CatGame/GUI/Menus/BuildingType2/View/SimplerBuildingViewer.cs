@@ -518,7 +518,7 @@ public class SimplerBuildingViewer : HidingMenuHandler, IBuildingViewer{
     public void SetOnlyScienceAvailable() {
         for (int i = 0; i < buildingType1Buttons.Count; i++) {
             var button = buildingType1Buttons[i];
-            if (i != 3) {
+            if (button.buildingType1 != BuildingType.Scale) {
                 button.SetInteractable(false);
             }
         }
