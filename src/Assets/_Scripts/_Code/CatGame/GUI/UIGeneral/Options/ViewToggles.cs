@@ -44,6 +44,9 @@ public class ViewToggles : MonoBehaviour
 		toggleHitpoints.actionToggle = delegate (bool b) {
 			OConfig.Instance.showHitpoints = b;
 			Game.I.buildingsHandler.RefreshAllBuildingsFeedback();
+
+			Game.I.saveSystemOptions.SetBool("showHitpoints", b);
+			Game.I.saveSystemOptions.Save();
 		};
 	}
 
