@@ -24,9 +24,10 @@ public class ExecEffectMiniAnimation : AbstractMiniAnimation
     {
         EventLogic el = GetComponentInParent<EventLogic>();
 
+        bool inSequence = eachTargetInSequence;
         if (skipAnimations)
         {
-            eachTargetInSequence = false;
+            inSequence = false;
         }
 
 
@@ -37,12 +38,13 @@ public class ExecEffectMiniAnimation : AbstractMiniAnimation
         }
         else
         {
+            bool runPerTarget = perTarget;
             if (targets != null && targets.Count > 0)
             {
-                perTarget = true;
+                runPerTarget = true;
             }
 
-            if (perTarget && eachTargetInSequence)
+            if (runPerTarget && inSequence)
             {
 
                 for (int iTarget = 0; iTarget < targets.Count; iTarget++)
