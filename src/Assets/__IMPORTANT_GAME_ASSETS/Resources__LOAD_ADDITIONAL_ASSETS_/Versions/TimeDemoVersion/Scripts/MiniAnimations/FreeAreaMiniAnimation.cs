@@ -67,7 +67,7 @@ public class FreeAreaMiniAnimation : AbstractMiniAnimation
 
         if (waitForArrival)
         {
-            yield return CreaturesHandler.AnyCreatureIsStillMovingCO(creatures);
+            yield return CreaturesHandler.AnyCreatureIsStillMovingCO(new List<Creature>(thoseInTheTile));
         }
 
     }
