@@ -113,7 +113,7 @@ public class MoveToBuildingMiniAnimation : AbstractMiniAnimation
         for (int i = 0; i < creatures.Count; i++)
         {
             int deltaT = i - creatures.Count / 2;
-            creatures[i].Do_TravelInFrontOfBuilding(targetBuilding, deltaT + i);
+            creatures[i].Do_TravelInFrontOfBuilding(targetBuilding, deltaT);
             yield return new WaitForSeconds(0.2f);
         }
 
