@@ -788,6 +788,7 @@ public class MapTerrain : GameWorldElement, ITerrainSelectable, IGameplayElement
 
     private bool stillLerping;
     private Coroutine lerpToDefCoroutine;
+    private GameObject lerpFx;
     
     public void SetTerrainDefinition(TerrainDefinition newDef, bool addition=false)
     {
@@ -799,6 +800,11 @@ public class MapTerrain : GameWorldElement, ITerrainSelectable, IGameplayElement
         stillLerping = false;
         if (lerpToDefCoroutine != null)
             StopCoroutine(lerpToDefCoroutine);
+        if (lerpFx != null)
+        {
+            SpecialFXHandler.CleanDestroyFX(lerpFx, false);
+            lerpFx = null;
+        }
         lerpToDefCoroutine = StartCoroutine(LerpToDefinitionCO(newDef, addition));
     }
 
@@ -834,7 +840,7 @@ public class MapTerrain : GameWorldElement, ITerrainSelectable, IGameplayElement
             {
                 // creature stands on a certain pivot
                 var objOnPivot = c.gameObject;
-                SetPropOnPivot(newDef, objOnPivot, pivots.ChooseOne());
+                SetPropOnPivot(newDef, objOnPivot, pivots.ChooseOne(), isCreature: true);
             }
             
             c.PerformNewFreeCourse(false);
@@ -1625,6 +1631,7 @@ public class MapTerrain : GameWorldElement, ITerrainSelectable, IGameplayElement
         if (!addition)
         {
             fx = Game.I.specialFXHandler.SpawnFX(Game.I.specialFXHandler.terrainChangeFX);
+            lerpFx = fx;
             fx.transform.SetParent(transform);
             fx.transform.localPosition = Vector3.zero;
         }
@@ -1639,6 +1646,7 @@ public class MapTerrain : GameWorldElement, ITerrainSelectable, IGameplayElement
         {
             SpecialFXHandler.CleanDestroyFX(fx, false);
         }
+        lerpFx = null;
 
         stillLerping = false;
     }
@@ -1756,7 +1764,7 @@ public class MapTerrain : GameWorldElement, ITerrainSelectable, IGameplayElement
     public void AddDynamicTrait(ParameterizedTrait ptr, int duration = 0)
     {
         ClearModificationCaches();
-        dynamicTraits.Add(ptr, 0);
+        dynamicTraits.Add(ptr, duration);
         RefreshPostTraitsChange();
         infoUI.AddTrait(ptr);
     }
@@ -1768,6 +1776,7 @@ public class MapTerrain : GameWorldElement, ITerrainSelectable, IGameplayElement
 
     public void RemoveDynamicTrait(ParameterizedTrait trait)
     {
+        ClearModificationCaches();
         dynamicTraits.Remove(trait);
         infoUI.RemoveTrait(trait);
     }
@@ -2023,7 +2032,7 @@ public class MapTerrain : GameWorldElement, ITerrainSelectable, IGameplayElement
     {
         var delta = gridPos - (ownPos - Game.I.WorldPos);
         
-        if (IsInsideTerrain(ownPos))
+        if (!IsOnEdge(delta))
         {
             return IsWalkable();
         }
