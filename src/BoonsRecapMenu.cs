@@ -53,7 +53,7 @@ public class BoonsRecapMenu : MessagePanel, IClearable
 		{
 			if (UIBoons.Count <= i)
 			{
-				var copy = Instantiate(UIBoons[0]);
+				var copy = Instantiate(UIBoons[0], UIBoons[0].transform.parent);
 				UIBoons.Add(copy);
 			}
 
