@@ -19,6 +19,7 @@ public class EventPrediction
         eventClass = _event.GetMainClass();
         Event = _event;
         nature = _event.Nature;
+        saveData.predType = predType;
     }
 
     public EventPrediction(int turnsBeforeArrival, EventClass eventClass, EventNature eventNature, PredictionType predType)
