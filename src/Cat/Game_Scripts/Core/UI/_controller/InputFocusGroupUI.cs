@@ -22,6 +22,7 @@ public class InputFocusGroupUI<T> : InputFocusGroup<T> where T : MonoBehaviour
 		else
 		{
 			SetCursorPos(target);
+			isLerping = false;
 		}
 	}
 
