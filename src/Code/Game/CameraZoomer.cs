@@ -790,7 +790,14 @@ public class CameraZoomer : GameVisualElement
         }
         else
         {
-            orthoSizeTo = wantedManualSize;
+            if (manual)
+            {
+                wantedManualSize = UnzoomedSize;
+            }
+            if (wantedManualSize > 0)
+            {
+                orthoSizeTo = wantedManualSize;
+            }
         }
 
         DeleteCurrentZoomCO();
