@@ -100,7 +100,7 @@ public class UIPredictionsList : MonoBehaviour, IUIPredictionsList
         {
             var ap = eventController.activePredictionsList[i];
             var uip = ForceInsertNewEventPrediction(ap);
-            uip.ForceHasRevealed();
+            if (uip != null) uip.ForceHasRevealed();
         }
 
         for (int i = 0; i < eventController.nextPredictionsList.Count; i++)
@@ -236,6 +236,7 @@ public class UIPredictionsList : MonoBehaviour, IUIPredictionsList
             Debug.Log(string.Format("Insert passed prediction: {0}", eventPrediction));
         }
         var uiPrediction = InsertNewEventPrediction(eventPrediction);
+        if (uiPrediction == null) return null;
         uiPrediction.ForceAppear();
         uiPrediction.UpdateStatus();
         uiPrediction.ForceHasRevealed();
