@@ -179,7 +179,7 @@ public class Resource {
 
         foreach (var res in list2)
         {
-            var sameTypeFirst = list1.FirstOrDefault(x => x.type.ID == res.type.ID);
+            var sameTypeFirst = resultList.FirstOrDefault(x => x.type.ID == res.type.ID);
 
             if (sameTypeFirst != null)
             {
