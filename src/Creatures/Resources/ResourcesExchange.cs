@@ -25,7 +25,7 @@ public class ResourceExchange
                     var res = inputResources[i];
                     if (res.type.IsLocked())
                     {
-                        return false;
+                        return true;
                     }
                 }
 
@@ -34,7 +34,7 @@ public class ResourceExchange
                     var res = outputResources[i];
                     if (res.type.IsLocked())
                     {
-                        return false;
+                        return true;
                     }
                 }
 
