@@ -45,7 +45,10 @@ public class DamageTerrainEffect : TerrainEventEffect
         if (this.finalDestroy)
             hitTerrain.ClearBuilding();
         else if (this.destroy)
-            hitTerrain.ActualBuilding.DamageDestroy(DamageType.Physical);
+        {
+            if (hitTerrain.ActualBuilding != null)
+                hitTerrain.ActualBuilding.DamageDestroy(DamageType.Physical);
+        }
         else
             hitTerrain.DamageBuilding(this.damage, DamageType.Physical);
         EventEffect.TotActionValue += this.damage * BalanceHelper.DamageAV;
