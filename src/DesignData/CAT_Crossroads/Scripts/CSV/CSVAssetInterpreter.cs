@@ -267,7 +267,7 @@ public partial class CSVAssetInterpreter
 					break;
 				case "moving":
 					bssDef.expandsToNeighs = false;
-					bssDef.movesToNeighs = false ;
+					bssDef.movesToNeighs = true ;
 					break;
 			}
 
