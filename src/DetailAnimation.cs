@@ -260,7 +260,7 @@ public abstract class PipDetailAnimation : MonoBehaviour
         detailTransform.localEulerAngles = DirToRotation(dir);
         if (mirror)
         {
-            detailTransform.localEulerAngles = new Vector3(0f, detailTransform.localEulerAngles.y + 180f, 0f);
+            detailTransform.localEulerAngles = new Vector3(0f, detailTransform.localEulerAngles.y + 180f, detailTransform.localEulerAngles.z);
         }
 
         currentDir = dir;
