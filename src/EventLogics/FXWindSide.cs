@@ -32,11 +32,11 @@ public class FXWindSide : FXBasicParticles
         {
             case Direction.E:
                 sidePivot.transform.localEulerAngles = new Vector3(0, 0, 180);
-                shapeModule.scale.Set(1, 8, 1);
+                shapeModule.scale = new Vector3(1, 8, 1);
                 break;
             case Direction.W:
                 sidePivot.transform.localEulerAngles = new Vector3(0, 0, 0);
-                shapeModule.scale.Set(1, 8, 1);
+                shapeModule.scale = new Vector3(1, 8, 1);
                 break;
         }
     }
