@@ -19,7 +19,7 @@ public partial class CSVAssetInterpreter
             Cat.Debug.LogError(string.Format("{0}: Buildable on {1}, which is at group-tier {2} while this is at {3}",
                 bDef.name, buildingName, otherTier, bDef.tier.GroupedTier));
         }
-        if(bDef.traits.Any(x => x.name.Contains("RequiresOne_Terrain_def_" + buildingName.ToLower())))
+        if(bDef.traits.Any(x => x.name.Contains("RequiresOne_Terrain_def_" + buildingName.ToLower())) && bDef.tier.GroupedTier < otherTier)
         {
             Cat.Debug.LogError(string.Format("{0}: Neighs {1}, which is at  group-tier {2} while this is at {3}",
                 bDef.name, buildingName, otherTier, bDef.tier.GroupedTier));
@@ -515,7 +515,8 @@ public partial class CSVAssetInterpreter
         if (!(t is BuildingTrait))
             UnityEngine.Debug.LogError($"Not a BuildingTrait: {trait_name}");
 
-        def.traits.Add((BuildingTrait)t);
+        if (t is BuildingTrait)
+            def.traits.Add((BuildingTrait)t);
     }
 
     static void HandlePrerequisiteSwitches(BuildingDefinition def, string p1, string p2)
