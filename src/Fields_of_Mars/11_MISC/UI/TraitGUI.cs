@@ -240,7 +240,7 @@ public class TraitGUI : InteractableUIElement
 
 	public override void Enter()
 	{
-		if (!IsUnknown && HasTrait())
+		if (HasTrait() && !IsUnknown)
 		{
 			if (nameGO != null && nameGO.activeInHierarchy)
 			{
