@@ -448,7 +448,7 @@ public class Game : MonoBehaviour
         StopWatchHelper.StartWatch("Init ExplorationHandler");
         ExplorationHandler.Initialise();
         clearables.Add(ExplorationHandler);
-        StopWatchHelper.StartWatch("Init ExplorationHandler");
+        StopWatchHelper.StopWatch("Init ExplorationHandler");
 
         StopWatchHelper.StartWatch("T7 - Cutscenes");
         GameCutscenesHandler.Initialise();
