@@ -12,7 +12,7 @@ public class ProductionArrowUI : GameUIElement
 
 	private bool useArrow;
 
-	private int[] pastValues = new int[3];
+	private int[] pastValues = new int[] { -1, -1, -1, -1 };
 	private const int arrowWidth = 8;
 
 	public void SetProduction(int currentStage, int futureStage, int nStages, ProductionType prodType)
@@ -34,12 +34,13 @@ public class ProductionArrowUI : GameUIElement
 			nStages = this.barSectionFillImages.Length;
 		}
 
-		if(pastValues[0] == currentStage && pastValues[1] == futureStage && pastValues[2] == nStages)
+		if(pastValues[0] == currentStage && pastValues[1] == futureStage && pastValues[2] == nStages && pastValues[3] == (int)prodType)
 			return;
 
 		this.pastValues[0] = currentStage;
 		this.pastValues[1] = futureStage;
 		this.pastValues[2] = nStages;
+		this.pastValues[3] = (int)prodType;
 
 		for (int i = 0; i < nStages; i++)
 		{
