@@ -12,7 +12,7 @@ public class PulseScale : GameVisualElement
 	public void Awake()
 	{
 		this.image.transform.localScale = Vector3.one * this.fromScale;
-		this.UpdateScaleMat(this.image.transform.localScale.x);
+		this.UpdateScaleMat(0f);
 	}
 	public void OnEnable()
 	{
