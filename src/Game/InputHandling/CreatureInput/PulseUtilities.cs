@@ -56,7 +56,7 @@ public static class PulseUtilities
 			{
 				zoomIndex = (int)Mathf.Repeat(zoomIndex + 1, pulseCache_buildings.Count);
 				Game.I.cameraZoomer.MoveTo(pulseCache_buildings[zoomIndex].tr.position, true);
-				Game.I.buildingsHandler.Pulse(new[] { pulseCache_buildings[zoomIndex] }, true);
+				Game.I.buildingsHandler.Pulse(new[] { pulseCache_buildings[zoomIndex] }, true, pulseType);
 			}
 		}
 		else
@@ -64,7 +64,7 @@ public static class PulseUtilities
 			foreach (Building b in pulseCache_buildings)
 				b.skipDesaturation = true;
 
-			Game.I.buildingsHandler.Pulse(pulseCache_buildings, true);
+			Game.I.buildingsHandler.Pulse(pulseCache_buildings, true, pulseType);
 		}
 	}
 	public static void PulseCycling(List<GameElement> list, ref int zoomIndex, PulseType pulseType = PulseType.Neutral)
@@ -87,7 +87,7 @@ public static class PulseUtilities
 			{
 				zoomIndex = (int)Mathf.Repeat(zoomIndex + 1, pulseCache_ges.Count);
 				Game.I.cameraZoomer.MoveTo(pulseCache_ges[zoomIndex].tr.position, true);
-				Game.I.buildingsHandler.PulseGameElements(new[] { pulseCache_ges[zoomIndex] }, true);
+				Game.I.buildingsHandler.PulseGameElements(new[] { pulseCache_ges[zoomIndex] }, true, pulseType);
 			}
 		}
 		else
