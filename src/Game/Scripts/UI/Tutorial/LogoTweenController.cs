@@ -37,6 +37,7 @@ public class LogoTweenController : MonoBehaviour {
         sequencers[0].Disable();
         sequencers[1].Disable();
         sequencers[2].Disable();
+        sequencers[3].Disable();
         sequencers[0].Rewind();
         sequencers[0].Enable();
 
