@@ -78,6 +78,8 @@ public class AddTagEffect : PipoEventEffect {
 					}
 				}
 				T reusableCreature = sharedOther != null ? sharedOther : normalOther;
+				if ( reusableCreature == null )
+					continue;
 
 				// Handle situation in which Other creature already has the requested connection (should never happen after fix in "EventEffect_TAG" but, whatever...)
 				var existingTagLink = reusableCreature.CurrentTagLinks.FirstOrDefault( ( TagLink tl ) => tl.Other == target );
