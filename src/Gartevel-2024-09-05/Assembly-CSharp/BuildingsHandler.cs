@@ -321,7 +321,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 		co = this.ConsumeAllFoodCO();
 		while (co.MoveNext())
 		{
-			yield return null;
+			yield return co.Current;
 		}
 		Game.I.passTurnController.LogTime("Consume food");
 		if (!TConfig.I.FastPassTurn_PassTurnSpeed)
@@ -1017,8 +1017,8 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 				Game.I.resourcesHandler.UnreserveOrAdd(resourceType, this.SpendingFood[resourceType]);
 				this.SpendingFood[resourceType] = 0;
 			}
-			this.FoodAssignment.Clear();
 		}
+		this.FoodAssignment.Clear();
 	}
 
 	public void RefreshFood()
@@ -1084,7 +1084,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 			if (Game.I.resourcesHandler.Has(resourceType, num2))
 			{
 				this.SpendingFood.TryAdd(resourceType, 0);
-				if (resourceType.MaxAsFood <= 0 || this.SpendingFood[resourceType] != resourceType.MaxAsFood)
+				if (resourceType.MaxAsFood <= 0 || this.SpendingFood[resourceType] < resourceType.MaxAsFood)
 				{
 					if (!c.definition.isPip || !resourceType.DisabledAsFood_Pips)
 					{
