@@ -52,6 +52,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
         int minNumber = 3;
         string s = "Rarity-Scale-Condition\n";
         EvaluateFilters(ref s, events, minNumber, rarityFilter, scaleFilter, strenghFilter);
+        stats += s;
         return stats;
     }
 
