@@ -161,7 +161,10 @@ public class Eventopedia : MessagePanel, IScrollElementUpDown
             focusingOnList = true;
             CloseButton.enabled = true;
             StaticInput.ForceInGameStopFocusOn(DescriptionFocusGroup);
-            StaticInput.ForceInGameStartFocusOn(ListFocusGroup, currentInstance.GetComponent<Selectable>());
+            if (currentInstance != null)
+                StaticInput.ForceInGameStartFocusOn(ListFocusGroup, currentInstance.GetComponent<Selectable>());
+            else
+                StaticInput.ForceInGameStartFocusOn(ListFocusGroup);
             waitForFrames = 3;
         }
     }
@@ -450,7 +453,7 @@ public class Eventopedia : MessagePanel, IScrollElementUpDown
 
         for (int i = indexPrevIdea - 1; i >= 0; i--)
         {
-            if (!currentDefs[i].IsEncountered())
+            if (!shownDefs[i].IsEncountered())
                 continue;
 
             indexPrevIdea = i;
@@ -458,7 +461,7 @@ public class Eventopedia : MessagePanel, IScrollElementUpDown
         }
 
         if (indexPrevIdea != ListStates[CurrentSelection].CurrentIndex)
-            ShowInfoFor(currentDefs[indexPrevIdea], false, true);
+            ShowInfoFor(shownDefs[indexPrevIdea], false, true);
     }
 
     public void OnPrevious()
@@ -466,9 +469,9 @@ public class Eventopedia : MessagePanel, IScrollElementUpDown
         int index = ListStates[CurrentSelection].CurrentIndex;
         int indexNextIdea = index;
 
-        for (int i = indexNextIdea + 1; i < currentDefs.Count; i++)
+        for (int i = indexNextIdea + 1; i < shownDefs.Count; i++)
         {
-            if (!currentDefs[i].IsEncountered())
+            if (!shownDefs[i].IsEncountered())
                 continue;
 
             indexNextIdea = i;
@@ -476,7 +479,7 @@ public class Eventopedia : MessagePanel, IScrollElementUpDown
         }
 
         if (indexNextIdea != ListStates[CurrentSelection].CurrentIndex)
-            ShowInfoFor(currentDefs[indexNextIdea], false, true);
+            ShowInfoFor(shownDefs[indexNextIdea], false, true);
     }
 
     private string prevText;
