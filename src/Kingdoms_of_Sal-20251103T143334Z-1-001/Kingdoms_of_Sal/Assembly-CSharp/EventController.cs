@@ -944,7 +944,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 				}
 			}
 
-			if (mergeList.Count > 1 && noMergeList.Contains(mergeList[0]))
+			if (mergeList.Count > 1 && !noMergeList.Contains(mergeList[0]))
 			{
 				var selected = RandomUtilities.ChooseOne(mergeList, true);
 
@@ -1095,7 +1095,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 			}
 		}
 
-		string natureChainStrengthStr = $" [Day {Game.CurrentDay} {chosenClass.name}, Nature: {nature}, PredType: {predictionType}, Strength: {forcedCurrentThreat}, Danger/Prot {currentStrength} - {(isFated ? "fated" : "after " + previousEvent.name)}]\n";
+		string natureChainStrengthStr = $" [Day {Game.CurrentDay} {chosenClass?.name}, Nature: {nature}, PredType: {predictionType}, Strength: {forcedCurrentThreat}, Danger/Prot {currentStrength} - {(isFated ? "fated" : "after " + previousEvent.name)}]\n";
 
 		log += natureChainStrengthStr;
 
