@@ -10,7 +10,7 @@ public class FXAccessibleParticles : FXBasicParticles
     {
         base.UpdateParameters(parametersGo);
 
-        if (OConfig.Instance.disableBlood)
+        if (OConfig.Instance.disableBlood && IsBloody)
         {
             ApplyGradient(ps, new Gradient()
             {
