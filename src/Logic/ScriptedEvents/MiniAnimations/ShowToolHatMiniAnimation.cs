@@ -28,6 +28,7 @@ public class ShowToolHatMiniAnimation : AbstractMiniAnimation
     {
         foreach (var creature in creatures)
         {
+            if (!(creature is Pipo)) continue;
             if (hideThem)
             {
                 if (affectTool) (creature as Pipo).HideTool();
