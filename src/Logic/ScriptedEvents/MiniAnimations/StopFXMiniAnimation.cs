@@ -11,10 +11,7 @@ public class StopFXMiniAnimation : AbstractMiniAnimation
         List<GameWorldElement> targets, SSGAData data)
     {
         var eventLogic = GetComponentInParent<EventLogic>();
-        for (int i = 0; i < creatures.Count; i++)
-        {
-            eventLogic.RemoveAppearanceFX();
-        }
+        eventLogic.RemoveAppearanceFX();
         yield return null;
     }
 }
