@@ -100,7 +100,7 @@ public static class MonoExtensions
     }
 
     public static void Call(this MonoBehaviour mono, Func<IEnumerator> method)
-        => method();
+        => mono.StartCoroutine(method());
     public static Coroutine CallCO(this MonoBehaviour mono, IEnumerator coroutineEnumerator)
         => mono.StartCoroutine(coroutineEnumerator);
     public static void CallCO(this MonoBehaviour mono, Func<IEnumerator> method)
@@ -116,7 +116,7 @@ public static class MonoExtensions
             yield return rootGO;
             var allTransforms = rootGO.GetComponentsInChildren<Transform>(includeInactive);
             foreach (Transform tr in allTransforms)
-                yield return tr.gameObject;
+                if (tr != rootGO.transform) yield return tr.gameObject;
         }
     }
     
@@ -131,7 +131,7 @@ public static class MonoExtensions
             if (rootComp != null) yield return rootComp;
             
             var comps = rootGO.GetComponentsInChildren<T>(includeInactive);
-            foreach (T comp in comps) yield return comp;
+            foreach (T comp in comps) if (comp != rootComp) yield return comp;
         }
     }
 }
