@@ -82,6 +82,7 @@ public class TestResourcesViewer : MonoBehaviour
                 StartCoroutine(squash.TriggerCO());
                 yield return new WaitForSeconds(0.2f);
             }           
+            yield return null;
         }
 
     }
