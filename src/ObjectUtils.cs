@@ -6,7 +6,7 @@ public static class ObjectUtils
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static bool IsNull(this Object t)
     {
-        return ((object) t) == null;
+        return t == null;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
