@@ -211,7 +211,8 @@ public class ResearchTree : MessagePanel
         }
 
         int tierIndex = 0;
-        List<GameElementDefinition> prevSet = new List<GameElementDefinition>();
+        Dictionary<ResearchTreeSection, List<GameElementDefinition>> prevSets =
+            new Dictionary<ResearchTreeSection, List<GameElementDefinition>>();
 
         {
             List<ResearchTier> allTiers = researchHandler.GetAllTiers().ToList();
@@ -321,10 +322,16 @@ public class ResearchTree : MessagePanel
                         pivot.backImageUI.enabled = true;
                         pivot.backImageUI.color = researchTier.bgColor;
 
+                        List<GameElementDefinition> prevSet;
+                        if (!prevSets.TryGetValue(rtSection, out prevSet))
+                        {
+                            prevSet = new List<GameElementDefinition>();
+                        }
+
                         List<GameElementDefinition> resourceRequirementSet =
                             GetResourceRequirementSet(tierIndex, rtSection, prevSet);
                         pivot.UnlockCover.AssignList(resourceRequirementSet);
-                        prevSet = resourceRequirementSet;
+                        prevSets[rtSection] = resourceRequirementSet;
 
                         // set bg heights
                         // not the prettiest, but whatevs
