@@ -453,7 +453,7 @@ public class PipsHandler : MonoSingleton<PipsHandler>, IClearable
 
     public bool HasNoAlivePips()
     {
-        return NAllPips == 0;
+        return !allPips.Any(p => p.IsAlive);
     }
 
     public bool HasAtLeastNWorkers(int n, JobDefinition forcedJob = null)
@@ -862,7 +862,7 @@ public class PipsHandler : MonoSingleton<PipsHandler>, IClearable
         workersAreOccupied = false;
         if (b.definition.IsForElder())
         {
-            if (EH.If(Game.I.elder.IsWorkableAndFree(), "noelder", pop))
+            if (EH.If(!Game.I.elder.IsWorkableAndFree(), "noelder", pop))
             {
                 workersAreOccupied = true;
                 return false;
@@ -885,7 +885,7 @@ public class PipsHandler : MonoSingleton<PipsHandler>, IClearable
         for (int i = 0; i < allPips.Count; i++)
         {
             Pipo pip = allPips[i];
-            if (pip.IsWorkable() && pip.CanWorkAsHandyman)
+            if (pip.IsWorkableAndFree() && pip.CanWorkAsHandyman)
             {
                 n++;
             }
