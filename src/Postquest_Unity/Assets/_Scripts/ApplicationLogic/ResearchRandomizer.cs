@@ -586,7 +586,7 @@ public class ResearchRandomizer : MonoBehaviour
                     totalFoodGenerationPerTurnForThisClump += building.outputResources[0].max;
                 }
 
-                int inputNumber = spawnedBuildings[0].definition.InputResources(0, false)[0].max;
+                int inputNumber = baseDef.InputResources(0, false)[0].max;
 
                 totalActualGeneratedPerTurn += totalFoodGenerationPerTurnForThisClump;
                 totalFoodGenerationPerTurnForThisType += totalFoodGenerationPerTurnForThisClump;
