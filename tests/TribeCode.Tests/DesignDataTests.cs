@@ -28,7 +28,7 @@ public class DesignDataTests
     {
         string root = Path.Combine(Path.GetTempPath(), "tribecode-csv-" + Path.GetRandomFileName());
         Directory.CreateDirectory(Path.Combine(root, "DesignData"));
-        File.WriteAllText(Path.Combine(root, "DesignData", "Buildings.csv"), "NAME,COST,NOTE\n\"Hut, big\",3,\nFarm,5,\"food, grain\"");
+        File.WriteAllText(Path.Combine(root, "DesignData", "Buildings.csv"), "NAME,COST,NOTE\n\"Hut, big\",3,\nFarm,5,\"food, grain\"\n\"The \"\"Old\"\" Mill\",2,");
         AssetRegistry.RootFolder = root;
         try
         {
@@ -38,6 +38,9 @@ public class DesignDataTests
             Assert.Equal("3", grid[1, 1]);
             Assert.Equal("Farm", grid[2, 0]);
             Assert.Equal("food, grain", grid[2, 2]);
+            // a doubled quote in a quoted cell is a quote; the grid is as wide as the sheet
+            Assert.Equal("The \"Old\" Mill", grid[3, 0]);
+            Assert.Equal(3, grid.GetLength(1));
             Assert.Null(Cat.CSVReader.ReadFile("DesignData/Missing"));
         }
         finally

@@ -73,8 +73,8 @@ namespace Cat
             string[][] data = new string[lines.Count][];
             for( int i = 0 ; i < lines.Count ; i++ )
             {
-                FastSplitCSVLine( lines[i], width, ref data[i] );
-                if( maxWidth == 0 ) width = Mathf.Max( width, data[i].Length - 1 );
+                FastSplitCSVLine( lines[i], maxWidth, ref data[i] );
+                if( maxWidth == 0 ) width = Mathf.Max( width, UsedLength( data[i] ) );
             }
 
             // Actual number of lines in the file
@@ -94,6 +94,12 @@ namespace Cat
 
             return outputGrid;
         }
+        private static int UsedLength( string[] row )
+        {
+            int n = row.Length;
+            while( n > 0 && row[n - 1] == null ) n--;
+            return n;
+        }
         public static void FastSplitCSVLine( string line, int width, ref string[] row )
         {
             if( width == 0 ) width = 200;
@@ -109,6 +115,12 @@ namespace Cat
                 char c = line[i];
                 if( c == '"' )
                 {
+                    if( hasQuote && i + 1 < line.Length && line[i + 1] == '"' )
+                    {
+                        splitStringBuilder.Append( c );
+                        i++;
+                        continue;
+                    }
                     hasQuote = !hasQuote;
                     continue;
                 }
