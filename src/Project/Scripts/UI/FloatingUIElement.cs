@@ -52,10 +52,11 @@ public class FloatingUIElement : GameUIElement {
         if (period == 0) { period = GConfig.I.floatPopPulsePeriod; }
         float t = 0;
         Vector2 startUI = Vector2.zero;
+        Vector2 originUI = CurrentUISpacePos;
         Vector2 endUI = Vector2.zero;
 
         while (t < 1) {
-            startUI = GetUIPosFromTransform(fromTr);
+            startUI = fromTr != null ? GetUIPosFromTransform(fromTr) : originUI;
             endUI = startUI + deltaMovement;
             t += Time.deltaTime /period;
 
