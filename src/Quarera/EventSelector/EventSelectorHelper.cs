@@ -147,14 +147,14 @@ public class EventSelectorHelper
                     try
                     {
                         // switch to the next priority level if it exists
-                        if (splitSelection && priorityLevel == 1 && priority2.Count > 0)
+                        if (splitSelection && priorityLevel == 1 && priority2.HasElements())
                         {
                             priorityLevel = 2;
                             currentList = priority2;
                         }
                         else if (splitSelection &&
-                                 (priorityLevel == 2 || priorityLevel == 1 && priority2.Count == 0) &&
-                                 priority3.Count > 0)
+                                 (priorityLevel == 2 || priorityLevel == 1 && !priority2.HasElements()) &&
+                                 priority3.HasElements())
                         {
                             priorityLevel = 3;
                             currentList = priority3;
@@ -175,7 +175,7 @@ public class EventSelectorHelper
                 // pick one element in the current list and select the current minSelection count in the chain around that element
                 T randomElement = currentList.ChooseOne();
                 List<T> selection =
-                    Game.I.grid.GetClump(toCell(randomElement), n, c => allList.Any(t => toCell(t) == c), jumpRange)
+                    Game.I.grid.GetClump(toCell(randomElement), n, c => allList.Any(t => toCell(t) == c) && !resultList.Any(t => toCell(t) == c), jumpRange)
                         .ConvertAll(c => fromCell(c));
 
                 // append all selected elements to the result list
