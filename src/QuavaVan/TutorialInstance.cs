@@ -117,7 +117,7 @@ public class TutorialInstance : MonoBehaviour
         {
             text = text2;
         }
-        if (textBoxType == TextBoxType.ElderNarrator && this.TalkingDefinitionType == GameDefinitionType.ElderDefinition && Game.I.elderDefinitionHandler.IsCurrent(ElderID.Random))
+        if (this.TalkingDefinitionType == GameDefinitionType.ElderDefinition && Game.I.elderDefinitionHandler.IsCurrent(ElderID.Random))
         {
             text = this.Gibberize(text);
         }
@@ -698,6 +698,7 @@ public class TutorialInstance : MonoBehaviour
             if (Game.I.tutorialController.IsPaused)
             {
                 yield return null;
+                continue;
             }
             if (this.completionFunction())
             {
@@ -716,6 +717,7 @@ public class TutorialInstance : MonoBehaviour
             if (Game.I.tutorialController.IsPaused)
             {
                 yield return null;
+                continue;
             }
             if (this.completionFunction != null && this.completionFunction())
             {
