@@ -6,6 +6,7 @@ public class RemoveTerrainEffect : TerrainEventEffect
 {
     public TerrainDefinition def;
     public TerrainTrait trait;
+    private Dictionary<MapTerrain, List<TerrainDefinition>> removedByTrait = new Dictionary<MapTerrain, List<TerrainDefinition>>();
 
     public override string[] TooltipParams => new string[1]{ PrettyName };
 
@@ -32,6 +33,7 @@ public class RemoveTerrainEffect : TerrainEventEffect
             }
             else if (ObjectUtils.NotNull(trait))
             {
+                removedByTrait[target] = target.additionalDefinitions.FindAll(d => d.addition && d.HasTrait(trait));
                 target.RemoveAdditionalDef(trait);
                 target.InfoUI.ApplyTempWarning(Game.I.spritesHandler.GetGameDefinitionSprite(GameDefinitionType.TerrainDefinition));
             }
@@ -47,6 +49,11 @@ public class RemoveTerrainEffect : TerrainEventEffect
             if (ObjectUtils.NotNull(def))
             {
                 target.AddTemporaryTerrainDefinition(def);
+                target.InfoUI.ApplyTempWarning(Game.I.spritesHandler.GetGameDefinitionSprite(GameDefinitionType.TerrainDefinition));
+            }
+            else if (ObjectUtils.NotNull(trait) && removedByTrait.TryGetValue(target, out var removed))
+            {
+                foreach (var removedDef in removed) target.AddTemporaryTerrainDefinition(removedDef);
                 target.InfoUI.ApplyTempWarning(Game.I.spritesHandler.GetGameDefinitionSprite(GameDefinitionType.TerrainDefinition));
             }
         }
