@@ -183,9 +183,16 @@ public class ResearchTreeInstance_Tree : BaseResearchTreeInstance
                 if (string.Equals(Container.GetFirstDefinition().researchUsageTag, traitPair.ResearchTagOverride,
                         StringComparison.OrdinalIgnoreCase))
                 {
-                    finalChoiceIndex = researchContainer.GetAllUnlockedDefinitions().IndexOf(traitPair.ChosenBuilding);
-                    Debug.LogError($"Set wrong final choice as {traitPair.ChosenBuilding.name} " +
-                                   $"could not be found in the {traitPair.ResearchTagOverride} research section");
+                    var overrideIndex = researchContainer.GetAllUnlockedDefinitions().IndexOf(traitPair.ChosenBuilding);
+                    if (overrideIndex >= 0)
+                    {
+                        finalChoiceIndex = overrideIndex;
+                    }
+                    else
+                    {
+                        Debug.LogError($"Set wrong final choice as {traitPair.ChosenBuilding.name} " +
+                                       $"could not be found in the {traitPair.ResearchTagOverride} research section");
+                    }
                 }
             }
         }
