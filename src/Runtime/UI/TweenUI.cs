@@ -64,9 +64,9 @@ public class TweenUI : MonoBehaviour
 
 	private IEnumerator UpdateCO()
 	{
-		float t = 0.0f + phase;
+		float t = animSpeed > 0 ? phase : 1f - phase;
 
-		while (t < 1f)
+		while (animSpeed > 0 ? t < 1f : t > 0f)
 		{
 			t += Time.deltaTime / period * animSpeed;
 
@@ -79,11 +79,16 @@ public class TweenUI : MonoBehaviour
 			{
 				t -= 1;
 			}
+			else if(repeat && t < 0)
+			{
+				t += 1;
+			}
 
 			yield return null;
 		}
 
 		SetLocalPos(animSpeed > 0 ? to : from);
+		movementCo = null;
 	}
 
 	#endregion
@@ -103,6 +108,11 @@ public class TweenUI : MonoBehaviour
 	#endregion
 
 	#region COROUTINE UTILS
+
+	private void OnDisable()
+	{
+		movementCo = null;
+	}
 
 	public void StartIt()
 	{
