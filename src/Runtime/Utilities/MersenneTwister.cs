@@ -44,7 +44,7 @@ namespace PCG
         }
 
         /// <summary> A float in [0, 1). </summary>
-        public float NextFloat() => (float)(NextUInt() * (1.0 / 4294967296.0));
+        public float NextFloat() => Math.Min((float)(NextUInt() * (1.0 / 4294967296.0)), 0.99999994f);
 
         /// <summary> An int from minValue to maxValue, both included. </summary>
         public int Next(int minValue, int maxValue)
