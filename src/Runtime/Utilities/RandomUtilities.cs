@@ -193,6 +193,10 @@ public static class RandomUtilities
 		int i = 0;
 		foreach(var entry in choices)
 		{
+			if(i >= weightsCache.Length)
+			{
+				Array.Resize(ref weightsCache, weightsCache.Length * 2);
+			}
 			weightsCache[i] = weightFunction(entry);
 			totalWeight += weightsCache[i];
 			i++;
