@@ -55,7 +55,9 @@ public class ScalePropsHandler : MonoSingleton<ScalePropsHandler>, IClearable
         var free = Game.I.mapController.GetAllInnerTerrains().Where(t => !t.HasBuilding()).ToList();
         while (props.Count < wanted && free.Count > 0)
         {
-            var terrain = free[CRandom.I.IntCosmetic(free.Count)];
+            int index = CRandom.I.IntCosmetic(free.Count);
+            var terrain = free[index];
+            free.RemoveAt(index);
             var p = Instantiate(scale.worldProps[props.Count], transform);
             p.transform.position = terrain.GridPosition;
             props.Add(p);
