@@ -150,6 +150,8 @@ public class BuildingDefinition : GameElementDefinition {
     public void RegenerateAvailableExchanges() {
         AvailableResourceExchangesList.Reinit();
         AvailableInfoExchangesList.Reinit();
+        outputsFromAllExchangesCache.Clear();
+        outputsFromAllInfoExchangesCache.Clear();
     }
 
     public override GameDefinitionType DefType => GameDefinitionType.BuildingDefinition;
@@ -308,6 +310,7 @@ public class BuildingDefinition : GameElementDefinition {
 
     public int MaxProductionStages_View(int exchangeID) {
         if (NAvailableResourcesExchanges_View == 0) return 0;
+        if (!HasInfoExchange) return MaxProductionStages(exchangeID);
         if (exchangeID >= AvailableInfoExchangesList.Item.Count) {
             Debug.LogError(
                 $"{name}: Required exchange {exchangeID} but we have at most {AvailableInfoExchangesList.Item.Count}. Forcing to 0.");
@@ -347,7 +350,9 @@ public class BuildingDefinition : GameElementDefinition {
         if (IsAnUpgrade()) {
             var prev = GetUpgradingFromDefs();
             for (int i = 0; i < prev.Count; i++) {
-                prev[i].RecursiveGetWholeUpgradeChain(list);
+                var sub = new HashSet<BuildingDefinition>();
+                prev[i].RecursiveGetWholeUpgradeChain(sub);
+                list.UnionWith(sub);
             }
         }
 
@@ -399,8 +404,10 @@ public class BuildingDefinition : GameElementDefinition {
 
         if (NAvailableResourceExchanges == 0)
             return new Resource[0];
-        if (exchangeId >= AvailableResourceExchangesList.Item.Count)
+        if (exchangeId >= AvailableResourceExchangesList.Item.Count) {
             Debug.LogError("ERROR");
+            exchangeId = 0;
+        }
         return AvailableResourceExchangesList.Item[exchangeId].inputResources;
     }
 
@@ -537,12 +544,13 @@ public class BuildingDefinition : GameElementDefinition {
                 return true;
             }
 
+            if (ignorePavements && ptr.trait == buildableTrait) return true;
             return ptr.CanBuildOn(t);
         }
 
         if (TConfig.I.CheatBuildAnywhere && !Game.I.IsCurrentlyLoading)
             return true;
-        bool canBuildOverall = IsTask() ? buildableTrait.CanBuildOn_IgnorePavements(t) : buildableTrait.CanBuildOn(t);
+        bool canBuildOverall = IsTask() || ignorePavements ? buildableTrait.CanBuildOn_IgnorePavements(t) : buildableTrait.CanBuildOn(t);
         if (!canBuildOverall)
             return false;
         if (IsTask() && t.HasTaskBuilding() && !t.Building.IsState(BuildingState.Planning))
@@ -651,7 +659,7 @@ public class BuildingDefinition : GameElementDefinition {
         if (anyActualPositiveGoodnessTraitWorking && !anyActualPositiveGoodnessTraitFulfilled)
             return 0;
         
-        if (checkDynamicBoons) {
+        if (checkDynamicBoons && outType != null) {
             //dynamic boons from traits are always applied
             //being GTH traits they are just applied to all resources
             var before = currentOutputValue;
