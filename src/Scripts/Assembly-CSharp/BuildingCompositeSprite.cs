@@ -26,6 +26,7 @@ public class BuildingCompositeSprite : GameVisualElement
 
         if (ObjectUtils.IsNull(bDef))
         {
+            currentDef = null;
             return;
         }
         currentDef = bDef;
