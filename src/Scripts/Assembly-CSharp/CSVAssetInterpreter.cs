@@ -24,7 +24,7 @@ public partial class CSVAssetInterpreter
         bool hasChange2 = scaleStr_2 != "";
 
         IRiseScaleEffect scaleChange1Effect = null;
-        if (hasChange1 || def.IsSeason())
+        if (hasChange1 || hasChange2 || def.IsSeason())
         {
             if (eventEffectTarget == "scale" && eventEffectType == "change")
             {
@@ -646,7 +646,7 @@ public partial class CSVAssetInterpreter
                 choice = EventArrivalChoice.Day;
                 break;
             case "any":
-                choice = EventArrivalChoice.Day;
+                choice = EventArrivalChoice.Any;
                 break;
             case "night":
                 choice = EventArrivalChoice.Night;
