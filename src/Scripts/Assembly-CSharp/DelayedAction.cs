@@ -19,9 +19,12 @@ class DelayedAction
     {
         yield return new WaitForSeconds(seconds);
 
+        Coroutine current = coroutine;
+
         action();
 
-        Stop();
+        if (coroutine == current)
+            Stop();
     }
 
     public void Stop()
