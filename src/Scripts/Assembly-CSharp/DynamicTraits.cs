@@ -51,7 +51,7 @@ public class DynamicTraits
         get
         {
             JSONRepresentation json_repr = new JSONRepresentation();
-            json_repr.pairs = new PairJSONRepresentation[this.Pairs.Count];
+            List<PairJSONRepresentation> pairs = new List<PairJSONRepresentation>();
 
             for (int i = 0; i < this.Pairs.Count; i++)
             {
@@ -59,16 +59,17 @@ public class DynamicTraits
                     Debug.LogError("Could not find trait, skipping");
                 else
                 {
-                    json_repr.pairs[i] = new PairJSONRepresentation()
+                    pairs.Add(new PairJSONRepresentation()
                     {
                         lastsForever = this.Pairs[i].lastsForever,
                         traitID = this.Pairs[i].ptr.trait.ID,
                         pars = this.Pairs[i].ptr.parameters,
                         turnsLeft = this.Pairs[i].turnsLeft,
-                    };
+                    });
                  }
             }
 
+            json_repr.pairs = pairs.ToArray();
             return JsonUtility.ToJson(json_repr);
         }
 
