@@ -60,12 +60,15 @@ public class MoveLibrary : MonoBehaviour, IClearable
             float totalWeight = 0;
             int count = 0;
             foreach (MovementCourseBlueprint course in availableCourseBlueprintsCache) {
+                if (count >= weightsCache.Length) {
+                    System.Array.Resize(ref weightsCache, weightsCache.Length * 2);
+                }
                 weightsCache[count] = course.MeasureWeight(creature);
                 totalWeight += weightsCache[count];
                 count++;
             }
 
-            if (totalWeight == 0) return null;
+            if (totalWeight == 0) continue;
 
             // Random offset
             float randomOffset = CRandom.I.Float(false) * totalWeight;
