@@ -190,7 +190,8 @@ public class PassTurnController : MonoBehaviour, IClearable
         {
             Debug.LogError( string.Format("SafePassTurnCO exception:\n:{0}", ex) );
             
-            CompletePassTurn();
+            if ( isInPassTurnState )
+                CompletePassTurn();
 
             // We'll ship a message and a report
             ShortMessageGUI.AddMessage("ERROR DETECTED - TURN SKIPPED", "destroy", null, true );
@@ -415,6 +416,7 @@ public class PassTurnController : MonoBehaviour, IClearable
         if ( hasStoppedMusic )
         {
             Game.I.musicController.PlayThenFadeIn();
+            hasStoppedMusic = false;
         }
 
         PauseTime();
