@@ -6,7 +6,7 @@ public class ShowOnVersion : MonoBehaviour
 
     public void OnEnable()
     {
-        bool show = MinVersion >= VersionChecker.UNIQUE_VERSION && ExpansionChecker.HasExpansion(GameExpansion.China);
+        bool show = VersionChecker.UNIQUE_VERSION >= MinVersion && ExpansionChecker.HasExpansion(GameExpansion.China);
         this.SetActive(show);
     }
 }
