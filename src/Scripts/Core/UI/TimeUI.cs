@@ -28,7 +28,7 @@ public class TimeUI : GameUIElement
                 {
                     lastTime = ts;
                     
-                    textUI.Text = textUI.Text = string.Format("{0:D1}h:{1:D2}m", ts.Hours, ts.Minutes);
+                    textUI.Text = textUI.Text = string.Format("{0:D1}h:{1:D2}m", (int)ts.TotalHours, ts.Minutes);
                     if (_onHoverTooltipKey != null)
                         _onHoverTooltipKey.key = "time_playtime";
                 }
