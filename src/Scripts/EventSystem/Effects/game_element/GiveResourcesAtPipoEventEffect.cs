@@ -126,11 +126,11 @@ public class GiveResourcesAtPipoEventEffect : ResourceAtPipoEffect
 
         if (res.name == "ToolsBasic")
         {
-            return Game.I.resourcesHandler.GetResourceTypeByName("toolbasicres");
+            return Game.I.resourcesHandler.GetResourceTypeByName("ToolsBasicRes");
         }
         else if (res.name == "ToolsAdvanced")
         {
-            return Game.I.resourcesHandler.GetResourceTypeByName("toolsadvancedres");
+            return Game.I.resourcesHandler.GetResourceTypeByName("ToolsAdvancedRes");
         }
 
         if (!res.IsTool)
@@ -140,11 +140,11 @@ public class GiveResourcesAtPipoEventEffect : ResourceAtPipoEffect
 
         if (res.GetClassTrait().name == "ToolsBasic")
         {
-            res = Game.I.resourcesHandler.GetResourceTypeByName("toolsbasicres");
+            res = Game.I.resourcesHandler.GetResourceTypeByName("ToolsBasicRes");
         }
         if (res.GetClassTrait().name == "ToolsAdvanced")
         {
-            res = Game.I.resourcesHandler.GetResourceTypeByName("toolsadvancedres");
+            res = Game.I.resourcesHandler.GetResourceTypeByName("ToolsAdvancedRes");
         }
         return res;
     }
