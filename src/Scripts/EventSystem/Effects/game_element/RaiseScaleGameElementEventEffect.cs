@@ -183,7 +183,8 @@ public class RaiseScaleGameElementEventEffect : GameElementEventEffect, IRiseSca
 
             var logic = RelatedEventLogic;
             IUIPrediction uiPred = Game.I.uiPredictionList.GetUIPredictionForEventLogic(logic);
-            Game.I.scalesHandlerGUI.PopGetAndChangeScaleFromEvent(uiPred.transform, scale, value, !isIncreasing, FlowType);
+            Transform source = uiPred != null ? uiPred.transform : Game.I.elder.transform;
+            Game.I.scalesHandlerGUI.PopGetAndChangeScaleFromEvent(source, scale, value, !isIncreasing, FlowType);
         }
     }
 
