@@ -25,5 +25,5 @@ public class ChangeScaleDefEventEffect : VoidEventEffect
         yield break;
     }
 
-    public override string[] TooltipParams => new string[] { scaleToEnable.GetPrettyName(), scaleToDisable.GetPrettyName() };
+    public override string[] TooltipParams => new string[] { scaleToEnable != null ? scaleToEnable.GetPrettyName() : string.Empty, scaleToDisable != null ? scaleToDisable.GetPrettyName() : string.Empty };
 }
