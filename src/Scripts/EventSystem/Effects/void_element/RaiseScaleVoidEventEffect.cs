@@ -437,7 +437,7 @@ public class RaiseScaleVoidEventEffect : VoidEventEffect, IRiseScaleEffect
             av /= 2f;
         }
 
-        EventEffect.TotActionValue = av;
+        EventEffect.TotActionValue += av;
     }
     public override float EstimatedActionValue(int nTargets)
     {
