@@ -184,16 +184,15 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 
                         // Boss checks
                         bossPassingBy = false;
-                        int bossOmenDay = ToDay(possibleBossDay - GConfig.BossPredictionTurns);
+                        int bossOmenDay = ToTurnsBeforeArrival(possibleBossDay - GConfig.BossPredictionTurns);
                         EventPrediction bossOmen = nextPredictionsList.FirstOrDefault((pr) => {
                             return pr.turnsBeforeArrival >=
                                     bossOmenDay &&
-                                    pr.turnsBeforeArrival <= possibleBossDay;
+                                    pr.turnsBeforeArrival <= ToTurnsBeforeArrival(possibleBossDay);
                         });
                         if (bossOmen != null)
                         {
                             possibleClasses.Remove(bossOmen.eventClass);
-                            break;
                         }
 
                         var eventClass = possibleClasses.ChooseOne();
@@ -375,7 +374,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
                     skipEvent = true;
                 }
 
-                if (!skipEvent)
+                if (!skipEvent && !prediction.Boss)
                 {
                     prediction.InitDestiny();
 
