@@ -468,7 +468,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 			global::Cat.Debug.Log("Adding this ANY event underneath " + eventClass.name);
 		}
 		list = ChooseNewEvents(eventClass, eventPrediction.nature, ignoreConstraints: false, ignoreDelta: false, ignoreExcluded: false, null, mustFindIt: !num, nEvents, "", null, eventPrediction.saveData.StrengthMod, eventPrediction.saveData.ChainDepth, eventPrediction.PredictionType, forcedFated: false, eventPrediction);
-		if (num && ListUtilities.IsEmpty(list) || list.All((EventDefinition x) => x != null && x.isFake))
+		if (num && (ListUtilities.IsEmpty(list) || list.All((EventDefinition x) => x != null && x.isFake)))
 		{
 			if (ListUtilities.IsEmpty(list) || list.All((EventDefinition x) => x.isFake))
 			{
