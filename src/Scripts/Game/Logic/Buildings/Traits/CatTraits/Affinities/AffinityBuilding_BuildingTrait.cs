@@ -385,7 +385,7 @@ public class AffinityBuilding_BuildingTrait : BuildingTrait
 			return true;
 		}
 
-		if (ObjectUtils.NotNull(considerAlsoTerrainTrait) && terrain.HasTrait(considerAlsoTerrainTrait))
+		if (ObjectUtils.NotNull(considerAlsoTerrainTrait) && terrain != null && terrain.HasTrait(considerAlsoTerrainTrait))
 			return true;
 
 		if (terrain == null)
