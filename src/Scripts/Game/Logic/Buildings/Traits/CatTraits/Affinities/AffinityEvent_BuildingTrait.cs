@@ -60,8 +60,14 @@ public class AffinityEvent_BuildingTrait : BuildingTrait
 				return 0;
 		}
 
+		if (effectChoice == AffinityEffectChoice.FullOrZero)
+			return matched != inverted ? value : 0;
+
 		if (!matched)
 			return value;
+
+		if (effectChoice == AffinityEffectChoice.SingleMalus)
+			return value - bonus;
 
 		if (percent)
 			return value * (1 + ((float)bonus * ValuePerUnit));
