@@ -59,6 +59,12 @@ public class AffinityScale_BuildingTrait : BuildingTrait
                 else
 					newValue = value;
 				break;
+			case AffinityEffectChoice.SingleMalus:
+				if (everyNeighborIsMactching)
+					newValue = Mathf.Max(0, value - bonus);
+				else
+					newValue = value;
+				break;
 			case AffinityEffectChoice.MultiBonus:
 				int numberOfBonuses = actValue / scaleMultiplier;
 				numberOfBonuses = Mathf.Max(0, numberOfBonuses);
