@@ -28,13 +28,15 @@ public class AgepediaLabelInfoUI : AgepediaCustomInfoUI
         {
             if (!eDef.IsMergedInAgepedia)
             {
+                bool added = false;
                 if (eDef.ConnectionAssignments != null)
                 {
                     foreach (LabelDefinition ldef in eDef.ConnectionAssignments)
                     {
-                        if (ldef != null && ldef.ID == def.ID)
+                        if (ldef != null && ldef.ID == def.ID && !added)
                         {
                             eventsAddingInfoUI.AddItem(eDef);
+                            added = true;
                         }
                     }
                 }
@@ -44,9 +46,10 @@ public class AgepediaLabelInfoUI : AgepediaCustomInfoUI
                     {
                         if (ta != null && ta.Trait is LabelTraitDefinition ltDef)
                         {
-                            if (ltDef.LabelDef.ID == def.ID)
+                            if (ltDef.LabelDef.ID == def.ID && !added)
                             {
                                 eventsAddingInfoUI.AddItem(eDef);
+                                added = true;
                             }
                         }
                     }
@@ -63,22 +66,25 @@ public class AgepediaLabelInfoUI : AgepediaCustomInfoUI
                 continue;
             }
             var changeAssignment = eDef.EventLogicPrefab.SSGA;
+            bool removed = false;
             if (changeAssignment.otherPipsFilters.onlyWithTags.HasElements())
             {
                 foreach (TraitDefinition tDef in changeAssignment.otherPipsFilters.onlyWithTags)
                 {
                     if (tDef is LabelTraitDefinition ltDef)
                     {
-                        if (ltDef.LabelDef.ID == def.ID)
+                        if (ltDef.LabelDef.ID == def.ID && !removed)
                         {
                             eventsRemovingInfoUI.AddItem(eDef);
+                            removed = true;
                         }
                     }
                 }
             }
-            if (changeAssignment.otherPipsFilters.onlyWithTagLink != null && changeAssignment.otherPipsFilters.onlyWithTagLink.ID == def.ID)
+            if (changeAssignment.otherPipsFilters.onlyWithTagLink != null && changeAssignment.otherPipsFilters.onlyWithTagLink.ID == def.ID && !removed)
             {
                 eventsRemovingInfoUI.AddItem(eDef);
+                removed = true;
             }
 
             // Event selectors
@@ -87,9 +93,10 @@ public class AgepediaLabelInfoUI : AgepediaCustomInfoUI
             {
                 if (esComp is PipoEventSelector eSel)
                 {
-                    if (eSel.pipSelectionFilters.onlyWithTagLink != null && eSel.pipSelectionFilters.onlyWithTagLink.ID == def.ID)
+                    if (eSel.pipSelectionFilters.onlyWithTagLink != null && eSel.pipSelectionFilters.onlyWithTagLink.ID == def.ID && !removed)
                     {
                         eventsRemovingInfoUI.AddItem(eDef);
+                        removed = true;
                     }
                     if (eSel.pipSelectionFilters.onlyWithTags.HasElements())
                     {
@@ -97,9 +104,10 @@ public class AgepediaLabelInfoUI : AgepediaCustomInfoUI
                         {
                             if (tDef is LabelTraitDefinition ltDef)
                             {
-                                if (ltDef.LabelDef.ID == def.ID)
+                                if (ltDef.LabelDef.ID == def.ID && !removed)
                                 {
                                     eventsRemovingInfoUI.AddItem(eDef);
+                                    removed = true;
                                 }
                             }
                         }
