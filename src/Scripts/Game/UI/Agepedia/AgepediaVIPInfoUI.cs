@@ -32,7 +32,7 @@ public class AgepediaVIPInfoUI : AgepediaCustomInfoUI
             {
                 if (esComp is NewPipoEventSelector newPipoSelector)
                 {
-                    if (newPipoSelector.pipSelectionFilters.vipDefinition == vipDef)
+                    if (newPipoSelector.pipSelectionFilters.vipDefinition == vipDef && !eventsAdding.Contains(eDef))
                     {
                         eventsAddingInfoUI.AddItem(eDef);
                         eventsAdding.Add(eDef);
@@ -44,7 +44,7 @@ public class AgepediaVIPInfoUI : AgepediaCustomInfoUI
             {
                 if(chAsset is SetVIPEffect svipEffect)
                 {
-                    if(svipEffect.vipDefinition == vipDef)
+                    if(svipEffect.vipDefinition == vipDef && !eventsAdding.Contains(eDef))
                     {
                         eventsAddingInfoUI.AddItem(eDef);
                         eventsAdding.Add(eDef);
