@@ -474,10 +474,11 @@ public class WorkAtBuildingMovement : MovementBehaviour
         if (overridenWorkWorkAnim)
         {
             pip.SetAnimation(pip.WorkingBuilding.definition.overridenWorkAnims.ChooseOne());
+            yield return In_WaitCO(duration);
         }
         else
         {
-            var nInstances = Mathf.FloorToInt(duration);
+            var nInstances = Mathf.Max(1, Mathf.FloorToInt(duration));
             var perDuration = duration / nInstances;
             for (var i = 0; i < nInstances; i++)
             {
@@ -487,7 +488,6 @@ public class WorkAtBuildingMovement : MovementBehaviour
         }
 
 
-        yield return In_WaitCO(duration);
         pip.StopSpeaking();
     }
 
