@@ -109,19 +109,20 @@ public class AnimMiniAnimation : AbstractMiniAnimation
                 if (bubbleType != SpeakBalloonType.none && tuple)
                 {
                     Sprite faceCardIcon = null;
+                    SpeakBalloonType speakType = bubbleType;
 
                     if (bubbleType == SpeakBalloonType.scale)
                     {
-                        bubbleType = SpeakBalloonType.icon;
+                        speakType = SpeakBalloonType.icon;
                         faceCardIcon = GetComponentInParent<EventLogic>().GetEventDefinition().GetMainClass().GetSmallBadClassSprite();
                     }
                     else if (bubbleType == SpeakBalloonType.def)
                     {
-                        bubbleType = SpeakBalloonType.icon;
+                        speakType = SpeakBalloonType.icon;
                         faceCardIcon = defForIcon.SpecificIcon;
                     }
 
-                    creature.StartSpeaking(bubbleType, faceCardIcon,
+                    creature.StartSpeaking(speakType, faceCardIcon,
                         ssga != null && !ssga.IsActualEvent, forcedAudio);
                 }
                 else if (forcedAudio != 0)
