@@ -39,6 +39,21 @@ public class GameLogGUI : HidingMenuHandler
         }
     }
 
+    protected override void OnEnable()
+    {
+        base.OnEnable();
+        if (queueCO == null && queue.Count > 0)
+        {
+            queueCO = StartCoroutine(QueueCO());
+        }
+    }
+
+    protected override void OnDisable()
+    {
+        base.OnDisable();
+        queueCO = null;
+    }
+
     public void StopQueue()
     {
         if (queueCO != null)
