@@ -24,7 +24,7 @@ public class ConstrainedWander : MonoBehaviour {
         if (trRef.isNull) {
             trRef.Set(this.transform);
         }
-        targetPos = trRef.r.position;
+        targetPos = trRef.r.localPosition;
         StartIt();
     }
 
