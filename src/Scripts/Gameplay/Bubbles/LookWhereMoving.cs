@@ -26,5 +26,6 @@ public class LookWhereMoving : MonoBehaviour {
                 last_x = transform.position.x;
             }
         }
+        last_x = transform.position.x;
     }
 }
