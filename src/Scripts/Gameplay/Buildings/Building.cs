@@ -325,7 +325,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         hasBookedWorkers = false;
     }
 
-    void FeedbackGetWorkers(WorkAction action, int param = 0, bool getElder = true)
+    void FeedbackGetWorkers(WorkAction action, int param = 0, bool getElder = true, int firstNew = 0)
     {
         if (!Game.I.SaveGameData.CurrentlyLoading)
         {
@@ -345,7 +345,10 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         {
             Worker worker = workerPips[i];
 
-            feedback.AddOneWorker_SendFloat();
+            if (i >= firstNew)
+            {
+                feedback.AddOneWorker_SendFloat();
+            }
             worker.SetWorkingBuilding(this, action, param);
         }
     }
@@ -398,6 +401,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         {
             Print("Adding worker");
         }
+        int nBefore = workerPips.Count;
         bool added = TakeWorker(action, prechosenWorker);
 
         if (added)
@@ -407,7 +411,7 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
             ActionChoice.AssignAction(action.Action, action.Param, specificDefinition, turnsRequired: turnsRemaining);
             Game.I.resourcesPoolGui.UpdateModificationsDueToBuilding(this, false);
 
-            FeedbackGetWorkers(action.Action, action.Param, getElder);
+            FeedbackGetWorkers(action.Action, action.Param, getElder, nBefore);
 
             if (HasInsaneWorker)
             {
@@ -604,6 +608,12 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
 
                 Pipo pip = Game.I.pipsHandler.GetPipByUID(targetUID);
 
+                if (pip == null)
+                {
+                    Debug.LogError($"Could not load target creature with UID {targetUID}. Skipping it.");
+                    continue;
+                }
+
                 Debug.LogError($"Loaded TargetCreatureUIDs {pip.name} into {name} {saveData.actionChoice.action}", gameObject);
 
                 if (skipped)
@@ -636,7 +646,11 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
         {
             Creature inputCreature = Game.I.creaturesHandler.GetCreatureByUID(loadedInputCreatureUID);
 
-            if (skipped)
+            if (inputCreature == null)
+            {
+                Debug.LogError($"Could not load input creature with UID {loadedInputCreatureUID}. Skipping it.");
+            }
+            else if (skipped)
             {
                 inputCreature.SetFree();
             }
