@@ -173,7 +173,7 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
             return true;
         }
 		if(Game.I.elderDefinitionHandler.HasCustomTrait(CustomElderTraitTag.ChaoticEvents)) {
-			if (incomingPrediction.Boss && nature == EventNature.Lucky) 
+			if (incomingPrediction != null && incomingPrediction.Boss && nature == EventNature.Lucky) 
 			{
 				var curSeason = YearController.I.SeasonSequence.PeriodAt(Game.CurrentDay);
 				if (Array.IndexOf(YearController.I.SeasonSequence.Periods, curSeason) != 6) //6 -> won't get point 0 for numb -> top lab event
