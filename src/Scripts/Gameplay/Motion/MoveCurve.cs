@@ -49,6 +49,11 @@ public class MoveCurve : MonoBehaviour {
             SetLocalPos(start + direction * curve.Evaluate(t));
             yield return null;
         }
+        movementCo = null;
+    }
+
+    private void OnDisable() {
+        movementCo = null;
     }
 
 
