@@ -32,7 +32,7 @@ public class SineMove : GameVisualElement {
     }
 
     private void OnDestroy() {
-        if (globalSine) {
+        if (globalSine && MathController.Instance != null) {
             MathController.Instance.registeredSineMoves.Remove(this);
         }
     }
