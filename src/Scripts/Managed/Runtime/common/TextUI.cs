@@ -341,6 +341,10 @@ public class TextUI : MonoBehaviour {
             }
             animTextCO = StartCoroutine(AnimateTextCO(newTxt, baseLightColor));
         }
+        else {
+            textUI.color = baseLightColor;
+            Apply(Regex.Replace(newTxt, @"\[.?\]", ""));
+        }
     }
 
     private IEnumerator AnimateTextCO(string newTxt, Color baseLightColor) {
@@ -401,7 +405,7 @@ public class TextUI : MonoBehaviour {
         textUI.color = Color.white;
 
         int materialIndex = textInfo.characterInfo[1].materialReferenceIndex;
-        var baseColor = new Color32((byte)(baseLightColor.r * 256), (byte) (baseLightColor.g * 256), (byte) (baseLightColor.b * 256), (byte) (255));
+        var baseColor = new Color32((byte)(baseLightColor.r * 255), (byte) (baseLightColor.g * 255), (byte) (baseLightColor.b * 255), (byte) (255));
         baseColor = new Color32(baseColor.r, baseColor.g, baseColor.b, (byte) 255);
         var baseColors = textInfo.meshInfo[materialIndex].colors32.Clone() as Color32[];
         for (int i = 0; i < baseColors.Length; i++) {
