@@ -626,8 +626,8 @@ public class MapController : MonoBehaviour, IClearable, ISaveable
                         int centeredPosY = j - (grid.gridSizeY / 2);
                         int absX = Mathf.Abs(centeredPosX);
                         int absY = Mathf.Abs(centeredPosY);
-                        int distX = grid.gridSizeX - absX;
-                        int distY = grid.gridSizeY - absY;
+                        int distX = grid.gridSizeX / 2 - absX;
+                        int distY = grid.gridSizeY / 2 - absY;
                         int sumDist = distX + distY;
                         if (sumDist < 10)
                         {
@@ -2532,6 +2532,7 @@ public class MapController : MonoBehaviour, IClearable, ISaveable
                 {
                     if (GetTerrain(fromI, fromJ).Definition == def)
                     {
+                        foundStarter = true;
                         break; // break from inner loop
                     }
 
