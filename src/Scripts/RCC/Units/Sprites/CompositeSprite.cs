@@ -39,7 +39,7 @@ public class CompositeSprite : GameVisualElement {
 		var rndOffset = layerData.rndOffset.x;
 		var rndScale = rndOffset*2+1;
 		var rndOffPx = (layerData.rndSeed % rndScale) - rndOffset;
-		p += Vector3.right * rndOffPx;
+		p += Vector3.right * (rndOffPx * .015625f * scaleMultiplier);
 
 		if (!isUI) {
 			PixelTransform.SetOnGridPosST(newGO, p, layerData.pxDepth * 2);
