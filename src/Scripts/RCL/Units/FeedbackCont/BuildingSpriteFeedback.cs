@@ -247,7 +247,7 @@ public class BuildingSpriteFeedback : GameVisualElement {
 
 		while (true) {
 			t += Time.deltaTime/damageStateSpeed;
-			float tw = Mathf.Repeat(Time.time + worldPos.y+worldPos.x, 1);
+			float tw = Mathf.Repeat(t + worldPos.y+worldPos.x, 1);
 			float off = SpritesHandler.Instance.damagedStateCurve.Evaluate(tw);
 			Vector3 pixelOffset = Vector3.zero + ViewGrid.PixelToWorld(Vector3.right * (off * damageStatePixels));
 			buildingComposite.SetLocalPos(pixelOffset);
