@@ -55,15 +55,17 @@ public class ResearchTier : ScriptableObject {
     }
 
     private HashSet<ResourceType> _buildResourcesNeeded;
+    private int _buildResourcesNeededSection = -1;
 
     public HashSet<ResourceType> GetBuildResourcesNeeded(int sectionIndex = -1) {
         // if cached list already exsits, use it
-        if (_buildResourcesNeeded != null) {
+        if (_buildResourcesNeeded != null && _buildResourcesNeededSection == sectionIndex) {
             return _buildResourcesNeeded;
         }
 
         // initialize new set of resources
         _buildResourcesNeeded = new HashSet<ResourceType>();
+        _buildResourcesNeededSection = sectionIndex;
 
         // loop through all buildings
         foreach(var bldg in Game.I.buildingsHandler.GetAllDefinitions_NoAlloc()) {
