@@ -161,7 +161,7 @@ public class BuildingWipStructure : MonoBehaviour {
             yield return null;
         }
 
-        structureSign.sprite = signs[toStage];
+        structureSign.sprite = signs[maxStages - toStage];
 
         // Stop the FX.
         SpecialFXHandler.CleanDestroyFX(buildingWipFXGo);
