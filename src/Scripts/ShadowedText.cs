@@ -13,7 +13,7 @@ public class ShadowedText : MonoBehaviour
     {
         get
         {
-            if (AllTexts == null)
+            if (AllTexts == null || AllTexts.Length == 0)
             {
                 AllTexts = new TextUI[ 1 + shadows.Length ];
                 AllTexts[0] = mainTextUI;
@@ -30,11 +30,11 @@ public class ShadowedText : MonoBehaviour
 
     public void OnValidate()
     {
-        shadows[0].transform.localPosition = new Vector3(-1, 0, 0) * ShadowSize;
-        shadows[1].transform.localPosition = new Vector3(1, 0, 0) * ShadowSize;
+        if (shadows.Length > 0) shadows[0].transform.localPosition = new Vector3(-1, 0, 0) * ShadowSize;
+        if (shadows.Length > 1) shadows[1].transform.localPosition = new Vector3(1, 0, 0) * ShadowSize;
         
-        shadows[2].transform.localPosition = new Vector3(0, 1, 0) * ShadowSize;
-        shadows[3].transform.localPosition = new Vector3(0, -1, 0) * ShadowSize;
+        if (shadows.Length > 2) shadows[2].transform.localPosition = new Vector3(0, 1, 0) * ShadowSize;
+        if (shadows.Length > 3) shadows[3].transform.localPosition = new Vector3(0, -1, 0) * ShadowSize;
     }
 
     public void SetText(string s)
