@@ -10,6 +10,8 @@ public class SideBarUI : HidingMenuHandler
     public bool IsCompleted => _isCompleted;
 
     private bool _isAlreadyAnimating;
+    private Coroutine _barCO;
+    private int _advanceId;
 
     public override void Initialise()
     {
@@ -45,14 +47,18 @@ public class SideBarUI : HidingMenuHandler
 
         if (_isAlreadyAnimating)
         {
-            StopAllCoroutines();
+            if (_barCO != null) StopCoroutine(_barCO);
             state = CurrentGraphicsPercent();
         }
+
+        int id = ++_advanceId;
 
         _isAlreadyAnimating = true;
         
         int target = fromValue + addedValue;
-        yield return StartCoroutine(CompleteBarFromTo_PercentCO(state, Mathf.Min(target, toLimit) / ((float)toLimit)));
+        _barCO = StartCoroutine(CompleteBarFromTo_PercentCO(state, Mathf.Min(target, toLimit) / ((float)toLimit)));
+        yield return _barCO;
+        if (id != _advanceId) yield break;
         if (completed)
         {
             Complete();
