@@ -385,41 +385,45 @@ public class SpritesHandler : MonoBehaviour
 				throw new ArgumentOutOfRangeException(nameof(effectType), effectType, null);
 		}
 
-		if (iconCache.TryGetValue(iconName, out var sprite))
+		var path = "EventAssets/EventEffectTypes/EffectType_" + iconName;
+		if (iconCache.TryGetValue(path, out var sprite))
 			return sprite;
 
-		sprite = Resources.Load<Sprite>("EventAssets/EventEffectTypes/EffectType_" + iconName);
-		iconCache.Add(iconName, sprite);
+		sprite = Resources.Load<Sprite>(path);
+		iconCache.Add(path, sprite);
 		return sprite;
 	}
 
 	public Sprite GetSpecialStateIcon(string ssName)
 	{
-		if (iconCache.TryGetValue(ssName, out var sprite))
+		var path = "EventAssets/SpecialStates/Icons/SS_" + ssName;
+		if (iconCache.TryGetValue(path, out var sprite))
 			return sprite;
 
-		sprite = Resources.Load<Sprite>("EventAssets/SpecialStates/Icons/SS_" + ssName);
-		iconCache.Add(ssName, sprite);
+		sprite = Resources.Load<Sprite>(path);
+		iconCache.Add(path, sprite);
 		return sprite;
 	}
 
 	public Sprite GetGeneralIcon(string n)
 	{
-		if (iconCache.TryGetValue(n, out var sprite))
+		var path = "Icons/icon_" + n;
+		if (iconCache.TryGetValue(path, out var sprite))
 			return sprite;
 
-		sprite = Resources.Load<Sprite>("Icons/icon_" + n);
-		iconCache.Add(n, sprite);
+		sprite = Resources.Load<Sprite>(path);
+		iconCache.Add(path, sprite);
 		return sprite;
 	}
 
 	public Sprite GetBuildingUnlockIcon(string s)
 	{
-		if (iconCache.TryGetValue(s, out var sprite))
+		var path = "Sprites/BuildingUnlockIcons/BuildingUnlock_" + s;
+		if (iconCache.TryGetValue(path, out var sprite))
 			return sprite;
 
-		sprite = Resources.Load<Sprite>("Sprites/BuildingUnlockIcons/BuildingUnlock_" + s);
-		iconCache.Add(s, sprite);
+		sprite = Resources.Load<Sprite>(path);
+		iconCache.Add(path, sprite);
 		return sprite;
 	}
 
@@ -439,21 +443,21 @@ public class SpritesHandler : MonoBehaviour
 
 	public Sprite GetIcon(EventSeverity severity, string suffix = "")
 	{
-		if (EventSeverity_cache.TryGetValue(severity, out var sprite))
+		if (suffix == "" && EventSeverity_cache.TryGetValue(severity, out var sprite))
 			return sprite;
 
 		sprite = Resources.Load<Sprite>("Icons/icon_severity_" + severity.ToString().ToLower() + suffix);
-		EventSeverity_cache.Add(severity, sprite);
+		if (suffix == "") EventSeverity_cache[severity] = sprite;
 		return sprite;
 	}
 
 	public Sprite GetIcon(EventNature nature, string suffix = "")
 	{
-		if (EventNature_cache.TryGetValue(nature, out var sprite))
+		if (suffix == "" && EventNature_cache.TryGetValue(nature, out var sprite))
 			return sprite;
 
 		sprite = Resources.Load<Sprite>("Icons/icon_nature_" + nature.ToString().ToLower() + suffix);
-		EventNature_cache.Add(nature, sprite);
+		if (suffix == "") EventNature_cache[nature] = sprite;
 		return sprite;
 	}
 
