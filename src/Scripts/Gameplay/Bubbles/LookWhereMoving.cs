@@ -15,7 +15,6 @@ public class LookWhereMoving : MonoBehaviour {
                 s.x *= -1;
                 transform.localScale = s;
                 isRight = !isRight;
-                last_x = transform.position.x;
             }
         } else {
             if (last_x < transform.position.x) {
@@ -23,7 +22,6 @@ public class LookWhereMoving : MonoBehaviour {
                 s.x *= -1;
                 transform.localScale = s;
                 isRight = !isRight;
-                last_x = transform.position.x;
             }
         }
         last_x = transform.position.x;

@@ -514,8 +514,7 @@ public partial class CSVAssetInterpreter
             UnityEngine.Debug.LogError($"Could not find trait named {trait_name}");
         if (!(t is BuildingTrait))
             UnityEngine.Debug.LogError($"Not a BuildingTrait: {trait_name}");
-
-        if (t is BuildingTrait)
+        else
             def.traits.Add((BuildingTrait)t);
     }
 
