@@ -512,7 +512,7 @@ public class CreaturesHandler : MonoBehaviour, IClearable {
                         if (c != null) {
                             Debug.LogError("After 30 secs, " + c.name + " is still moving\n" + c.MovementStatus, c.gameObject);
                         } else {
-                            Debug.LogError("After 30 secs, NULL CREATURE is still moving\n" + c.MovementStatus, c.gameObject);
+                            Debug.LogError("After 30 secs, NULL CREATURE is still moving");
                         }
                 }
                 waitCounter = 0;
