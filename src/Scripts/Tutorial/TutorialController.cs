@@ -183,7 +183,7 @@ public class TutorialController : MonoBehaviour, IClearable
 
     public void AdvanceToNextTutorial()
     {
-        if (this.instances[this.currentTutorialIndex].loneTutorial)
+        if (this.currentTutorialIndex >= 0 && this.instances[this.currentTutorialIndex].loneTutorial)
         {
             CloseTutorial();
             return;
@@ -229,7 +229,7 @@ public class TutorialController : MonoBehaviour, IClearable
         this.message.Clear();
 
         //In this scenario only, we assume the top instance has been shown already
-        if (this.currentTutorialIndex < this.instances.Length)
+        if (this.currentTutorialIndex >= 0 && this.currentTutorialIndex < this.instances.Length)
         {
             this.instances[this.currentTutorialIndex].Clear();
         }
@@ -238,7 +238,7 @@ public class TutorialController : MonoBehaviour, IClearable
 
         if (skipping)
         {
-            for (int i = this.currentTutorialIndex; i < this.instances.Count(); ++i)
+            for (int i = Math.Max(0, this.currentTutorialIndex); i < this.instances.Count(); ++i)
             {
                 if (this.instances[i].pause)
                 {
