@@ -188,6 +188,7 @@ public class RadialBuildingActionMenu : InteractableUIElement
         {
             ge = null;
         }
+        GameElement prevGe = this.targetGe;
         this.targetGe = ge;
         if (this.followTransformUI.isNull)
         {
@@ -249,7 +250,9 @@ public class RadialBuildingActionMenu : InteractableUIElement
         }
         else
         {
+            this.targetGe = prevGe;
             this.Hide();
+            this.targetGe = null;
         }
     }
 
@@ -343,7 +346,11 @@ public class RadialBuildingActionMenu : InteractableUIElement
             j++;
         }
         this.gameObject.SetActiveFast(true);
-        base.StartCoroutine(this.AppearButtonsCO(list));
+        if (this.appearCO != null)
+        {
+            base.StopCoroutine(this.appearCO);
+        }
+        this.appearCO = base.StartCoroutine(this.AppearButtonsCO(list));
         return count2;
     }
 
@@ -468,6 +475,8 @@ public class RadialBuildingActionMenu : InteractableUIElement
     private GameElement targetGe;
 
     public bool isOpening;
+
+    private Coroutine appearCO;
 
     private Ref<FollowTransformUI> followTransformUI;
 
