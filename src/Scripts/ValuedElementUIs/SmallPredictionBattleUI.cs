@@ -116,6 +116,7 @@ public class SmallPredictionBattleUI : HidingMenuHandler
         winnerPopUp.SetFromWorldPos(winnerPopUp.transform.position);
         winnerPopUp.SetSpeed(battleMoveSpeed);
         winnerPopUp.SetTargetTransform(uiPrediction.targetPivot);
+        yield return winnerPopUp.NewMoveCO(0f);
         uiPrediction.ShowLevel();
         
         yield return winnerPopUp.SquashItCO(winnerPopUp.imageUI, winnerPopUp.textBackUI, false);
