@@ -40,7 +40,8 @@ public class SetVIPEffect : PipoEventEffect
 
             if (this.removeIt)
             {
-                ShortMessageGUI.AddMessage(LocalizationEngine.GetText("msg_vip_remove", target.OwnName(true), target.VipDefinition.GetPrettyName(true)), (GameElementDefinition) target.VipDefinition);
+                if ((UnityEngine.Object) target.VipDefinition != (UnityEngine.Object) null)
+                    ShortMessageGUI.AddMessage(LocalizationEngine.GetText("msg_vip_remove", target.OwnName(true), target.VipDefinition.GetPrettyName(true)), (GameElementDefinition) target.VipDefinition);
                 target.SetVIP((VipDefinition) null);
             }
             else
