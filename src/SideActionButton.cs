@@ -168,7 +168,7 @@ public class SideActionButton : AbstractMenuButton
                 return LocalizationEngine.GetText("tp2_action_building_"+ tpKey+"_off");
             }
 
-            if (string.IsNullOrEmpty(actionLogic.TooltipText))
+            if (string.IsNullOrEmpty(actionLogic.TooltipText2))
             {
                 return LocalizationEngine.GetText("tp2_action_building_"+ tpKey);
             }
