@@ -65,7 +65,7 @@ public abstract class GameElementDefinition : ScriptableObject, IGEDFeedback
             cachedFastUEID.Set(ToFastUEID_STATIC(defType, id));
         }
 
-        return cachedUEID.reference;
+        return cachedFastUEID.reference.ToString();
     }
 
     public static string ToUEID_STATIC(GameDefinitionType defType, int id)
