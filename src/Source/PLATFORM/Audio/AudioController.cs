@@ -93,15 +93,16 @@ public class AudioController : MonoSingleton<AudioController>
             {
                 clipName = clipName.Replace(parts[parts.Length - 1], "");
             }
+            clipName = clipName.ToLower();
             if (!clipsDict.ContainsKey(clipName))
             {
                 clipsDict[clipName] = new AudioClipList();
             }
             clipsDict[clipName].clips.Add(clip);
         }
-        foreach (AudioClipList clipList in clipsDict.Values)
+        foreach (var pair in clipsDict)
         {
-            RegisterClip(clipList.clips[0]);
+            RegisterClip(pair.Value.clips[0], pair.Key);
             if (MapController.SCheckFrameElapsed(1f))
             {
                 yield return null;
@@ -217,7 +218,7 @@ public class AudioController : MonoSingleton<AudioController>
             speak = AudioID.baby;
         }
 
-        int key = def.ID + 1000 + (int)speak;
+        int key = def.ID * (int)AudioID.Count + (int)speak;
         string voiceName;
         if (!voiceNameDict.TryGetValue(key, out voiceName))
         {
@@ -313,7 +314,7 @@ public class AudioController : MonoSingleton<AudioController>
 			// play
 			if (fade)
 			{
-				StartCoroutine(FadeInCO(clipName, type));
+				StartCoroutine(FadeInSourceCO(source, type, volumePercent));
 			}
 			else
 			{
@@ -397,6 +398,20 @@ public class AudioController : MonoSingleton<AudioController>
         }
         source.volume = ActualGlobalVolume(type);
     }
+
+	IEnumerator FadeInSourceCO(AudioSource source, SfxType type, float volumePercent)
+	{
+		source.volume = 0;
+		source.Play();
+		float t = 0;
+		while (t < 1)
+		{
+			t += Time.deltaTime / FADE_TIME;
+			source.volume = t * ActualGlobalVolume(type) * volumePercent;
+			yield return null;
+		}
+		source.volume = ActualGlobalVolume(type) * volumePercent;
+	}
 
 	public void FadeOut(string sfxName, SfxType type)
 	{
