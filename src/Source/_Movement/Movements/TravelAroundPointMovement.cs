@@ -70,11 +70,12 @@ public class TravelAroundPointMovement : MovementBehaviour
 			int iRow = currentSlot % nRow;
 			int iCol = currentSlot / nRow;
 			bool additionalTest = false;
-			if(safety < 250)
+			if(safety < 250 && !ignorePosPicking)
 			{
 				Cat.Debug.LogWarning("Could not find pickable position. Restart with unpickable instead");
 				currentSlot = slotIndex;
 				ignorePosPicking = true;
+				continue;
 			}
 			switch (waypointSlotPosition)
 			{
