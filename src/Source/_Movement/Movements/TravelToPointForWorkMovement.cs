@@ -38,7 +38,7 @@ public class TravelToPointForWorkMovement : MovementBehaviour
 		{
 			yield return In_TravelToWorldPointCO(_context, pos, ignoreWalkability);
 			_context.creature.SetAnimation(AnimChoice.Idle);
-			_context.creature.LookTowards(worker.transform.position);
+			_context.creature.LookTowards(building.transform.position);
 		}
 		else
 		{
