@@ -74,7 +74,7 @@ public class Arrow : MonoBehaviour
             }
             else
             {
-                arrowOrientation = toP.x > beforeLastPivot.x ? 90 : 270;
+                arrowOrientation = toP.x > beforeLastPivot.x ? 270 : 90;
             }
 
             // Compute joint orientations
@@ -374,7 +374,7 @@ public class Arrow : MonoBehaviour
     private ArrowColor currentColor = (ArrowColor)(-1); // Invalid color to start with
     public void SetColor(ArrowColor col, Color colorForColorable = default)
     {
-        if (currentColor == col)
+        if (currentColor == col && col != ArrowColor.COLORABLE)
             return;
 
         currentColor = col;
