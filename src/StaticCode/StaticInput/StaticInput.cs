@@ -1023,7 +1023,7 @@ public class StaticInput : MonoBehaviour
         }
         else if (inputSystem == InputSystem.MouseAndKeyboard)
         {
-            if ((int)k > JOY_BTN_START && (int)k < MOUSE_ADDITIONAL_START)
+            if ((int)k >= JOY_BTN_START && (int)k < MOUSE_ADDITIONAL_START)
             {
                 return false;
             }
