@@ -473,9 +473,9 @@ public class TConfig : MonoBehaviour
                             Game.I.creaturesHandler.SpawnCheatCreatureAt(b, def.jobDefinition).PauseWalking();
                         }
                     }
-                    unlockEverything = wasUnlocked;
                 }
             }
+            unlockEverything = wasUnlocked;
 
         }
 
@@ -711,7 +711,7 @@ public class TConfig : MonoBehaviour
 		
 
         int nTested = 0;
-        for (int iEv = 0; iEv < eDefs.Count && nTested < nToTest; iEv++)
+        for (int iEv = startIndex; iEv < eDefs.Count && nTested < nToTest; iEv++)
         {
             if (eDefs[iEv].isInternal || eDefs[iEv].isFake || fineEvents.Contains(eDefs[iEv]) || !eDefs[iEv].MatchesExpansions)
                 continue;
