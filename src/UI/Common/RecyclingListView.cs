@@ -19,6 +19,7 @@ public class RecyclingListView : MonoBehaviour
     private int rowCount;
     private int shownFirstRow = -1;
     private float? autoScrollTarget;
+    private float autoScrollLastY;
     private ScrollRect scrollRect;
 
     private ScrollRect Scroll => scrollRect != null ? scrollRect : scrollRect = GetComponent<ScrollRect>();
@@ -83,6 +84,7 @@ public class RecyclingListView : MonoBehaviour
         }
         else
         {
+            autoScrollLastY = Content.anchoredPosition.y;
             autoScrollTarget = target;
         }
     }
@@ -104,12 +106,14 @@ public class RecyclingListView : MonoBehaviour
 
     private void Update()
     {
+        if (autoScrollTarget.HasValue && !Mathf.Approximately(Content.anchoredPosition.y, autoScrollLastY)) autoScrollTarget = null;
         if (autoScrollTarget.HasValue)
         {
             float y = Content.anchoredPosition.y, target = autoScrollTarget.Value;
             y = Mathf.Abs(target - y) < 0.5f ? target : Mathf.Lerp(y, target, 1f - Mathf.Exp(-AutoScrollSpeed * Time.deltaTime));
             if (y == target) autoScrollTarget = null;
             SetOffset(y);
+            autoScrollLastY = Content.anchoredPosition.y;
         }
         if (FirstRowInView != shownFirstRow) Refresh();
     }
