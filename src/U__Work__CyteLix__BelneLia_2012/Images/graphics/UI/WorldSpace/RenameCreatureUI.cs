@@ -37,7 +37,7 @@ public class RenameCreatureUI : InteractableUIElement
     public override void Update()
     {
         base.Update();
-        if (this.isWaitingForKeyboard && StaticInput.CurrentInputSystem == InputSystem.Controller)
+        if (this.isWaitingForKeyboard)
         {
             this.textUi.Text = StaticInput.GetKeyboardText();
         }
