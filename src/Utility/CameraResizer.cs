@@ -203,10 +203,10 @@ public class CameraResizer : MonoBehaviour {
                 targetResolutionHeight = (int)(targetResolutionWidth * 1f / MAXIMUM_ASPECT_RATIO);
                 SetResolution(targetResolutionWidth, targetResolutionHeight);
                 if (VERBOSE_RESOLUTION) Debug.Log("DECREASED RATIO TO " + MAXIMUM_ASPECT_RATIO + " FROM " + rat);
+            } else {
+                targetResolutionHeight = Screen.height;
+                targetResolutionWidth = Screen.width;
             }
-
-            targetResolutionHeight = Screen.height;
-            targetResolutionWidth = Screen.width;
         }
     }
 
