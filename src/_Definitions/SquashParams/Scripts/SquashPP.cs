@@ -109,6 +109,15 @@ public class SquashPP : MonoBehaviour
         Restore();
     }
 
+    private void OnDestroy()
+    {
+        if (squashMaterial != null)
+        {
+            if (Application.isPlaying) Destroy(squashMaterial);
+            else DestroyImmediate(squashMaterial);
+        }
+    }
+
     public IEnumerator TriggerCO()
     {
         Initialise();
