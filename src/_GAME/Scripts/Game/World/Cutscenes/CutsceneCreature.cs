@@ -424,7 +424,7 @@ public class CutsceneCreature : GameWorldElement
             this.SetAnimation(AnimChoice.Idle);
             _autoAnim = false;
         }
-        else if (Input.GetKeyDown(KeyCode.Keypad2))
+        else if (Input.GetKeyDown(KeyCode.Keypad3))
         {
             this.SetAnimation(AnimChoice.Work);
             _autoAnim = false;
