@@ -29,9 +29,11 @@ public class CutsceneCreatureMovement : MonoBehaviour {
 
     IEnumerator MoveCO()
     {
+        float elapsed = 0f;
         while (true)
         {
             t += Time.deltaTime;
+            elapsed += Time.deltaTime;
             bool inverting = false;
             if (invertEvery > 0 && t > invertEvery)
             {
@@ -50,7 +52,7 @@ public class CutsceneCreatureMovement : MonoBehaviour {
             if (pauseAtInversion > 0 && inverting)
                 yield return new WaitForSeconds(pauseAtInversion);
 
-            if (stopAfterTime > 0 && t > stopAfterTime)
+            if (stopAfterTime > 0 && elapsed > stopAfterTime)
             {
                 yield break;
             }
