@@ -79,7 +79,7 @@ public class EditMode_CreatureTester : GameWorldElement
         var bx = c.GetComponent<BoxCollider2D>();
         if (bx) bx.enabled = false;
 
-        if (elderDef != null)
+        if (elderDef != null && c is Elder)
         {
             (c as Elder).SetElderDefinition(elderDef);
         }
@@ -148,7 +148,7 @@ public class EditMode_CreatureTester : GameWorldElement
 
             this.anims = new AnimChoice[] { RandomUtilities.ChooseOne(r) };
 
-            speakBalloon = (SpeakBalloonType)(speakBalloon + 1);
+            speakBalloon = (SpeakBalloonType)((int)(speakBalloon + 1) % (int)SpeakBalloonType.MAX);
             RefreshData();
         }
     }
