@@ -512,6 +512,7 @@ public class MessagePanel : GameUIElement
 
         if (forceClear)
         {
+            SetClosed();
             PlaceOutOfSight();
         }
         else
@@ -630,6 +631,11 @@ public class MessagePanel : GameUIElement
 
         if (skipAnimation)
         {
+            Show();
+            gameObject.SetActiveFast(true);
+            SetOpen();
+            _isAppearing = true;
+            clickable = true;
             PlaceInTheMiddle();
         }
         else
