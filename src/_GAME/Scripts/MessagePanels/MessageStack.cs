@@ -5,13 +5,15 @@ using System;
 using Cat;
 public class MessageStack : MessagePanel
 {
-    Stack<string> pendingMessages;
+    Queue<string> pendingMessages;
+    Queue<Action> pendingCallbacks;
     public TextUI textUI;
 
     public override void Initialise()
     {
         hasMessage = false;
-        pendingMessages = new Stack<string>();
+        pendingMessages = new Queue<string>();
+        pendingCallbacks = new Queue<Action>();
         PlaceOutOfSight();
 
         base.Initialise();
@@ -38,6 +40,7 @@ public class MessageStack : MessagePanel
         if (forceClear)
         {
             pendingMessages.Clear();
+            pendingCallbacks.Clear();
             CloseMessage(true);
         }
 
@@ -51,7 +54,8 @@ public class MessageStack : MessagePanel
         }
         else
         {
-            pendingMessages.Push(message);
+            pendingMessages.Enqueue(message);
+            pendingCallbacks.Enqueue(callback);
         }
     }
 
@@ -73,6 +77,13 @@ public class MessageStack : MessagePanel
         else
         {
 
+            Action done = callback;
+            callback = pendingCallbacks.Count > 0 ? pendingCallbacks.Dequeue() : null;
+            if (done != null)
+            {
+                done();
+            }
+
             StopAllCoroutines();
             StartCoroutine("NextMessageCoroutine");
         }
@@ -81,7 +92,7 @@ public class MessageStack : MessagePanel
     public IEnumerator NextMessageCoroutine()
     {
         yield return StartCoroutine("MoveOutOfSightBottomRoutine");
-        textUI.Text = pendingMessages.Pop();
+        textUI.Text = pendingMessages.Dequeue();
         PlaceOutTop();
         yield return StartCoroutine("MoveToTheMiddleRoutine");
     }
