@@ -39,7 +39,7 @@ public class OnlineScoreKeeper : MonoBehaviour
         HighscoreFilter filter = highScore.GetFilter(HighscoreSource.Personal);
 
         yield return GetScoresCO(result, filter, 1);
-        if (result.highscores == null)
+        if (lastWasError || result.highscores == null)
         {
             if (VERBOSE) Debug.LogError("[END] Error while getting highscores");
             lastWasError = scoreKeeper.FoundError;
