@@ -165,6 +165,12 @@ public class SteamScoreKeeper : IScoreKeeper
         else
         {
             Debug.LogError("LEADERBOARD NOT FOUND");
+            FoundError = true;
+            isPendingUpload = false;
+            isPendingDownload = false;
+            hasFinishedDownload = false;
+            highscoreToPost = null;
+            return;
         }
         CheckPendingActions();
 
@@ -178,6 +184,13 @@ public class SteamScoreKeeper : IScoreKeeper
     private void OnLeaderboardScoresDownloaded(LeaderboardScoresDownloaded_t result, bool bIOFailure)
     {
         if (VERBOSE) Debug.LogWarning(string.Format("[{0} - LeaderboardScoresDownloaded] - {1} -- {2} -- {3}", LeaderboardScoresDownloaded_t.k_iCallback, result.m_hSteamLeaderboard, result.m_hSteamLeaderboardEntries, result.m_cEntryCount));
+
+        if (bIOFailure)
+        {
+            Debug.LogError("LEADERBOARD DOWNLOAD FAILED");
+            FoundError = true;
+            return;
+        }
 
         m_SteamLeaderboardEntries = result.m_hSteamLeaderboardEntries;
         m_cEntryCount = result.m_cEntryCount;
