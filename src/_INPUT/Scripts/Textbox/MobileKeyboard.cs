@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 
 public class MobileKeyboard : InteractableUIElement
@@ -11,6 +12,15 @@ public class MobileKeyboard : InteractableUIElement
 
 	public override void Activate()
 	{
-		TouchScreenKeyboard.Open(Game.I.playerGameDetails.playerElderName);
+		TouchScreenKeyboard keyboard = TouchScreenKeyboard.Open(Game.I.playerGameDetails.playerElderName);
+		StartCoroutine(ReadKeyboard(keyboard));
+	}
+
+	private IEnumerator ReadKeyboard(TouchScreenKeyboard keyboard)
+	{
+		while (keyboard != null && keyboard.status == TouchScreenKeyboard.Status.Visible)
+			yield return null;
+		if (keyboard != null && keyboard.status == TouchScreenKeyboard.Status.Done)
+			Game.I.playerGameDetails.playerElderName = keyboard.text;
 	}
 }
