@@ -138,6 +138,7 @@ public class CameraIntroController : MonoSingleton<CameraIntroController> {
 
     private void ArrivedAtPhase(IntroPhase introPhase) {
 
+        IsMoving = false;
         if (Game.I.IsInCutscene()) return;
 
         MessagePanel panelBase = null;
