@@ -522,6 +522,11 @@ public static class DefinitionsHelper
             return GetAllDefinitions<T>(GameDefinitionType.MusicDefinition, showAllExpansions, noAlloc);
         }
 
+        if (t == typeof(ExpansionDefinition))
+        {
+            return GetAllDefinitions<T>(GameDefinitionType.ExpansionDefinition, showAllExpansions, noAlloc);
+        }
+
         if (t == typeof(OutStructureDefinition))
         {
             return GetAllDefinitions<T>(GameDefinitionType.OutStructureDefinition, showAllExpansions, noAlloc);
@@ -600,7 +605,7 @@ public static class DefinitionsHelper
                 gameElements = Game.I.buildingsHandler.GetAllActionDefinitions() as List<T>;
                 break;
             case GameDefinitionType.GodDefinition:
-                gameElements = null;
+                gameElements = new List<T>();
                 break;
             case GameDefinitionType.LabelDefinition:
                 gameElements = MonoSingleton<LabelsHandler>.I.GetAllLabelDefs() as List<T>;
