@@ -310,7 +310,7 @@ public class RoadController : MonoBehaviour, ISaveable
             if (cRoadEdge.edgeData.p2 == edge.edgeData.p2 && cRoadEdge.edgeData.p1 == edge.edgeData.p1)
             {
                 edges.RemoveAt(i);
-                saveData.roadEdges.RemoveAt(i);
+                saveData.roadEdges.Remove(cRoadEdge.edgeData);
             }
         }
     }
