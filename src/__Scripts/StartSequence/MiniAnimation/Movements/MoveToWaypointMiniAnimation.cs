@@ -189,14 +189,15 @@ public class MoveToWaypointMiniAnimation : AbstractMiniAnimation
                     Debug.LogError("No shared target go could be found!");
                     yield break;
                 }
+                float sharedTolerance = tolerance;
                 if (data.sharedTargetGO.GetComponent<MapTerrain>())
                 {
-                    tolerance = 1.5f;
+                    sharedTolerance = 1.5f;
                 }
                 for (int i = 0; i < creatures.Count; i++)
                 {
                     if (perTargetDelay > 0) yield return new WaitForSeconds(perTargetDelay);
-                    creatures[i].Do_TravelTowardsTransform(data.sharedTargetGO.transform, PipSpeedChoice.NONE, tolerance);
+                    creatures[i].Do_TravelTowardsTransform(data.sharedTargetGO.transform, PipSpeedChoice.NONE, sharedTolerance);
                 }
             }
             else if (goToBuildingDef)
@@ -298,12 +299,13 @@ public class MoveToWaypointMiniAnimation : AbstractMiniAnimation
             }
             else
             {
+                var slotPosition = waypointSlotPosition;
                 if (creatures.Count == 2 && waypointSlotPosition == WaypointSlotPosition.FrontFacing)
                 {
                     // to avoid having the duo superimposed in the same waypoint the 'FrontFacing' will have an alternative when dealing with 2 pips aggregation 
-                    waypointSlotPosition = WaypointSlotPosition.FrontFacing_TwoPips;
+                    slotPosition = WaypointSlotPosition.FrontFacing_TwoPips;
                 }
-                creatures[iCreature].Do_TravelAroundPoint(targetWorldPos, iCreature, waypointSlotPosition, creatures.Count, ignoreWalkability, sharedChosenSlots, 0, false);
+                creatures[iCreature].Do_TravelAroundPoint(targetWorldPos, iCreature, slotPosition, creatures.Count, ignoreWalkability, sharedChosenSlots, 0, false);
             }
         }
     }
