@@ -46,8 +46,10 @@ public class SetSharedTargetMiniAnimation : AbstractMiniAnimation
             var lstTerrains = terrainSelectionFilters.GetFromAll();
             if (lstTerrains.Count == 0)
             {
+                var previousCanPickFar = terrainSelectionFilters.canPickFarFromVillage;
                 terrainSelectionFilters.canPickFarFromVillage = true;
                 lstTerrains = terrainSelectionFilters.GetFromAll();
+                terrainSelectionFilters.canPickFarFromVillage = previousCanPickFar;
             }
             chosen = Choose(firstT, lstTerrains);
         }
@@ -69,6 +71,7 @@ public class SetSharedTargetMiniAnimation : AbstractMiniAnimation
 
     GameObject Choose<T>(GameWorldElement firstTarget, List<T> possibleTargets) where T : GameWorldElement
     {
+        if (possibleTargets.Count == 0) return null;
         if (getClosest)
         {
             var x = possibleTargets.MinBy(t => Vector2.SqrMagnitude(t.transform.position - firstTarget.transform.position));
