@@ -1118,7 +1118,7 @@ public class Pipo : Worker
 		hatAnimation = GetComponentInChildren<HatAnimation>(includeInactive: true);
 		hatAnimation.CreatureOffset = visualDefinition.headOffset;
 		chinAnimation = GetComponentInChildren<ChinAnimation>(includeInactive: true);
-		hatAnimation.CreatureOffset = visualDefinition.headOffset;
+		chinAnimation.CreatureOffset = visualDefinition.headOffset;
 		detailAnimations.Clear();
 		detailAnimations.Add(hatAnimation);
 		detailAnimations.Add(toolAnimation);
@@ -1134,6 +1134,7 @@ public class Pipo : Worker
 		}
 		foreach (PipDetailAnimation detailAnimation2 in detailAnimations)
 		{
+			onChangeDefinition -= detailAnimation2.InitialiseSwapEvent;
 			onChangeDefinition += detailAnimation2.InitialiseSwapEvent;
 			detailAnimation2.InitialiseSwap(this, isMale);
 			startMaterials[detailAnimation2.SpriteRenderer] = detailAnimation2.SpriteRenderer.sharedMaterial;
