@@ -1052,7 +1052,7 @@ public class EventDefinition : GameElementDefinition
         
         public static bool ThreatIsTemporary(EventDuration d)
         {
-            if (!EventController.WeatherThreatTemporary && d == EventDuration.Weather || d == EventDuration.WeatherShort)
+            if (!EventController.WeatherThreatTemporary && (d == EventDuration.Weather || d == EventDuration.WeatherShort))
                 return false;
             
             switch (d)
@@ -1102,7 +1102,7 @@ public class EventDefinition : GameElementDefinition
             {
                 if (this.hotness > 0)
                 {
-                    this.hotness = 0;
+                    this.hotness--;
                 }
                 else if (this.hotness < 0)
                 {
