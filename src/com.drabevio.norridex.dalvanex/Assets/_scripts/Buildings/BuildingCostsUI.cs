@@ -61,7 +61,7 @@ public class BuildingCostsUI : MonoBehaviour
         if(n > 1 && bDef.IsTask()&&workAction==WorkAction.Task)
         {
             var fixed_n = Action_Task.FixTaskTurnCost(n);
-            if (fixed_n != n) actionUI.SetTextColorState(ColorState.Good);
+            actionUI.SetTextColorState(fixed_n != n ? ColorState.Good : ColorState.Default);
             n = fixed_n;
         }
         else actionUI.SetTextColorState(ColorState.Default);
