@@ -389,6 +389,7 @@ namespace Age.Exploration {
                         break;
                     case EffectType.EventUnlock:
                         returnedEvent.returned = true;
+                        returnedEvent.def = packResult.def as EventDefinition;
                         break;
                     case EffectType.PipAdd:
                         var pair = new PipPair();
