@@ -210,6 +210,7 @@ public partial class CSVAssetInterpreter
             // Job definitions.
             curBuilding.hatAlternateDefinition = null;
             curBuilding.jobDefinition = null;
+            curBuilding.toolAlternateDefinition = null;
             if (!curBuilding.IsPipDwelling() && !curBuilding.IsForElder() && curBuilding.NeedsWorkers())
             {
                 string jobName = "Job_" + name;
@@ -381,7 +382,7 @@ public partial class CSVAssetInterpreter
                     }
                     else if (outResAmount >= 15)
                     {
-                        outResAmount = Cat.Math.Round((float)(outResAmount / 2)) * 2;
+                        outResAmount = Cat.Math.Round((float)outResAmount / 2) * 2;
                     }
                 }
                 int outAddResAmount = ParseInt(buildingsCsvGrid[row, subCol + 7]);
@@ -409,7 +410,7 @@ public partial class CSVAssetInterpreter
                     }
                     else if (outAddResAmount >= 15)
                     {
-                        outAddResAmount = Cat.Math.Round((float)(outAddResAmount / 2)) * 2;
+                        outAddResAmount = Cat.Math.Round((float)outAddResAmount / 2) * 2;
                     }
                 }
 
@@ -826,8 +827,6 @@ public partial class CSVAssetInterpreter
                             resNeedsUnlock[res] = curTier.index;
                         }
                     }
-
-                    break;
                 }
             }
 
