@@ -258,18 +258,21 @@ public partial class Building : GameWorldElement, IGameplayElement, ISSTarget
             }
             if (hasEnoughPips)
             {
-                Pipo swapPip = pipsThatCouldReplace_TryForceRemovalFromJobs[0];
+                Pipo swapPip = nPipsThatCouldWorkThere > 0 ? pipsThatCouldReplace_TryForceRemovalFromJobs[0] : null;
                 if (VERBOSE_FORCE_REMOVAL)
                 {
                     Debug.LogError($"[FORCE] REPLACING FREE WORKER {freePip} WITH {swapPip} TO {freedToBuilding.name} doing {freedToAction}-{freedToParam}");
                 }
                 freedToBuilding.FreeLastPipFromWorking(false, freePip);
-                freedToBuilding.TakeWorker(new ActionAssignment(freedToAction, freedToParam), swapPip, true);
-                swapPip.SetWorkingBuilding(freedToBuilding, freedToAction, freedToParam);
+                if (swapPip != null)
+                {
+                    freedToBuilding.TakeWorker(new ActionAssignment(freedToAction, freedToParam), swapPip, true);
+                    swapPip.SetWorkingBuilding(freedToBuilding, freedToAction, freedToParam);
+                }
                 if (freedToAction != WorkAction.Use)
                 {
                     List<Creature> creaturesInAssignment = freedToBuilding.CurrentActionLogic.WorkerAndTargetCreatures;
-                    Game.I.specialCreatureActionLibrary.ChangeCreaturesInAssignment(this, creaturesInAssignment.ToArray());
+                    Game.I.specialCreatureActionLibrary.ChangeCreaturesInAssignment(freedToBuilding, creaturesInAssignment.ToArray());
                 }
             }
             else
