@@ -12,8 +12,8 @@ public static class StringExtensions
         => !string.IsNullOrEmpty(s) && s == matchString;
     public static string ColorMatch(this string s, string match, string hexColor)
     {
-        match = Regex.Escape(match);
-        return Regex.Replace(s, $"(?i)\\b{match}\\b", match.Capitalize().HTMLColor(hexColor));
+        var pattern = Regex.Escape(match);
+        return Regex.Replace(s, $"(?i)\\b{pattern}\\b", match.Capitalize().HTMLColor(hexColor));
     }
 
     public static string Color(this string s, string hexColor) => s.HTMLColor(hexColor);
