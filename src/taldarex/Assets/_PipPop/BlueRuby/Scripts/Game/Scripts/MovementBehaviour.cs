@@ -482,6 +482,7 @@ public class MovementBehaviour : MonoBehaviour
 		}
 
 		var noPath = false;
+		abortMovement = false;
 		if (_context.creature.definition.flying)
 		{
 			if (DEBUG_MOVEMENT)
