@@ -386,17 +386,7 @@ public class AudioController : MonoSingleton<AudioController>
 		sfxName = sfxName.ToLower();
 		AudioSource source = allSourcesDict[sfxName];
         source.outputAudioMixerGroup = type == SfxType.Jingle ? jingleAudioMixerGroup : generalAudioMixerGroup;
-        source.volume = 0;
-        source.Play();
-        float t = 0;
-        float period = FADE_TIME;
-        while(t < 1)
-        {
-            t += Time.deltaTime / period;
-            source.volume = t * ActualGlobalVolume(type);
-            yield return null;
-        }
-        source.volume = ActualGlobalVolume(type);
+        return FadeInSourceCO(source, type, 1f);
     }
 
 	IEnumerator FadeInSourceCO(AudioSource source, SfxType type, float volumePercent)
