@@ -10,124 +10,124 @@ public partial class CSVAssetInterpreter
 	public static void ReadEvents()
 	{
 		eventSelectBonus = "";
-		string[,] array = ReadBalanceData("Events - Events", "");
+		string[,] csvGrid = ReadBalanceData("Events - Events", "");
 		SetupDicts();
 		Debug.LogWarning($"N Events: {event_dict.Keys.Count}");
-		Debug.LogWarning($"N Keys in CSV: {array.GetLength(0)}");
-		string text = "";
-		string text2 = "";
-		string text3 = "";
-		string text4 = "";
-		List<string> list = new List<string>();
+		Debug.LogWarning($"N Keys in CSV: {csvGrid.GetLength(0)}");
+		string csvEventsWithoutDefinition = "";
+		string csvEventsWithoutLogic = "";
+		string definitionsNotInCsv = "";
+		string logicsNotInCsv = "";
+		List<string> csvEventNames = new List<string>();
 		CHECK_cssThreatRangesResult = "";
-		string text5 = "";
-		for (int i = 1; i < array.GetLength(0); i++)
+		string errors = "";
+		for (int i = 1; i < csvGrid.GetLength(0); i++)
 		{
-			string text6 = array[i, 0];
-			if (string.IsNullOrEmpty(text6))
+			string eventName = csvGrid[i, 0];
+			if (string.IsNullOrEmpty(eventName))
 			{
 				continue;
 			}
-			list.Add(text6);
-			if (!TEST_SINGLE || !(text6 != TEST_SINGLE_EVENT.name))
+			csvEventNames.Add(eventName);
+			if (!TEST_SINGLE || !(eventName != TEST_SINGLE_EVENT.name))
 			{
-				GameExpansion gameExpansion = StringToGameExpansion(array[i, 6]);
+				GameExpansion gameExpansion = StringToGameExpansion(csvGrid[i, 6]);
 				if (gameExpansion == GameExpansion.NONE)
 				{
-					if (event_dict.ContainsKey(text6))
+					if (event_dict.ContainsKey(eventName))
 					{
-						EventDefinition eventDefinition = event_dict.SafeGet(text6);
-						eventDefinition.expansion = gameExpansion;
-						eventDefinition.ID = 0;
-						if (GConfig.I.enableNobles && eventDefinition.expansion == GameExpansion.NOBLES)
+						EventDefinition noExpansionEventDef = event_dict.SafeGet(eventName);
+						noExpansionEventDef.expansion = gameExpansion;
+						noExpansionEventDef.ID = 0;
+						if (GConfig.I.enableNobles && noExpansionEventDef.expansion == GameExpansion.NOBLES)
 						{
-							eventDefinition.expansion = GameExpansion.BASE;
+							noExpansionEventDef.expansion = GameExpansion.BASE;
 						}
-						SetDirty(eventDefinition);
+						SetDirty(noExpansionEventDef);
 					}
 					else
 					{
-						UnityEngine.Debug.LogWarning("Could not find event named " + text6);
+						UnityEngine.Debug.LogWarning("Could not find event named " + eventName);
 					}
 					continue;
 				}
-				if (!event_dict.ContainsKey(text6))
+				if (!event_dict.ContainsKey(eventName))
 				{
-					if (!text6.ToLower().Contains("test"))
+					if (!eventName.ToLower().Contains("test"))
 					{
-						if (text == "")
+						if (csvEventsWithoutDefinition == "")
 						{
-							text = $"Events in CSV not in EventDefinition:";
+							csvEventsWithoutDefinition = $"Events in CSV not in EventDefinition:";
 						}
-						text = $"{text}\n{text6}";
+						csvEventsWithoutDefinition = $"{csvEventsWithoutDefinition}\n{eventName}";
 					}
 					continue;
 				}
-				EventDefinition eventDefinition2 = event_dict[text6];
-				if (EventController.LoadEventLogicPrefab(eventDefinition2) == null)
+				EventDefinition eventDef = event_dict[eventName];
+				if (EventController.LoadEventLogicPrefab(eventDef) == null)
 				{
-					if (!text6.ToLower().Contains("test"))
+					if (!eventName.ToLower().Contains("test"))
 					{
-						if (text2 == "")
+						if (csvEventsWithoutLogic == "")
 						{
-							text2 = $"Events in CSV not in EventLogic:";
+							csvEventsWithoutLogic = $"Events in CSV not in EventLogic:";
 						}
-						text2 = $"{text2}\n{text6}";
+						csvEventsWithoutLogic = $"{csvEventsWithoutLogic}\n{eventName}";
 					}
 					continue;
 				}
-				eventDefinition2.ID = ParseInt(array[i, 8]);
-				Debug.LogWarning($"Reading design data for Event {eventDefinition2.name}");
-				DisplayProgressBar("Reading Event data", $"Reading EventDefinition {eventDefinition2.name}({i}/{array.GetLength(0)})", (float)i / (float)array.GetLength(0));
-				string text7 = array[i, 14];
-				eventDefinition2.IsMergeSource = false;
-				if (!text7.IsNullOrEmpty())
+				eventDef.ID = ParseInt(csvGrid[i, 8]);
+				Debug.LogWarning($"Reading design data for Event {eventDef.name}");
+				DisplayProgressBar("Reading Event data", $"Reading EventDefinition {eventDef.name}({i}/{csvGrid.GetLength(0)})", (float)i / (float)csvGrid.GetLength(0));
+				string mergedEventName = csvGrid[i, 14];
+				eventDef.IsMergeSource = false;
+				if (!mergedEventName.IsNullOrEmpty())
 				{
-					if (event_dict.TryGetValue(text7, out var value))
+					if (event_dict.TryGetValue(mergedEventName, out var mergedEvent))
 					{
-						if (!value.MatchesExpansions)
+						if (!mergedEvent.MatchesExpansions)
 						{
-							Debug.LogError("Merged event " + text7 + " is not in the expansion");
-							eventDefinition2.mergedWithEventID = 0;
+							Debug.LogError("Merged event " + mergedEventName + " is not in the expansion");
+							eventDef.mergedWithEventID = 0;
 						}
-						else if (eventDefinition2.ID != value.ID)
+						else if (eventDef.ID != mergedEvent.ID)
 						{
-							eventDefinition2.mergedWithEventID = value.ID;
+							eventDef.mergedWithEventID = mergedEvent.ID;
 						}
 						else
 						{
-							eventDefinition2.IsMergeSource = true;
-							eventDefinition2.mergedWithEventID = 0;
+							eventDef.IsMergeSource = true;
+							eventDef.mergedWithEventID = 0;
 						}
 					}
 					else
 					{
-						Debug.LogWarning("Could not find merged event " + text7);
+						Debug.LogWarning("Could not find merged event " + mergedEventName);
 					}
 				}
 				else
 				{
-					eventDefinition2.mergedWithEventID = 0;
+					eventDef.mergedWithEventID = 0;
 				}
-				eventDefinition2.IsMergedInSelectionOnly = ParseBool(array[i, 15], dashIsFalse: true);
-				eventDefinition2.shownInAgepedia = true;
-				eventDefinition2.expansion = gameExpansion;
-				if (GConfig.I.enableNobles && eventDefinition2.expansion == GameExpansion.NOBLES)
+				eventDef.IsMergedInSelectionOnly = ParseBool(csvGrid[i, 15], dashIsFalse: true);
+				eventDef.shownInAgepedia = true;
+				eventDef.expansion = gameExpansion;
+				if (GConfig.I.enableNobles && eventDef.expansion == GameExpansion.NOBLES)
 				{
-					eventDefinition2.expansion = GameExpansion.BASE;
+					eventDef.expansion = GameExpansion.BASE;
 				}
-				eventDefinition2.rarity = ParseInt(array[i, 62]);
-				eventDefinition2.arrivalChoice = StringToArrivalChoice(array[i, 63]);
-				eventDefinition2.classes = new List<EventClass>();
-				string text8 = array[i, 21].ToLower();
-				string eclassStrName = array[i, 22].ToLower();
-				eventDefinition2.AddClass(StringToEventClass(eclasses_dict, text8));
+				eventDef.rarity = ParseInt(csvGrid[i, 62]);
+				eventDef.arrivalChoice = StringToArrivalChoice(csvGrid[i, 63]);
+				eventDef.classes = new List<EventClass>();
+				string mainEclassStrName = csvGrid[i, 21].ToLower();
+				string eclassStrName = csvGrid[i, 22].ToLower();
+				eventDef.AddClass(StringToEventClass(eclasses_dict, mainEclassStrName));
 				if (eclassStrName != "")
 				{
-					eventDefinition2.AddClass(StringToEventClass(eclasses_dict, eclassStrName));
+					eventDef.AddClass(StringToEventClass(eclasses_dict, eclassStrName));
 				}
-				eventDefinition2.scaleConditions = new List<ScaleCondition>();
-				string scaleName = ParseScaleName(array[i, 25].ToLower());
+				eventDef.scaleConditions = new List<ScaleCondition>();
+				string scaleName = ParseScaleName(csvGrid[i, 25].ToLower());
 				if (scaleName != "special" && scaleName != "season")
 				{
 					if (!scales_dict.ContainsKey(scaleName))
@@ -135,596 +135,588 @@ public partial class CSVAssetInterpreter
 						Debug.LogWarning("No scale " + scaleName + ". Skipping event.");
 						continue;
 					}
-					ScaleCondition scaleCondition = ParseScaleCondition(array, i, 23, 24, 25, eventDefinition2.IsBoon);
+					ScaleCondition scaleCondition = ParseScaleCondition(csvGrid, i, 23, 24, 25, eventDef.IsBoon);
 					if (scaleCondition != null)
 					{
-						eventDefinition2.scaleConditions.Add(scaleCondition);
+						eventDef.scaleConditions.Add(scaleCondition);
 					}
 				}
-				eventDefinition2.unique = array[i, 61] != string.Empty;
-				List<EventTrait> list2 = new List<EventTrait>();
-				List<string> list3 = new List<string>();
+				eventDef.unique = csvGrid[i, 61] != string.Empty;
+				List<EventTrait> traits = new List<EventTrait>();
+				List<string> tags = new List<string>();
 				for (int j = 51; j <= 56; j++)
 				{
-					string text9 = array[i, j].ToLower();
-					if (!(text9 == ""))
+					string tag = csvGrid[i, j].ToLower();
+					if (!(tag == ""))
 					{
-						EventTrait eventTrait = ParseEventTraitFromTag(text9);
+						EventTrait eventTrait = ParseEventTraitFromTag(tag);
 						if (eventTrait != null && eventTrait.MatchesExpansions)
 						{
-							list2.Add(eventTrait);
+							traits.Add(eventTrait);
 						}
-						list3.Add(text9);
+						tags.Add(tag);
 					}
 				}
-				if (eventDefinition2.IsChoice() && !list3.Contains("choice"))
+				if (eventDef.IsChoice() && !tags.Contains("choice"))
 				{
-					list3.Add("choice");
-					EventTrait eventTrait2 = ParseEventTraitFromTag("choice");
-					if (eventTrait2 != null)
+					tags.Add("choice");
+					EventTrait choiceTrait = ParseEventTraitFromTag("choice");
+					if (choiceTrait != null)
 					{
-						list2.Add(eventTrait2);
+						traits.Add(choiceTrait);
 					}
 				}
-				if (list3.Count == 0)
+				if (tags.Count == 0)
 				{
-					UnityEngine.Debug.LogWarning($"No Event Tags found for {eventDefinition2.name}");
+					UnityEngine.Debug.LogWarning($"No Event Tags found for {eventDef.name}");
 				}
-				eventDefinition2.traits = list2.Distinct().ToArray();
-				eventDefinition2.Severity = (EventSeverity)Enum.Parse(typeof(EventSeverity), array[i, 58], ignoreCase: true);
-				if (eventDefinition2.IsMinor)
+				eventDef.traits = traits.Distinct().ToArray();
+				eventDef.Severity = (EventSeverity)Enum.Parse(typeof(EventSeverity), csvGrid[i, 58], ignoreCase: true);
+				if (eventDef.IsMinor)
 				{
-					eventDefinition2.Severity = EventSeverity.minor;
+					eventDef.Severity = EventSeverity.minor;
 				}
-				if (eventDefinition2.IsBoon || eventDefinition2.Nature == EventNature.Lucky)
+				if (eventDef.IsBoon || eventDef.Nature == EventNature.Lucky)
 				{
-					eventDefinition2.Severity = EventSeverity.good;
+					eventDef.Severity = EventSeverity.good;
 				}
-				eventDefinition2.isChoice = array[i, 45] == "Choice" || eventDefinition2.Duration == EventDuration.Choice;
-				bool flag = array[i, 20] == "Choice-Auto";
-				eventDefinition2.isChoice |= flag;
-				string text10 = "";
-				text10 = array[i, 46];
-				if (eventDefinition2.isChoice && array[i, 45] != "Choice")
+				eventDef.isChoice = csvGrid[i, 45] == "Choice" || eventDef.Duration == EventDuration.Choice;
+				bool isChoiceAuto = csvGrid[i, 20] == "Choice-Auto";
+				eventDef.isChoice |= isChoiceAuto;
+				string choiceKey = csvGrid[i, 46];
+				if (eventDef.isChoice && csvGrid[i, 45] != "Choice")
 				{
-					text10 = array[i, 45];
+					choiceKey = csvGrid[i, 45];
 				}
-				if (eventDefinition2.isChoice && !text10.IsNullOrEmpty())
+				if (eventDef.isChoice && !choiceKey.IsNullOrEmpty())
 				{
-					ReadEventChoices(eventDefinition2, text10.ToLower());
+					ReadEventChoices(eventDef, choiceKey.ToLower());
 				}
-				string text11 = array[i, 19];
-				eventDefinition2.CanBeMinor = text11 == "Risk-Minor";
-				if (text11 == "FRisk")
+				string natureStr = csvGrid[i, 19];
+				eventDef.CanBeMinor = natureStr == "Risk-Minor";
+				if (natureStr == "FRisk")
 				{
-					text11 = "ScaleFlow";
+					natureStr = "ScaleFlow";
 				}
-				if (text11 == "Boon")
+				if (natureStr == "Boon")
 				{
-					text11 = "Lucky";
+					natureStr = "Lucky";
 				}
-				if (text11 == "Boss")
+				if (natureStr == "Boss")
 				{
-					text11 = "Risk";
+					natureStr = "Risk";
 				}
-				if (text11 == "Risk-Minor")
+				if (natureStr == "Risk-Minor")
 				{
-					text11 = "Risk";
+					natureStr = "Risk";
 				}
 				bool luckyApocalypse = false;
-				if (text11 == "ApocGood")
+				if (natureStr == "ApocGood")
 				{
-					text11 = "Lucky";
+					natureStr = "Lucky";
 					luckyApocalypse = true;
 				}
-				eventDefinition2.Nature = (EventNature)Enum.Parse(typeof(EventNature), text11, ignoreCase: true);
-				eventDefinition2.luckyApocalypse = luckyApocalypse;
-				string text12 = array[i, 20];
-				if (text12 == "Choice-Auto")
+				eventDef.Nature = (EventNature)Enum.Parse(typeof(EventNature), natureStr, ignoreCase: true);
+				eventDef.luckyApocalypse = luckyApocalypse;
+				string durationStr = csvGrid[i, 20];
+				if (durationStr == "Choice-Auto")
 				{
-					text12 = "Choice";
+					durationStr = "Choice";
 				}
-				eventDefinition2.Duration = (EventDuration)Enum.Parse(typeof(EventDuration), text12, ignoreCase: true);
-				eventSelectNumber = array[i, 33].ToLower();
-				eventSelectCondition = array[i, 34].ToLower();
-				eventSelectType = array[i, 35].ToLower();
-				eventSelectSubtype = array[i, 36].ToLower();
-				eventSelectName = array[i, 37].ToLower();
-				eventSelectBonus = array[i, 38].ToLower();
-				eventSelectMinTargets = array[i, 39].ToLower();
-				eventEffectTiming = array[i, 43].ToLower();
-				eventEffectTarget = array[i, 44].ToLower();
-				eventEffectType = array[i, 45].ToLower();
-				eventEffectSubtype = array[i, 46].ToLower();
-				eventEffectStrength = array[i, 47].ToLower();
-				eventEffectParam1 = array[i, 48].ToLower();
-				eventEffectParam2 = array[i, 49].ToLower();
-				eventEffectBonus = array[i, 50].ToLower();
-				eventDataConstraints = array[i, 57].ToLower();
-				eventConstraintType = array[i, 59].ToLower();
-				eventConstraintValue = array[i, 60].ToLower();
-				eventConstraintMinTargets = array[i, 40].ToLower();
-				eventConstraintMinPips = array[i, 41].ToLower();
-				eventConstraintPreferredPips = array[i, 42].ToLower();
-				if (EVENTS_PARSE_LOGICS && eventDefinition2.EventLogicPrefab == null)
+				eventDef.Duration = (EventDuration)Enum.Parse(typeof(EventDuration), durationStr, ignoreCase: true);
+				eventSelectNumber = csvGrid[i, 33].ToLower();
+				eventSelectCondition = csvGrid[i, 34].ToLower();
+				eventSelectType = csvGrid[i, 35].ToLower();
+				eventSelectSubtype = csvGrid[i, 36].ToLower();
+				eventSelectName = csvGrid[i, 37].ToLower();
+				eventSelectBonus = csvGrid[i, 38].ToLower();
+				eventSelectMinTargets = csvGrid[i, 39].ToLower();
+				eventEffectTiming = csvGrid[i, 43].ToLower();
+				eventEffectTarget = csvGrid[i, 44].ToLower();
+				eventEffectType = csvGrid[i, 45].ToLower();
+				eventEffectSubtype = csvGrid[i, 46].ToLower();
+				eventEffectStrength = csvGrid[i, 47].ToLower();
+				eventEffectParam1 = csvGrid[i, 48].ToLower();
+				eventEffectParam2 = csvGrid[i, 49].ToLower();
+				eventEffectBonus = csvGrid[i, 50].ToLower();
+				eventDataConstraints = csvGrid[i, 57].ToLower();
+				eventConstraintType = csvGrid[i, 59].ToLower();
+				eventConstraintValue = csvGrid[i, 60].ToLower();
+				eventConstraintMinTargets = csvGrid[i, 40].ToLower();
+				eventConstraintMinPips = csvGrid[i, 41].ToLower();
+				eventConstraintPreferredPips = csvGrid[i, 42].ToLower();
+				if (EVENTS_PARSE_LOGICS && eventDef.EventLogicPrefab == null)
 				{
-					Debug.LogWarning("No event logic found for event " + text6);
+					Debug.LogWarning("No event logic found for event " + eventName);
 				}
-				if (array[i, 71].ToLower() == "nrelative")
+				if (csvGrid[i, 71].ToLower() == "nrelative")
 				{
-					eventDefinition2.chainType = EventChainType.Logical;
-				}
-				else
-				{
-					eventDefinition2.chainType = EnumUtils.Parse<EventChainType>(array[i, 71]);
-				}
-				eventDefinition2.chainFrom = ExtractChainDefinition(eventDefinition2, array[i, 72]);
-				string text13 = array[i, 73];
-				if (text13 == "-" || text13 == "nopath")
-				{
-					text13 = "";
-				}
-				string text14 = array[i, 74];
-				eventDefinition2.chainExclusiveTags.root = text13;
-				eventDefinition2.chainExclusiveTags.branch = text14;
-				eventDefinition2.chainChoicePath = array[i, 76];
-				string text15 = array[i, 77];
-				if (text15 == "-" || text15 == "X")
-				{
-					eventDefinition2.NextNumber = 0;
-				}
-				else if (text15 == "F")
-				{
-					eventDefinition2.NextNumber = 1;
+					eventDef.chainType = EventChainType.Logical;
 				}
 				else
 				{
-					float num = ParseFloat(text15);
+					eventDef.chainType = EnumUtils.Parse<EventChainType>(csvGrid[i, 71]);
+				}
+				eventDef.chainFrom = ExtractChainDefinition(eventDef, csvGrid[i, 72]);
+				string chainRoot = csvGrid[i, 73];
+				if (chainRoot == "-" || chainRoot == "nopath")
+				{
+					chainRoot = "";
+				}
+				string chainBranch = csvGrid[i, 74];
+				eventDef.chainExclusiveTags.root = chainRoot;
+				eventDef.chainExclusiveTags.branch = chainBranch;
+				eventDef.chainChoicePath = csvGrid[i, 76];
+				string nextNumberStr = csvGrid[i, 77];
+				if (nextNumberStr == "-" || nextNumberStr == "X")
+				{
+					eventDef.NextNumber = 0;
+				}
+				else if (nextNumberStr == "F")
+				{
+					eventDef.NextNumber = 1;
+				}
+				else
+				{
+					float num = ParseFloat(nextNumberStr);
 					if (num < 1f)
 					{
-						eventDefinition2.NextNumber = 1;
+						eventDef.NextNumber = 1;
 					}
 					else
 					{
-						eventDefinition2.NextNumber = (int)num;
+						eventDef.NextNumber = (int)num;
 					}
 				}
-				eventDefinition2.FateChaining = text15 == "F";
-				eventDefinition2.FateSeeded = true;
-				if ((eventDefinition2.GetMainClass().isAny && eventDefinition2.IsMinor) || eventDefinition2.IsLucky())
+				eventDef.FateChaining = nextNumberStr == "F";
+				eventDef.FateSeeded = true;
+				if ((eventDef.GetMainClass().isAny && eventDef.IsMinor) || eventDef.IsLucky())
 				{
-					eventDefinition2.FateSeeded = false;
+					eventDef.FateSeeded = false;
 				}
-				eventDefinition2.CanBeBoss = ParseBool(array[i, 11], dashIsFalse: true);
-				if (eventDefinition2.Nature == EventNature.ScaleFlow && eventDefinition2.CanBeBoss)
+				eventDef.CanBeBoss = ParseBool(csvGrid[i, 11], dashIsFalse: true);
+				if (eventDef.Nature == EventNature.ScaleFlow && eventDef.CanBeBoss)
 				{
-					UnityEngine.Debug.LogError(eventDefinition2.name + " should NOT be boss since it is a ScaleFlow!");
+					UnityEngine.Debug.LogError(eventDef.name + " should NOT be boss since it is a ScaleFlow!");
 				}
-				eventDefinition2.BossExclusive = array[i, 11] == "E";
-				eventDefinition2.CanBeReckoning = ParseBool(array[i, 12], dashIsFalse: true);
-				eventDefinition2.PrevTagRequired = array[i, 75] == "TAG";
-				if (array[i, 75] == "REL")
+				eventDef.BossExclusive = csvGrid[i, 11] == "E";
+				eventDef.CanBeReckoning = ParseBool(csvGrid[i, 12], dashIsFalse: true);
+				eventDef.PrevTagRequired = csvGrid[i, 75] == "TAG";
+				if (csvGrid[i, 75] == "REL")
 				{
-					eventDefinition2.chainType = EventChainType.Relative;
+					eventDef.chainType = EventChainType.Relative;
 				}
-				string text16 = array[i, 79].Trim(' ');
-				eventDefinition2.PrevTags = new string[0];
-				if (!string.IsNullOrEmpty(text16) && !text16.Equals("-"))
+				string prevTagsStr = csvGrid[i, 79].Trim(' ');
+				eventDef.PrevTags = new string[0];
+				if (!string.IsNullOrEmpty(prevTagsStr) && !prevTagsStr.Equals("-"))
 				{
-					eventDefinition2.PrevTags = text16.Split(',').Select(delegate(string s)
+					eventDef.PrevTags = prevTagsStr.Split(',').Select(delegate(string s)
 					{
-						string text132 = s.Trim(' ');
-						return text132;
+						return s.Trim(' ');
 					}).ToArray();
 				}
-				string text17 = array[i, 80].Trim(' ');
-				eventDefinition2.CurrentTags = new string[0];
-				if (!string.IsNullOrEmpty(text17))
+				string currentTagsStr = csvGrid[i, 80].Trim(' ');
+				eventDef.CurrentTags = new string[0];
+				if (!string.IsNullOrEmpty(currentTagsStr))
 				{
-					eventDefinition2.CurrentTags = text17.Split(',').Select(delegate(string s)
+					eventDef.CurrentTags = currentTagsStr.Split(',').Select(delegate(string s)
 					{
-						string text132 = s.Trim(' ');
-						return text132;
+						return s.Trim(' ');
 					}).ToArray();
 				}
-				if (eventDefinition2.IsApocalypse())
+				if (eventDef.IsApocalypse())
 				{
-					switch (ParseInt(array[i, 64]))
+					switch (ParseInt(csvGrid[i, 64]))
 					{
 					case 1:
-						eventDefinition2.apocalypsePhase = ApocalypsePhase.Phase1;
+						eventDef.apocalypsePhase = ApocalypsePhase.Phase1;
 						break;
 					case 2:
-						eventDefinition2.apocalypsePhase = ApocalypsePhase.Phase2;
+						eventDef.apocalypsePhase = ApocalypsePhase.Phase2;
 						break;
 					case 3:
-						eventDefinition2.apocalypsePhase = ApocalypsePhase.Phase3;
+						eventDef.apocalypsePhase = ApocalypsePhase.Phase3;
 						break;
 					default:
 						throw new ArgumentOutOfRangeException();
 					}
 				}
-				ReadEventUnlockTrigger(eventDefinition2, 65, array, i);
-				EventLogic eventLogicPrefab = eventDefinition2.EventLogicPrefab;
-				EventSelector[] componentsInChildren = eventLogicPrefab.GetComponentsInChildren<EventSelector>(includeInactive: true);
-				EventEffect[] componentsInChildren2 = eventLogicPrefab.GetComponentsInChildren<EventEffect>(includeInactive: true);
-				EventConstraint[] componentsInChildren3 = eventLogicPrefab.GetComponentsInChildren<EventConstraint>(includeInactive: true);
-				List<MechanicDefinition> list4 = new List<MechanicDefinition>();
-				if (eventDefinition2.IsMinor)
+				ReadEventUnlockTrigger(eventDef, 65, csvGrid, i);
+				EventLogic eventLogicPrefab = eventDef.EventLogicPrefab;
+				EventSelector[] selectors = eventLogicPrefab.GetComponentsInChildren<EventSelector>(includeInactive: true);
+				EventEffect[] effects = eventLogicPrefab.GetComponentsInChildren<EventEffect>(includeInactive: true);
+				EventConstraint[] constraints = eventLogicPrefab.GetComponentsInChildren<EventConstraint>(includeInactive: true);
+				List<MechanicDefinition> mechanics = new List<MechanicDefinition>();
+				if (eventDef.IsMinor)
 				{
-					list4.Add(mechanic_dict.SafeGet("Mechanic_Events_Minor".ToLower()));
+					mechanics.Add(mechanic_dict.SafeGet("Mechanic_Events_Minor".ToLower()));
 				}
 				if (eventDataConstraints.Contains("mechanic"))
 				{
-					string[] obj = eventDataConstraints.Split(' ').FirstOrDefault((string x) => x.Contains("mechanic")).Split(':');
-					MechanicDefinition mechanicDefinition = mechanic_dict["mechanic_" + obj[1].ToLower()];
-					list4.Add(mechanicDefinition);
+					string[] mechanicConstraintParts = eventDataConstraints.Split(' ').FirstOrDefault((string x) => x.Contains("mechanic")).Split(':');
+					MechanicDefinition mechanic = mechanic_dict["mechanic_" + mechanicConstraintParts[1].ToLower()];
+					mechanics.Add(mechanic);
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is SpecialStateCreatureEffect))
+				if (effects.Any((EventEffect x) => x is SpecialStateCreatureEffect))
 				{
-					SpecialStateCreatureEffect specialStateCreatureEffect = componentsInChildren2.First((EventEffect x) => x is SpecialStateCreatureEffect) as SpecialStateCreatureEffect;
+					SpecialStateCreatureEffect specialStateCreatureEffect = effects.First((EventEffect x) => x is SpecialStateCreatureEffect) as SpecialStateCreatureEffect;
 					if (specialStateCreatureEffect.cssDefinition.UnlockingMechanic != null)
 					{
-						list4.Add(specialStateCreatureEffect.cssDefinition.UnlockingMechanic);
+						mechanics.Add(specialStateCreatureEffect.cssDefinition.UnlockingMechanic);
 					}
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is SpecialStatePipoEffect))
+				if (effects.Any((EventEffect x) => x is SpecialStatePipoEffect))
 				{
-					SpecialStatePipoEffect spipo = componentsInChildren2.First((EventEffect x) => x is SpecialStatePipoEffect) as SpecialStatePipoEffect;
+					SpecialStatePipoEffect spipo = effects.First((EventEffect x) => x is SpecialStatePipoEffect) as SpecialStatePipoEffect;
 					if (spipo.cssDef.UnlockingMechanic != null)
 					{
-						list4.Add(spipo.cssDef.UnlockingMechanic);
+						mechanics.Add(spipo.cssDef.UnlockingMechanic);
 					}
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is CureCSSPipoEffect))
+				if (effects.Any((EventEffect x) => x is CureCSSPipoEffect))
 				{
-					CureCSSPipoEffect cureCSSPipoEffect = componentsInChildren2.First((EventEffect x) => x is CureCSSPipoEffect) as CureCSSPipoEffect;
+					CureCSSPipoEffect cureCSSPipoEffect = effects.First((EventEffect x) => x is CureCSSPipoEffect) as CureCSSPipoEffect;
 					if (cureCSSPipoEffect.curedCSSDef != null && cureCSSPipoEffect.curedCSSDef.UnlockingMechanic != null)
 					{
-						list4.Add(cureCSSPipoEffect.curedCSSDef.UnlockingMechanic);
+						mechanics.Add(cureCSSPipoEffect.curedCSSDef.UnlockingMechanic);
 					}
 				}
-				if (componentsInChildren3.Any((EventConstraint x) => x is HasSeenGameDef))
+				if (constraints.Any((EventConstraint x) => x is HasSeenGameDef))
 				{
-					HasSeenGameDef hasSeenGameDef = componentsInChildren3.First((EventConstraint x) => x is HasSeenGameDef) as HasSeenGameDef;
+					HasSeenGameDef hasSeenGameDef = constraints.First((EventConstraint x) => x is HasSeenGameDef) as HasSeenGameDef;
 					if (hasSeenGameDef.GDef.UnlockingMechanic != null)
 					{
-						list4.Add(hasSeenGameDef.GDef.UnlockingMechanic);
+						mechanics.Add(hasSeenGameDef.GDef.UnlockingMechanic);
 					}
 				}
-				if (componentsInChildren3.Any((EventConstraint x) => x is HasPipsEventConstraint))
+				if (constraints.Any((EventConstraint x) => x is HasPipsEventConstraint))
 				{
-					HasPipsEventConstraint hasPipsEventConstraint = componentsInChildren3.First((EventConstraint x) => x is HasPipsEventConstraint) as HasPipsEventConstraint;
+					HasPipsEventConstraint hasPipsEventConstraint = constraints.First((EventConstraint x) => x is HasPipsEventConstraint) as HasPipsEventConstraint;
 					if (hasPipsEventConstraint.pipFilters.withCSS != null && hasPipsEventConstraint.pipFilters.withCSS.UnlockingMechanic != null)
 					{
-						list4.Add(hasPipsEventConstraint.pipFilters.withCSS.UnlockingMechanic);
+						mechanics.Add(hasPipsEventConstraint.pipFilters.withCSS.UnlockingMechanic);
 					}
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is SpecialStateBuildingEffect))
+				if (effects.Any((EventEffect x) => x is SpecialStateBuildingEffect))
 				{
-					SpecialStateBuildingEffect specialStateBuildingEffect = componentsInChildren2.First((EventEffect x) => x is SpecialStateBuildingEffect) as SpecialStateBuildingEffect;
+					SpecialStateBuildingEffect specialStateBuildingEffect = effects.First((EventEffect x) => x is SpecialStateBuildingEffect) as SpecialStateBuildingEffect;
 					if (specialStateBuildingEffect.bssDef.UnlockingMechanic != null)
 					{
-						list4.Add(specialStateBuildingEffect.bssDef.UnlockingMechanic);
+						mechanics.Add(specialStateBuildingEffect.bssDef.UnlockingMechanic);
 					}
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is CureBSSBuildingEffect))
+				if (effects.Any((EventEffect x) => x is CureBSSBuildingEffect))
 				{
-					CureBSSBuildingEffect cureBSSBuildingEffect = componentsInChildren2.First((EventEffect x) => x is CureBSSBuildingEffect) as CureBSSBuildingEffect;
+					CureBSSBuildingEffect cureBSSBuildingEffect = effects.First((EventEffect x) => x is CureBSSBuildingEffect) as CureBSSBuildingEffect;
 					if (cureBSSBuildingEffect.curedBSSDef.UnlockingMechanic != null)
 					{
-						list4.Add(cureBSSBuildingEffect.curedBSSDef.UnlockingMechanic);
+						mechanics.Add(cureBSSBuildingEffect.curedBSSDef.UnlockingMechanic);
 					}
 				}
-				bool flag2 = false;
-				if (eventDefinition2.traits.Any((EventTrait x) => x.eventTag == EventTag.Vip))
+				bool hasVipOutsideExpansions = false;
+				if (eventDef.traits.Any((EventTrait x) => x.eventTag == EventTag.Vip))
 				{
-					list4.Add(mechanic_dict.SafeGet("Mechanic_VIPs".ToLower()));
+					mechanics.Add(mechanic_dict.SafeGet("Mechanic_VIPs".ToLower()));
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is SetVIPEffect))
+				if (effects.Any((EventEffect x) => x is SetVIPEffect))
 				{
-					list4.Add(mechanic_dict.SafeGet("Mechanic_VIPs".ToLower()));
-					EventEffect obj2 = componentsInChildren2.FirstOrDefault((EventEffect x) => x is SetVIPEffect);
-					VipDefinition vipDef = (obj2 as SetVIPEffect).vipDefinition;
+					mechanics.Add(mechanic_dict.SafeGet("Mechanic_VIPs".ToLower()));
+					VipDefinition vipDef = (effects.FirstOrDefault((EventEffect x) => x is SetVIPEffect) as SetVIPEffect).vipDefinition;
 					if (vipDef != null)
 					{
 						if (!vipDef.MatchesExpansions)
 						{
-							flag2 = true;
+							hasVipOutsideExpansions = true;
 						}
-						MechanicDefinition item = FindMechanic(vipDef);
-						if (item != null)
+						MechanicDefinition mechanic = FindMechanic(vipDef);
+						if (mechanic != null)
 						{
-							list4.Add(item);
+							mechanics.Add(mechanic);
 						}
 					}
 				}
-				if (componentsInChildren.Any((EventSelector x) => x is PipoEventSelector))
+				if (selectors.Any((EventSelector x) => x is PipoEventSelector))
 				{
-					EventSelector selector = componentsInChildren.FirstOrDefault((EventSelector x) => x is PipoEventSelector);
-					VipDefinition vipDef2 = (selector as PipoEventSelector).pipSelectionFilters.vipDefinition;
-					if (vipDef2 != null)
+					VipDefinition vipDef = (selectors.FirstOrDefault((EventSelector x) => x is PipoEventSelector) as PipoEventSelector).pipSelectionFilters.vipDefinition;
+					if (vipDef != null)
 					{
-						if (!vipDef2.MatchesExpansions)
+						if (!vipDef.MatchesExpansions)
 						{
-							flag2 = true;
+							hasVipOutsideExpansions = true;
 						}
-						MechanicDefinition item2 = FindMechanic(vipDef2);
-						if (item2 != null)
+						MechanicDefinition mechanic = FindMechanic(vipDef);
+						if (mechanic != null)
 						{
-							list4.Add(item2);
+							mechanics.Add(mechanic);
 						}
 					}
 				}
-				if (componentsInChildren.Any((EventSelector x) => x is PipoEventSelector))
+				if (selectors.Any((EventSelector x) => x is PipoEventSelector))
 				{
-					EventSelector eventSelector = componentsInChildren.FirstOrDefault((EventSelector x) => x is PipoEventSelector);
-					PipoEventSelector pipoEventSelector = eventSelector as PipoEventSelector;
+					PipoEventSelector pipoEventSelector = selectors.FirstOrDefault((EventSelector x) => x is PipoEventSelector) as PipoEventSelector;
 					if (pipoEventSelector.pipSelectionFilters.onlyWithTags.HasElements())
 					{
-						foreach (TraitDefinition item3 in pipoEventSelector.pipSelectionFilters.onlyWithTags)
+						foreach (TraitDefinition tagTrait in pipoEventSelector.pipSelectionFilters.onlyWithTags)
 						{
-							if (item3.UnlockingMechanic != null)
+							if (tagTrait.UnlockingMechanic != null)
 							{
-								list4.Add(item3.UnlockingMechanic);
+								mechanics.Add(tagTrait.UnlockingMechanic);
 							}
 						}
 					}
 				}
-				if (eventDefinition2.traits.Any((EventTrait x) => x.eventTag == EventTag.Mystery))
+				if (eventDef.traits.Any((EventTrait x) => x.eventTag == EventTag.Mystery))
 				{
-					list4.Add(mechanic_dict.SafeGet("Mechanic_mystery".ToLower()));
+					mechanics.Add(mechanic_dict.SafeGet("Mechanic_mystery".ToLower()));
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is MorphTerrainEffect))
+				if (effects.Any((EventEffect x) => x is MorphTerrainEffect))
 				{
-					EventEffect effect = componentsInChildren2.First((EventEffect x) => x is MorphTerrainEffect);
+					EventEffect effect = effects.First((EventEffect x) => x is MorphTerrainEffect);
 					if ((effect as MorphTerrainEffect).def != null)
 					{
-						MechanicDefinition item4 = FindMechanic((effect as MorphTerrainEffect).def);
-						if (item4 != null)
+						MechanicDefinition terrainMechanic = FindMechanic((effect as MorphTerrainEffect).def);
+						if (terrainMechanic != null)
 						{
-							list4.Add(item4);
+							mechanics.Add(terrainMechanic);
 						}
-						CreatureDefinition item5 = (effect as MorphTerrainEffect).def.spawnedCreature;
-						if (item5 != null)
+						CreatureDefinition spawnedCreature = (effect as MorphTerrainEffect).def.spawnedCreature;
+						if (spawnedCreature != null)
 						{
-							if (item5.name == "WildPip")
+							if (spawnedCreature.name == "WildPip")
 							{
-								list4.Add(mechanic_dict.SafeGet("mechanic_vip_wildpip".ToLower()));
+								mechanics.Add(mechanic_dict.SafeGet("mechanic_vip_wildpip".ToLower()));
 							}
-							MechanicDefinition item6 = FindMechanic(item5);
-							if (item6 != null)
+							MechanicDefinition creatureMechanic = FindMechanic(spawnedCreature);
+							if (creatureMechanic != null)
 							{
-								list4.Add(item6);
+								mechanics.Add(creatureMechanic);
 							}
 						}
 					}
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is RemoveTerrainEffect))
+				if (effects.Any((EventEffect x) => x is RemoveTerrainEffect))
 				{
-					EventEffect effect2 = componentsInChildren2.First((EventEffect x) => x is RemoveTerrainEffect);
-					if ((effect2 as RemoveTerrainEffect).def != null)
+					EventEffect effect = effects.First((EventEffect x) => x is RemoveTerrainEffect);
+					if ((effect as RemoveTerrainEffect).def != null)
 					{
-						MechanicDefinition item7 = FindMechanic((effect2 as RemoveTerrainEffect).def);
-						if (item7 != null)
+						MechanicDefinition terrainMechanic = FindMechanic((effect as RemoveTerrainEffect).def);
+						if (terrainMechanic != null)
 						{
-							list4.Add(item7);
+							mechanics.Add(terrainMechanic);
 						}
-						CreatureDefinition item8 = (effect2 as RemoveTerrainEffect).def.spawnedCreature;
-						if (item8 != null)
+						CreatureDefinition spawnedCreature = (effect as RemoveTerrainEffect).def.spawnedCreature;
+						if (spawnedCreature != null)
 						{
-							if (item8.name == "WildPip")
+							if (spawnedCreature.name == "WildPip")
 							{
-								list4.Add(mechanic_dict.SafeGet("mechanic_vip_wildpip".ToLower()));
+								mechanics.Add(mechanic_dict.SafeGet("mechanic_vip_wildpip".ToLower()));
 							}
-							MechanicDefinition item9 = FindMechanic(item8);
-							if (item9 != null)
+							MechanicDefinition creatureMechanic = FindMechanic(spawnedCreature);
+							if (creatureMechanic != null)
 							{
-								list4.Add(item9);
+								mechanics.Add(creatureMechanic);
 							}
 						}
 					}
-					if ((effect2 as RemoveTerrainEffect).trait != null)
+					if ((effect as RemoveTerrainEffect).trait != null)
 					{
-						CreatureDefinition creatureDef = ((effect2 as RemoveTerrainEffect).trait as ResourceBountyTerrainTrait).creatureDef;
-						MechanicDefinition item10 = FindMechanic(creatureDef);
-						if (item10 != null)
+						CreatureDefinition creatureDef = ((effect as RemoveTerrainEffect).trait as ResourceBountyTerrainTrait).creatureDef;
+						MechanicDefinition creatureMechanic = FindMechanic(creatureDef);
+						if (creatureMechanic != null)
 						{
-							list4.Add(item10);
+							mechanics.Add(creatureMechanic);
 						}
 					}
 				}
-				if (componentsInChildren.Any((EventSelector x) => x is TerrainEventSelector))
+				if (selectors.Any((EventSelector x) => x is TerrainEventSelector))
 				{
-					EventSelector eventSelector2 = componentsInChildren.First((EventSelector x) => x is TerrainEventSelector);
-					TerrainEventSelector terrainEventSelector = eventSelector2 as TerrainEventSelector;
+					TerrainEventSelector terrainEventSelector = selectors.First((EventSelector x) => x is TerrainEventSelector) as TerrainEventSelector;
 					foreach (TerrainDefinition onlyOfDefinition in terrainEventSelector.terrainSelectionFilters.onlyOfDefinitions)
 					{
 						if (onlyOfDefinition.UnlockingMechanic != null)
 						{
-							list4.Add(onlyOfDefinition.UnlockingMechanic);
+							mechanics.Add(onlyOfDefinition.UnlockingMechanic);
 						}
 					}
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is BonusBuildingTerrainEffect))
+				if (effects.Any((EventEffect x) => x is BonusBuildingTerrainEffect))
 				{
-					EventEffect effect3 = componentsInChildren2.First((EventEffect x) => x is BonusBuildingTerrainEffect);
-					if ((effect3 as BonusBuildingTerrainEffect).buildingDefinition != null)
+					EventEffect effect = effects.First((EventEffect x) => x is BonusBuildingTerrainEffect);
+					if ((effect as BonusBuildingTerrainEffect).buildingDefinition != null)
 					{
-						MechanicDefinition item11 = FindMechanic((effect3 as BonusBuildingTerrainEffect).buildingDefinition);
-						if (item11 != null)
+						MechanicDefinition mechanic = FindMechanic((effect as BonusBuildingTerrainEffect).buildingDefinition);
+						if (mechanic != null)
 						{
-							list4.Add(item11);
+							mechanics.Add(mechanic);
 						}
 					}
 				}
-				if (componentsInChildren.Any((EventSelector x) => x is NewCreatureEventSelector))
+				if (selectors.Any((EventSelector x) => x is NewCreatureEventSelector))
 				{
-					EventSelector selector2 = componentsInChildren.First((EventSelector x) => x is NewCreatureEventSelector);
-					NewCreatureEventSelector newCreatureEventSelector = selector2 as NewCreatureEventSelector;
+					NewCreatureEventSelector newCreatureEventSelector = selectors.First((EventSelector x) => x is NewCreatureEventSelector) as NewCreatureEventSelector;
 					if (newCreatureEventSelector.creatureDefinition != null)
 					{
-						MechanicDefinition item12 = FindMechanic(newCreatureEventSelector.creatureDefinition);
-						if (item12 != null)
+						MechanicDefinition mechanic = FindMechanic(newCreatureEventSelector.creatureDefinition);
+						if (mechanic != null)
 						{
-							list4.Add(item12);
+							mechanics.Add(mechanic);
 						}
 					}
 					if (newCreatureEventSelector.creatureSelectionFilters.vipDef != null)
 					{
-						MechanicDefinition item13 = FindMechanic(newCreatureEventSelector.creatureSelectionFilters.vipDef);
-						if (item13 != null)
+						MechanicDefinition mechanic = FindMechanic(newCreatureEventSelector.creatureSelectionFilters.vipDef);
+						if (mechanic != null)
 						{
-							list4.Add(item13);
+							mechanics.Add(mechanic);
 						}
 					}
 				}
-				if (!eventDefinition2.IsBoon && componentsInChildren2.Any((EventEffect x) => x is DisappearCreatureEffect))
+				if (!eventDef.IsBoon && effects.Any((EventEffect x) => x is DisappearCreatureEffect))
 				{
-					list4.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Definitions".ToLower()));
+					mechanics.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Definitions".ToLower()));
 				}
-				if (!eventDefinition2.IsBoon && componentsInChildren2.Any((EventEffect x) => x is AddDefinitionTraitEventEffect))
+				if (!eventDef.IsBoon && effects.Any((EventEffect x) => x is AddDefinitionTraitEventEffect))
 				{
-					list4.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Definitions".ToLower()));
+					mechanics.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Definitions".ToLower()));
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is AddBuildingTraitEventEffect || x is AddCreatureTraitEventEffect || x is AddPipoTraitEventEffect))
+				if (effects.Any((EventEffect x) => x is AddBuildingTraitEventEffect || x is AddCreatureTraitEventEffect || x is AddPipoTraitEventEffect))
 				{
-					list4.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Instances".ToLower()));
+					mechanics.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Instances".ToLower()));
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is GiveResourcesAtPipoEventEffect))
+				if (effects.Any((EventEffect x) => x is GiveResourcesAtPipoEventEffect))
 				{
-					foreach (EventEffect item14 in from x in componentsInChildren2
+					foreach (EventEffect effect in from x in effects
 						where x is GiveResourcesAtPipoEventEffect
 						select x)
 					{
-						GiveResourcesAtPipoEventEffect giveResourcesAtPipoEventEffect = item14 as GiveResourcesAtPipoEventEffect;
+						GiveResourcesAtPipoEventEffect giveResourcesAtPipoEventEffect = effect as GiveResourcesAtPipoEventEffect;
 						if (!giveResourcesAtPipoEventEffect.resourceFilters.onlyOfTypes.HasElements())
 						{
 							continue;
 						}
 						foreach (ResourceType onlyOfType in giveResourcesAtPipoEventEffect.resourceFilters.onlyOfTypes)
 						{
-							MechanicDefinition mechanicDefinition2 = FindMechanic(onlyOfType);
-							if (mechanicDefinition2 != null)
+							MechanicDefinition mechanic = FindMechanic(onlyOfType);
+							if (mechanic != null)
 							{
-								list4.Add(mechanicDefinition2);
+								mechanics.Add(mechanic);
 							}
 						}
 					}
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is DissipateResourcesAtPipoEffect))
+				if (effects.Any((EventEffect x) => x is DissipateResourcesAtPipoEffect))
 				{
-					foreach (EventEffect item15 in from x in componentsInChildren2
+					foreach (EventEffect effect in from x in effects
 						where x is DissipateResourcesAtPipoEffect
 						select x)
 					{
-						DissipateResourcesAtPipoEffect dissipateResourcesAtPipoEffect = item15 as DissipateResourcesAtPipoEffect;
+						DissipateResourcesAtPipoEffect dissipateResourcesAtPipoEffect = effect as DissipateResourcesAtPipoEffect;
 						if (!dissipateResourcesAtPipoEffect.resourceFilters.onlyOfTypes.HasElements())
 						{
 							continue;
 						}
-						foreach (ResourceType onlyOfType2 in dissipateResourcesAtPipoEffect.resourceFilters.onlyOfTypes)
+						foreach (ResourceType onlyOfType in dissipateResourcesAtPipoEffect.resourceFilters.onlyOfTypes)
 						{
-							MechanicDefinition mechanicDefinition3 = FindMechanic(onlyOfType2);
-							if (mechanicDefinition3 != null)
+							MechanicDefinition mechanic = FindMechanic(onlyOfType);
+							if (mechanic != null)
 							{
-								list4.Add(mechanicDefinition3);
+								mechanics.Add(mechanic);
 							}
 						}
 					}
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is AddExchangeEventEffect))
+				if (effects.Any((EventEffect x) => x is AddExchangeEventEffect))
 				{
-					AddExchangeEventEffect addExchangeEventEffect = componentsInChildren2.First((EventEffect x) => x is AddExchangeEventEffect) as AddExchangeEventEffect;
-					foreach (GameElementDefinition optionsSubset in addExchangeEventEffect.TagAssignment.OptionsSubset)
+					AddExchangeEventEffect addExchangeEventEffect = effects.First((EventEffect x) => x is AddExchangeEventEffect) as AddExchangeEventEffect;
+					foreach (GameElementDefinition optionDef in addExchangeEventEffect.TagAssignment.OptionsSubset)
 					{
-						MechanicDefinition mechanicDefinition4 = FindMechanic(optionsSubset);
-						if (mechanicDefinition4 != null)
+						MechanicDefinition mechanic = FindMechanic(optionDef);
+						if (mechanic != null)
 						{
-							list4.Add(mechanicDefinition4);
+							mechanics.Add(mechanic);
 						}
 					}
-					foreach (GameElementDefinition optionsSubset2 in addExchangeEventEffect.TagAssignment.OptionsSubset2)
+					foreach (GameElementDefinition optionDef in addExchangeEventEffect.TagAssignment.OptionsSubset2)
 					{
-						MechanicDefinition mechanicDefinition5 = FindMechanic(optionsSubset2);
-						if (mechanicDefinition5 != null)
+						MechanicDefinition mechanic = FindMechanic(optionDef);
+						if (mechanic != null)
 						{
-							list4.Add(mechanicDefinition5);
+							mechanics.Add(mechanic);
 						}
 					}
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is RemoveTagEffect))
+				if (effects.Any((EventEffect x) => x is RemoveTagEffect))
 				{
-					TagLinkType tagLinkType = (componentsInChildren2.FirstOrDefault((EventEffect x) => x is RemoveTagEffect) as RemoveTagEffect).linkType;
+					TagLinkType tagLinkType = (effects.FirstOrDefault((EventEffect x) => x is RemoveTagEffect) as RemoveTagEffect).linkType;
 					switch (tagLinkType)
 					{
 					case TagLinkType.Self:
-						list4.Add(mechanic_dict.SafeGet("Mechanic_CreatureTags".ToLower()));
+						mechanics.Add(mechanic_dict.SafeGet("Mechanic_CreatureTags".ToLower()));
 						break;
 					case TagLinkType.Connection:
 					case TagLinkType.Action:
-						list4.Add(mechanic_dict.SafeGet("Mechanic_CreatureConnections".ToLower()));
+						mechanics.Add(mechanic_dict.SafeGet("Mechanic_CreatureConnections".ToLower()));
 						break;
 					}
 				}
-				if (eventDefinition2.ConnectionAssignments.HasElements())
+				if (eventDef.ConnectionAssignments.HasElements())
 				{
-					list4.Add(mechanic_dict.SafeGet("Mechanic_CreatureConnections".ToLower()));
+					mechanics.Add(mechanic_dict.SafeGet("Mechanic_CreatureConnections".ToLower()));
 				}
-				if (eventDefinition2.TagAssignments.HasElements())
+				if (eventDef.TagAssignments.HasElements())
 				{
-					list4.Add(mechanic_dict.SafeGet("Mechanic_CreatureTags".ToLower()));
-					if (eventDefinition2.TagAssignments.FirstOrDefault().Trait is LabelTraitDefinition labelTraitDefinition)
+					mechanics.Add(mechanic_dict.SafeGet("Mechanic_CreatureTags".ToLower()));
+					if (eventDef.TagAssignments.FirstOrDefault().Trait is LabelTraitDefinition labelTraitDefinition)
 					{
-						MechanicDefinition mechanicDefinition6 = FindMechanic(labelTraitDefinition.LabelDef);
-						if (mechanicDefinition6 != null)
+						MechanicDefinition mechanic = FindMechanic(labelTraitDefinition.LabelDef);
+						if (mechanic != null)
 						{
-							list4.Add(mechanicDefinition6);
+							mechanics.Add(mechanic);
 						}
 					}
 				}
-				if (componentsInChildren2.Any((EventEffect x) => x is AddCreatureTraitEventEffect))
+				if (effects.Any((EventEffect x) => x is AddCreatureTraitEventEffect))
 				{
-					list4.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Quirks".ToLower()));
+					mechanics.Add(mechanic_dict.SafeGet("Mechanic_DynTraits_Quirks".ToLower()));
 				}
-				if (eventDefinition2.isChoice && !eventDefinition2.IsBoon)
+				if (eventDef.isChoice && !eventDef.IsBoon)
 				{
-					list4.Add(mechanic_dict.SafeGet("Mechanic_Events_Choices".ToLower()));
+					mechanics.Add(mechanic_dict.SafeGet("Mechanic_Events_Choices".ToLower()));
 				}
-				if (eventDefinition2.Duration == EventDuration.Weather || eventDefinition2.Duration == EventDuration.WeatherShort)
+				if (eventDef.Duration == EventDuration.Weather || eventDef.Duration == EventDuration.WeatherShort)
 				{
-					list4.Add(mechanic_dict.SafeGet("Mechanic_Events_Weather".ToLower()));
+					mechanics.Add(mechanic_dict.SafeGet("Mechanic_Events_Weather".ToLower()));
 				}
-				foreach (EventTrait trait2 in eventDefinition2.traits)
+				foreach (EventTrait trait in eventDef.traits)
 				{
-					EventTag eventTag = trait2.eventTag;
-					string text18 = ("Mechanic_Ev_" + eventTag).ToLower();
-					if (mechanic_dict.ContainsKey(text18))
+					EventTag eventTag = trait.eventTag;
+					string mechanicName = ("Mechanic_Ev_" + eventTag).ToLower();
+					if (mechanic_dict.ContainsKey(mechanicName))
 					{
-						list4.Add(mechanic_dict.SafeGet(text18));
+						mechanics.Add(mechanic_dict.SafeGet(mechanicName));
 					}
 				}
-				foreach (string item16 in list3)
+				foreach (string tag in tags)
 				{
-					string text19 = ("Mechanic_Ev_" + item16).ToLower();
-					if (mechanic_dict.ContainsKey(text19))
+					string mechanicName = ("Mechanic_Ev_" + tag).ToLower();
+					if (mechanic_dict.ContainsKey(mechanicName))
 					{
-						list4.Add(mechanic_dict.SafeGet(text19));
+						mechanics.Add(mechanic_dict.SafeGet(mechanicName));
 					}
 				}
-				eventDefinition2.Mechanics = list4.Distinct().ToArray();
-				eventDefinition2.unlockedFromStart = true;
-				if (eventDefinition2.Mechanics.HasElements())
+				eventDef.Mechanics = mechanics.Distinct().ToArray();
+				eventDef.unlockedFromStart = true;
+				if (eventDef.Mechanics.HasElements())
 				{
-					eventDefinition2.unlockedFromStart = false;
-					AddToMechanic(eventDefinition2.Mechanics.MaxBy((MechanicDefinition x) => x.AutoSort), eventDefinition2);
+					eventDef.unlockedFromStart = false;
+					AddToMechanic(eventDef.Mechanics.MaxBy((MechanicDefinition x) => x.AutoSort), eventDef);
 				}
 				else
 				{
-					eventDefinition2.UnlockingMechanic = null;
+					eventDef.UnlockingMechanic = null;
 				}
-				eventDefinition2.ContentDisabled = flag2 || eventDefinition2.Mechanics.Any((MechanicDefinition x) => x.expansion != GameExpansion.NONE && !ExpansionChecker.HasExpansion(x.expansion));
-				SetDirty(eventDefinition2);
+				eventDef.ContentDisabled = hasVipOutsideExpansions || eventDef.Mechanics.Any((MechanicDefinition x) => x.expansion != GameExpansion.NONE && !ExpansionChecker.HasExpansion(x.expansion));
+				SetDirty(eventDef);
 			}
 		}
 		foreach (EventDefinition eventDef in event_dict.Values)
@@ -745,151 +737,150 @@ public partial class CSVAssetInterpreter
 				}
 			}
 		}
-		foreach (EventDefinition value2 in event_dict.Values)
+		foreach (EventDefinition eventDef in event_dict.Values)
 		{
-			if (TEST_SINGLE && value2.name != TEST_SINGLE_EVENT.name)
+			if (TEST_SINGLE && eventDef.name != TEST_SINGLE_EVENT.name)
 			{
 				continue;
 			}
-			if (!ExpansionChecker.HasExpansion(value2.expansion) || value2.FateSeeded || value2.Nature == EventNature.Minor || value2.Nature == EventNature.Lucky || value2.isFake || value2.isInternal)
+			if (!ExpansionChecker.HasExpansion(eventDef.expansion) || eventDef.FateSeeded || eventDef.Nature == EventNature.Minor || eventDef.Nature == EventNature.Lucky || eventDef.isFake || eventDef.isInternal)
 			{
 				continue;
 			}
-			if (!value2.PrevTags.HasElements())
+			if (!eventDef.PrevTags.HasElements())
 			{
-				Debug.Log("Event " + value2.name + " has NO prev tags");
+				Debug.Log("Event " + eventDef.name + " has NO prev tags");
 			}
-			bool flag3 = false;
-			foreach (EventDefinition value3 in event_dict.Values)
+			bool foundAsNextEvent = false;
+			foreach (EventDefinition otherEventDef in event_dict.Values)
 			{
-				if (value3.nextEvents.Contains(value2))
+				if (otherEventDef.nextEvents.Contains(eventDef))
 				{
-					flag3 = true;
+					foundAsNextEvent = true;
 					break;
 				}
 			}
-			if (!flag3)
+			if (!foundAsNextEvent)
 			{
-				Debug.Log("Event " + value2.name + " is NEVER found as a NEXT event");
+				Debug.Log("Event " + eventDef.name + " is NEVER found as a NEXT event");
 			}
 		}
 		DisplayProgressBar("Saving assets...", "", 1f);
 		DisplayProgressBar("Check existing definitions...", "", 1f);
 		if (EVENTS_CHECK_EXISTING_DEFS)
 		{
-			GameObject[] array2 = EventController.LoadAllEventLogicPrefabs();
-			string text20 = "";
-			foreach (EventDefinition item17 in event_dict.Values)
+			GameObject[] eventLogicPrefabs = EventController.LoadAllEventLogicPrefabs();
+			string definitionsWithoutLogic = "";
+			foreach (EventDefinition eventDef in event_dict.Values)
 			{
-				if (item17 == null)
+				if (eventDef == null)
 				{
 					Debug.LogWarning("NULL Def in defs dict");
 					continue;
 				}
-				if (item17.name.ToLower().Contains("test") || item17.isFake)
+				if (eventDef.name.ToLower().Contains("test") || eventDef.isFake)
 				{
 					continue;
 				}
-				if (!list.Contains(item17.name))
+				if (!csvEventNames.Contains(eventDef.name))
 				{
-					if (text3 == "")
+					if (definitionsNotInCsv == "")
 					{
-						text3 = "Events in EventDefinition not in CSV";
+						definitionsNotInCsv = "Events in EventDefinition not in CSV";
 					}
-					text3 = $"{text3}\n{item17.name}";
-					item17.ID = 0;
-					SetDirty(item17);
+					definitionsNotInCsv = $"{definitionsNotInCsv}\n{eventDef.name}";
+					eventDef.ID = 0;
+					SetDirty(eventDef);
 				}
-				string eventLogicName = item17.name + "_Logic";
-				if (!array2.Any((GameObject x) => x.name == eventLogicName))
+				string eventLogicName = eventDef.name + "_Logic";
+				if (!eventLogicPrefabs.Any((GameObject x) => x.name == eventLogicName))
 				{
-					if (text20 == "")
+					if (definitionsWithoutLogic == "")
 					{
-						text20 = "Events with definition but no logic:";
+						definitionsWithoutLogic = "Events with definition but no logic:";
 					}
-					text20 = $"{text20}\n{item17.name}";
+					definitionsWithoutLogic = $"{definitionsWithoutLogic}\n{eventDef.name}";
 				}
 			}
-			string text21 = "";
-			GameObject[] array3 = array2;
-			foreach (GameObject obj3 in array3)
+			string logicsWithoutDefinition = "";
+			foreach (GameObject eventLogicPrefab in eventLogicPrefabs)
 			{
-				string item = obj3.name.Replace("_Logic", "");
-				if (!item.ToLower().Contains("test"))
+				string eventName = eventLogicPrefab.name.Replace("_Logic", "");
+				if (!eventName.ToLower().Contains("test"))
 				{
-					if (!list.Contains(item))
+					if (!csvEventNames.Contains(eventName))
 					{
-						if (text4 == "")
+						if (logicsNotInCsv == "")
 						{
-							text4 = "Events in EventLogic not in CSV";
+							logicsNotInCsv = "Events in EventLogic not in CSV";
 						}
-						text4 = $"{text4}\n{obj3.name}";
+						logicsNotInCsv = $"{logicsNotInCsv}\n{eventLogicPrefab.name}";
 					}
-					if (!event_dict.ContainsKey(item))
+					if (!event_dict.ContainsKey(eventName))
 					{
-						if (text21 == "")
+						if (logicsWithoutDefinition == "")
 						{
-							text21 = "Events with logic but no definition:";
+							logicsWithoutDefinition = "Events with logic but no definition:";
 						}
-						text21 = $"{text21}\n{obj3.name}";
+						logicsWithoutDefinition = $"{logicsWithoutDefinition}\n{eventLogicPrefab.name}";
 					}
 				}
 			}
-			if (text != "")
+			if (csvEventsWithoutDefinition != "")
 			{
-				Debug.LogWarning(text);
+				Debug.LogWarning(csvEventsWithoutDefinition);
 			}
-			if (text2 != "")
+			if (csvEventsWithoutLogic != "")
 			{
-				Debug.LogWarning(text2);
+				Debug.LogWarning(csvEventsWithoutLogic);
 			}
-			if (text3 != "")
+			if (definitionsNotInCsv != "")
 			{
-				Debug.LogWarning(text3);
+				Debug.LogWarning(definitionsNotInCsv);
 			}
-			if (text4 != "")
+			if (logicsNotInCsv != "")
 			{
-				Debug.LogWarning(text4);
+				Debug.LogWarning(logicsNotInCsv);
 			}
-			if (text21 != "")
+			if (logicsWithoutDefinition != "")
 			{
-				Debug.LogWarning(text21);
+				Debug.LogWarning(logicsWithoutDefinition);
 			}
-			if (text20 != "")
+			if (definitionsWithoutLogic != "")
 			{
-				Debug.LogWarning(text20);
+				Debug.LogWarning(definitionsWithoutLogic);
 			}
-			string text22 = "";
-			foreach (EventDefinition value4 in event_dict.Values)
+			string eventsWithoutExec = "";
+			foreach (EventDefinition eventDef in event_dict.Values)
 			{
-				if (!value4.MatchesExpansions)
+				if (!eventDef.MatchesExpansions)
 				{
 					continue;
 				}
-				EventLogic eventLogicPrefab2 = value4.EventLogicPrefab;
-				if (!(eventLogicPrefab2 == null))
+				EventLogic eventLogicPrefab = eventDef.EventLogicPrefab;
+				if (!(eventLogicPrefab == null))
 				{
-					ExecEffectMiniAnimation componentInChildren = eventLogicPrefab2.GetComponentInChildren<ExecEffectMiniAnimation>();
-					MiniAnimCopier componentInChildren2 = eventLogicPrefab2.GetComponentInChildren<MiniAnimCopier>();
-					MiniAnimSubstitutor componentInChildren3 = eventLogicPrefab2.GetComponentInChildren<MiniAnimSubstitutor>();
-					if (componentInChildren == null && componentInChildren2 == null && componentInChildren3 == null)
+					ExecEffectMiniAnimation execEffectMiniAnimation = eventLogicPrefab.GetComponentInChildren<ExecEffectMiniAnimation>();
+					MiniAnimCopier miniAnimCopier = eventLogicPrefab.GetComponentInChildren<MiniAnimCopier>();
+					MiniAnimSubstitutor miniAnimSubstitutor = eventLogicPrefab.GetComponentInChildren<MiniAnimSubstitutor>();
+					if (execEffectMiniAnimation == null && miniAnimCopier == null && miniAnimSubstitutor == null)
 					{
-						if (text22 == "")
+						if (eventsWithoutExec == "")
 						{
-							text22 = "Events with no EXEC:";
+							eventsWithoutExec = "Events with no EXEC:";
 						}
-						text22 = $"{text22}\n{eventLogicPrefab2.name}";
+						eventsWithoutExec = $"{eventsWithoutExec}\n{eventLogicPrefab.name}";
 					}
 				}
 			}
-			if (text22 != "")
+			if (eventsWithoutExec != "")
 			{
-				Debug.LogError(text22);
+				Debug.LogError(eventsWithoutExec);
 			}
 		}
-		if (!text5.IsNullOrEmpty())
+		if (!errors.IsNullOrEmpty())
 		{
-			Debug.LogError(text5);
+			Debug.LogError(errors);
 		}
 		DisplayProgressBar("Finished!", "", 1f);
 		ClearProgressBar();
