@@ -346,16 +346,15 @@ public partial class CSVAssetInterpreter
                 if (addResAmount != 0) cellCount++;
 
                 int cum = 0;
-                int outResAmount = 0;
                 // hack for a function to calculate what is the output using research, sorry traveler or future me
-                outResAmount = ParseInt(buildingsCsvGrid[row, subCol + 4]);
-                float val = 2f;
-                float val2 = 2.35f;
-                float val3 = Mathf.Max(ParseFloat(buildingsCsvGrid[row, 160]), 1);
+                int outResAmount = ParseInt(buildingsCsvGrid[row, subCol + 4]);
+                float valMinBase = 2f;
+                float valMaxBase = 2.35f;
+                float valFactor = Mathf.Max(ParseFloat(buildingsCsvGrid[row, 160]), 1);
                 float addTierValue = ParseFloat(buildingsCsvGrid[row, 161]);
                 int tierOffset = 2;
-                float valMin = Mathf.Pow(val, Mathf.Max(addTierValue - 1, 1)) * val3;
-                float valMax = addTierValue < tierOffset ? valMin : Mathf.Pow(val2, Mathf.Max(addTierValue - 1, 1)) * val3;
+                float valMin = Mathf.Pow(valMinBase, Mathf.Max(addTierValue - 1, 1)) * valFactor;
+                float valMax = addTierValue < tierOffset ? valMin : Mathf.Pow(valMaxBase, Mathf.Max(addTierValue - 1, 1)) * valFactor;
 
                 string outResTypeA = buildingsCsvGrid[row, subCol + 4 + 2].ToLower();
                 bool isFace = ParseBool(buildingsCsvGrid[row, subCol + 4 + 1], true);
