@@ -61,10 +61,10 @@ public class ResourcesHandler : MonoBehaviour, IClearable
     {
         get
         {
-            int val2 = MIN_CAP;
+            int minResourceCap = MIN_CAP;
             ResourceCapElderTrait trait;
             if (Game.I.elderDefinitionHandler.TryGetTrait(out trait))
-                val2 = trait.Value;
+                minResourceCap = trait.Value;
             if (Game.I.buildingsHandler.ActivableBuildings().Count > 0)
             {
                 int num = 0;
@@ -75,9 +75,9 @@ public class ResourcesHandler : MonoBehaviour, IClearable
                     num += building.definition.ActualResourceCap;
                 }
                 int resourceCap = num + GameElementDefinition.ValueFromGlobalTraits<StorageModifier_BuildingTrait>();
-                return Mathf.Max(val2, resourceCap);
+                return Mathf.Max(minResourceCap, resourceCap);
             }
-            return val2;
+            return minResourceCap;
         }
     }
 
@@ -217,7 +217,7 @@ public class ResourcesHandler : MonoBehaviour, IClearable
             return GetThisTurnCost(juxtType);
         if (GConfig.I.spendOnCommit)
         {
-            int num1 = 0;
+            int spendingCost = 0;
             List<Building> buildingList = Game.I.buildingsHandler.AllBuildings();
             for (int index = 0; index < buildingList.Count; index++)
             {
@@ -229,29 +229,28 @@ public class ResourcesHandler : MonoBehaviour, IClearable
                     {
                         Resource resource = spendingResList.Resources[j];
                         if (resource.type.ID == type.ID)
-                            num1 -= resource.max;
+                            spendingCost -= resource.max;
                     }
                 }
             }
-            int num2 = num1 - Game.I.buildingsHandler.FoodCostFor(type);
-            return num2;
+            return spendingCost - Game.I.buildingsHandler.FoodCostFor(type);
         }
-        int num3 = 0;
-        List<Building> buildingList1 = Game.I.buildingsHandler.ActivableBuildings();
-        for (int index = 0; index < buildingList1.Count; index++)
+        int inputCost = 0;
+        List<Building> activableBuildings = Game.I.buildingsHandler.ActivableBuildings();
+        for (int index = 0; index < activableBuildings.Count; index++)
         {
-            Building building = buildingList1[index];
+            Building building = activableBuildings[index];
             if (building.Activated)
             {
                 for (int i = 0; i < building.inputResources.Length; i++)
                 {
                     Resource inputResource = building.inputResources[i];
                     if (inputResource.type == type)
-                        num3 -= inputResource.max;
+                        inputCost -= inputResource.max;
                 }
             }
         }
-        return num3;
+        return inputCost;
     }
 
     public int GetAverageGain(ResourceType type, List<Building> buildings)
@@ -354,8 +353,7 @@ public class ResourcesHandler : MonoBehaviour, IClearable
             Resource resource = list.FirstOrDefault((Resource r) => r.type == foodResType);
             if (resource != null)
             {
-                ResourceType type = Game.I.resourcesHandler.GetResourceTypeByName("Berries");
-                resource.type = type;
+                resource.type = Game.I.resourcesHandler.GetResourceTypeByName("Berries");
             }
         }
 
@@ -559,8 +557,8 @@ public class ResourcesHandler : MonoBehaviour, IClearable
             Game.I.resourcesHandler.AddCheatResources(resources.ToList());
         for (int index = 0; index < resources.Length; ++index)
         {
-            Resource resources1 = resources[index];
-            if (!CanPayFor(resources1))
+            Resource resource = resources[index];
+            if (!CanPayFor(resource))
                 return false;
         }
         return true;
@@ -680,7 +678,7 @@ public class ResourcesHandler : MonoBehaviour, IClearable
             return CouldProduce(juxtType);
         if (!resType.MatchesExpansions)
             return false;
-        return Game.I.buildingsHandler.BuildingsThatCanProduce(resType).FastAny<Building>();
+        return Game.I.buildingsHandler.BuildingsThatCanProduce(resType).FastAny();
     }
 
     public bool CouldProduceWithKnowledge(ResourceType resType)
@@ -840,7 +838,7 @@ public class ResourcesHandler : MonoBehaviour, IClearable
     public void InitCurrentGame()
     {
         JuxtaposingElderTrait trait;
-        if (Game.I.elderDefinitionHandler.TryGetTrait<JuxtaposingElderTrait>(out trait))
+        if (Game.I.elderDefinitionHandler.TryGetTrait(out trait))
         {
             Game.I.resourcesHandler.SetJuxtaposing(trait.FromType, trait.ToType);
         }
