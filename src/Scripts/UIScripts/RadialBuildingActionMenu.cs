@@ -326,8 +326,8 @@ public class RadialBuildingActionMenu : InteractableUIElement
     {
         List<SideActionButton> list = new List<SideActionButton>();
         int i = 0;
-        int count = this.buttons.Count;
-        while (i < count)
+        int buttonCount = this.buttons.Count;
+        while (i < buttonCount)
         {
             SideActionButton sideActionButton = this.buttons[i];
             sideActionButton.SetTarget(this.targetGe);
@@ -338,9 +338,9 @@ public class RadialBuildingActionMenu : InteractableUIElement
             }
             i++;
         }
-        int count2 = list.Count;
+        int shownCount = list.Count;
         int j = 0;
-        while (j < count2)
+        while (j < shownCount)
         {
             list[j].Appear();
             j++;
@@ -351,28 +351,28 @@ public class RadialBuildingActionMenu : InteractableUIElement
             base.StopCoroutine(this.appearCO);
         }
         this.appearCO = base.StartCoroutine(this.AppearButtonsCO(list));
-        return count2;
+        return shownCount;
     }
 
     private void SetOptionPosition(SideActionButton item, int i, int nOptions, float _startAngle, float r, Vector3 circleOffset)
     {
-        float num = this.deltaAngle / 180f * 3.1415927f;
-        float num2 = _startAngle / 180f * 3.1415927f;
-        int num3 = i / this.nPerRow;
-        int num4 = this.nPerRow;
-        if (num3 == (nOptions - 1) / this.nPerRow)
+        float deltaRad = this.deltaAngle / 180f * Mathf.PI;
+        float startRad = _startAngle / 180f * Mathf.PI;
+        int row = i / this.nPerRow;
+        int nInRow = this.nPerRow;
+        if (row == (nOptions - 1) / this.nPerRow)
         {
-            num4 = nOptions - num3 * this.nPerRow;
+            nInRow = nOptions - row * this.nPerRow;
         }
-        float num5 = (float)(i % num4);
+        float indexInRow = (float)(i % nInRow);
         if (this.alignAroundAngle)
         {
-            num5 -= (float)num4 / 2f - 0.5f;
+            indexInRow -= (float)nInRow / 2f - 0.5f;
         }
-        float num6 = num5 * num + num2;
-        float d = Mathf.Cos(num6);
-        float d2 = Mathf.Sin(num6);
-        item.SetLocalPos(circleOffset + new Vector3(d, d2 + this.yOffsetPerRow * (float)num3, 0f) * r, true);
+        float angle = indexInRow * deltaRad + startRad;
+        float x = Mathf.Cos(angle);
+        float y = Mathf.Sin(angle);
+        item.SetLocalPos(circleOffset + new Vector3(x, y + this.yOffsetPerRow * (float)row, 0f) * r, true);
     }
 
     private IEnumerator AppearButtonsCO(List<SideActionButton> items)
@@ -398,18 +398,18 @@ public class RadialBuildingActionMenu : InteractableUIElement
         float t = 0f;
         while (t < 1f)
         {
-            float num = this.startRadius + this.curve.Evaluate(t) * (this.endRadius - this.startRadius);
+            float radius = this.startRadius + this.curve.Evaluate(t) * (this.endRadius - this.startRadius);
             for (int i = 0; i < nRadials; i++)
             {
-                this.SetOptionPosition(radials[i], i, nRadials, this.endStartAngle, num, this.circleOffset);
+                this.SetOptionPosition(radials[i], i, nRadials, this.endStartAngle, radius, this.circleOffset);
             }
             t += Time.deltaTime / this.appearPeriod;
             yield return null;
         }
-        float num2 = this.startRadius + this.curve.Evaluate(1f) * (this.endRadius - this.startRadius);
+        float finalRadius = this.startRadius + this.curve.Evaluate(1f) * (this.endRadius - this.startRadius);
         for (int k = 0; k < nRadials; k++)
         {
-            this.SetOptionPosition(radials[k], k, nRadials, this.endStartAngle, num2, this.circleOffset);
+            this.SetOptionPosition(radials[k], k, nRadials, this.endStartAngle, finalRadius, this.circleOffset);
         }
         this.isOpening = false;
         int m = 0;
