@@ -73,8 +73,7 @@ public class ActionsDictUI : GameUIElement
                 uiPips.hideIfZero = false;
             }
 
-            var localCountFilter = filter;
-            uiPips.filter = localCountFilter;
+            uiPips.filter = filter;
             uiPips.dictUI = this;
 
             if (filter.def != null)
