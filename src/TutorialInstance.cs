@@ -100,28 +100,28 @@ public class TutorialInstance : MonoBehaviour
             InputEnabler.Instance.CloseLayer(InputEnabler.InputLayer.TUTORIAL);
         }
 
-        bool flag = this.TalkingDefinitionType != GameDefinitionType.ElderDefinition && this.TalkingDefinitionType != GameDefinitionType.PipDefinition && this.TalkingDefinitionType != GameDefinitionType.ScaleDefinition;
-        bool flag2 = flag && Config.IN_TUTORIAL_DEDICATED;
+        bool narrated = this.TalkingDefinitionType != GameDefinitionType.ElderDefinition && this.TalkingDefinitionType != GameDefinitionType.PipDefinition && this.TalkingDefinitionType != GameDefinitionType.ScaleDefinition;
+        bool gameNarrated = narrated && Config.IN_TUTORIAL_DEDICATED;
         TextBoxType textBoxType = TextBoxType.InGameCharacter;
-        if (flag)
+        if (narrated)
         {
             textBoxType = TextBoxType.ElderNarrator;
         }
-        if (flag2)
+        if (gameNarrated)
         {
             textBoxType = TextBoxType.GameNarrator;
         }
-        string text = LocalizationEngine.GetText(this.key, Array.Empty<string>());
-        string text2;
-        if (StaticInput.CurrentInputSystem == InputSystem.Controller && LocalizationEngine.TryGetText(this.key + "_controller", out text2, false, Array.Empty<string>()))
+        string tutorialText = LocalizationEngine.GetText(this.key, Array.Empty<string>());
+        string controllerText;
+        if (StaticInput.CurrentInputSystem == InputSystem.Controller && LocalizationEngine.TryGetText(this.key + "_controller", out controllerText, false, Array.Empty<string>()))
         {
-            text = text2;
+            tutorialText = controllerText;
         }
         if (this.TalkingDefinitionType == GameDefinitionType.ElderDefinition && Game.I.elderDefinitionHandler.IsCurrent(ElderID.Random))
         {
-            text = this.Gibberize(text);
+            tutorialText = this.Gibberize(tutorialText);
         }
-        this.message.SetText(text, textBoxType);
+        this.message.SetText(tutorialText, textBoxType);
         if (this.TalkingDefinitionType == GameDefinitionType.ElderDefinition)
         {
             ElderDefinition currentElderDefinition = Game.I.elderDefinitionHandler.GetCurrentElderDefinition();
@@ -284,10 +284,10 @@ public class TutorialInstance : MonoBehaviour
 
             case TutorialTarget.Prediction:
             {
-                int num = int.Parse(this.tutorialTargetAdditionalInfo);
-                if (num >= Game.I.uiPredictionList.UIPredictions.Count)
+                int predictionIndex = int.Parse(this.tutorialTargetAdditionalInfo);
+                if (predictionIndex >= Game.I.uiPredictionList.UIPredictions.Count)
                 {
-                    Debug.LogError("Trying to get target prediction index " + num + " but we have a tot of " + Game.I.uiPredictionList.UIPredictions.Count);
+                    Debug.LogError("Trying to get target prediction index " + predictionIndex + " but we have a tot of " + Game.I.uiPredictionList.UIPredictions.Count);
                 }
                 else
                 {
@@ -302,8 +302,8 @@ public class TutorialInstance : MonoBehaviour
 
             case TutorialTarget.ProphecyEvent:
             {
-                int num2 = int.Parse(this.tutorialTargetAdditionalInfo);
-                EventTreeInstanceUI eventTreeInstanceUI = Game.I.EventsTreeMenu.instanceSequence[num2];
+                int eventIndex = int.Parse(this.tutorialTargetAdditionalInfo);
+                EventTreeInstanceUI eventTreeInstanceUI = Game.I.EventsTreeMenu.instanceSequence[eventIndex];
                 this.targetTransform = eventTreeInstanceUI.transform;
                 this.y_offset = 0f;
                 this.arrowTargetOffset.y = -26f;
@@ -492,31 +492,31 @@ public class TutorialInstance : MonoBehaviour
 
     private string Gibberize(string text)
     {
-        string text2 = string.Empty;
-        int num = 0;
-        foreach (char c in text)
+        string gibberish = string.Empty;
+        int position = 0;
+        foreach (char original in text)
         {
-            num++;
-            char c2 = c;
-            if (char.IsLetter(c))
+            position++;
+            char gibberChar = original;
+            if (char.IsLetter(original))
             {
-                c2 += (char)(5 * (num % 3));
+                gibberChar += (char)(5 * (position % 3));
                 if (!OConfig.Instance.IsAsianLanguage)
                 {
-                    if (c2 > 'Z' && c2 < 'a')
+                    if (gibberChar > 'Z' && gibberChar < 'a')
                     {
-                        c2 = (char)(65f + 5f * (num % 4));
+                        gibberChar = (char)(65f + 5f * (position % 4));
                     }
-                    if (c2 > 'z')
+                    if (gibberChar > 'z')
                     {
-                        c2 = (char)(97f + 5f * (num % 4));
+                        gibberChar = (char)(97f + 5f * (position % 4));
                     }
                 }
             }
-            text2 += c2.ToString();
+            gibberish += gibberChar.ToString();
                 
         }
-        return text2;
+        return gibberish;
     }
 
     public bool RequiresClickToAdvance
