@@ -408,10 +408,10 @@ public class Pipo : Worker
 			break;
 		default:
 		{
-			ActionLogic actionLogic2 = building.ActionLogicFor(action, param);
-			if (actionLogic2.PerformingJobDef != null)
+			ActionLogic actionLogic = building.ActionLogicFor(action, param);
+			if (actionLogic.PerformingJobDef != null)
 			{
-				SetJob(actionLogic2.PerformingJobDef);
+				SetJob(actionLogic.PerformingJobDef);
 			}
 			break;
 		}
@@ -458,7 +458,7 @@ public class Pipo : Worker
 		ClearModificationCaches();
 		if (jobDefinition != null && jobDefinition.IsProfession && (newJob == null || forced))
 		{
-			Debug.LogError((object)"LOST PROFESSION!!!");
+			Debug.LogError("LOST PROFESSION!!!");
 		}
 		if (ObjectUtils.IsNull(newJob))
 		{
@@ -506,12 +506,12 @@ public class Pipo : Worker
 		{
 			if (workAction == WorkAction.TrainProfession && CannotWorkDueToPicky())
 			{
-				Debug.Log((object)$"Keep doing {workAction} for hungry bourgeoises");
+				Debug.Log($"Keep doing {workAction} for hungry bourgeoises");
 				return;
 			}
 			RemoveFromCurrentWorkingBuilding();
 			InternalRemoveWorkingBuilding(keepTools: true);
-			Debug.LogWarning((object)("Removing " + base.name + " from work as it cannot work anymore"));
+			Debug.LogWarning("Removing " + base.name + " from work as it cannot work anymore");
 		}
 	}
 
@@ -639,7 +639,7 @@ public class Pipo : Worker
 		}
 		if (overrideAnim || !_overridenHatShow)
 		{
-			Debug.LogError((object)(base.name + " HIDING HAT"), (UnityEngine.Object)base.gameObject);
+			Debug.LogError(base.name + " HIDING HAT", base.gameObject);
 			hatSpriteRenderer.enabled = false;
 		}
 	}
@@ -652,7 +652,7 @@ public class Pipo : Worker
 		}
 		if (overrideAnim || !_overridenHatShow)
 		{
-			Debug.LogError((object)(base.name + " SHOWING HAT"), (UnityEngine.Object)base.gameObject);
+			Debug.LogError(base.name + " SHOWING HAT", base.gameObject);
 			hatSpriteRenderer.enabled = true;
 		}
 	}
@@ -674,7 +674,7 @@ public class Pipo : Worker
 	{
 		if (DConfig.I.creatureAnimationsVerbose || DEBUG_ANIMATION)
 		{
-			Debug.Log((object)$"[{base.name}] Input animation {animId}");
+			Debug.Log($"[{base.name}] Input animation {animId}");
 		}
 		if (!ignoreOverrides && !IsDead())
 		{
@@ -686,7 +686,7 @@ public class Pipo : Worker
 		}
 		if (DConfig.I.creatureAnimationsVerbose || DEBUG_ANIMATION)
 		{
-			Debug.Log((object)$"[{base.name}] Output animation {animId}");
+			Debug.Log($"[{base.name}] Output animation {animId}");
 		}
 		base.SetAnimation(animId, stopFrame, stopFrameIndex, forced, onAnimChange, ignoreOverrides: false);
 	}
@@ -823,7 +823,7 @@ public class Pipo : Worker
 		}
 		if (!ListUtilities.HasElements(transportedResourcesSRS))
 		{
-			Cat.Debug.LogWarning((object)"No transported resource SRS found", (UnityEngine.Object)this);
+			Cat.Debug.LogWarning("No transported resource SRS found", this);
 			return;
 		}
 		switch (id)
@@ -992,9 +992,9 @@ public class Pipo : Worker
 		{
 			return;
 		}
-		foreach (TraitDefinition trait5 in vipDef.traits)
+		foreach (TraitDefinition trait in vipDef.traits)
 		{
-			UnlockBuilding_CreatureTrait unlockBuilding_CreatureTrait = trait5 as UnlockBuilding_CreatureTrait;
+			UnlockBuilding_CreatureTrait unlockBuilding_CreatureTrait = trait as UnlockBuilding_CreatureTrait;
 			if (unlockBuilding_CreatureTrait != null)
 			{
 				Game.I.buildingsHandler.UnlockSpecialBuilding(unlockBuilding_CreatureTrait.toUnlock);
@@ -1035,7 +1035,7 @@ public class Pipo : Worker
 		{
 			if (ObjectUtils.IsNull(_morphDef))
 			{
-				Debug.LogError((object)"ERROR: trying to set a null Morph Definition to this creature!");
+				Debug.LogError("ERROR: trying to set a null Morph Definition to this creature!");
 				return;
 			}
 			if (lastingTurns > 0)
@@ -1105,14 +1105,14 @@ public class Pipo : Worker
 	public override void ResetupAnimator()
 	{
 		base.ResetupAnimator();
-		Transform transform = toolSpriteRenderer.transform;
-		Vector3 position = transform.position;
+		Transform toolTransform = toolSpriteRenderer.transform;
+		Vector3 position = toolTransform.position;
 		position.z = Config.PIPO_TOOL_DEPTH;
-		transform.position = position;
-		Transform transform2 = hatSpriteRenderer.transform;
-		position = transform2.position;
+		toolTransform.position = position;
+		Transform hatTransform = hatSpriteRenderer.transform;
+		position = hatTransform.position;
 		position.z = Config.PIPO_HAT_DEPTH;
-		transform2.position = position;
+		hatTransform.position = position;
 		toolAnimation = GetComponentInChildren<ToolAnimation>(includeInactive: true);
 		toolAnimation.CreatureOffset = visualDefinition.toolOffset;
 		hatAnimation = GetComponentInChildren<HatAnimation>(includeInactive: true);
@@ -1132,12 +1132,12 @@ public class Pipo : Worker
 				detailAnimation.SpriteRenderer.sharedMaterial = SpritesHandler.Instance.SharedGameMaterial;
 			}
 		}
-		foreach (PipDetailAnimation detailAnimation2 in detailAnimations)
+		foreach (PipDetailAnimation detailAnimation in detailAnimations)
 		{
-			onChangeDefinition -= detailAnimation2.InitialiseSwapEvent;
-			onChangeDefinition += detailAnimation2.InitialiseSwapEvent;
-			detailAnimation2.InitialiseSwap(this, isMale);
-			startMaterials[detailAnimation2.SpriteRenderer] = detailAnimation2.SpriteRenderer.sharedMaterial;
+			onChangeDefinition -= detailAnimation.InitialiseSwapEvent;
+			onChangeDefinition += detailAnimation.InitialiseSwapEvent;
+			detailAnimation.InitialiseSwap(this, isMale);
+			startMaterials[detailAnimation.SpriteRenderer] = detailAnimation.SpriteRenderer.sharedMaterial;
 		}
 	}
 
@@ -1219,12 +1219,12 @@ public class Pipo : Worker
 
 	public override void RefreshSSVisuals()
 	{
-		CreatureSpecialStateDefinition higherPrioritySSDef = GetHigherPrioritySSDef((CreatureSpecialStateDefinition x) => x.forcedTool != null);
-		if (higherPrioritySSDef != null)
+		CreatureSpecialStateDefinition forcedToolSSDef = GetHigherPrioritySSDef((CreatureSpecialStateDefinition x) => x.forcedTool != null);
+		if (forcedToolSSDef != null)
 		{
-			if (forcedToolJobDef != higherPrioritySSDef.forcedTool)
+			if (forcedToolJobDef != forcedToolSSDef.forcedTool)
 			{
-				forcedToolJobDef = higherPrioritySSDef.forcedTool;
+				forcedToolJobDef = forcedToolSSDef.forcedTool;
 				SetToolFor(forcedToolJobDef);
 			}
 		}
@@ -1233,10 +1233,10 @@ public class Pipo : Worker
 			forcedToolJobDef = null;
 			RemoveTool();
 		}
-		CreatureSpecialStateDefinition higherPrioritySSDef2 = GetHigherPrioritySSDef((CreatureSpecialStateDefinition x) => x.forcedMorph != null);
-		if (ObjectUtils.NotNull(higherPrioritySSDef2))
+		CreatureSpecialStateDefinition forcedMorphSSDef = GetHigherPrioritySSDef((CreatureSpecialStateDefinition x) => x.forcedMorph != null);
+		if (ObjectUtils.NotNull(forcedMorphSSDef))
 		{
-			SetMorphed(higherPrioritySSDef2.forcedMorph);
+			SetMorphed(forcedMorphSSDef.forcedMorph);
 		}
 		else
 		{
@@ -1344,7 +1344,7 @@ public class Pipo : Worker
 	{
 		if (IsProfessional && jobDefinition.DynamicSkill != null && jobDefinition.DynamicSkill.MatchesFilter(inBuilding))
 		{
-			Debug.LogWarning((object)("Requesting SKILL LEVEL for professional with job " + jobDefinition.name + ". Why?"));
+			Debug.LogWarning("Requesting SKILL LEVEL for professional with job " + jobDefinition.name + ". Why?");
 			return jobDefinition.ActualSkillLevel;
 		}
 		if (ClassDefinition.DynamicSkill != null && ClassDefinition.DynamicSkill.MatchesFilter(inBuilding))
@@ -1359,7 +1359,7 @@ public class Pipo : Worker
 		{
 			if (pair.ptr.trait is SkilledInBuilding_CreatureTrait && (pair.ptr.trait as SkilledInBuilding_CreatureTrait).AddedSkilled.MatchesFilter(inBuilding))
 			{
-				Debug.Log((object)"Found a TRAIT that adds t the skill! We use its value");
+				Debug.Log("Found a TRAIT that adds t the skill! We use its value");
 				return pair.ptr.ValueDyn;
 			}
 		}
@@ -1388,7 +1388,7 @@ public class Pipo : Worker
 			BonusProduction_CreatureTrait bonusProduction_CreatureTrait = parameterizedTrait.trait as BonusProduction_CreatureTrait;
 			if (bonusProduction_CreatureTrait != null && bonusProduction_CreatureTrait.AddedSkilled.MatchesFilters(type))
 			{
-				Debug.Log((object)"Found a TRAIT that adds t the skill! We use its value");
+				Debug.Log("Found a TRAIT that adds t the skill! We use its value");
 				return bonusProduction_CreatureTrait.SkillLevel;
 			}
 		}
@@ -1475,8 +1475,7 @@ public class Pipo : Worker
 	{
 		get
 		{
-			float num = 0f;
-			num = BalanceHelper.PipAV;
+			float num = BalanceHelper.PipAV;
 			if (IsProfessional)
 			{
 				num += 10f;
