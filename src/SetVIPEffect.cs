@@ -21,18 +21,18 @@ public class SetVIPEffect : PipoEventEffect
         if (removeIt)
             return targets;
 
-        return targets.LWhere<Pipo>((Func<Pipo, bool>) (c => ((UnityEngine.Object) this.vipDefinition == (UnityEngine.Object) null || (UnityEngine.Object) c.VipDefinition != (UnityEngine.Object) this.vipDefinition) && (this.allowOnVip || !c.IsVip)));
+        return targets.LWhere(c => (this.vipDefinition == null || c.VipDefinition != this.vipDefinition) && (this.allowOnVip || !c.IsVip));
     }
 
     public override IEnumerator Perform(List<Pipo> targets)
     {
         if (this.alignment != default(Alignment))
-            this.vipDefinition = ((IEnumerable<VipDefinition>) Game.I.pipsHandler.GetAllVIPDefinitions()).Where<VipDefinition>((Func<VipDefinition, bool>) (x =>
+            this.vipDefinition = Game.I.pipsHandler.GetAllVIPDefinitions().Where(x =>
             {
               if (x.Alignment == this.alignment)
                 return x.canBeSelectedAsRnd;
               return false;
-            })).ChooseOne<VipDefinition>(true);
+            }).ChooseOne(true);
 
         for (int index = 0; index < targets.Count; ++index)
         {
@@ -40,7 +40,7 @@ public class SetVIPEffect : PipoEventEffect
 
             if (this.removeIt)
             {
-                if ((UnityEngine.Object) target.VipDefinition != (UnityEngine.Object) null)
+                if (target.VipDefinition != null)
                     ShortMessageGUI.AddMessage(LocalizationEngine.GetText("msg_vip_remove", target.OwnName(true), target.VipDefinition.GetPrettyName(true)), (GameElementDefinition) target.VipDefinition);
                 target.SetVIP((VipDefinition) null);
             }
