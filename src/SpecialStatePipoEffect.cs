@@ -59,15 +59,15 @@ public class SpecialStatePipoEffect : PipoEventEffect
     public override List<Pipo> FilterTargets(List<Pipo> targets)
     {
         if (this.copyFromOther)
-            return targets.LWhere<Pipo>((Func<Pipo, bool>) (c => !c.HasAnySpecialState(Alignment.NONE)));
+            return targets.LWhere(c => !c.HasAnySpecialState(Alignment.NONE));
 
         switch (this.mode)
         {
             case SpecialStatePipoEffect.Mode.Apply:
-                return targets.LWhere<Pipo>((Func<Pipo, bool>) (c => c.CanAddSpecialState(this.cssDef)));
+                return targets.LWhere(c => c.CanAddSpecialState(this.cssDef));
             case SpecialStatePipoEffect.Mode.Plus:
             case SpecialStatePipoEffect.Mode.Minus:
-                return targets.LWhere<Pipo>((Func<Pipo, bool>) (c => c.HasSpecialState(this.cssDef)));
+                return targets.LWhere(c => c.HasSpecialState(this.cssDef));
             default:
                 throw new ArgumentOutOfRangeException();
         }
@@ -77,7 +77,7 @@ public class SpecialStatePipoEffect : PipoEventEffect
     {
         if (this.copyFromOther)
         {
-            Creature original = (Creature) null;
+            Creature original = null;
             foreach (Creature target in GetComponentInParent<StartSequenceGeneralAnimation>().LatestData.selectedCreatures)
             {
                 if (!((IEnumerable<Creature>) targets).Contains<Creature>(target))
