@@ -35,8 +35,8 @@ public class MorphTerrainEffect : TerrainEventEffect
     {
         if (this.getFromSelector)
         {
-            MapTerrain mapTerrain = ((IEnumerable<Cell>) this.RelatedEventLogic.GetComponent<AdjacentToTerrainTerrainEventSelector>().AdjCells).Select<Cell, MapTerrain>((System.Func<Cell, MapTerrain>) (x => Game.I.mapController.GetTerrainSelectable((Cell) x) as MapTerrain)).ToList<MapTerrain>().FirstOrDefault<MapTerrain>((System.Func<MapTerrain, bool>) (otherTerrain => Game.I.grid.Norm1Distance(otherTerrain.cell, targets[0].cell) == 1 && otherTerrain.Definition.ID == targets[0].Definition.ID));
-            this.def = ((IEnumerable<TerrainDefinition>)mapTerrain.additionalDefinitions).FirstOrDefault<TerrainDefinition>((System.Func<TerrainDefinition, bool>) (x => x.IsAnimalBounty));
+            MapTerrain mapTerrain = this.RelatedEventLogic.GetComponent<AdjacentToTerrainTerrainEventSelector>().AdjCells.Select(x => Game.I.mapController.GetTerrainSelectable(x) as MapTerrain).ToList().FirstOrDefault(otherTerrain => Game.I.grid.Norm1Distance(otherTerrain.cell, targets[0].cell) == 1 && otherTerrain.Definition.ID == targets[0].Definition.ID);
+            this.def = mapTerrain.additionalDefinitions.FirstOrDefault(x => x.IsAnimalBounty);
         }
         for (int index = 0; index < targets.Count; ++index)
         {
@@ -68,5 +68,5 @@ public class MorphTerrainEffect : TerrainEventEffect
         Game.I.mapController.roadController.CheckRoadModifications();
     }
 
-    public override List<MapTerrain> FilterTargets(List<MapTerrain> targets) => targets.LWhere<MapTerrain>((System.Func<MapTerrain, bool>) (t => !t.HasDefinition(this.def)));
+    public override List<MapTerrain> FilterTargets(List<MapTerrain> targets) => targets.LWhere(t => !t.HasDefinition(this.def));
 }
