@@ -30,8 +30,8 @@ public class BonusBuildingTerrainEffect : TerrainEventEffect
         if (this.fromSupportedOnes)
         {
             TerrainSelectionFilters terrainSelectionFilters = this.GetComponentInParent<TerrainEventSelector>().terrainSelectionFilters;
-            buildingDefinition = terrainSelectionFilters.currentSupportedBuildings.ChooseOne<BuildingDefinition>(true);
-            if (terrainSelectionFilters.currentSupportedBuildings.IsEmpty<BuildingDefinition>())
+            buildingDefinition = terrainSelectionFilters.currentSupportedBuildings.ChooseOne(true);
+            if (terrainSelectionFilters.currentSupportedBuildings.IsEmpty())
                 buildingDefinition = this.fallbackBDef;
         }
         for (int index = 0; index < targets.Count; ++index)
@@ -39,7 +39,7 @@ public class BonusBuildingTerrainEffect : TerrainEventEffect
             MapTerrain targetTerrain = targets[index];
             Building building = Game.I.buildingsHandler.InstantBuildBuilding(targetTerrain, this.buildingDefinition, 1, true, false, true, false, this.buildingDefinition.CanAutoBuildPavement, false);
             EventEffect.TotActionValue += this.buildingDefinition.ActionValue;
-            if ((UnityEngine.Object) building != (UnityEngine.Object) null)
+            if (building != null)
             {
                 building.TemporaryStateIcon = SpritesHandler.Instance.GetGeneralIcon("new");
                 building.feedback.CheckShowWarningSigns(false, false, true);
