@@ -35,9 +35,9 @@ public class AddTagEffect : PipoEventEffect {
 	public override IEnumerator Perform( List<Pipo> targets ) {
 		List<Creature> creatures = _relatedEventLogic.SSGA.LatestData.selectedCreatures;
 
-		yield return AssignTags<Creature>( creatures, targets.CastList<Pipo, GameWorldElement>(), TagAssignments, false );
+		yield return AssignTags( creatures, targets.CastList<Pipo, GameWorldElement>(), TagAssignments, false );
 
-		yield return AssignConnections<Creature>( creatures, targets.CastList<Pipo, GameWorldElement>(), ConnectionAssignments, false );
+		yield return AssignConnections( creatures, targets.CastList<Pipo, GameWorldElement>(), ConnectionAssignments, false );
 	}
 
 	public override string[] TooltipParams {
