@@ -98,7 +98,7 @@ public class UIScaleBalance : InteractableUIElement
       this.classImageUI.transform.localPosition = Vector3.zero;
       this.GetComponentInChildren<BaseHidingMenu>(true).RectTr.anchoredPosition = Vector2.zero;
       if (ScalesHandler.VERBOSE_ENABLE)
-        global::Cat.Debug.LogError((object) ("ENABLED: " + this.scale?.ToString()));
+        global::Cat.Debug.LogError("ENABLED: " + this.scale?.ToString());
       this.SetVisible(false);
     }
     int a = Config.MAX_SCALE_VALUE;
@@ -141,7 +141,7 @@ public class UIScaleBalance : InteractableUIElement
     Game.I.scalesHandler.GetBalance(this.scale).saveData.Visible = choice;
     this.SetActive(choice);
     if (ScalesHandler.VERBOSE_ENABLE)
-      global::Cat.Debug.LogError((object) ("SET VISIBLE: " + this.scale.name + " " + choice.ToString()));
+      global::Cat.Debug.LogError("SET VISIBLE: " + this.scale.name + " " + choice.ToString());
     if (!choice)
       return;
     this.scale.SetEncountered();
@@ -230,9 +230,9 @@ public class UIScaleBalance : InteractableUIElement
     {
       for (int index = 0; index < Config.MAX_SCALE_VALUE; ++index)
       {
-        int number1 = index + 1;
-        int number2 = Game.I.scalesHandler.ThreatToAttackValue(number1);
-        Game.I.uiThreatValues.SetRow(index, SpritesHandler.Instance.GetEffectTypeIcon(EffectType.ScaleRise, this.scale), number1, this.scale.riseGem.sprite, number2);
+        int threat = index + 1;
+        int attackValue = Game.I.scalesHandler.ThreatToAttackValue(threat);
+        Game.I.uiThreatValues.SetRow(index, SpritesHandler.Instance.GetEffectTypeIcon(EffectType.ScaleRise, this.scale), threat, this.scale.riseGem.sprite, attackValue);
       }
       Game.I.uiThreatValues.ShowAt(this.tr);
     }
@@ -245,7 +245,7 @@ public class UIScaleBalance : InteractableUIElement
     get
     {
       if (UIScaleBalance.SHOW_EVENT_LEVEL)
-        return this.assignedPredictions.Any<UIPrediction>((Func<UIPrediction, bool>) (pr => pr.EventPrediction.IsPreventable()));
+        return this.assignedPredictions.Any(pr => pr.EventPrediction.IsPreventable());
       return false;
     }
   }
@@ -261,31 +261,31 @@ public class UIScaleBalance : InteractableUIElement
 
   public void RefreshGemTotals(bool forced = false)
   {
-    bool flag1 = !Game.I.passTurnController.IsShowingEvents();
-    bool flag2 = !Game.I.IsAnyPassTurnTime();
+    bool notShowingEvents = !Game.I.passTurnController.IsShowingEvents();
+    bool outsidePassTurn = !Game.I.IsAnyPassTurnTime();
     if (forced)
     {
-      flag1 = false;
-      flag2 = true;
+      notShowingEvents = false;
+      outsidePassTurn = true;
     }
-    float num1 = Game.I.scalesHandler.RefreshDefenseValue(this.scale, true);
-    float num2 = Game.I.scalesHandler.RefreshDefenseValue(this.scale, false);
-    int gemFlowToNextTurn = (int) Game.I.resourcesHandler.GetNextTurnGain(this.scale.GetGemForRising());
-    int gemFlowToNextTurn1 = (int) Game.I.resourcesHandler.GetNextTurnGain(this.scale.GetGemForLowering());
+    float loweringDefense = Game.I.scalesHandler.RefreshDefenseValue(this.scale, true);
+    float risingDefense = Game.I.scalesHandler.RefreshDefenseValue(this.scale, false);
+    int risingGemFlowToNextTurn = (int) Game.I.resourcesHandler.GetNextTurnGain(this.scale.GetGemForRising());
+    int loweringGemFlowToNextTurn = (int) Game.I.resourcesHandler.GetNextTurnGain(this.scale.GetGemForLowering());
     if (DConfig.I.uiRefreshVerbose && this.scale.name == "Serenity")
-      UnityEngine.Debug.Log((object) String.Format("[UI] {0} Refresh Gem Totals ({1} <-> {2}) D({3} <-> {4})", (object) this.scale.name, (object) num1, (object) num2, (object) gemFlowToNextTurn1, (object) gemFlowToNextTurn));
-    if (!flag1 || (double) num1 > (double) this.defenseLoweringIconUI.Number)
-      this.defenseLoweringIconUI.SetNumber(num1);
-    if (!flag1 || (double) num2 > (double) this.defenseRisingIconUI.Number)
-      this.defenseRisingIconUI.SetNumber(num2);
+      UnityEngine.Debug.Log(String.Format("[UI] {0} Refresh Gem Totals ({1} <-> {2}) D({3} <-> {4})", this.scale.name, loweringDefense, risingDefense, loweringGemFlowToNextTurn, risingGemFlowToNextTurn));
+    if (!notShowingEvents || (double) loweringDefense > (double) this.defenseLoweringIconUI.Number)
+      this.defenseLoweringIconUI.SetNumber(loweringDefense);
+    if (!notShowingEvents || (double) risingDefense > (double) this.defenseRisingIconUI.Number)
+      this.defenseRisingIconUI.SetNumber(risingDefense);
     if (this.ShouldShowEventLevel)
     {
-      int a = ScalesHandler.I.StrengthMeasuredFromDangerOrThreat(this.scale, this.assignedPredictions[0].EventPrediction, false, false);
-      int num3 = ScalesHandler.I.StrengthMeasuredFromDangerOrThreat(this.scale, this.assignedPredictions[0].EventPrediction, true, false);
-      this.EventStrengthBadUI.SetNumber(a);
-      this.EventStrengthGoodUI.SetNumber(num3);
-      this.HoverForPreventionChance.attackStrength = a;
-      this.HoverForPreventionChance.defenseStrength = num3;
+      int attackStrength = ScalesHandler.I.StrengthMeasuredFromDangerOrThreat(this.scale, this.assignedPredictions[0].EventPrediction, false, false);
+      int defenseStrength = ScalesHandler.I.StrengthMeasuredFromDangerOrThreat(this.scale, this.assignedPredictions[0].EventPrediction, true, false);
+      this.EventStrengthBadUI.SetNumber(attackStrength);
+      this.EventStrengthGoodUI.SetNumber(defenseStrength);
+      this.HoverForPreventionChance.attackStrength = attackStrength;
+      this.HoverForPreventionChance.defenseStrength = defenseStrength;
     }
     else
     {
@@ -295,22 +295,22 @@ public class UIScaleBalance : InteractableUIElement
       this.HoverForPreventionChance.defenseStrength = 0;
     }
     this.CheckShowEventLevel();
-    if (flag2)
+    if (outsidePassTurn)
     {
       int attackValue = ScalesHandler.I.GetGemValue(GemType.Resources, this.Scale, false, 0, true, GemSourceType.ALL, null, false, false);
       int defenseValue = ScalesHandler.I.GetGemValue(GemType.Resources, this.Scale, true, 0, true, GemSourceType.ALL, null, false, false);
-      int numInt1;
-      int numInt2;
-      float ratio = 1f - Game.I.PredictionBattleHandler.ChanceBetweenAttackAndDefense(attackValue, defenseValue, this.Scale, out numInt1, out numInt2, false);
+      int actualDiffTo100;
+      int valueAbove100;
+      float ratio = 1f - Game.I.PredictionBattleHandler.ChanceBetweenAttackAndDefense(attackValue, defenseValue, this.Scale, out actualDiffTo100, out valueAbove100, false);
       this.chanceBarUI.SetRatio(ratio);
-      attackValue += gemFlowToNextTurn;
-      defenseValue += gemFlowToNextTurn1;
-      ratio = 1f - Game.I.PredictionBattleHandler.ChanceBetweenAttackAndDefense(attackValue, defenseValue, this.Scale, out numInt2, out numInt1, false);
+      attackValue += risingGemFlowToNextTurn;
+      defenseValue += loweringGemFlowToNextTurn;
+      ratio = 1f - Game.I.PredictionBattleHandler.ChanceBetweenAttackAndDefense(attackValue, defenseValue, this.Scale, out valueAbove100, out actualDiffTo100, false);
       this.chanceBarUI.SetNextTurnRatio(ratio);
-      float a1 = 0.0f;
+      float instaKillAt = 0.0f;
       if (this.assignedPredictions.Count > 0 && this.assignedPredictions[0].EventPrediction.IsPreventable() && this.assignedPredictions[0].EventPrediction.IsDeterministic)
-        a1 = 0.25f;
-      this.chanceBarUI.SetInstaKillAt(a1);
+        instaKillAt = 0.25f;
+      this.chanceBarUI.SetInstaKillAt(instaKillAt);
       this.DifferenceUI.SetActive(UIScaleBalance.SHOW_DIFFERENCE);
       this.DifferenceUI.SetNumberWithSign(defenseValue - attackValue);
       this.HoverForPreventionChance.RefreshValues(this);
@@ -344,86 +344,86 @@ public class UIScaleBalance : InteractableUIElement
 
   public void SetThreat(int permanentThreat, int temporaryThreat = 0, int addedGemThreat = 0)
   {
-    int totalThreat1 = permanentThreat + temporaryThreat + addedGemThreat;
-    totalThreat1 = Mathf.Clamp(totalThreat1, this.scale.Min, Config.MAX_SCALE_VALUE);
-    int num1 = Game.I.scalesHandler.GetBalance(this.scale).saveData.seasonalValue;
-    int num2 = Game.I.eventController.NextStrengthMod(this.scale, false);
+    int signedTotalThreat = permanentThreat + temporaryThreat + addedGemThreat;
+    signedTotalThreat = Mathf.Clamp(signedTotalThreat, this.scale.Min, Config.MAX_SCALE_VALUE);
+    int seasonalValue = Game.I.scalesHandler.GetBalance(this.scale).saveData.seasonalValue;
+    int bossStrengthMod = Game.I.eventController.NextStrengthMod(this.scale, false);
     if (!this.IsShowingBoss())
-      num2 = 0;
-    int num3 = temporaryThreat + addedGemThreat + num2;
-    if (permanentThreat != 0 && (int) Mathf.Sign((float) totalThreat1) != (int) Mathf.Sign((float) permanentThreat))
-      totalThreat1 = 0;
+      bossStrengthMod = 0;
+    int addedThreat = temporaryThreat + addedGemThreat + bossStrengthMod;
+    if (permanentThreat != 0 && (int) Mathf.Sign((float) signedTotalThreat) != (int) Mathf.Sign((float) permanentThreat))
+      signedTotalThreat = 0;
     this.classImageUI.AssignScale(this.scale);
-    int totalThreat2 = Mathf.Abs(totalThreat1);
-    if (totalThreat2 + num3 >= 2)
+    int totalThreat = Mathf.Abs(signedTotalThreat);
+    if (totalThreat + addedThreat >= 2)
       Game.I.instructionsHandler.UnlockHint("IncreasingThreat", false);
-    int totalThreat3 = totalThreat2 + num2;
-    bool flag1 = totalThreat3 != this.lastTotPlusBoss;
-    this.lastTotPlusBoss = totalThreat3;
-    bool flag2 = temporaryThreat > 0;
-    int iTTotal = Mathf.Abs(flag2 ? permanentThreat : permanentThreat + temporaryThreat);
+    int totPlusBoss = totalThreat + bossStrengthMod;
+    bool threatChanged = totPlusBoss != this.lastTotPlusBoss;
+    this.lastTotPlusBoss = totPlusBoss;
+    bool hasTemporaryThreat = temporaryThreat > 0;
+    int iTTotal = Mathf.Abs(hasTemporaryThreat ? permanentThreat : permanentThreat + temporaryThreat);
     iTTotal = Mathf.Clamp(iTTotal, this.scale.Min, Config.MAX_SCALE_VALUE);
-    if (totalThreat2 == 0)
+    if (totalThreat == 0)
       iTTotal = 0;
-    int i2 = Mathf.Abs(flag2 ? permanentThreat + temporaryThreat : permanentThreat);
-    i2 = Mathf.Clamp(i2, this.scale.Min, Config.MAX_SCALE_VALUE);
-    if (totalThreat2 == 0)
-      i2 = 0;
-    int num4 = Mathf.Abs(permanentThreat);
-    if (iTTotal > i2)
+    int upperTotal = Mathf.Abs(hasTemporaryThreat ? permanentThreat + temporaryThreat : permanentThreat);
+    upperTotal = Mathf.Clamp(upperTotal, this.scale.Min, Config.MAX_SCALE_VALUE);
+    if (totalThreat == 0)
+      upperTotal = 0;
+    int absPermanentThreat = Mathf.Abs(permanentThreat);
+    if (iTTotal > upperTotal)
     {
-      int num5 = iTTotal;
-      int num6 = i2;
-      i2 = num5;
-      iTTotal = num6;
+      int larger = iTTotal;
+      int smaller = upperTotal;
+      upperTotal = larger;
+      iTTotal = smaller;
     }
-    int num7 = i2 + Mathf.Abs(addedGemThreat);
-    int num8 = num7 + Mathf.Abs(num2);
+    int gemTotal = upperTotal + Mathf.Abs(addedGemThreat);
+    int bossTotal = gemTotal + Mathf.Abs(bossStrengthMod);
     for (int index = 0; index < this.scaleTicks.Length; ++index)
     {
       if (index < iTTotal)
       {
-        if (index < num1)
+        if (index < seasonalValue)
           this.scaleTicks[index].Activate(true, ThreatType.Season, false);
         else
           this.scaleTicks[index].Activate(true, ThreatType.Flow, false);
       }
-      else if (index < num4)
+      else if (index < absPermanentThreat)
         this.scaleTicks[index].Activate(true, ThreatType.TemporaryMinus, false);
-      else if (index < i2)
+      else if (index < upperTotal)
         this.scaleTicks[index].Activate(true, ThreatType.Temporary, false);
-      else if (index < num7)
+      else if (index < gemTotal)
         this.scaleTicks[index].Activate(true, ThreatType.Gem, false);
-      else if (index < num8)
+      else if (index < bossTotal)
         this.scaleTicks[index].Activate(true, ThreatType.Boss, false);
       else
         this.scaleTicks[index].Activate(false, ThreatType.NONE, false);
     }
-    if (flag1)
+    if (threatChanged)
       this.RefreshChance();
-    bool flag3 = Game.I.eventController.IsScaleAwake(this.scale, 0, true);
-    bool flag4 = flag3 != this.lastArrivingSoon;
-    this.lastArrivingSoon = flag3;
+    bool awake = Game.I.eventController.IsScaleAwake(this.scale, 0, true);
+    bool awakeChanged = awake != this.lastArrivingSoon;
+    this.lastArrivingSoon = awake;
     if (DConfig.I.uiRefreshVerbose && this.scale.name == "Serenity")
-      UnityEngine.Debug.Log((object) String.Format("[UI] {0} Threat Refresh ({1} Tot {2}) Awake? {3}", (object) this.scale.name, flag1 ? (object) "changed" : (object) "no change", (object) totalThreat2, (object) flag3));
-    for (int i3 = 0; i3 < this.scaleTicks.Length; ++i3)
-      this.scaleTicks[i3].SetColor((flag3 ? this.scale.ColorForThreats(permanentThreat, num3) : ColorHelper.Heather));
-    if (flag1 | flag4)
+      UnityEngine.Debug.Log(String.Format("[UI] {0} Threat Refresh ({1} Tot {2}) Awake? {3}", this.scale.name, threatChanged ? "changed" : "no change", totalThreat, awake));
+    for (int index = 0; index < this.scaleTicks.Length; ++index)
+      this.scaleTicks[index].SetColor((awake ? this.scale.ColorForThreats(permanentThreat, addedThreat) : ColorHelper.Heather));
+    if (threatChanged | awakeChanged)
     {
-      string str1 = LocalizationEngine.GetText("domain_threat_tooltip_1", LocalizationEngine.GetText(string.Format("scale_threat_{0}", (object) totalThreat2)));
+      string threatTooltip = LocalizationEngine.GetText("domain_threat_tooltip_1", LocalizationEngine.GetText(string.Format("scale_threat_{0}", totalThreat)));
       int scaleThreatAttackValue = Game.I.scalesHandler.GetTotalScaleThreatAttackValue(this.scale);
-      int totalThreat4 = Game.I.scalesHandler.ThreatWithBoss(this.scale, false);
-      int totalThreat5 = Game.I.scalesHandler.ThreatToAttackValue_Normal(totalThreat4);
-      int num9 = scaleThreatAttackValue - totalThreat5;
-      string str2 = scaleThreatAttackValue.ToString();
-      if (num9 > 0)
-        str2 = LocalizationEngine.GetText("domain_threat_difficulty", scaleThreatAttackValue.ToString(), num9.ToString());
+      int threatWithBoss = Game.I.scalesHandler.ThreatWithBoss(this.scale, false);
+      int normalAttackValue = Game.I.scalesHandler.ThreatToAttackValue_Normal(threatWithBoss);
+      int difficultyBonus = scaleThreatAttackValue - normalAttackValue;
+      string attackValueText = scaleThreatAttackValue.ToString();
+      if (difficultyBonus > 0)
+        attackValueText = LocalizationEngine.GetText("domain_threat_difficulty", scaleThreatAttackValue.ToString(), difficultyBonus.ToString());
       string prettyName = this.scale.GetGemForRising().GetPrettyName(false);
-      string str3 = str1 + "\n" + (flag3 ? LocalizationEngine.GetText("domain_threat_tooltip_awake", str2, prettyName) : LocalizationEngine.GetText("domain_threat_tooltip_sleeping", str2, prettyName));
+      string tooltip = threatTooltip + "\n" + (awake ? LocalizationEngine.GetText("domain_threat_tooltip_awake", attackValueText, prettyName) : LocalizationEngine.GetText("domain_threat_tooltip_sleeping", attackValueText, prettyName));
       foreach (OnHoverTooltipText onHoverTooltipText in this.onHoverTooltipTexts)
-        onHoverTooltipText.text = str3;
+        onHoverTooltipText.text = tooltip;
     }
-    if (!flag1)
+    if (!threatChanged)
       return;
     if (UIScaleBalance.SHOW_THREAT_PRODUCTION)
     {
@@ -449,7 +449,7 @@ public class UIScaleBalance : InteractableUIElement
 
   private void RefreshChance()
   {
-    if (!GConfig.I.enableEvents || (UnityEngine.Object) Game.I.eventController == (UnityEngine.Object) null)
+    if (!GConfig.I.enableEvents || Game.I.eventController == null)
       return;
     float eventClassChance = Game.I.eventController.eventClassChooser.GetEventClassChance(this.scale.eventClass);
     this.SetChance(eventClassChance);
@@ -469,16 +469,16 @@ public class UIScaleBalance : InteractableUIElement
   {
     if (!_uiPrediction.EventPrediction.IsMinor)
       this.CheckVisibleEnabling(true);
-    UIPrediction uiPrediction1 = _uiPrediction as UIPrediction;
+    UIPrediction uiPrediction = _uiPrediction as UIPrediction;
     int siblingIndex = 0;
-    foreach (UIPrediction uiPrediction2 in this.assignedPredictions)
+    foreach (UIPrediction assignedPrediction in this.assignedPredictions)
     {
-      if (uiPrediction1.EventPrediction.turnsBeforeArrival > uiPrediction2.EventPrediction.turnsBeforeArrival)
+      if (uiPrediction.EventPrediction.turnsBeforeArrival > assignedPrediction.EventPrediction.turnsBeforeArrival)
         ++siblingIndex;
     }
-    this.assignedPredictions.Insert(siblingIndex, uiPrediction1);
-    uiPrediction1.transform.AssignParent(this.predictionsPivot);
-    uiPrediction1.transform.SetSiblingIndex(siblingIndex);
+    this.assignedPredictions.Insert(siblingIndex, uiPrediction);
+    uiPrediction.transform.AssignParent(this.predictionsPivot);
+    uiPrediction.transform.SetSiblingIndex(siblingIndex);
     this.UpdatePredictionsShown();
   }
 
