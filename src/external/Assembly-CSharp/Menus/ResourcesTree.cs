@@ -73,7 +73,7 @@ public class ResourcesTree : MonoBehaviour
     private void Start()
     {
         panel = GetComponent<MessagePanel>();
-        panel.onOpen = (Action)Delegate.Combine(panel.onOpen, new Action(HandlePanelOpen));
+        panel.onOpen += HandlePanelOpen;
         Initialise();
         panel.OpenMenu(true);
     }
@@ -100,9 +100,9 @@ public class ResourcesTree : MonoBehaviour
         initialised = true;
         List<BuildingDefinition> allDefinitions = DefinitionsHelper.GetAllDefinitions<BuildingDefinition>(true);
         allDefinitions.RemoveWhere((BuildingDefinition x) => !x.MatchesExpansions);
-        foreach (BuildingDefinition item in allDefinitions)
+        foreach (BuildingDefinition buildingDefinition in allDefinitions)
         {
-            item.InitialiseData();
+            buildingDefinition.InitialiseData();
         }
         using (IEnumerator<ResourceType> enumerator = GetAllResTypes().GetEnumerator())
         {
@@ -117,93 +117,93 @@ public class ResourcesTree : MonoBehaviour
                 gameObject.SetActiveFast(false);
                 gameObject.transform.AssignParent(resUIPrefab.transform.parent);
                 resUIs.Add(resType, gameObject);
-                bool flag = false;
-                HashSet<ResourceType> hashSet = new HashSet<ResourceType>();
-                HashSet<ResourceType> hashSet2 = new HashSet<ResourceType>();
-                HashSet<ResourceType> hashSet3 = new HashSet<ResourceType>();
-                HashSet<Transformation> hashSet4 = new HashSet<Transformation>();
-                foreach (BuildingDefinition item2 in allDefinitions)
+                bool producedWithoutInputs = false;
+                HashSet<ResourceType> fromResources = new HashSet<ResourceType>();
+                HashSet<ResourceType> buildCostTypes = new HashSet<ResourceType>();
+                HashSet<ResourceType> trainingCostTypes = new HashSet<ResourceType>();
+                HashSet<Transformation> transformations = new HashSet<Transformation>();
+                foreach (BuildingDefinition buildingDefinition in allDefinitions)
                 {
-                    if (item2.CanProduceResourceType(resType))
+                    if (buildingDefinition.CanProduceResourceType(resType))
                     {
-                        if (!item2.HasInputResources_AnyExchange())
+                        if (!buildingDefinition.HasInputResources_AnyExchange())
                         {
-                            flag = true;
+                            producedWithoutInputs = true;
                         }
-                        foreach (Resource inputsFromAllExchange in item2.GetInputsFromAllExchanges())
+                        foreach (Resource inputsFromAllExchange in buildingDefinition.GetInputsFromAllExchanges())
                         {
                             if (inputsFromAllExchange.type != resType)
                             {
-                                hashSet.Add(inputsFromAllExchange.type);
+                                fromResources.Add(inputsFromAllExchange.type);
                             }
                         }
-                        foreach (Resource item3 in item2.buildCost)
+                        foreach (Resource cost in buildingDefinition.buildCost)
                         {
-                            if (item3.type != resType)
+                            if (cost.type != resType)
                             {
-                                hashSet2.Add(item3.type);
+                                buildCostTypes.Add(cost.type);
                             }
                         }
-                        if (item2.IsProfessional)
+                        if (buildingDefinition.IsProfessional)
                         {
-                            foreach (Resource resource in item2.jobDefinition.trainingCost.Resources)
+                            foreach (Resource resource in buildingDefinition.jobDefinition.trainingCost.Resources)
                             {
                                 if (resource.type != resType)
                                 {
-                                    hashSet3.Add(resource.type);
+                                    trainingCostTypes.Add(resource.type);
                                 }
                             }
                         }
                         List<ResourceExchange> list = new List<ResourceExchange>();
-                        list.AddRange(item2.infoExchanges);
-                        list.AddRange(item2.resourceExchanges);
-                        foreach (ResourceExchange item4 in list)
+                        list.AddRange(buildingDefinition.infoExchanges);
+                        list.AddRange(buildingDefinition.resourceExchanges);
+                        foreach (ResourceExchange exchange in list)
                         {
-                            if (item4.outputResources.All((Resource x) => x.type != resType) || item4.inputResources.Any((Resource x) => !x.type.MatchesExpansions) || item4.outputResources.Any((Resource x) => !x.type.MatchesExpansions))
+                            if (exchange.outputResources.All((Resource x) => x.type != resType) || exchange.inputResources.Any((Resource x) => !x.type.MatchesExpansions) || exchange.outputResources.Any((Resource x) => !x.type.MatchesExpansions))
                             {
                                 continue;
                             }
-                            foreach (Resource res in item4.outputResources)
+                            foreach (Resource res in exchange.outputResources)
                             {
-                                bool flag2 = false;
-                                Transformation transformation = new Transformation(res, item4.inputResources);
-                                foreach (Transformation item5 in hashSet4)
+                                bool alreadyKnown = false;
+                                Transformation transformation = new Transformation(res, exchange.inputResources);
+                                foreach (Transformation knownTransformation in transformations)
                                 {
-                                    if (item5.From.Length != transformation.From.Length)
+                                    if (knownTransformation.From.Length != transformation.From.Length)
                                     {
                                         continue;
                                     }
-                                    bool flag3 = true;
-                                    for (int num = 0; num < item5.From.Length; num++)
+                                    bool sameFrom = true;
+                                    for (int num = 0; num < knownTransformation.From.Length; num++)
                                     {
-                                        if (item5.From[num].type != transformation.From[num].type)
+                                        if (knownTransformation.From[num].type != transformation.From[num].type)
                                         {
-                                            flag3 = false;
+                                            sameFrom = false;
                                             break;
                                         }
                                     }
-                                    if (flag3)
+                                    if (sameFrom)
                                     {
-                                        if (item5.To.type == transformation.To.type)
+                                        if (knownTransformation.To.type == transformation.To.type)
                                         {
-                                            flag2 = true;
+                                            alreadyKnown = true;
                                         }
                                     }
                                 }
-                                if (!flag2)
+                                if (!alreadyKnown)
                                 {
-                                    hashSet4.Add(transformation);
+                                    transformations.Add(transformation);
                                 }
                             }
                         }
                     }
                 }
-                if (flag)
+                if (producedWithoutInputs)
                 {
-                    hashSet.Clear();
+                    fromResources.Clear();
                 }
-                fromResourcesDict.Add(resType, hashSet);
-                transformWithResOut.Add(resType, hashSet4);
+                fromResourcesDict.Add(resType, fromResources);
+                transformWithResOut.Add(resType, transformations);
             }
         }
         resUIPrefab.SetActive(false);
@@ -219,12 +219,11 @@ public class ResourcesTree : MonoBehaviour
                 continue;
             }
             LinesPlaced.Add(item, true);
-            IEnumerator<Transformation> enumerator2 = transformWithResOut[item].GetEnumerator();
-            while (enumerator2.MoveNext())
+            IEnumerator<Transformation> enumerator = transformWithResOut[item].GetEnumerator();
+            while (enumerator.MoveNext())
             {
-                Transformation current = enumerator2.Current;
-                Resource[] from = current.From;
-                foreach (Resource resource in from)
+                Transformation current = enumerator.Current;
+                foreach (Resource resource in current.From)
                 {
                     if (!resUIs[resource.type].gameObject.activeSelf || !resUIs[item].gameObject.activeSelf)
                     {
@@ -243,7 +242,7 @@ public class ResourcesTree : MonoBehaviour
 
     private void UpdateValues()
     {
-        List<ResourceType> list = GetAllResTypes().ToList();
+        List<ResourceType> resTypes = GetAllResTypes().ToList();
         Dictionary<ResourceType, HashSet<Transformation>> dictionary = new Dictionary<ResourceType, HashSet<Transformation>>();
         foreach (KeyValuePair<ResourceType, HashSet<Transformation>> item in transformWithResOut)
         {
@@ -252,88 +251,88 @@ public class ResourcesTree : MonoBehaviour
         Dictionary<ResourceType, bool> positions = new Dictionary<ResourceType, bool>();
         for (int i = 0; i < 6; i++)
         {
-            List<ResourceType> sinkTypes = FilterSinks(list, dictionary);
-            List<ResourceType> list2 = new List<ResourceType>();
-            list2.AddRange(sinkTypes);
+            List<ResourceType> sinkTypes = FilterSinks(resTypes, dictionary);
+            List<ResourceType> shownTypes = new List<ResourceType>();
+            shownTypes.AddRange(sinkTypes);
             if (FilterWithTypes)
             {
-                list2.RemoveWhere((ResourceType x) => !TypesForFiltering.Contains(x));
+                shownTypes.RemoveWhere((ResourceType x) => !TypesForFiltering.Contains(x));
             }
-            Debug.LogError("SHOWING AT STEP " + i + ": " + list2.ToJoinedString());
-            int num = 0;
-            for (int j = 0; j < list2.Count; j++)
+            Debug.LogError("SHOWING AT STEP " + i + ": " + shownTypes.ToJoinedString());
+            int offsetY = 0;
+            for (int j = 0; j < shownTypes.Count; j++)
             {
-                ResourceType resourceType = list2[j];
-                GameObject gameObject = resUIs[resourceType];
-                List<Transformation> list3 = transformWithResOut[resourceType].ToList();
-                if (list3.Count > 0)
+                ResourceType resourceType = shownTypes[j];
+                GameObject resUI = resUIs[resourceType];
+                List<Transformation> transformations = transformWithResOut[resourceType].ToList();
+                if (transformations.Count > 0)
                 {
-                    Cat.Debug.LogWarning((object)("Res " + resourceType.name + " generated from: " + list3.ToJoinedString()));
+                    Cat.Debug.LogWarning("Res " + resourceType.name + " generated from: " + transformations.ToJoinedString());
                 }
                 else
                 {
-                    Cat.Debug.LogWarning((object)("Res " + resourceType.name + " generated from NOTHING"));
+                    Cat.Debug.LogWarning("Res " + resourceType.name + " generated from NOTHING");
                 }
-                int count = list3.Count;
-                int num2 = 20;
-                float num3 = (float)num + (float)num2 / 2f;
+                int count = transformations.Count;
+                int rowHeight = 20;
+                float centerY = (float)offsetY + (float)rowHeight / 2f;
                 if (!positions.ContainsKey(resourceType))
                 {
-                    gameObject.gameObject.SetActiveFast(true);
+                    resUI.gameObject.SetActiveFast(true);
                     if (!RelaxedY.ContainsKey(resourceType))
                     {
-                        RelaxedY[resourceType] = 0f - num3;
+                        RelaxedY[resourceType] = 0f - centerY;
                     }
-                    gameObject.transform.localPosition = new Vector3(i * -100, RelaxedY[resourceType]);
+                    resUI.transform.localPosition = new Vector3(i * -100, RelaxedY[resourceType]);
                     positions[resourceType] = true;
-                    num += num2;
+                    offsetY += rowHeight;
                 }
-                for (int k = 0; k < list3.Count; k++)
+                for (int k = 0; k < transformations.Count; k++)
                 {
-                    Transformation transformation = list3[k];
-                    float num6 = num3 + (float)num2 * ((float)(-count) / 2f + 0.5f + (float)k);
+                    Transformation transformation = transformations[k];
+                    float transformationY = centerY + (float)rowHeight * ((float)(-count) / 2f + 0.5f + (float)k);
                     for (int l = 0; l < transformation.From.Length; l++)
                     {
                         Resource resource = transformation.From[l];
-                        GameObject gameObject2 = resUIs[resource.type];
-                        gameObject2.gameObject.SetActiveFast(true);
+                        GameObject fromResUI = resUIs[resource.type];
+                        fromResUI.gameObject.SetActiveFast(true);
                         positions[resource.type] = true;
-                        float num7 = 0f - (num6 + (float)(l * 20));
-                        gameObject2.transform.localPosition = new Vector3(gameObject.transform.localPosition.x - 50f, num7);
+                        float fromY = 0f - (transformationY + (float)(l * 20));
+                        fromResUI.transform.localPosition = new Vector3(resUI.transform.localPosition.x - 50f, fromY);
                         if (!RelaxedY.ContainsKey(resource.type))
                         {
-                            RelaxedY[resource.type] = gameObject2.transform.localPosition.y;
+                            RelaxedY[resource.type] = fromResUI.transform.localPosition.y;
                         }
                     }
                 }
             }
             if (EnableRelaxation)
             {
-                for (int m = 0; m < list2.Count; m++)
+                for (int m = 0; m < shownTypes.Count; m++)
                 {
-                    ResourceType res = list2[m];
-                    List<Transformation> list4 = transformWithResOut[res].ToList();
-                    float num8 = 0f;
-                    int num9 = 0;
-                    for (int n = 0; n < list4.Count; n++)
+                    ResourceType res = shownTypes[m];
+                    List<Transformation> transformations = transformWithResOut[res].ToList();
+                    float sumY = 0f;
+                    int fromCount = 0;
+                    for (int n = 0; n < transformations.Count; n++)
                     {
-                        Transformation transformation2 = list4[n];
-                        for (int num10 = 0; num10 < transformation2.From.Length; num10++)
+                        Transformation transformation = transformations[n];
+                        for (int fromIndex = 0; fromIndex < transformation.From.Length; fromIndex++)
                         {
-                            Resource key = transformation2.From[num10];
-                            GameObject gameObject3 = resUIs[key.type];
-                            num8 += gameObject3.transform.localPosition.y;
-                            num9++;
+                            Resource key = transformation.From[fromIndex];
+                            GameObject fromResUI = resUIs[key.type];
+                            sumY += fromResUI.transform.localPosition.y;
+                            fromCount++;
                         }
                     }
-                    if (num9 > 0)
+                    if (fromCount > 0)
                     {
-                        float num11 = num8 / (float)num9 - RelaxedY[res];
-                        RelaxedY[res] += Time.deltaTime * Mathf.Sign(num11) * (num11 * num11) * RelaxSpeed;
+                        float deltaY = sumY / (float)fromCount - RelaxedY[res];
+                        RelaxedY[res] += Time.deltaTime * Mathf.Sign(deltaY) * (deltaY * deltaY) * RelaxSpeed;
                     }
                 }
             }
-            list.RemoveWhere((ResourceType x) => sinkTypes.Contains(x));
+            resTypes.RemoveWhere((ResourceType x) => sinkTypes.Contains(x));
             dictionary.RemoveWhere((KeyValuePair<ResourceType, HashSet<Transformation>> x) => sinkTypes.Contains(x.Key));
         }
     }
