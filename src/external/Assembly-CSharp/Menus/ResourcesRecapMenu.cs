@@ -21,7 +21,7 @@ public class ResourcesRecapMenu : MonoBehaviour
     {
         resourcesHandler = Game.I.resourcesHandler;
         panel = GetComponent<MessagePanel>();
-        panel.onOpen = (Action)Delegate.Combine(panel.onOpen, new Action(HandlePanelOpen));
+        panel.onOpen += HandlePanelOpen;
     }
 
     private void HandlePanelOpen()
