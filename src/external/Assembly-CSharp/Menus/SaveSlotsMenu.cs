@@ -82,8 +82,8 @@ public class SaveSlotsMenu : MessagePanel
         {
             UISaveSlot uISaveSlot = slots[i];
             uISaveSlot.SlotIndex = i;
-            uISaveSlot.OnDeleteSlot = (Action<UISaveSlot>)Delegate.Combine(uISaveSlot.OnDeleteSlot, new Action<UISaveSlot>(OnDeleteSlot));
-            uISaveSlot.OnSelectSlot = (Action<UISaveSlot>)Delegate.Combine(uISaveSlot.OnSelectSlot, new Action<UISaveSlot>(OnSelectSlot));
+            uISaveSlot.OnDeleteSlot += OnDeleteSlot;
+            uISaveSlot.OnSelectSlot += OnSelectSlot;
             uISaveSlot.RefreshSlot();
         }
     }
