@@ -22,8 +22,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 			{
 				yield return building;
 			}
-			int num = buildingDefinitionsIndex;
-			buildingDefinitionsIndex = num + 1;
+			buildingDefinitionsIndex++;
 		}
 		yield break;
 	}
@@ -67,11 +66,11 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 				this.originalBuildingDefinitions[i].buildCost = new List<Resource>();
 				for (int j = 0; j < allBuildingDefinitions[i].buildCost.Count; j++)
 				{
-					Resource resource = allBuildingDefinitions[i].buildCost[j];
+					Resource cost = allBuildingDefinitions[i].buildCost[j];
 					bool flag = false;
-					foreach (Resource resource2 in this.originalBuildingDefinitions[i].buildCost)
+					foreach (Resource copiedCost in this.originalBuildingDefinitions[i].buildCost)
 					{
-						if (resource2.type.ID == resource.type.ID)
+						if (copiedCost.type.ID == cost.type.ID)
 						{
 							flag = true;
 							break;
@@ -79,7 +78,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 					}
 					if (!flag)
 					{
-						this.originalBuildingDefinitions[i].buildCost.Add(new Resource(resource.type, resource.max));
+						this.originalBuildingDefinitions[i].buildCost.Add(new Resource(cost.type, cost.max));
 					}
 				}
 			}
@@ -92,17 +91,16 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 			{
 				for (int k = 0; k < BuildingsHandler.allBuildingDefinitions[iBDef].buildCost.Count; k++)
 				{
-					Resource resource3 = BuildingsHandler.allBuildingDefinitions[iBDef].buildCost[k];
+					Resource cost = BuildingsHandler.allBuildingDefinitions[iBDef].buildCost[k];
 					BuildingDefinition ob = this.originalBuildingDefinitions.FirstOrDefault((BuildingDefinition x) => x.ID == BuildingsHandler.allBuildingDefinitions[iBDef].ID);
 					if (!(ob == null))
 					{
-						resource3.type = ob.buildCost[k].type;
-						resource3.current = ob.buildCost[k].current;
-						resource3.max = ob.buildCost[k].max;
+						cost.type = ob.buildCost[k].type;
+						cost.current = ob.buildCost[k].current;
+						cost.max = ob.buildCost[k].max;
 					}
 				}
-				int num = iBDef;
-				iBDef = num + 1;
+				iBDef++;
 			}
 		}
 	}
@@ -339,7 +337,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 		{
 			return "EMPTY";
 		}
-		Building building = group.First<Building>();
+		Building building = group.First();
 		if (!(building != null))
 		{
 			return "NULL";
@@ -367,7 +365,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 					this.producingBuildings_cache.Add(building);
 				}
 			}
-			if (!this.producingBuildings_cache.Any<Building>())
+			if (!this.producingBuildings_cache.Any())
 			{
 				if (BuildingsHandler.VERBOSE_SORTING_BUILDINGS)
 				{
@@ -376,27 +374,27 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 				this.buildingGroups_cache.Add(this.consideredBuildings_cache);
 				break;
 			}
-			List<Building> list = new List<Building>();
+			List<Building> group = new List<Building>();
 			this.resourcesOutput_cache.Clear();
 			this.resourcesInput_cache.Clear();
-			foreach (Building building2 in this.producingBuildings_cache)
+			foreach (Building producingBuilding in this.producingBuildings_cache)
 			{
-				foreach (Resource resource in building2.outputResources)
+				foreach (Resource output in producingBuilding.outputResources)
 				{
-					if (!this.resourcesOutput_cache.Contains(resource.type))
+					if (!this.resourcesOutput_cache.Contains(output.type))
 					{
-						this.resourcesOutput_cache.Add(resource.type);
+						this.resourcesOutput_cache.Add(output.type);
 					}
 				}
-				foreach (Resource resource2 in building2.inputResources)
+				foreach (Resource input in producingBuilding.inputResources)
 				{
-					if (!this.resourcesInput_cache.Contains(resource2.type))
+					if (!this.resourcesInput_cache.Contains(input.type))
 					{
-						this.resourcesInput_cache.Add(resource2.type);
+						this.resourcesInput_cache.Add(input.type);
 					}
 				}
 			}
-			List<Building> list2 = new List<Building>();
+			List<Building> suppliers = new List<Building>();
 			for (int i = 0; i < this.resourcesInput_cache.Count; i++)
 			{
 				ResourceType resourceType = this.resourcesInput_cache[i];
@@ -404,77 +402,77 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 				{
 					Cat.Debug.LogError("[SORT] Checking input resource " + resourceType.name, null);
 				}
-				foreach (Building building3 in this.producingBuildings_cache)
+				foreach (Building producingBuilding in this.producingBuildings_cache)
 				{
-					if (building3.HasOutputResource(resourceType))
+					if (producingBuilding.HasOutputResource(resourceType))
 					{
 						if (BuildingsHandler.VERBOSE_SORTING_BUILDINGS)
 						{
 							Cat.Debug.LogError(string.Concat(new string[]
 							{
 								"[SORT] Adding ",
-								building3.name,
+								producingBuilding.name,
 								" as it produces ",
 								resourceType.name,
 								" required by another building"
 							}), null);
 						}
-						list2.Add(building3);
+						suppliers.Add(producingBuilding);
 					}
 				}
 			}
-			list2 = list2.Distinct<Building>().ToList<Building>();
-			if (!list2.Any<Building>())
+			suppliers = suppliers.Distinct().ToList();
+			if (!suppliers.Any())
 			{
 				if (BuildingsHandler.VERBOSE_SORTING_BUILDINGS)
 				{
-					Cat.Debug.LogError("[SORT] End! Only non-related remain: " + this.producingBuildings_cache.ToJoinedString<Building>(), null);
+					Cat.Debug.LogError("[SORT] End! Only non-related remain: " + this.producingBuildings_cache.ToJoinedString(), null);
 				}
-				list.AddRange(this.producingBuildings_cache);
-				this.buildingGroups_cache.Add(list);
-				foreach (Building item in list)
+				group.AddRange(this.producingBuildings_cache);
+				this.buildingGroups_cache.Add(group);
+				foreach (Building building in group)
 				{
-					if (this.consideredBuildings_cache.Contains(item))
+					if (this.consideredBuildings_cache.Contains(building))
 					{
-						this.consideredBuildings_cache.Remove(item);
+						this.consideredBuildings_cache.Remove(building);
 					}
 				}
 			}
 			else
 			{
-				list.AddRange(list2);
+				group.AddRange(suppliers);
 				for (int j = 0; j < this.resourcesOutput_cache.Count; j++)
 				{
 					ResourceType outputResource = this.resourcesOutput_cache[j];
-					foreach (Building building4 in from b in this.producingBuildings_cache
+					foreach (Building consumer in from b in this.producingBuildings_cache
 					where b.inputResources.Any((Resource x) => x.type.ID == outputResource.ID)
 					select b)
 					{
-						if (list2.Contains(building4))
+						if (suppliers.Contains(consumer))
 						{
 							if (BuildingsHandler.VERBOSE_SORTING_BUILDINGS)
 							{
-								UnityEngine.Debug.LogError(string.Format("[SORT] Removing {0} as it consumes {1} produced by another building here", building4.name, outputResource));
+								UnityEngine.Debug.LogError(string.Format("[SORT] Removing {0} as it consumes {1} produced by another building here", consumer.name, outputResource));
 							}
-							list2.Remove(building4);
+							suppliers.Remove(consumer);
 						}
 					}
 				}
-				if (list2.Count > 0)
+				if (suppliers.Count > 0)
 				{
-					list.Clear();
-					list.AddRange(list2);
+					group.Clear();
+					group.AddRange(suppliers);
 				}
 				if (BuildingsHandler.VERBOSE_SORTING_BUILDINGS)
 				{
-					UnityEngine.Debug.LogError(string.Format("[SORT] Group {0} added: {1}", this.buildingGroups_cache.Count, list.ToJoinedString<Building>()));
+					UnityEngine.Debug.LogError(string.Format("[SORT] Group {0} added: {1}", this.buildingGroups_cache.Count, group.ToJoinedString()));
 				}
-				this.buildingGroups_cache.Add(list);
-				foreach (Building item2 in list)
+				this.buildingGroups_cache.Add(group);
+				foreach (Building building in group)
 				{
-					if (this.consideredBuildings_cache.Contains(item2))
+					if (this.consideredBuildings_cache.Contains(building))
 					{
-						this.consideredBuildings_cache.Remove(item2);
+						this.consideredBuildings_cache.Remove(building);
 					}
 				}
 				num--;
@@ -516,9 +514,9 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 			}
 			if (!loggedNullBuilding)
 			{
-				foreach (Building building2 in group)
+				foreach (Building building in group)
 				{
-					if (building2 == null)
+					if (building == null)
 					{
 						UnityEngine.Debug.LogError("We have a null building in group " + (from x in @group
 						where x != null
@@ -532,30 +530,30 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 			{
 				logged = true;
 				int num = group.Count((Building x) => x == null);
-				IEnumerable<Building> enumerable = from x in @group
+				IEnumerable<Building> stillAnimatingWork = from x in @group
 				where x != null && x.IsAnimatingWork
 				select x;
-				IEnumerable<Building> enumerable2 = from x in @group
+				IEnumerable<Building> stillAdvancingActions = from x in @group
 				where x != null && x.AdvancingActionsAtMorning
 				select x;
-				IEnumerable<Building> enumerable3 = from x in @group
+				IEnumerable<Building> stillWipAdvancing = from x in @group
 				where x != null && x.isWipAdvancing
 				select x;
 				if (num > 0)
 				{
 					UnityEngine.Debug.LogError(string.Format("SOFT LOCK - Buildings nulls: {0} after {1} seconds!", num, t));
 				}
-				if (enumerable.Any<Building>())
+				if (stillAnimatingWork.Any())
 				{
-					UnityEngine.Debug.LogError(string.Format("SOFT LOCK - Buildings {0} is still IsAnimatingWork after {1} seconds!", enumerable.ToJoinedString(), t));
+					UnityEngine.Debug.LogError(string.Format("SOFT LOCK - Buildings {0} is still IsAnimatingWork after {1} seconds!", stillAnimatingWork.ToJoinedString(), t));
 				}
-				if (enumerable2.Any<Building>())
+				if (stillAdvancingActions.Any())
 				{
-					UnityEngine.Debug.LogError(string.Format("SOFT LOCK - Buildings {0} is still AdvancingActionsAtMorning after {1} seconds!", enumerable2.ToJoinedString(), t));
+					UnityEngine.Debug.LogError(string.Format("SOFT LOCK - Buildings {0} is still AdvancingActionsAtMorning after {1} seconds!", stillAdvancingActions.ToJoinedString(), t));
 				}
-				if (enumerable3.Any<Building>())
+				if (stillWipAdvancing.Any())
 				{
-					UnityEngine.Debug.LogError(string.Format("SOFT LOCK - Buildings {0} is still isWipAdvancing after {1} seconds!", enumerable3.ToJoinedString(), t));
+					UnityEngine.Debug.LogError(string.Format("SOFT LOCK - Buildings {0} is still isWipAdvancing after {1} seconds!", stillWipAdvancing.ToJoinedString(), t));
 				}
 			}
 			yield return null;
@@ -858,17 +856,17 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 			return null;
 		}
 		int num = 0;
-		Building building2 = this.activableAndWorkableBuildingsCache[0];
+		Building best = this.activableAndWorkableBuildingsCache[0];
 		for (int j = 0; j < this.activableAndWorkableBuildingsCache.Count; j++)
 		{
-			Building building3 = this.activableAndWorkableBuildingsCache[j];
-			if (building3.HasOutputResources() && building3.outputResources[0].max > num)
+			Building candidate = this.activableAndWorkableBuildingsCache[j];
+			if (candidate.HasOutputResources() && candidate.outputResources[0].max > num)
 			{
-				num = building3.outputResources[0].max;
-				building2 = building3;
+				num = candidate.outputResources[0].max;
+				best = candidate;
 			}
 		}
-		return building2;
+		return best;
 	}
 
 	public Building GetActivableBuildingByTrait(BuildingTrait trait)
@@ -878,15 +876,15 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public Building GetClosestBuilding(Vector3 pos, List<Building> list)
 	{
-		float num = float.MaxValue;
+		float closestDistance = float.MaxValue;
 		Building result = null;
 		for (int i = 0; i < list.Count; i++)
 		{
 			Building building = list[i];
-			float num2 = Vector2.Distance(pos, building.transform.position);
-			if (num2 < num)
+			float distance = Vector2.Distance(pos, building.transform.position);
+			if (distance < closestDistance)
 			{
-				num = num2;
+				closestDistance = distance;
 				result = building;
 			}
 		}
@@ -953,32 +951,32 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 		}
 		for (int j = 0; j < this.currentBuildings.Count; j++)
 		{
-			Building building2 = this.currentBuildings[j];
-			if (!BuildingsHandler.UPDATE_STATUS_CHANGE_ONLY_TO_CLOSEBY_BUILDINGS || building2.NeedsRefresh)
+			Building building = this.currentBuildings[j];
+			if (!BuildingsHandler.UPDATE_STATUS_CHANGE_ONLY_TO_CLOSEBY_BUILDINGS || building.NeedsRefresh)
 			{
-				building2.ApplyTraitModifiers();
+				building.ApplyTraitModifiers();
 			}
 		}
 		for (int k = 0; k < this.currentBuildings.Count; k++)
 		{
-			Building building3 = this.currentBuildings[k];
-			if (!BuildingsHandler.UPDATE_STATUS_CHANGE_ONLY_TO_CLOSEBY_BUILDINGS || building3.NeedsRefresh)
+			Building building = this.currentBuildings[k];
+			if (!BuildingsHandler.UPDATE_STATUS_CHANGE_ONLY_TO_CLOSEBY_BUILDINGS || building.NeedsRefresh)
 			{
-				building3.UpdateOutputResources();
+				building.UpdateOutputResources();
 			}
 		}
 		if (forceSSChecksToo || !Game.I.IsAnyPassTurnTime())
 		{
 			for (int l = 0; l < this.currentBuildings.Count; l++)
 			{
-				Building building4 = this.currentBuildings[l];
-				if (building4 == null)
+				Building building = this.currentBuildings[l];
+				if (building == null)
 				{
 					UnityEngine.Debug.LogError("INSIDE CheckSSConstraints: had NULL BUILDINGS inside CURRENT BUILDINGS! Skipping!");
 				}
-				else if (!BuildingsHandler.UPDATE_STATUS_CHANGE_ONLY_TO_CLOSEBY_BUILDINGS || building4.NeedsRefresh)
+				else if (!BuildingsHandler.UPDATE_STATUS_CHANGE_ONLY_TO_CLOSEBY_BUILDINGS || building.NeedsRefresh)
 				{
-					building4.CheckSSConstraints();
+					building.CheckSSConstraints();
 				}
 			}
 		}
@@ -1047,8 +1045,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 			Creature creature = allCreatures[j];
 			if (creature.MustEat)
 			{
-				bool flag = false;
-				flag = this.FindFoodFor(creature, false);
+				bool flag = this.FindFoodFor(creature, false);
 				if (!flag)
 				{
 					flag = this.FindFoodFor(creature, true);
@@ -1075,25 +1072,25 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 	private bool FindFoodFor(Creature c, bool allowHigherTiers)
 	{
 		List<ResourceType> eatenFoods = c.GetEatenFoods(allowHigherTiers);
-		int num = 0;
+		int mostAvailable = 0;
 		int index = -1;
-		int num2 = 1 + c.definition.ValueFromTraits<EatsMore_CreatureTrait>();
+		int eatenAmount = 1 + c.definition.ValueFromTraits<EatsMore_CreatureTrait>();
 		for (int i = 0; i < eatenFoods.Count; i++)
 		{
-			ResourceType resourceType = eatenFoods[i];
-			if (Game.I.resourcesHandler.Has(resourceType, num2))
+			ResourceType food = eatenFoods[i];
+			if (Game.I.resourcesHandler.Has(food, eatenAmount))
 			{
-				this.SpendingFood.TryAdd(resourceType, 0);
-				if (resourceType.MaxAsFood <= 0 || this.SpendingFood[resourceType] < resourceType.MaxAsFood)
+				this.SpendingFood.TryAdd(food, 0);
+				if (food.MaxAsFood <= 0 || this.SpendingFood[food] < food.MaxAsFood)
 				{
-					if (!c.definition.isPip || !resourceType.DisabledAsFood_Pips)
+					if (!c.definition.isPip || !food.DisabledAsFood_Pips)
 					{
-						if (c.definition.isPip || !resourceType.DisabledAsFood_Creatures)
+						if (c.definition.isPip || !food.DisabledAsFood_Creatures)
 						{
-							int available = Game.I.resourcesHandler.resourceContainers[resourceType.ID].Available;
-							if (available > num)
+							int available = Game.I.resourcesHandler.resourceContainers[food.ID].Available;
+							if (available > mostAvailable)
 							{
-								num = available;
+								mostAvailable = available;
 								index = i;
 							}
 						}
@@ -1103,14 +1100,14 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 		}
 		if (index >= 0)
 		{
-			ResourceType resourceType2 = eatenFoods[index];
+			ResourceType chosenFood = eatenFoods[index];
 			if (BuildingsHandler.DEBUG_FOOD)
 			{
-				Cat.Debug.LogError(string.Format("Reserving food {0} for {1} with value {2}", resourceType2.name, c.name, num2), null);
+				Cat.Debug.LogError(string.Format("Reserving food {0} for {1} with value {2}", chosenFood.name, c.name, eatenAmount), null);
 			}
-			Game.I.resourcesHandler.Reserve(resourceType2, num2);
-			this.FoodAssignment[c] = resourceType2;
-			this.SpendingFood[resourceType2] += num2;
+			Game.I.resourcesHandler.Reserve(chosenFood, eatenAmount);
+			this.FoodAssignment[c] = chosenFood;
+			this.SpendingFood[chosenFood] += eatenAmount;
 			c.RemoveSpecialState(Game.I.specialStatesHandler.HungryCSS, true);
 			c.RefreshFoodFeedback();
 			return true;
@@ -1195,7 +1192,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 				}
 			}
 		}
-		foreach (ResourceType resourceType in this.SpendingFood.Keys.ToArray<ResourceType>())
+		foreach (ResourceType resourceType in this.SpendingFood.Keys.ToArray())
 		{
 			this.SpendingFood[resourceType] = 0;
 		}
@@ -1240,7 +1237,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 		{
 			return null;
 		}
-		if (!loading && !manualBuilding && forceBuild && t.additionalDefinitions.HasElements<TerrainDefinition>())
+		if (!loading && !manualBuilding && forceBuild && t.additionalDefinitions.HasElements())
 		{
 			return null;
 		}
@@ -1330,7 +1327,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 		{
 			allPipDwellings = (from x in allPipDwellings
 			where x.CanHaveAsDweller(canSupportCreature)
-			select x).ToList<BuildingDwelling>();
+			select x).ToList();
 		}
 		if (allPipDwellings.Count == 0)
 		{
@@ -1411,8 +1408,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 			{
 				yield return building;
 			}
-			int num = iBuilding;
-			iBuilding = num + 1;
+			iBuilding++;
 		}
 		yield break;
 	}
@@ -1539,8 +1535,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 			{
 				yield return item;
 			}
-			int num = iActivableBuilding;
-			iActivableBuilding = num + 1;
+			iActivableBuilding++;
 		}
 		yield break;
 	}
@@ -1611,7 +1606,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 			List<BuildingDwelling> allDwellings = this.GetAllDwellings(definition, true, null, false, true);
 			for (int k = this.homelessCreaturesCache.Count - 1; k >= 0; k--)
 			{
-				Creature creature2 = this.homelessCreaturesCache[k];
+				Creature homelessCreature = this.homelessCreaturesCache[k];
 				for (int l = 0; l < allDwellings.Count; l++)
 				{
 					BuildingDwelling buildingDwelling = allDwellings[l];
@@ -1619,15 +1614,15 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 					{
 						throw new ArgumentNullException("dwellingsWithSpace[iDwelling]");
 					}
-					if (!(buildingDwelling == ignoreHome) && buildingDwelling.HasSpaceForAdditionalCreatures() && buildingDwelling.CanHaveAsDweller(creature2))
+					if (!(buildingDwelling == ignoreHome) && buildingDwelling.HasSpaceForAdditionalCreatures() && buildingDwelling.CanHaveAsDweller(homelessCreature))
 					{
-						if (creature2.definition.isPip || creature2._isFree)
+						if (homelessCreature.definition.isPip || homelessCreature._isFree)
 						{
-							buildingDwelling.SetAsHomeFor(creature2, true, false, notify);
+							buildingDwelling.SetAsHomeFor(homelessCreature, true, false, notify);
 							flag = true;
 							if (BuildingsHandler.VERBOSE_HOME_ASSIGNMENT)
 							{
-								Cat.Debug.LogError("[Home] " + creature2.name + " has found home in " + buildingDwelling.name, buildingDwelling.gameObject);
+								Cat.Debug.LogError("[Home] " + homelessCreature.name + " has found home in " + buildingDwelling.name, buildingDwelling.gameObject);
 							}
 							this.homelessCreaturesCache.RemoveAt(k);
 							break;
@@ -1930,18 +1925,18 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 		List<List<Building>> sortedBuildings = this.GetSortedBuildings();
 		for (int i = 0; i < sortedBuildings.Count; i++)
 		{
-			List<Building> list = sortedBuildings[i];
-			for (int j = 0; j < list.Count; j++)
+			List<Building> group = sortedBuildings[i];
+			for (int j = 0; j < group.Count; j++)
 			{
-				list[j].LoadGainingReserves();
+				group[j].LoadGainingReserves();
 			}
 		}
 		for (int k = 0; k < sortedBuildings.Count; k++)
 		{
-			List<Building> list2 = sortedBuildings[k];
-			for (int l = 0; l < list2.Count; l++)
+			List<Building> group = sortedBuildings[k];
+			for (int l = 0; l < group.Count; l++)
 			{
-				list2[l].LoadSpendingReserves();
+				group[l].LoadSpendingReserves();
 			}
 		}
 	}
@@ -1949,27 +1944,27 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 	public bool CanChooseUniqueBuilding(BuildingDefinition bDef)
 	{
 		HashSet<BuildingDefinition> completeUpgradeChainFrom = this.GetCompleteUpgradeChainFrom(bDef);
-		BuildingDefinition buildingDefinition = bDef;
+		BuildingDefinition currentDef = bDef;
 		for (;;)
 		{
-			if (this.HasPlacedBuildingOfDefinition(buildingDefinition, 1))
+			if (this.HasPlacedBuildingOfDefinition(currentDef, 1))
 			{
 				break;
 			}
-			BuildingDefinition buildingDefinition2 = null;
-			foreach (BuildingDefinition buildingDefinition3 in completeUpgradeChainFrom)
+			BuildingDefinition upgradeDef = null;
+			foreach (BuildingDefinition candidateDef in completeUpgradeChainFrom)
 			{
-				if (buildingDefinition3.IsUpgradeOf(buildingDefinition))
+				if (candidateDef.IsUpgradeOf(currentDef))
 				{
-					buildingDefinition2 = buildingDefinition3;
+					upgradeDef = candidateDef;
 					break;
 				}
 			}
-			if (buildingDefinition2 == null)
+			if (upgradeDef == null)
 			{
 				return true;
 			}
-			buildingDefinition = buildingDefinition2;
+			currentDef = upgradeDef;
 		}
 		return false;
 	}
@@ -1993,23 +1988,23 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public HashSet<BuildingDefinition> GetCompleteUpgradeChainFrom(BuildingDefinition bDef)
 	{
-		BuildingDefinition buildingDefinition = bDef;
+		BuildingDefinition currentDef = bDef;
 		bool flag = true;
 		while (flag)
 		{
 			flag = false;
-			foreach (BuildingDefinition buildingDefinition2 in BuildingsHandler.allBuildingDefinitions)
+			foreach (BuildingDefinition candidateDef in BuildingsHandler.allBuildingDefinitions)
 			{
-				if (buildingDefinition2.IsUpgradeOf(buildingDefinition))
+				if (candidateDef.IsUpgradeOf(currentDef))
 				{
-					buildingDefinition = buildingDefinition2;
+					currentDef = candidateDef;
 					flag = true;
 					break;
 				}
 			}
 		}
 		HashSet<BuildingDefinition> result = new HashSet<BuildingDefinition>();
-		buildingDefinition.RecursiveGetWholeUpgradeChain(result);
+		currentDef.RecursiveGetWholeUpgradeChain(result);
 		return result;
 	}
 
