@@ -121,18 +121,18 @@ public class OptionsGenerator : MonoBehaviour
 		{
 			int resWidth = OConfig.Instance.resWidth;
 			int resHeight = OConfig.Instance.resHeight;
-			string text = $"{resWidth}x{resHeight} {OConfig.Instance.refreshRate}Hz";
+			string loadedRes = $"{resWidth}x{resHeight} {OConfig.Instance.refreshRate}Hz";
 			if (CameraResizer.VERBOSE_RESOLUTION)
 			{
-				Cat.Debug.Log("[Resolution] LOADED res: " + text);
+				Cat.Debug.Log("[Resolution] LOADED res: " + loadedRes);
 			}
-			return text;
+			return loadedRes;
 		}, delegate (string v)
 		{
 			int refreshRate = (v.Split(' ').Length == 1) ? 60 : int.Parse(v.Split(' ')[1].Replace("Hz", ""));
-			string[] array = v.Split(' ')[0].Split('x');
-			int width = int.Parse(array[0]);
-			int height = int.Parse(array[1]);
+			string[] widthAndHeight = v.Split(' ')[0].Split('x');
+			int width = int.Parse(widthAndHeight[0]);
+			int height = int.Parse(widthAndHeight[1]);
 			Game.I.cameraResizer.ApplyResolution(width, height, OConfig.Instance.fullscreenMode, refreshRate);
 			Game.I.cameraResizer.RefreshOrthoSize();
 		}, detectedResolutions.ToArray(), detectedResolutions.ToArray(), null, true, true);
@@ -140,16 +140,15 @@ public class OptionsGenerator : MonoBehaviour
 		{
 			yield return null;
 		}
-		System.Array array2 = System.Enum.GetValues(typeof(FullScreenMode));
+		System.Array fullScreenModes = System.Enum.GetValues(typeof(FullScreenMode));
 		List<string> fullScreenOptions = new List<string>();
 		List<string> locs = new List<string>();
-		System.Array array3 = array2;
-		foreach (object obj in array3)
+		foreach (object mode in fullScreenModes)
 		{
-			if (!(((FullScreenMode)obj) == FullScreenMode.MaximizedWindow))
+			if (!(((FullScreenMode)mode) == FullScreenMode.MaximizedWindow))
 			{
-				fullScreenOptions.Add(((FullScreenMode)obj).ToString());
-				locs.Add("option_fullscreenmode_" + ((FullScreenMode)obj).ToString().ToLower());
+				fullScreenOptions.Add(((FullScreenMode)mode).ToString());
+				locs.Add("option_fullscreenmode_" + ((FullScreenMode)mode).ToString().ToLower());
 			}
 		}
 		GenerateOption("fullscreenmode", newPivot_Video, () => OConfig.Instance.fullscreenMode.ToString(), delegate (string v)
@@ -172,8 +171,7 @@ public class OptionsGenerator : MonoBehaviour
 			yield return null;
 		}
 		List<string> gameLanguages = new List<string>();
-		string[] availableGameLanguages = PlayerGameDetails.availableGameLanguages;
-		gameLanguages.AddRange(availableGameLanguages);
+		gameLanguages.AddRange(PlayerGameDetails.availableGameLanguages);
 		List<string> gameLanguagesKeys = new List<string>();
 		for (j = 0; j < gameLanguages.Count; j++)
 		{
@@ -197,9 +195,9 @@ public class OptionsGenerator : MonoBehaviour
 		}
 		GenerateOption("vsync_count", newPivot_Video, () => vsyncOptions[OConfig.Instance.vsyncCount], delegate (string v)
 		{
-			int num = System.Array.IndexOf(vsyncOptions, v);
-			UnityEngine.QualitySettings.vSyncCount = num;
-			OConfig.Instance.vsyncCount = num;
+			int vsyncCount = System.Array.IndexOf(vsyncOptions, v);
+			UnityEngine.QualitySettings.vSyncCount = vsyncCount;
+			OConfig.Instance.vsyncCount = vsyncCount;
 		}, vsyncOptions, null, vsyncLocs.ToArray(), true, true);
 		if (MapController.SCheckFrameElapsed())
 		{
@@ -217,24 +215,24 @@ public class OptionsGenerator : MonoBehaviour
 			return (targetFramerate == -1) ? "Uncapped" : targetFramerate.ToString();
 		}, delegate (string v)
 		{
-			int num = 30;
+			int targetFramerate = 30;
 			switch (v)
 			{
 			case "30":
-				num = 30;
+				targetFramerate = 30;
 				break;
 			case "60":
-				num = 60;
+				targetFramerate = 60;
 				break;
 			case "120":
-				num = 120;
+				targetFramerate = 120;
 				break;
 			case "Uncapped":
-				num = -1;
+				targetFramerate = -1;
 				break;
 			}
-			UnityEngine.Application.targetFrameRate = num;
-			OConfig.Instance.targetFramerate = num;
+			UnityEngine.Application.targetFrameRate = targetFramerate;
+			OConfig.Instance.targetFramerate = targetFramerate;
 		}, framerateOptions, null, framerateLocs.ToArray(), true, true);
 		if (MapController.SCheckFrameElapsed())
 		{
@@ -458,11 +456,10 @@ public class OptionsGenerator : MonoBehaviour
 		}
 		List<string> fontOptions = new List<string>();
 		List<string> fontLocOptions = new List<string>();
-		string[] names = System.Enum.GetNames(typeof(FontChoice));
-		foreach (string text2 in names)
+		foreach (string fontName in System.Enum.GetNames(typeof(FontChoice)))
 		{
-			fontOptions.Add(text2);
-			fontLocOptions.Add("option_font_" + text2.ToLower());
+			fontOptions.Add(fontName);
+			fontLocOptions.Add("option_font_" + fontName.ToLower());
 		}
 		GenerateOption("accessible_font", newPivot_UI, () => OConfig.Instance.font.ToString(), delegate (string v)
 		{
@@ -472,8 +469,7 @@ public class OptionsGenerator : MonoBehaviour
 		{
 			fontOptions.Clear();
 			fontLocOptions.Clear();
-			string[] array4 = System.Enum.GetNames(typeof(FontChoice));
-			foreach (string item in array4)
+			foreach (string item in System.Enum.GetNames(typeof(FontChoice)))
 			{
 				if (!(item == "OpenDyslexic") || !OConfig.Instance.IsAsianLanguage)
 				{
@@ -550,8 +546,8 @@ public class OptionsGenerator : MonoBehaviour
 		GenerateOption("gamma", newPivot_Video, () => OConfig.Instance.gammaChoice, delegate (int v)
 		{
 			OConfig.Instance.gammaChoice = v;
-			float num2 = (float)OConfig.Instance.gammaChoice / 100f;
-			float gamma = Mathf.Lerp(0.8f, 1.2f, num2);
+			float gammaRatio = (float)OConfig.Instance.gammaChoice / 100f;
+			float gamma = Mathf.Lerp(0.8f, 1.2f, gammaRatio);
 			UIUtils.SetupCameras();
 			UIUtils.uiCamera.GetComponent<ColorCorrectionCurves>().gamma = gamma;
 		}, 1, 100);
@@ -562,8 +558,8 @@ public class OptionsGenerator : MonoBehaviour
 		GenerateOption("saturation", newPivot_Video, () => OConfig.Instance.saturationChoice, delegate (int v)
 		{
 			OConfig.Instance.saturationChoice = v;
-			float num = (float)OConfig.Instance.saturationChoice / 100f;
-			float saturation = Mathf.Lerp(0.7f, 1.3f, num);
+			float saturationRatio = (float)OConfig.Instance.saturationChoice / 100f;
+			float saturation = Mathf.Lerp(0.7f, 1.3f, saturationRatio);
 			UIUtils.uiCamera.GetComponent<ColorCorrectionCurves>().saturation = saturation;
 		}, 1, 100);
 		if (MapController.SCheckFrameElapsed())
@@ -721,7 +717,7 @@ public class OptionsGenerator : MonoBehaviour
 		while (i < sortedInputs.Count)
 		{
 			GameInput gameInput = sortedInputs[i];
-			if (StaticInput.Bindings.ContainsKey(gameInput) && gameInput != 0 && gameInput != GameInput.COUNT)
+			if (StaticInput.Bindings.ContainsKey(gameInput) && gameInput != GameInput.NONE && gameInput != GameInput.COUNT)
 			{
 				int _gameInput = (int)gameInput;
 				if (StaticInput.IsKeyValidForSystem(gameInput, InputSystem.Controller))
@@ -732,8 +728,7 @@ public class OptionsGenerator : MonoBehaviour
 						OConfig.Instance.KeyBindings_Controller[_gameInput] = v;
 						StaticInput.SetBinding(gameInput, (SharedKey)v, InputSystem.Controller);
 					}, 0, 1, true, true, InputSystem.Controller, gameInput, "controller");
-					j = controllerSeq;
-					controllerSeq = j + 1;
+					controllerSeq++;
 					if (MapController.SCheckFrameElapsed())
 					{
 						yield return null;
@@ -751,23 +746,20 @@ public class OptionsGenerator : MonoBehaviour
 						OConfig.Instance.KeyBindings_Keyboard[_gameInput] = v;
 						StaticInput.SetBinding(gameInput, (SharedKey)v, InputSystem.MouseAndKeyboard);
 					}, 0, 1, true, true, InputSystem.MouseAndKeyboard, gameInput, "keyboard");
-					j = keyboardSeq;
-					keyboardSeq = j + 1;
+					keyboardSeq++;
 					if (MapController.SCheckFrameElapsed())
 					{
 						yield return null;
 					}
 				}
 			}
-			j = i;
-			i = j + 1;
+			i++;
 		}
 	}
 
 	private void ChangeFont(FontChoice choice)
 	{
-		TextUI[] componentsInChildren = Game.I.guiMain.GetComponentsInChildren<TextUI>(true);
-		foreach (TextUI textUI in componentsInChildren)
+		foreach (TextUI textUI in Game.I.guiMain.GetComponentsInChildren<TextUI>(true))
 		{
 			textUI.SetFont(choice);
 		}
