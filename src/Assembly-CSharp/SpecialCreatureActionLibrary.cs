@@ -54,8 +54,7 @@ public class SpecialCreatureActionLibrary : MonoBehaviour, IClearable
     public void Initialise()
     {
         allActions = new Dictionary<WorkAction, ISpecialCreatureAction>();
-        MonoBehaviour[] componentsInChildren = GetComponentsInChildren<MonoBehaviour>(true);
-        foreach (MonoBehaviour item in componentsInChildren)
+        foreach (MonoBehaviour item in GetComponentsInChildren<MonoBehaviour>(true))
         {
             if (item is ISpecialCreatureAction)
             {
@@ -216,29 +215,29 @@ public class SpecialCreatureActionLibrary : MonoBehaviour, IClearable
         {
             actionAssignment.building.feedback.ShowForcedAction(actionAssignment.building.ActionChoice.action, actionAssignment.building.ActionChoice.param);
         }
-        string text = ((building != null) ? building.name : "NULL");
-        string text2 = ((actionAssignment.action.GameObject != null) ? actionAssignment.action.GameObject.name : "NULL");
+        string buildingName = ((building != null) ? building.name : "NULL");
+        string actionName = ((actionAssignment.action.GameObject != null) ? actionAssignment.action.GameObject.name : "NULL");
         if (DConfig.I.animSequencesVerbose)
         {
-            Debug.Log($"[AnimSeq] InitAction special action for {text2} at {text} with {actionAssignment.pips.Length} pips");
+            Debug.Log($"[AnimSeq] InitAction special action for {actionName} at {buildingName} with {actionAssignment.pips.Length} pips");
         }
         InitAction(actionAssignment.pips);
         List<Creature> pips = actionAssignment.pips.ToList();
         actionAssignment.action.ActionLogic = actionAssignment.actionLogic;
         if (action == WorkAction.Use)
         {
-            Debug.LogError("WRONG ACTION USE AS SPECIAL IN " + text + ". SKIPPING IT");
+            Debug.LogError("WRONG ACTION USE AS SPECIAL IN " + buildingName + ". SKIPPING IT");
         }
         else
         {
             if (DConfig.I.animSequencesVerbose)
             {
-                Debug.Log($"[AnimSeq] Special action {action} {text} Perform creatures");
+                Debug.Log($"[AnimSeq] Special action {action} {buildingName} Perform creatures");
             }
             yield return actionAssignment.action.PerformCO(pips);
             if (DConfig.I.animSequencesVerbose)
             {
-                Debug.Log($"[AnimSeq] Special action {action} {text} PreLock");
+                Debug.Log($"[AnimSeq] Special action {action} {buildingName} PreLock");
             }
             if (!ALLOW_MANY_ACTIONS_TOGETHER)
             {
@@ -257,12 +256,12 @@ public class SpecialCreatureActionLibrary : MonoBehaviour, IClearable
                 actionAnimationLock = true;
                 if (DConfig.I.animSequencesVerbose)
                 {
-                    Debug.Log("[AnimSeq] actionAnimationLock SET from " + text);
+                    Debug.Log("[AnimSeq] actionAnimationLock SET from " + buildingName);
                 }
             }
             if (DConfig.I.animSequencesVerbose)
             {
-                Debug.Log($"[AnimSeq] Special action {action} {text} PreTryAdvanceCompletion!");
+                Debug.Log($"[AnimSeq] Special action {action} {buildingName} PreTryAdvanceCompletion!");
             }
             yield return actionAssignment.building.TryAdvanceActionCompletion(1);
             if (!ALLOW_MANY_ACTIONS_TOGETHER)
@@ -270,7 +269,7 @@ public class SpecialCreatureActionLibrary : MonoBehaviour, IClearable
                 actionAnimationLock = false;
                 if (DConfig.I.animSequencesVerbose)
                 {
-                    Debug.Log("[AnimSeq] actionAnimationLock REMOVED from " + text);
+                    Debug.Log("[AnimSeq] actionAnimationLock REMOVED from " + buildingName);
                 }
             }
         }
@@ -281,7 +280,7 @@ public class SpecialCreatureActionLibrary : MonoBehaviour, IClearable
         }
         if (DConfig.I.animSequencesVerbose)
         {
-            Debug.Log($"[AnimSeq] Special action {action} {text} Finished!");
+            Debug.Log($"[AnimSeq] Special action {action} {buildingName} Finished!");
         }
         if (SHOW_ICON_DURING_PERFORM_SPECIAL_ACTION && actionAssignment.building != null)
         {
