@@ -69,7 +69,7 @@ public class PoseChoiceEventEffect : VoidEventEffect
 		{
 			List<List<EventChoice>> paths = this.GatherPaths();
 			string text = Cat.Localization.LocalizationEngine.GetText(this.questionTextKey, new string[0]);
-			Game.I.choiceMessage.PoseChoice(paths, text, new Action<int>(this.PerformForChoice));
+			Game.I.choiceMessage.PoseChoice(paths, text, this.PerformForChoice);
 		}
 		UnityEngine.Vector3 lastZoomPos = CameraZoomer.I.CurrentZoomPos;
 		yield return CameraZoomer.I.ZoomToCO(lastZoomPos + UnityEngine.Vector3.down * 1f, false);
@@ -88,16 +88,16 @@ public class PoseChoiceEventEffect : VoidEventEffect
 	public virtual List<List<EventChoice>> GatherPaths()
 	{
 		int num = 3;
-		List<List<EventChoice>> list = new List<List<EventChoice>>();
+		List<List<EventChoice>> paths = new List<List<EventChoice>>();
 		for (int i = 0; i < num; i++)
 		{
-			List<EventChoice> list2 = ListUtilities.LWhere<EventChoice>(base.GetComponentsInChildren<EventChoice>(), (EventChoice c) => c.pathIndex == i);
-			if (list2 != null && list2.Count > 0)
+			List<EventChoice> path = ListUtilities.LWhere(base.GetComponentsInChildren<EventChoice>(), (EventChoice c) => c.pathIndex == i);
+			if (path != null && path.Count > 0)
 			{
-				list.Add(list2);
+				paths.Add(path);
 			}
 		}
-		return list;
+		return paths;
 	}
 
 	public bool HasChosen
@@ -110,8 +110,8 @@ public class PoseChoiceEventEffect : VoidEventEffect
 
 	public void PerformForChoice(int pathIndex)
 	{
-		List<EventChoice> list = ListUtilities.LWhere<EventChoice>(base.GetComponentsInChildren<EventChoice>(), (EventChoice c) => c.pathIndex == pathIndex);
-		this.chosenChoice = RandomUtilities.WeightedSelect<EventChoice>(list.ToArray(), list.ConvertAll<float>((EventChoice x) => x.weight).ToArray(), true);
+		List<EventChoice> list = ListUtilities.LWhere(base.GetComponentsInChildren<EventChoice>(), (EventChoice c) => c.pathIndex == pathIndex);
+		this.chosenChoice = RandomUtilities.WeightedSelect(list.ToArray(), list.ConvertAll((EventChoice x) => x.weight).ToArray(), true);
 		EventLogic component = base.GetComponent<EventLogic>();
 		component.Prediction.saveData.choicePath = this.chosenChoice.ChoicePath;
 		base.StartCoroutine(this.AnimSequenceCO());
@@ -130,7 +130,7 @@ public class PoseChoiceEventEffect : VoidEventEffect
 
 	public EventChoice GetChoice(string choicePath)
 	{
-		return Enumerable.FirstOrDefault<EventChoice>(base.GetComponentsInChildren<EventChoice>(), (EventChoice c) => c.name == choicePath);
+		return Enumerable.FirstOrDefault(base.GetComponentsInChildren<EventChoice>(), (EventChoice c) => c.name == choicePath);
 	}
 
 	public void ForceChoice(string choicePath)
@@ -182,7 +182,7 @@ public class SteerChoiceEventEffect : PoseChoiceEventEffect
 		get
 		{
 			SeasonPeriod seasonPeriod = MonoSingleton<YearController>.I.SeasonSequence.PeriodAt(Game.CurrentDay);
-			int periodIndex = Array.IndexOf<SeasonPeriod>(MonoSingleton<YearController>.I.SeasonSequence.Periods, seasonPeriod);
+			int periodIndex = Array.IndexOf(MonoSingleton<YearController>.I.SeasonSequence.Periods, seasonPeriod);
 			if (periodIndex == 6)
 			{
 				return string.Format("{0}_{1}", this.choiceTextKey, periodIndex);
@@ -216,8 +216,7 @@ public class SteerChoiceEventEffect : PoseChoiceEventEffect
 		{
 			list[j][0].gameObject.SetActive(false);
 		}
-		list = list.GetRange(0, num);
-		return list;
+		return list.GetRange(0, num);
 	}
 
 	public static List<EventDefinition> PossibleEvents;
