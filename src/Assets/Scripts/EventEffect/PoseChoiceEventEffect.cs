@@ -26,12 +26,12 @@ public class PoseChoiceEventEffect : VoidEventEffect
 	{
 		get
 		{
-			string text = base.GetComponent<EventLogic>().GetEventDefinition().name.ToLower();
-			if (!text.StartsWith("choice_"))
+			string textKey = base.GetComponent<EventLogic>().GetEventDefinition().name.ToLower();
+			if (!textKey.StartsWith("choice_"))
 			{
-				text = "choice_" + text;
+				textKey = "choice_" + textKey;
 			}
-			return text;
+			return textKey;
 		}
 	}
 
@@ -68,8 +68,8 @@ public class PoseChoiceEventEffect : VoidEventEffect
 		else
 		{
 			List<List<EventChoice>> paths = this.GatherPaths();
-			string text = Cat.Localization.LocalizationEngine.GetText(this.questionTextKey, new string[0]);
-			Game.I.choiceMessage.PoseChoice(paths, text, this.PerformForChoice);
+			string question = Cat.Localization.LocalizationEngine.GetText(this.questionTextKey, new string[0]);
+			Game.I.choiceMessage.PoseChoice(paths, question, this.PerformForChoice);
 		}
 		UnityEngine.Vector3 lastZoomPos = CameraZoomer.I.CurrentZoomPos;
 		yield return CameraZoomer.I.ZoomToCO(lastZoomPos + UnityEngine.Vector3.down * 1f, false);
@@ -87,9 +87,9 @@ public class PoseChoiceEventEffect : VoidEventEffect
 
 	public virtual List<List<EventChoice>> GatherPaths()
 	{
-		int num = 3;
+		int maxPaths = 3;
 		List<List<EventChoice>> paths = new List<List<EventChoice>>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < maxPaths; i++)
 		{
 			List<EventChoice> path = ListUtilities.LWhere(base.GetComponentsInChildren<EventChoice>(), (EventChoice c) => c.pathIndex == i);
 			if (path != null && path.Count > 0)
@@ -110,8 +110,8 @@ public class PoseChoiceEventEffect : VoidEventEffect
 
 	public void PerformForChoice(int pathIndex)
 	{
-		List<EventChoice> list = ListUtilities.LWhere(base.GetComponentsInChildren<EventChoice>(), (EventChoice c) => c.pathIndex == pathIndex);
-		this.chosenChoice = RandomUtilities.WeightedSelect(list.ToArray(), list.ConvertAll((EventChoice x) => x.weight).ToArray(), true);
+		List<EventChoice> pathChoices = ListUtilities.LWhere(base.GetComponentsInChildren<EventChoice>(), (EventChoice c) => c.pathIndex == pathIndex);
+		this.chosenChoice = RandomUtilities.WeightedSelect(pathChoices.ToArray(), pathChoices.ConvertAll((EventChoice x) => x.weight).ToArray(), true);
 		EventLogic component = base.GetComponent<EventLogic>();
 		component.Prediction.saveData.choicePath = this.chosenChoice.ChoicePath;
 		base.StartCoroutine(this.AnimSequenceCO());
@@ -201,22 +201,22 @@ public class SteerChoiceEventEffect : PoseChoiceEventEffect
 
 	public override List<List<EventChoice>> GatherPaths()
 	{
-		List<List<EventChoice>> list = base.GatherPaths();
-		int num = UnityEngine.Mathf.Min(SteerChoiceEventEffect.PossibleEvents.Count, list.Count);
-		for (int i = 0; i < num; i++)
+		List<List<EventChoice>> paths = base.GatherPaths();
+		int pathCount = UnityEngine.Mathf.Min(SteerChoiceEventEffect.PossibleEvents.Count, paths.Count);
+		for (int i = 0; i < pathCount; i++)
 		{
-			EventChoice eventChoice = list[i][0];
+			EventChoice eventChoice = paths[i][0];
 			eventChoice.forcedLocKey = SteerChoiceEventEffect.PossibleEvents[i].LocKey;
 			eventChoice.relatedEventDef = SteerChoiceEventEffect.PossibleEvents[i];
 			UnityEngine.GameObject gameObject = eventChoice.gameObject;
 			gameObject.GetComponent<ChooseEvent_EventEffect>().ChosenEventDef = SteerChoiceEventEffect.PossibleEvents[i];
 			gameObject.SetActive(true);
 		}
-		for (int j = num; j < list.Count; j++)
+		for (int j = pathCount; j < paths.Count; j++)
 		{
-			list[j][0].gameObject.SetActive(false);
+			paths[j][0].gameObject.SetActive(false);
 		}
-		return list.GetRange(0, num);
+		return paths.GetRange(0, pathCount);
 	}
 
 	public static List<EventDefinition> PossibleEvents;
