@@ -154,10 +154,10 @@ public class ResourcesTree : MonoBehaviour
                                 }
                             }
                         }
-                        List<ResourceExchange> list = new List<ResourceExchange>();
-                        list.AddRange(buildingDefinition.infoExchanges);
-                        list.AddRange(buildingDefinition.resourceExchanges);
-                        foreach (ResourceExchange exchange in list)
+                        List<ResourceExchange> exchanges = new List<ResourceExchange>();
+                        exchanges.AddRange(buildingDefinition.infoExchanges);
+                        exchanges.AddRange(buildingDefinition.resourceExchanges);
+                        foreach (ResourceExchange exchange in exchanges)
                         {
                             if (exchange.outputResources.All((Resource x) => x.type != resType) || exchange.inputResources.Any((Resource x) => !x.type.MatchesExpansions) || exchange.outputResources.Any((Resource x) => !x.type.MatchesExpansions))
                             {
@@ -174,9 +174,9 @@ public class ResourcesTree : MonoBehaviour
                                         continue;
                                     }
                                     bool sameFrom = true;
-                                    for (int num = 0; num < knownTransformation.From.Length; num++)
+                                    for (int fromIndex = 0; fromIndex < knownTransformation.From.Length; fromIndex++)
                                     {
-                                        if (knownTransformation.From[num].type != transformation.From[num].type)
+                                        if (knownTransformation.From[fromIndex].type != transformation.From[fromIndex].type)
                                         {
                                             sameFrom = false;
                                             break;
@@ -243,15 +243,15 @@ public class ResourcesTree : MonoBehaviour
     private void UpdateValues()
     {
         List<ResourceType> resTypes = GetAllResTypes().ToList();
-        Dictionary<ResourceType, HashSet<Transformation>> dictionary = new Dictionary<ResourceType, HashSet<Transformation>>();
+        Dictionary<ResourceType, HashSet<Transformation>> remainingTransforms = new Dictionary<ResourceType, HashSet<Transformation>>();
         foreach (KeyValuePair<ResourceType, HashSet<Transformation>> item in transformWithResOut)
         {
-            dictionary.Add(item.Key, item.Value);
+            remainingTransforms.Add(item.Key, item.Value);
         }
         Dictionary<ResourceType, bool> positions = new Dictionary<ResourceType, bool>();
         for (int i = 0; i < 6; i++)
         {
-            List<ResourceType> sinkTypes = FilterSinks(resTypes, dictionary);
+            List<ResourceType> sinkTypes = FilterSinks(resTypes, remainingTransforms);
             List<ResourceType> shownTypes = new List<ResourceType>();
             shownTypes.AddRange(sinkTypes);
             if (FilterWithTypes)
@@ -333,36 +333,36 @@ public class ResourcesTree : MonoBehaviour
                 }
             }
             resTypes.RemoveWhere((ResourceType x) => sinkTypes.Contains(x));
-            dictionary.RemoveWhere((KeyValuePair<ResourceType, HashSet<Transformation>> x) => sinkTypes.Contains(x.Key));
+            remainingTransforms.RemoveWhere((KeyValuePair<ResourceType, HashSet<Transformation>> x) => sinkTypes.Contains(x.Key));
         }
     }
 
     private List<ResourceType> FilterSinks(List<ResourceType> fromList, Dictionary<ResourceType, HashSet<Transformation>> tmpTranforms)
     {
-        List<ResourceType> list = new List<ResourceType>();
+        List<ResourceType> sinkTypes = new List<ResourceType>();
         foreach (ResourceType from in fromList)
         {
-            bool flag = false;
+            bool usedAsInput = false;
             foreach (HashSet<Transformation> value in tmpTranforms.Values)
             {
                 foreach (Transformation item in value)
                 {
                     if (item.HasInFrom(from))
                     {
-                        flag = true;
+                        usedAsInput = true;
                         break;
                     }
                 }
-                if (flag)
+                if (usedAsInput)
                 {
                     break;
                 }
             }
-            if (!flag)
+            if (!usedAsInput)
             {
-                list.Add(from);
+                sinkTypes.Add(from);
             }
         }
-        return list;
+        return sinkTypes;
     }
 }
