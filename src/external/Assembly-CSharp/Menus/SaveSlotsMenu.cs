@@ -51,9 +51,9 @@ public class SaveSlotsMenu : MessagePanel
         if (!someActionPerformed)
         {
             someActionPerformed = true;
-            bool flag = Game.I.PlayerProfileData.HasProfileData(SelectedSlotIndex);
+            bool hasProfileData = Game.I.PlayerProfileData.HasProfileData(SelectedSlotIndex);
             LocalDataManager.I.SetSlotToLoad(SelectedSlotIndex);
-            if (flag)
+            if (hasProfileData)
             {
                 LocalDataManager.I.LoadSelectedSlot();
                 Game.I.cameraIntroController.MoveTo_CurrentGameSlot();
