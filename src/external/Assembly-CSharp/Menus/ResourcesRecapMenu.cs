@@ -35,12 +35,12 @@ public class ResourcesRecapMenu : MonoBehaviour
         if (!initialised)
         {
             initialised = true;
-            List<ResourceClassPoolGUI> list = resourcesPoolUI.ClassPoolUIs.ToList();
-            list.Sort(delegate(ResourceClassPoolGUI x, ResourceClassPoolGUI y)
+            List<ResourceClassPoolGUI> sortedClassPoolUIs = resourcesPoolUI.ClassPoolUIs.ToList();
+            sortedClassPoolUIs.Sort(delegate(ResourceClassPoolGUI x, ResourceClassPoolGUI y)
             {
                 return string.CompareOrdinal(x.ClassTrait.name, y.ClassTrait.name);
             });
-            foreach (ResourceClassPoolGUI item in list)
+            foreach (ResourceClassPoolGUI item in sortedClassPoolUIs)
             {
                 if (!item.ClassTrait.internalOnly)
                 {
@@ -60,7 +60,7 @@ public class ResourcesRecapMenu : MonoBehaviour
         resourceClassPoolGUI.Initialise(Game.I.resourcesPoolGui, classPoolUI.ClassTrait);
         classPoolUIs.Add(resourceClassPoolGUI);
         List<ResourcePopUpPool> resourcePopUps = classPoolUI.GetResourcePopUps();
-        int num = 0;
+        int resourceUICount = 0;
         ResourceType unknownResourceType = Game.I.resourcesHandler.unknownResourceType;
         foreach (ResourcePopUpPool item in resourcePopUps)
         {
@@ -68,7 +68,7 @@ public class ResourcesRecapMenu : MonoBehaviour
             {
                 continue;
             }
-            num++;
+            resourceUICount++;
             ResourceType resourceType = item.ResourceType;
             bool hasResource = Game.I.resourcesHandler.Has(resourceType, 1);
             bool couldProduce = Game.I.researchHandler.CouldProduceResource(resourceType, false);
@@ -80,7 +80,7 @@ public class ResourcesRecapMenu : MonoBehaviour
             resourcePopUpPool.showCurrent = true;
             resourceClassPoolGUI.AddResourceUI(resourcePopUpPool);
         }
-        if (num == 0)
+        if (resourceUICount == 0)
         {
             resourceClassPoolGUI.SetActive(false);
         }
