@@ -359,13 +359,13 @@ public class TutorialInstance : MonoBehaviour
                 break;
             case TutorialTarget.Terrain:
             {
-                string[] array = this.tutorialTargetAdditionalInfo.Split(' ', StringSplitOptions.None);
+                string[] splits = this.tutorialTargetAdditionalInfo.Split(' ', StringSplitOptions.None);
                 int x = 0;
                 int y = 0;
-                if (array.Length >= 2)
+                if (splits.Length >= 2)
                 {
-                    x = int.Parse(array[0]) + Game.I.tutorialController.DeltaPlacements.x;
-                    y = int.Parse(array[1]) + Game.I.tutorialController.DeltaPlacements.y;
+                    x = int.Parse(splits[0]) + Game.I.tutorialController.DeltaPlacements.x;
+                    y = int.Parse(splits[1]) + Game.I.tutorialController.DeltaPlacements.y;
                 }
                 targetTerrain = Game.I.mapController.GetTerrain(x, y);
                 this.targetTransform = targetTerrain.gameObject.transform;
@@ -628,53 +628,53 @@ public class TutorialInstance : MonoBehaviour
 
     public void UnlockSpecificUI()
     {
-        string[] array = this.uiKeyToShow.Split(',', StringSplitOptions.None);
-        List<HidingMenuHandler> list = new List<HidingMenuHandler>();
-        foreach (string text in array)
+        string[] uiKeys = this.uiKeyToShow.Split(',', StringSplitOptions.None);
+        List<HidingMenuHandler> menusToUnlock = new List<HidingMenuHandler>();
+        foreach (string uiKey in uiKeys)
         {
-            switch (text)
+            switch (uiKey)
             {
                 case "Pool":
-                    list.Add(Game.I.resourcesPoolGui);
+                    menusToUnlock.Add(Game.I.resourcesPoolGui);
                     break;
                 case "Warnings":
-                    list.Add(Game.I.variousWarningsHandler);
+                    menusToUnlock.Add(Game.I.variousWarningsHandler);
                     break;
                 case "Sun":
-                    list.Add(Game.I.dayTimeAnimation);
+                    menusToUnlock.Add(Game.I.dayTimeAnimation);
                     break;
                 case "Scales":
-                    list.Add(Game.I.scalesHandlerGUI);
+                    menusToUnlock.Add(Game.I.scalesHandlerGUI);
                     break;
                 case "Time":
-                    list.Add(Game.I.daysMenuHandler);
+                    menusToUnlock.Add(Game.I.daysMenuHandler);
                     break;
                 case "Build":
-                    list.Add(Game.I.buildingViewer);
+                    menusToUnlock.Add(Game.I.buildingViewer);
                     break;
                 case "Actions":
-                    list.Add(Game.I.ActionsUi);
+                    menusToUnlock.Add(Game.I.ActionsUi);
                     break;
                 case "ActionsL":
-                    list.Add(Game.I.ActionsUi_Left);
+                    menusToUnlock.Add(Game.I.ActionsUi_Left);
                     break;
                 case "Research":
-                    list.Add(Game.I.researchBarGUI);
+                    menusToUnlock.Add(Game.I.researchBarGUI);
                     break;
                 case "Common":
-                    list.Add(Game.I.commonButtonsMenu);
+                    menusToUnlock.Add(Game.I.commonButtonsMenu);
                     break;
                 case "Start":
-                    list.Add(Game.I.commonButtonsMenu);
-                    list.Add(Game.I.dayTimeAnimation);
+                    menusToUnlock.Add(Game.I.commonButtonsMenu);
+                    menusToUnlock.Add(Game.I.dayTimeAnimation);
                     break;
             }
         }
-        if (list.Count > 0)
+        if (menusToUnlock.Count > 0)
         {
-            for (int j = 0; j < list.Count; j++)
+            for (int j = 0; j < menusToUnlock.Count; j++)
             {
-                HidingMenuHandler hidingMenuHandler = list[j];
+                HidingMenuHandler hidingMenuHandler = menusToUnlock[j];
                 hidingMenuHandler.Unlock();
                 hidingMenuHandler.SetPhaseShown(false, false);
             }
