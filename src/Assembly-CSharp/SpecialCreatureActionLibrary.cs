@@ -148,12 +148,12 @@ public class SpecialCreatureActionLibrary : MonoBehaviour, IClearable
         List<Creature> allCreatures = Game.I.creaturesHandler.GetAllCreatures();
         while (allCreatures.Any((Creature x) => x.IsEventControlled()))
         {
-            string text = "[AnimSeq] Waiting for EventControlled creatures...";
+            string waitingMessage = "[AnimSeq] Waiting for EventControlled creatures...";
             foreach (Creature item in allCreatures.Where((Creature x) => x.IsEventControlled()))
             {
-                text = text + "\n" + item.name;
+                waitingMessage = waitingMessage + "\n" + item.name;
             }
-            Cat.Debug.LogWarning(text);
+            Cat.Debug.LogWarning(waitingMessage);
             yield return null;
         }
         List<ActionAssignment> currentAssignments = assignments.ToList();
