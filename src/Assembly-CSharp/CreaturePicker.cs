@@ -60,26 +60,26 @@ public class CreaturePicker : MonoSingleton<CreaturePicker>, IClearable
 
         UnityEngine.Debug.LogError($"[Picking] START PICKING PHASE for {workAction} {actionLocKey}");
 
-        string text = string.Empty;
+        string actionText = string.Empty;
         if (actionLocKey.IsNullOrEmpty())
         {
             if (workAction == WorkAction.Use)
             {
                 actionLocKey = "workaction_use";
-                text = LocalizationEngine.GetText(actionLocKey);
+                actionText = LocalizationEngine.GetText(actionLocKey);
             }
             else
             {
-                text = actionBuilding.ActionLogicFor(workAction, param).TooltipText;
+                actionText = actionBuilding.ActionLogicFor(workAction, param).TooltipText;
             }
         }
         else
         {
-            text = LocalizationEngine.GetText(actionLocKey);
+            actionText = LocalizationEngine.GetText(actionLocKey);
         }
         this.PickingInstructionsUIGo.SetActiveFast(true);
         nToPick = Mathf.Min(nToPick, workers.Count());
-        this.PickingInstructionsUI.Text = LocalizationEngine.GetText("pick_choice", new string[] { nToPick.ToString(), text });
+        this.PickingInstructionsUI.Text = LocalizationEngine.GetText("pick_choice", new string[] { nToPick.ToString(), actionText });
         this.actionBuilding = actionBuilding;
         this.nToPick = nToPick;
         this.workAction = workAction;
