@@ -173,8 +173,8 @@ public class UIPip : MonoBehaviour
 		}
 		if (!Creature.USE_ANIM_CURSORS)
 		{
-			GameObject obj = UnityEngine.Object.Instantiate(gameObject, creatureImage.transform, true);
-			ssAnimator = obj.GetComponent<SpriteSwapAnimator>();
+			GameObject animatorInstance = UnityEngine.Object.Instantiate(gameObject, creatureImage.transform, true);
+			ssAnimator = animatorInstance.GetComponent<SpriteSwapAnimator>();
 			ssAnimator.imageUI = creatureImage;
 		}
 		else
@@ -204,9 +204,9 @@ public class UIPip : MonoBehaviour
 			{
 				creatureImage.AssignSprite(spriteSwapAnimation.frames[frameIndex]);
 				PipDetailAnimation[] componentsInChildren = GetComponentsInChildren<PipDetailAnimation>();
-				foreach (PipDetailAnimation obj in componentsInChildren)
+				foreach (PipDetailAnimation detailAnimation in componentsInChildren)
 				{
-					obj.HandleSpriteSwap(choice, frameIndex);
+					detailAnimation.HandleSpriteSwap(choice, frameIndex);
 				}
 			}
 		}
@@ -266,9 +266,9 @@ public class UIPip : MonoBehaviour
 		if (CreatureDefinition.IsWorker())
 		{
 			PipDetailAnimation[] componentsInChildren = GetComponentsInChildren<PipDetailAnimation>();
-			foreach (PipDetailAnimation obj in componentsInChildren)
+			foreach (PipDetailAnimation detailAnimation in componentsInChildren)
 			{
-				obj.InitialiseSwap(ssAnimator, animCursor, isMale);
+				detailAnimation.InitialiseSwap(ssAnimator, animCursor, isMale);
 			}
 		}
 		creatureImage.ForceNativeSize();
@@ -402,12 +402,12 @@ public class UIPip : MonoBehaviour
 	{
 		if (ObjectUtils.NotNull(classDef))
 		{
-			int num = colorIndex;
-			if (num < classDef.colorStartIndex)
+			int classColorIndex = colorIndex;
+			if (classColorIndex < classDef.colorStartIndex)
 			{
-				num += classDef.colorStartIndex;
+				classColorIndex += classDef.colorStartIndex;
 			}
-			AssignColorIndex(num, updateColorIndices: true);
+			AssignColorIndex(classColorIndex, updateColorIndices: true);
 			SetJob(classDef.idleJobDef);
 		}
 	}
