@@ -53,24 +53,24 @@ public class RenameCreatureUI : InteractableUIElement
 
     private void HandleFinalizeText()
     {
-        string text = string.Empty;
+        string newName = string.Empty;
         if (this.isWaitingForKeyboard)
         {
-            text = this.textUi.Text;
+            newName = this.textUi.Text;
             this.isWaitingForKeyboard = false;
         }
         else
         {
-            text = this.enterText.GetCurrentText();
+            newName = this.enterText.GetCurrentText();
         }
-        if (string.IsNullOrEmpty(text))
+        if (string.IsNullOrEmpty(newName))
         {
             this.textUi.Text = this.creature.ownName;
         }
         else
         {
-            this.textUi.Text = text;
-            this.creature.ownName = text;
+            this.textUi.Text = newName;
+            this.creature.ownName = newName;
             this.creature.infoUI.SetName(this.creature.ownName);
         }
         this.initialised = false;
