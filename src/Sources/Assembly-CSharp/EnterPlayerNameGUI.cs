@@ -67,17 +67,17 @@ public class EnterPlayerNameGUI : InteractableUIElement
 
 	private void HandleFinalizeText()
 	{
-		string text = this.enterText.GetCurrentText();
-		if (string.IsNullOrEmpty(text))
+		string elderName = this.enterText.GetCurrentText();
+		if (string.IsNullOrEmpty(elderName))
 		{
-			text = this.DefaultElderName;
+			elderName = this.DefaultElderName;
 		}
-		else if (text.Contains("_"))
+		else if (elderName.Contains("_"))
 		{
-			text = text.Replace("_", "");
+			elderName = elderName.Replace("_", "");
 		}
-		this.textUi.Text = text;
-		Game.I.playerGameDetails.playerElderName = text;
+		this.textUi.Text = elderName;
+		Game.I.playerGameDetails.playerElderName = elderName;
 		this.initialised = false;
 	}
 
