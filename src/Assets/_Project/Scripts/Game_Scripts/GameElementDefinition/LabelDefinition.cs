@@ -64,9 +64,9 @@ public class LabelDefinition : GameElementDefinition
         {
             return activeName.reference;
         }
-        string text = LocalizationEngine.GetTextOrNone(ActiveKey).Capitalize().Colorize(this);
-        activeName.Set(text);
-        return text;
+        string coloredName = LocalizationEngine.GetTextOrNone(ActiveKey).Capitalize().Colorize(this);
+        activeName.Set(coloredName);
+        return coloredName;
     }
 
     public string PassiveKey => "passive_" + base.name;
@@ -77,8 +77,8 @@ public class LabelDefinition : GameElementDefinition
         {
             return passiveName.reference;
         }
-        string text = LocalizationEngine.GetTextOrNone(PassiveKey).Capitalize().Colorize(this);
-        passiveName.Set(text);
-        return text;
+        string coloredName = LocalizationEngine.GetTextOrNone(PassiveKey).Capitalize().Colorize(this);
+        passiveName.Set(coloredName);
+        return coloredName;
     }
 }
