@@ -54,10 +54,10 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 
 	public EventLogic PrepareEvent(EventDefinition e)
 	{
-		string text = "";
-		if (!CheckConstraints(e, ref text))
+		string errorStr = "";
+		if (!CheckConstraints(e, ref errorStr))
 		{
-			LogTestingError(e, "Constraints invalid:\n " + text);
+			LogTestingError(e, "Constraints invalid:\n " + errorStr);
 			return null;
 		}
 		EventLogic eventLogic = InstantiateEventLogicForDefinition(e);
@@ -66,13 +66,13 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 			LogTestingError(e, "NO EVENT LOGIC");
 			return null;
 		}
-		if (eventLogic.PrepareAndCheckExecution(out text, false))
+		if (eventLogic.PrepareAndCheckExecution(out errorStr, false))
 		{
 			eventLogic.PrepareAnimation();
 			DLog("Prepared event: " + e.name);
 			return eventLogic;
 		}
-		LogTestingError(e, "Cannot prepare execution:\n " + text);
+		LogTestingError(e, "Cannot prepare execution:\n " + errorStr);
 		return null;
 	}
 
@@ -447,36 +447,36 @@ public partial class EventController : MonoBehaviour, IClearable, ISaveable
 
 	private List<EventDefinition> ChooseNewEventsForPrediction(EventPrediction eventPrediction, int nEvents)
 	{
-		List<EventDefinition> list = new List<EventDefinition>();
+		List<EventDefinition> chosenEvents = new List<EventDefinition>();
 		if (Config.TEST_ALL_EVENTS)
 		{
 			EventDefinition item = allEventDefinitions[allEventsTestIndex];
 			allEventsTestIndex++;
-			list.Add(item);
-			return list;
+			chosenEvents.Add(item);
+			return chosenEvents;
 		}
 		if (!SimulatingFutureEvent && eventPrediction.PredictedAlsoTheEvent())
 		{
-			list.Add(eventPrediction.Event);
-			return list;
+			chosenEvents.Add(eventPrediction.Event);
+			return chosenEvents;
 		}
-		bool num = GConfig.I.FallbackFlowsToWeathersOrRisks && eventPrediction.nature == EventNature.ScaleFlow;
+		bool canFallbackToRisk = GConfig.I.FallbackFlowsToWeathersOrRisks && eventPrediction.nature == EventNature.ScaleFlow;
 		EventClass eventClass = eventPrediction.eventClass;
 		if (eventClass.isAny && eventPrediction.nature != EventNature.Minor)
 		{
 			eventClass = eventPrediction.ScaleDef.eventClass;
 			global::Cat.Debug.Log("Adding this ANY event underneath " + eventClass.name);
 		}
-		list = ChooseNewEvents(eventClass, eventPrediction.nature, ignoreConstraints: false, ignoreDelta: false, ignoreExcluded: false, null, mustFindIt: !num, nEvents, "", null, eventPrediction.saveData.StrengthMod, eventPrediction.saveData.ChainDepth, eventPrediction.PredictionType, forcedFated: false, eventPrediction);
-		if (num && (ListUtilities.IsEmpty(list) || list.All((EventDefinition x) => x != null && x.isFake)))
+		chosenEvents = ChooseNewEvents(eventClass, eventPrediction.nature, ignoreConstraints: false, ignoreDelta: false, ignoreExcluded: false, null, mustFindIt: !canFallbackToRisk, nEvents, "", null, eventPrediction.saveData.StrengthMod, eventPrediction.saveData.ChainDepth, eventPrediction.PredictionType, forcedFated: false, eventPrediction);
+		if (canFallbackToRisk && (ListUtilities.IsEmpty(chosenEvents) || chosenEvents.All((EventDefinition x) => x != null && x.isFake)))
 		{
-			if (ListUtilities.IsEmpty(list) || list.All((EventDefinition x) => x.isFake))
+			if (ListUtilities.IsEmpty(chosenEvents) || chosenEvents.All((EventDefinition x) => x.isFake))
 			{
 				DLog("Fallback to Risk");
-				list = ChooseNewEvents(eventPrediction.eventClass, EventNature.Risk, ignoreConstraints: false, ignoreDelta: false, ignoreExcluded: false, null, mustFindIt: true, nEvents, "", null, 0, 0, eventPrediction.PredictionType, forcedFated: false);
+				chosenEvents = ChooseNewEvents(eventPrediction.eventClass, EventNature.Risk, ignoreConstraints: false, ignoreDelta: false, ignoreExcluded: false, null, mustFindIt: true, nEvents, "", null, 0, 0, eventPrediction.PredictionType, forcedFated: false);
 			}
 		}
-		return list;
+		return chosenEvents;
 	}
 
 	private bool TestLuckySubstitution()
