@@ -67,16 +67,16 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 				for (int j = 0; j < allBuildingDefinitions[i].buildCost.Count; j++)
 				{
 					Resource cost = allBuildingDefinitions[i].buildCost[j];
-					bool flag = false;
+					bool alreadyCopied = false;
 					foreach (Resource copiedCost in this.originalBuildingDefinitions[i].buildCost)
 					{
 						if (copiedCost.type.ID == cost.type.ID)
 						{
-							flag = true;
+							alreadyCopied = true;
 							break;
 						}
 					}
-					if (!flag)
+					if (!alreadyCopied)
 					{
 						this.originalBuildingDefinitions[i].buildCost.Add(new Resource(cost.type, cost.max));
 					}
@@ -205,10 +205,10 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 		List<List<Building>> sortedBuildings = this.GetSortedBuildings();
 		for (int i = 0; i < sortedBuildings.Count; i++)
 		{
-			List<Building> list = sortedBuildings[i];
-			for (int j = 0; j < list.Count; j++)
+			List<Building> group = sortedBuildings[i];
+			for (int j = 0; j < group.Count; j++)
 			{
-				list[j].StartPhaseAutomaticSpending();
+				group[j].StartPhaseAutomaticSpending();
 			}
 		}
 		this.RebuildActivableBuildings();
@@ -350,7 +350,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 		this.buildingGroups_cache.Clear();
 		this.consideredBuildings_cache.Clear();
 		this.consideredBuildings_cache.AddRange(this.currentBuildings);
-		int num = 100;
+		int safeCount = 100;
 		while (this.consideredBuildings_cache.Count > 0)
 		{
 			if (BuildingsHandler.VERBOSE_SORTING_BUILDINGS)
@@ -475,8 +475,8 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 						this.consideredBuildings_cache.Remove(building);
 					}
 				}
-				num--;
-				if (num == 0)
+				safeCount--;
+				if (safeCount == 0)
 				{
 					throw new Exception("SAFE COUNT REACHED");
 				}
@@ -529,7 +529,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 			if (t >= 20f && !logged)
 			{
 				logged = true;
-				int num = group.Count((Building x) => x == null);
+				int nullCount = group.Count((Building x) => x == null);
 				IEnumerable<Building> stillAnimatingWork = from x in @group
 				where x != null && x.IsAnimatingWork
 				select x;
@@ -539,9 +539,9 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 				IEnumerable<Building> stillWipAdvancing = from x in @group
 				where x != null && x.isWipAdvancing
 				select x;
-				if (num > 0)
+				if (nullCount > 0)
 				{
-					UnityEngine.Debug.LogError(string.Format("SOFT LOCK - Buildings nulls: {0} after {1} seconds!", num, t));
+					UnityEngine.Debug.LogError(string.Format("SOFT LOCK - Buildings nulls: {0} after {1} seconds!", nullCount, t));
 				}
 				if (stillAnimatingWork.Any())
 				{
@@ -631,11 +631,11 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public BuildingDefinition GetDefinitionByUEID(string ueid)
 	{
-		int num = GameElementDefinition.IdFromUEID(ueid);
+		int id = GameElementDefinition.IdFromUEID(ueid);
 		for (int i = 0; i < BuildingsHandler.allBuildingDefinitions.Count; i++)
 		{
 			BuildingDefinition buildingDefinition = BuildingsHandler.allBuildingDefinitions[i];
-			if (buildingDefinition.ID == num)
+			if (buildingDefinition.ID == id)
 			{
 				return buildingDefinition;
 			}
@@ -645,11 +645,11 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public BuildingDefinition GetDefinitionByUEID(UEID ueid)
 	{
-		int num = GameElementDefinition.IdFromUEID(ueid);
+		int id = GameElementDefinition.IdFromUEID(ueid);
 		for (int i = 0; i < BuildingsHandler.allBuildingDefinitions.Count; i++)
 		{
 			BuildingDefinition buildingDefinition = BuildingsHandler.allBuildingDefinitions[i];
-			if (buildingDefinition.ID == num)
+			if (buildingDefinition.ID == id)
 			{
 				return buildingDefinition;
 			}
@@ -672,39 +672,39 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public List<BuildingDefinition> GetDefinitionsOfType2(BuildingType2 _type)
 	{
-		List<BuildingDefinition> list = new List<BuildingDefinition>();
+		List<BuildingDefinition> definitions = new List<BuildingDefinition>();
 		for (int i = 0; i < BuildingsHandler.allBuildingDefinitions.Count; i++)
 		{
 			BuildingDefinition buildingDefinition = BuildingsHandler.allBuildingDefinitions[i];
 			if (buildingDefinition.buildingType2 == _type)
 			{
-				list.Add(buildingDefinition);
+				definitions.Add(buildingDefinition);
 			}
 		}
-		return list;
+		return definitions;
 	}
 
 	public List<BuildingDefinition> GetDefinitionsOfTag(string btag)
 	{
-		List<BuildingDefinition> list = new List<BuildingDefinition>();
+		List<BuildingDefinition> definitions = new List<BuildingDefinition>();
 		if (btag.IsNullOrEmpty())
 		{
-			return list;
+			return definitions;
 		}
 		for (int i = 0; i < BuildingsHandler.allBuildingDefinitions.Count; i++)
 		{
 			BuildingDefinition buildingDefinition = BuildingsHandler.allBuildingDefinitions[i];
 			if (buildingDefinition.buildingTags.Contains(btag))
 			{
-				list.Add(buildingDefinition);
+				definitions.Add(buildingDefinition);
 			}
 		}
-		return list;
+		return definitions;
 	}
 
 	public List<BuildingDefinition> GetDefinitionsByResearchUsage(BuildingDefinition.ResearchUsage usage, string tagFilter = "", string groupFilter = "")
 	{
-		List<BuildingDefinition> list = new List<BuildingDefinition>();
+		List<BuildingDefinition> definitions = new List<BuildingDefinition>();
 		for (int i = 0; i < BuildingsHandler.allBuildingDefinitions.Count; i++)
 		{
 			BuildingDefinition buildingDefinition = BuildingsHandler.allBuildingDefinitions[i];
@@ -714,12 +714,12 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 				{
 					if (groupFilter.IsNullOrEmpty() || groupFilter == buildingDefinition.researchUsageGroupId)
 					{
-						list.Add(buildingDefinition);
+						definitions.Add(buildingDefinition);
 					}
 				}
 			}
 		}
-		return list;
+		return definitions;
 	}
 
 	public List<Building> AllBuildings()
@@ -759,15 +759,15 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public bool HasPlacedBuildingOfDefinition(BuildingDefinition def, int number = 1)
 	{
-		int num = 0;
+		int placedCount = 0;
 		foreach (Building building in this.currentBuildings)
 		{
 			if (!building.IsRuined && building.definition.ID == def.ID)
 			{
-				num++;
+				placedCount++;
 			}
 		}
-		return num >= number;
+		return placedCount >= number;
 	}
 
 	public void AddBuilding(Building b)
@@ -827,10 +827,10 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public Building GetActivableBuildingByDefinition(BuildingDefinition def)
 	{
-		List<Building> list = this.ActivableBuildings();
-		for (int i = 0; i < list.Count; i++)
+		List<Building> activables = this.ActivableBuildings();
+		for (int i = 0; i < activables.Count; i++)
 		{
-			Building building = list[i];
+			Building building = activables[i];
 			if (!(building.definition != def))
 			{
 				return building;
@@ -842,10 +842,10 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 	public Building GetActivableAndWorkableBuildingByDefinition(BuildingDefinition def)
 	{
 		this.activableAndWorkableBuildingsCache.Clear();
-		List<Building> list = this.ActivableBuildings();
-		for (int i = 0; i < list.Count; i++)
+		List<Building> activables = this.ActivableBuildings();
+		for (int i = 0; i < activables.Count; i++)
 		{
-			Building building = list[i];
+			Building building = activables[i];
 			if (building.definition.ID == def.ID && !building.Activated && !building.ActionChoice.HasAction() && building.CanBeActivated(false, false, false))
 			{
 				this.activableAndWorkableBuildingsCache.Add(building);
@@ -855,14 +855,14 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 		{
 			return null;
 		}
-		int num = 0;
+		int bestOutput = 0;
 		Building best = this.activableAndWorkableBuildingsCache[0];
 		for (int j = 0; j < this.activableAndWorkableBuildingsCache.Count; j++)
 		{
 			Building candidate = this.activableAndWorkableBuildingsCache[j];
-			if (candidate.HasOutputResources() && candidate.outputResources[0].max > num)
+			if (candidate.HasOutputResources() && candidate.outputResources[0].max > bestOutput)
 			{
-				num = candidate.outputResources[0].max;
+				bestOutput = candidate.outputResources[0].max;
 				best = candidate;
 			}
 		}
@@ -1045,12 +1045,12 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 			Creature creature = allCreatures[j];
 			if (creature.MustEat)
 			{
-				bool flag = this.FindFoodFor(creature, false);
-				if (!flag)
+				bool foundFood = this.FindFoodFor(creature, false);
+				if (!foundFood)
 				{
-					flag = this.FindFoodFor(creature, true);
+					foundFood = this.FindFoodFor(creature, true);
 				}
-				if (!flag)
+				if (!foundFood)
 				{
 					this.FoodAssignment[creature] = Game.I.resourcesHandler.noFoodResourceType;
 					if (!TConfig.I.CheatCureHunger && !creature.HasSpecialState(Game.I.specialStatesHandler.HungryCSS))
@@ -1153,18 +1153,18 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public int GetNWithoutFood(bool pips = true, bool all = false)
 	{
-		int num = 0;
+		int withoutFoodCount = 0;
 		foreach (KeyValuePair<Creature, ResourceType> keyValuePair in this.FoodAssignment)
 		{
 			if (all || ((!pips || keyValuePair.Key is Pipo) && (pips || !(keyValuePair.Key is Pipo))))
 			{
 				if (keyValuePair.Value == Game.I.resourcesHandler.noFoodResourceType)
 				{
-					num++;
+					withoutFoodCount++;
 				}
 			}
 		}
-		return num;
+		return withoutFoodCount;
 	}
 
 	public IEnumerator ConsumeAllFoodCO()
@@ -1243,8 +1243,8 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 		}
 		Building building = t.BuildBuilding(def);
 		building.isInstantBonus = true;
-		bool flag;
-		if (!forceBuild && def.GetOutputResourcesValue(t, out flag, 0, 0, false, false, false, null) < min_value)
+		bool fulfillsRequirements;
+		if (!forceBuild && def.GetOutputResourcesValue(t, out fulfillsRequirements, 0, 0, false, false, false, null) < min_value)
 		{
 			t.ClearBuilding(false, false);
 			return null;
@@ -1313,10 +1313,10 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	private void ClearAllBuildings()
 	{
-		List<Building> list = this.AllBuildings_Copy();
-		for (int i = list.Count - 1; i >= 0; i--)
+		List<Building> allBuildings = this.AllBuildings_Copy();
+		for (int i = allBuildings.Count - 1; i >= 0; i--)
 		{
-			list[i].GetTerrain().ClearBuilding(false, false);
+			allBuildings[i].GetTerrain().ClearBuilding(false, false);
 		}
 	}
 
@@ -1355,21 +1355,21 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 				return this.allDwellingsCached;
 			}
 		}
-		List<Building> list = this.AllBuildings();
-		bool flag = noBuilding != null;
-		for (int i = list.Count - 1; i >= 0; i--)
+		List<Building> allBuildings = this.AllBuildings();
+		bool hasExcludedBuilding = noBuilding != null;
+		for (int i = allBuildings.Count - 1; i >= 0; i--)
 		{
-			if (!flag || list[i].UID != noBuilding.UID)
+			if (!hasExcludedBuilding || allBuildings[i].UID != noBuilding.UID)
 			{
-				if (!builtOnly || list[i].IsBuilt)
+				if (!builtOnly || allBuildings[i].IsBuilt)
 				{
-					if (list[i].definition.IsDwelling())
+					if (allBuildings[i].definition.IsDwelling())
 					{
-						if (allCreatureTypes || list[i].GetOutputResourceType(0) == cDef.resourceDef)
+						if (allCreatureTypes || allBuildings[i].GetOutputResourceType(0) == cDef.resourceDef)
 						{
-							if (!withSpaceAvailable || (list[i] as BuildingDwelling).HasSpaceForAdditionalCreatures())
+							if (!withSpaceAvailable || (allBuildings[i] as BuildingDwelling).HasSpaceForAdditionalCreatures())
 							{
-								this.allDwellingsCached.Add(list[i] as BuildingDwelling);
+								this.allDwellingsCached.Add(allBuildings[i] as BuildingDwelling);
 							}
 						}
 					}
@@ -1399,11 +1399,11 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public IEnumerable<Building> GetAllActiveBuildings()
 	{
-		List<Building> list = this.ActivableBuildings();
+		List<Building> activables = this.ActivableBuildings();
 		int iBuilding = 0;
-		while (iBuilding < list.Count)
+		while (iBuilding < activables.Count)
 		{
-			Building building = list[iBuilding];
+			Building building = activables[iBuilding];
 			if (building.Activated)
 			{
 				yield return building;
@@ -1416,10 +1416,10 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 	public void HideAllGUI()
 	{
 		this._hideAllGui = true;
-		List<Building> list = this.AllBuildings();
-		for (int i = 0; i < list.Count; i++)
+		List<Building> allBuildings = this.AllBuildings();
+		for (int i = 0; i < allBuildings.Count; i++)
 		{
-			list[i].HideGUI();
+			allBuildings[i].HideGUI();
 		}
 	}
 
@@ -1435,34 +1435,34 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public int GetTotGems(ScaleDefinition scale, bool forLowering, GemSourceType gemSourceType, GameElementDefinition parameterDef)
 	{
-		int num = 0;
-		List<Building> list = this.ActivableBuildings();
-		for (int i = 0; i < list.Count; i++)
+		int totGems = 0;
+		List<Building> activables = this.ActivableBuildings();
+		for (int i = 0; i < activables.Count; i++)
 		{
-			Building building = list[i];
-			num += building.GetTotGemsForScale(scale, forLowering, gemSourceType, parameterDef);
+			Building building = activables[i];
+			totGems += building.GetTotGemsForScale(scale, forLowering, gemSourceType, parameterDef);
 		}
-		return num;
+		return totGems;
 	}
 
 	public int GetElderGems(ScaleDefinition scale, bool forLowering, GemSourceType gemSourceType, GameElementDefinition parameterDef)
 	{
-		int num = 0;
-		List<Building> list = this.AllBuildings();
-		for (int i = 0; i < list.Count; i++)
+		int elderGems = 0;
+		List<Building> allBuildings = this.AllBuildings();
+		for (int i = 0; i < allBuildings.Count; i++)
 		{
-			Building building = list[i];
-			num += building.GetTotGemsForScale_ForElder(scale, forLowering, gemSourceType, parameterDef);
+			Building building = allBuildings[i];
+			elderGems += building.GetTotGemsForScale_ForElder(scale, forLowering, gemSourceType, parameterDef);
 		}
-		return num;
+		return elderGems;
 	}
 
 	public void GenerateGems(ScaleDefinition scale, bool forLowering)
 	{
-		List<Building> list = this.ActivableBuildings();
-		for (int i = 0; i < list.Count; i++)
+		List<Building> activables = this.ActivableBuildings();
+		for (int i = 0; i < activables.Count; i++)
 		{
-			Building building = list[i];
+			Building building = activables[i];
 			int totGemsForScale = building.GetTotGemsForScale(scale, forLowering, GemSourceType.ALL, null);
 			if (totGemsForScale > 0)
 			{
@@ -1473,11 +1473,11 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public int GetTotProductionOfGems(ScaleDefinition scale, bool forLowering)
 	{
-		int num = 0;
-		List<Building> list = this.ActivableBuildings();
-		for (int i = 0; i < list.Count; i++)
+		int totProduction = 0;
+		List<Building> activables = this.ActivableBuildings();
+		for (int i = 0; i < activables.Count; i++)
 		{
-			Building building = list[i];
+			Building building = activables[i];
 			for (int j = 0; j < building.GainingResLists.Count; j++)
 			{
 				Building.WorkResList workResList = building.GainingResLists[j];
@@ -1488,13 +1488,13 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 						Resource resource = workResList.Resources[k];
 						if (resource.MatchesScale(scale, forLowering))
 						{
-							num += resource.max;
+							totProduction += resource.max;
 						}
 					}
 				}
 			}
 		}
-		return num;
+		return totProduction;
 	}
 
 	public static bool IsOutputPaused(Building b, WorkAction action)
@@ -1504,11 +1504,11 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public int GetTotProductionOfGems_FromActiveOutput(ScaleDefinition scale, bool forLowering)
 	{
-		int num = 0;
-		List<Building> list = this.ActivableBuildings();
-		for (int i = 0; i < list.Count; i++)
+		int totProduction = 0;
+		List<Building> activables = this.ActivableBuildings();
+		for (int i = 0; i < activables.Count; i++)
 		{
-			Building building = list[i];
+			Building building = activables[i];
 			if (building.Activated && building.WillProduceNextTurn())
 			{
 				for (int j = 0; j < building.outputResources.Length; j++)
@@ -1516,21 +1516,21 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 					Resource resource = building.outputResources[j];
 					if (resource.MatchesScale(scale, forLowering))
 					{
-						num += resource.max;
+						totProduction += resource.max;
 					}
 				}
 			}
 		}
-		return num;
+		return totProduction;
 	}
 
 	public IEnumerable<TraitDefinition> EnumerateActiveProducedTraits()
 	{
-		List<Building> list = this.ActivableBuildings();
+		List<Building> activables = this.ActivableBuildings();
 		int iActivableBuilding = 0;
-		while (iActivableBuilding < list.Count)
+		while (iActivableBuilding < activables.Count)
 		{
-			Building b = list[iActivableBuilding];
+			Building b = activables[iActivableBuilding];
 			foreach (TraitDefinition item in b.EnumerateProducedActiveTraits())
 			{
 				yield return item;
@@ -1550,10 +1550,10 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public void RefreshAllBuildingsFeedback()
 	{
-		List<Building> list = this.AllBuildings();
-		for (int i = 0; i < list.Count; i++)
+		List<Building> allBuildings = this.AllBuildings();
+		for (int i = 0; i < allBuildings.Count; i++)
 		{
-			Building building = list[i];
+			Building building = allBuildings[i];
 			if (!BuildingsHandler.UPDATE_STATUS_CHANGE_ONLY_TO_CLOSEBY_BUILDINGS || building.NeedsRefresh)
 			{
 				building.RefreshFeedback();
@@ -1567,10 +1567,10 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 		{
 			UnityEngine.Debug.LogError("RefreshAllBuildingsOutputs");
 		}
-		List<Building> list = this.AllBuildings();
-		for (int i = 0; i < list.Count; i++)
+		List<Building> allBuildings = this.AllBuildings();
+		for (int i = 0; i < allBuildings.Count; i++)
 		{
-			Building building = list[i];
+			Building building = allBuildings[i];
 			if (!BuildingsHandler.UPDATE_STATUS_CHANGE_ONLY_TO_CLOSEBY_BUILDINGS || building.NeedsRefresh)
 			{
 				building.UpdateOutputResources();
@@ -1585,7 +1585,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 			return;
 		}
 		List<CreatureDefinition> allDefinitions = Game.I.creaturesHandler.GetAllDefinitions();
-		bool flag = false;
+		bool foundHome = false;
 		for (int i = 0; i < allDefinitions.Count; i++)
 		{
 			CreatureDefinition definition = allDefinitions[i];
@@ -1619,7 +1619,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 						if (homelessCreature.definition.isPip || homelessCreature._isFree)
 						{
 							buildingDwelling.SetAsHomeFor(homelessCreature, true, false, notify);
-							flag = true;
+							foundHome = true;
 							if (BuildingsHandler.VERBOSE_HOME_ASSIGNMENT)
 							{
 								Cat.Debug.LogError("[Home] " + homelessCreature.name + " has found home in " + buildingDwelling.name, buildingDwelling.gameObject);
@@ -1638,7 +1638,7 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 				}
 			}
 		}
-		if (flag)
+		if (foundHome)
 		{
 			Game.I.buildingsHandler.HandleBuildingStatusChange(false, false, false);
 		}
@@ -1678,29 +1678,29 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 		{
 			buildingDefinition.RegenerateAvailableExchanges();
 		}
-		List<Building> list = this.ActivableBuildings();
-		for (int i = 0; i < list.Count; i++)
+		List<Building> activables = this.ActivableBuildings();
+		for (int i = 0; i < activables.Count; i++)
 		{
-			list[i].InitialiseCorrectProductionExchange(true);
+			activables[i].InitialiseCorrectProductionExchange(true);
 		}
 	}
 
 	public void ReapplyAllBuildingExchanges()
 	{
-		List<Building> list = this.ActivableBuildings();
-		for (int i = 0; i < list.Count; i++)
+		List<Building> activables = this.ActivableBuildings();
+		for (int i = 0; i < activables.Count; i++)
 		{
-			Building building = list[i];
+			Building building = activables[i];
 			building.ForceProductionExchange(building.currentExchangeId, building.CurrentProductionStage);
 		}
 	}
 
 	public void Pulse<T>(IEnumerable<T> buildings, bool infoToo = false, PulseType pulseType = PulseType.Neutral) where T : Building
 	{
-		List<Building> list = this.ActivableBuildings();
-		for (int i = 0; i < list.Count; i++)
+		List<Building> activables = this.ActivableBuildings();
+		for (int i = 0; i < activables.Count; i++)
 		{
-			list[i].PulseInfoReset();
+			activables[i].PulseInfoReset();
 		}
 		foreach (Building building in buildings)
 		{
@@ -1714,10 +1714,10 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public void PulseGameElements<T>(IEnumerable<T> ges, bool infoToo = false, PulseType pulseType = PulseType.Neutral) where T : GameElement
 	{
-		List<Building> list = this.ActivableBuildings();
-		for (int i = 0; i < list.Count; i++)
+		List<Building> activables = this.ActivableBuildings();
+		for (int i = 0; i < activables.Count; i++)
 		{
-			list[i].PulseInfoReset();
+			activables[i].PulseInfoReset();
 		}
 		foreach (T t in ges)
 		{
@@ -1911,10 +1911,10 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 
 	public void LoadCorrectlyAssignedCreatures()
 	{
-		List<Building> list = this.AllBuildings();
-		for (int i = 0; i < list.Count; i++)
+		List<Building> allBuildings = this.AllBuildings();
+		for (int i = 0; i < allBuildings.Count; i++)
 		{
-			Building building = list[i];
+			Building building = allBuildings[i];
 			building.LoadAssignedCreatures();
 			building.UpdateOutputResources();
 		}
@@ -1989,16 +1989,16 @@ public class BuildingsHandler : MonoBehaviour, IClearable
 	public HashSet<BuildingDefinition> GetCompleteUpgradeChainFrom(BuildingDefinition bDef)
 	{
 		BuildingDefinition currentDef = bDef;
-		bool flag = true;
-		while (flag)
+		bool foundUpgrade = true;
+		while (foundUpgrade)
 		{
-			flag = false;
+			foundUpgrade = false;
 			foreach (BuildingDefinition candidateDef in BuildingsHandler.allBuildingDefinitions)
 			{
 				if (candidateDef.IsUpgradeOf(currentDef))
 				{
 					currentDef = candidateDef;
-					flag = true;
+					foundUpgrade = true;
 					break;
 				}
 			}
