@@ -277,44 +277,44 @@ public class Pipo : Worker
 			return;
 		}
 		base.SetBodyColorIndex(index);
-		float num = 1f - (float)index / 16f;
+		float colorSwap = 1f - (float)index / 16f;
 		if (Creature.OPTIMIZE_SHADERS)
 		{
-			num = 1f;
-			SpritesHandler.Instance.SetPipBodyColorIndex(hatAnimation.SpriteRenderer, num);
-			SpritesHandler.Instance.SetPipBodyColorIndex(toolAnimation.SpriteRenderer, num);
-			SpritesHandler.Instance.SetPipBodyColorIndex(chinAnimation.SpriteRenderer, num);
-			SpritesHandler.Instance.SetPipBodyColorIndex(hairAnimation_NoHat.SpriteRenderer, num);
-			SpritesHandler.Instance.SetPipBodyColorIndex(hairAnimation_UnderHat.SpriteRenderer, num);
+			colorSwap = 1f;
+			SpritesHandler.Instance.SetPipBodyColorIndex(hatAnimation.SpriteRenderer, colorSwap);
+			SpritesHandler.Instance.SetPipBodyColorIndex(toolAnimation.SpriteRenderer, colorSwap);
+			SpritesHandler.Instance.SetPipBodyColorIndex(chinAnimation.SpriteRenderer, colorSwap);
+			SpritesHandler.Instance.SetPipBodyColorIndex(hairAnimation_NoHat.SpriteRenderer, colorSwap);
+			SpritesHandler.Instance.SetPipBodyColorIndex(hairAnimation_UnderHat.SpriteRenderer, colorSwap);
 		}
 		else
 		{
-			MaterialPropUtils.SetMaterialFloat(chinAnimation.SpriteRenderer, "_ColorSwap", num);
-			MaterialPropUtils.SetMaterialFloat(hairAnimation_NoHat.SpriteRenderer, "_ColorSwap", num);
-			MaterialPropUtils.SetMaterialFloat(hairAnimation_UnderHat.SpriteRenderer, "_ColorSwap", num);
+			MaterialPropUtils.SetMaterialFloat(chinAnimation.SpriteRenderer, "_ColorSwap", colorSwap);
+			MaterialPropUtils.SetMaterialFloat(hairAnimation_NoHat.SpriteRenderer, "_ColorSwap", colorSwap);
+			MaterialPropUtils.SetMaterialFloat(hairAnimation_UnderHat.SpriteRenderer, "_ColorSwap", colorSwap);
 		}
 	}
 
 	public void ForceColor(int v)
 	{
 		pipColorIndex = v;
-		int num = pipColorIndex;
+		int swapIndex = pipColorIndex;
 		if (ObjectUtils.NotNull(ClassDefinition))
 		{
-			num += ClassDefinition.colorStartIndex;
+			swapIndex += ClassDefinition.colorStartIndex;
 		}
 		if (Creature.OPTIMIZE_SHADERS)
 		{
 			SpritesHandler.Instance.SetPipSwapIndex(toolAnimation.SpriteRenderer, 0);
 			SpritesHandler.Instance.SetPipSwapIndex(hatAnimation.SpriteRenderer, 0);
-			SpritesHandler.Instance.SetPipSwapIndex(creatureSpriteRenderer, num);
-			SpritesHandler.Instance.SetPipSwapIndex(chinAnimation.SpriteRenderer, num);
-			SpritesHandler.Instance.SetPipSwapIndex(hairAnimation_NoHat.SpriteRenderer, num);
-			SpritesHandler.Instance.SetPipSwapIndex(hairAnimation_UnderHat.SpriteRenderer, num);
+			SpritesHandler.Instance.SetPipSwapIndex(creatureSpriteRenderer, swapIndex);
+			SpritesHandler.Instance.SetPipSwapIndex(chinAnimation.SpriteRenderer, swapIndex);
+			SpritesHandler.Instance.SetPipSwapIndex(hairAnimation_NoHat.SpriteRenderer, swapIndex);
+			SpritesHandler.Instance.SetPipSwapIndex(hairAnimation_UnderHat.SpriteRenderer, swapIndex);
 		}
 		else
 		{
-			Color value = new Color((float)num / 256f, 0f, 0f, 0f);
+			Color value = new Color((float)swapIndex / 256f, 0f, 0f, 0f);
 			MaterialPropUtils.SetMaterialColor(creatureSpriteRenderer, "_SwapIndices", value);
 			MaterialPropUtils.SetMaterialColor(chinAnimation.SpriteRenderer, "_SwapIndices", value);
 			MaterialPropUtils.SetMaterialColor(hairAnimation_NoHat.SpriteRenderer, "_SwapIndices", value);
@@ -553,9 +553,9 @@ public class Pipo : Worker
 		{
 			hatSpriteRenderer.SetActive(choice: true);
 			hatSpriteRenderer.sprite = sprite;
-			bool flag = sprite != null && sprite != SpritesHandler.Instance.emptySprite;
-			hairAnimation_NoHat.SetShown(!flag);
-			hairAnimation_UnderHat.SetShown(flag);
+			bool hasHat = sprite != null && sprite != SpritesHandler.Instance.emptySprite;
+			hairAnimation_NoHat.SetShown(!hasHat);
+			hairAnimation_UnderHat.SetShown(hasHat);
 			if (Creature.USE_ANIM_CURSORS)
 			{
 				animCursor.RefreshSwap();
@@ -745,15 +745,15 @@ public class Pipo : Worker
 				}
 			}
 			ScalesHandler.ScaleWeights scaleWeights = Game.I.scalesHandler.RetrieveScaleWeights();
-			float num = float.NegativeInfinity;
+			float maxWeight = float.NegativeInfinity;
 			foreach (ScalesHandler.ScaleWeight weight in scaleWeights.weights)
 			{
-				if (weight.weight > num)
+				if (weight.weight > maxWeight)
 				{
-					num = weight.weight;
+					maxWeight = weight.weight;
 				}
 			}
-			if (num > GConfig.I.scaleWeightForSpecialAnims)
+			if (maxWeight > GConfig.I.scaleWeightForSpecialAnims)
 			{
 				id = RandomUtilities.ChooseOne(scaleWeights.SelectMax().scale.bonusWalks);
 			}
@@ -929,14 +929,14 @@ public class Pipo : Worker
 	{
 		ClearModificationCaches();
 		VipDefinition = vipDef;
-		bool flag = vipDef != null;
-		if (!flag)
+		bool vipAssigned = vipDef != null;
+		if (!vipAssigned)
 		{
 			RemoveFromCurrentWorkingBuilding();
 			ClearMorphed();
 			UntrainProfession();
 		}
-		if (flag)
+		if (vipAssigned)
 		{
 			RemoveFromCurrentWorkingBuilding();
 			ClearMorphed();
@@ -982,13 +982,13 @@ public class Pipo : Worker
 			}
 		}
 		Game.I.scalesHandlerGUI.RefreshThreatValues();
-		if (flag)
+		if (vipAssigned)
 		{
 			vipDef.SetEncountered();
 			Game.I.ActionsUi.vipsDict.SetDataAvailable();
 		}
 		CheckWorkDisabled();
-		if (!flag)
+		if (!vipAssigned)
 		{
 			return;
 		}
@@ -1177,14 +1177,14 @@ public class Pipo : Worker
 
 	private void ClearToDefaultClass()
 	{
-		bool flag = false;
+		bool hadClassProfession = false;
 		if (IsProfessional && jobDefinition.ClassDefinition == ClassDefinition)
 		{
-			flag = true;
+			hadClassProfession = true;
 		}
 		RemoveHat();
 		FinalSetClass(Game.I.pipsHandler.defaultClassDef);
-		if (flag)
+		if (hadClassProfession)
 		{
 			UntrainProfession();
 		}
@@ -1475,20 +1475,20 @@ public class Pipo : Worker
 	{
 		get
 		{
-			float num = BalanceHelper.PipAV;
+			float actionValue = BalanceHelper.PipAV;
 			if (IsProfessional)
 			{
-				num += 10f;
+				actionValue += 10f;
 			}
 			if (classDef != null)
 			{
-				num += classDef.ActionValue;
+				actionValue += classDef.ActionValue;
 			}
 			if (IsVip)
 			{
-				num += vipDef.reference.ActionValue;
+				actionValue += vipDef.reference.ActionValue;
 			}
-			return num;
+			return actionValue;
 		}
 	}
 
