@@ -33,13 +33,13 @@ public class ResourcesHandler : MonoBehaviour, IClearable
     {
         get
         {
-            int num = 0;
+            int totalResources = 0;
             foreach (ResourcesContainer resourcesContainer in resourceContainers.Values)
             {
                 if (resourcesContainer.ResourceType.CountsAsPoolResource)
-                    num += resourcesContainer.Available;
+                    totalResources += resourcesContainer.Available;
             }
-            return num;
+            return totalResources;
         }
     }
 
@@ -47,13 +47,13 @@ public class ResourcesHandler : MonoBehaviour, IClearable
     {
         get
         {
-            int num = 0;
+            int totalResources = 0;
             foreach (ResourcesContainer resourcesContainer in resourceContainers.Values)
             {
                 if (resourcesContainer.ResourceType.CountsAsPoolResource)
-                    num += resourcesContainer.CurrentWithoutAdded;
+                    totalResources += resourcesContainer.CurrentWithoutAdded;
             }
-            return num;
+            return totalResources;
         }
     }
 
@@ -67,14 +67,14 @@ public class ResourcesHandler : MonoBehaviour, IClearable
                 minResourceCap = trait.Value;
             if (Game.I.buildingsHandler.ActivableBuildings().Count > 0)
             {
-                int num = 0;
+                int buildingsResourceCap = 0;
                 List<Building> buildingList = Game.I.buildingsHandler.ActivableBuildings();
                 for (int index = 0; index < buildingList.Count; index++)
                 {
                     Building building = buildingList[index];
-                    num += building.definition.ActualResourceCap;
+                    buildingsResourceCap += building.definition.ActualResourceCap;
                 }
-                int resourceCap = num + GameElementDefinition.ValueFromGlobalTraits<StorageModifier_BuildingTrait>();
+                int resourceCap = buildingsResourceCap + GameElementDefinition.ValueFromGlobalTraits<StorageModifier_BuildingTrait>();
                 return Mathf.Max(minResourceCap, resourceCap);
             }
             return minResourceCap;
@@ -88,8 +88,8 @@ public class ResourcesHandler : MonoBehaviour, IClearable
         if (ResourcesPoolGui.CAP_SHARED_AMONG_RESOURCES)
         {
             int totalAccumulated = Game.I.resourcesHandler.ThisTurnTotalResources;
-            int num = Game.I.resourcesHandler.CurrentResourceCap - totalAccumulated;
-            addedValue = Mathf.Min(addedValue, Mathf.Max(0, num));
+            int remainingCap = Game.I.resourcesHandler.CurrentResourceCap - totalAccumulated;
+            addedValue = Mathf.Min(addedValue, Mathf.Max(0, remainingCap));
         }
         return prevValue + addedValue;
     }
@@ -149,21 +149,21 @@ public class ResourcesHandler : MonoBehaviour, IClearable
 
     public ResourceType GetRandomResourceTypeFromCurrent(bool considerDynamics = false)
     {
-        List<ResourceType> list = new List<ResourceType>();
+        List<ResourceType> availableTypes = new List<ResourceType>();
         foreach (KeyValuePair<int, ResourcesContainer> keyValuePair in resourceContainers)
         {
             if (considerDynamics || !keyValuePair.Value.ResourceType.IsCreature)
             {
                 if (keyValuePair.Value.Available > 0)
-                    list.Add(keyValuePair.Value.ResourceType);
+                    availableTypes.Add(keyValuePair.Value.ResourceType);
             }
         }
-        if (list.Count == 0)
+        if (availableTypes.Count == 0)
         {
             Debug.LogError("NO AVAILABLE RESOURCES!");
             return null;
         }
-        return list.ChooseOne(true);
+        return availableTypes.ChooseOne(true);
     }
 
     public float GetNextTurnGain(ResourceType type)
@@ -255,7 +255,7 @@ public class ResourcesHandler : MonoBehaviour, IClearable
 
     public int GetAverageGain(ResourceType type, List<Building> buildings)
     {
-        int num = 0;
+        int averageGain = 0;
         for (int index = 0; index < buildings.Count; ++index)
         {
             Building building = buildings[index];
@@ -266,11 +266,11 @@ public class ResourcesHandler : MonoBehaviour, IClearable
                 {
                     Resource outputResource = building.outputResources[i];
                     if (outputResource.type == type)
-                        num += outputResource.max / nProductionStages;
+                        averageGain += outputResource.max / nProductionStages;
                 }
             }
         }
-        return num;
+        return averageGain;
     }
 
     public static IEnumerator LoadDataCO()
@@ -312,18 +312,18 @@ public class ResourcesHandler : MonoBehaviour, IClearable
 
     public void InitialiseNewGameStart()
     {
-        List<Resource> list = new List<Resource>();
+        List<Resource> startingResources = new List<Resource>();
         List<GameElementDefinitionPair> all = PConfig.I.StartingResources.Get();
         for (int i = 0; i < all.Count; i++)
         {
             GameElementDefinitionPair startRes = all[i];
-            list.Add(new Resource(startRes.def as ResourceType, startRes.number));
+            startingResources.Add(new Resource(startRes.def as ResourceType, startRes.number));
         }
         foreach (StartResourcesElderTrait trait in Game.I.elderDefinitionHandler.GetTraitsFast<StartResourcesElderTrait>())
         {
             foreach (Resource resource in trait.Resources)
             {
-                list.Add(new Resource(resource.type, resource.max));
+                startingResources.Add(new Resource(resource.type, resource.max));
             }
         }
 
@@ -338,7 +338,7 @@ public class ResourcesHandler : MonoBehaviour, IClearable
                 Resource potentialFoodRes = outputsFromAllExchanges[j];
                 if (potentialFoodRes.type.HasTrait(foodTrait))
                 {
-                    Resource resource = list.FirstOrDefault((Resource r) => r.type == foodResType);
+                    Resource resource = startingResources.FirstOrDefault((Resource r) => r.type == foodResType);
                     if (resource != null)
                     {
                         resource.type = potentialFoodRes.type;
@@ -348,18 +348,18 @@ public class ResourcesHandler : MonoBehaviour, IClearable
             }
         }
 
-        if (list.Count((Resource r) => r.type.HasTrait(foodTrait)) == 0)
+        if (startingResources.Count((Resource r) => r.type.HasTrait(foodTrait)) == 0)
         {
-            Resource resource = list.FirstOrDefault((Resource r) => r.type == foodResType);
+            Resource resource = startingResources.FirstOrDefault((Resource r) => r.type == foodResType);
             if (resource != null)
             {
                 resource.type = Game.I.resourcesHandler.GetResourceTypeByName("Berries");
             }
         }
 
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < startingResources.Count; i++)
         {
-            Resource res = list[i];
+            Resource res = startingResources[i];
             res.SetToMaximum();
             if (DEBUG_CHANGES)
                 Debug.Log($"Adding starting resource: {res}");
@@ -734,14 +734,14 @@ public class ResourcesHandler : MonoBehaviour, IClearable
     public int GetTotalValueForTrait(ResourceTrait trait)
     {
         List<ResourceType> allResourceTypes = Game.I.resourcesHandler.GetAllResourceTypes();
-        int num = 0;
+        int totalValue = 0;
         for (int i = 0; i < allResourceTypes.Count; ++i)
         {
             ResourceType resourceType = allResourceTypes[i];
             if (resourceType.HasTrait(trait))
-                num += GetCurrentResourceValueForType(resourceType);
+                totalValue += GetCurrentResourceValueForType(resourceType);
         }
-        return num;
+        return totalValue;
     }
 
     public int GetTotalValueFor(ResourceType type)
