@@ -278,14 +278,14 @@ public partial class CSVAssetInterpreter
 				}
 				else
 				{
-					float num = ParseFloat(nextNumberStr);
-					if (num < 1f)
+					float nextNumber = ParseFloat(nextNumberStr);
+					if (nextNumber < 1f)
 					{
 						eventDef.NextNumber = 1;
 					}
 					else
 					{
-						eventDef.NextNumber = (int)num;
+						eventDef.NextNumber = (int)nextNumber;
 					}
 				}
 				eventDef.FateChaining = nextNumberStr == "F";
