@@ -170,13 +170,13 @@ public class RadialBuildingActionMenu : InteractableUIElement
 
     public void Close()
     {
-        bool flag = false;
+        bool wasTargetingCreature = false;
         if (this.TargetCreature != null)
         {
-            flag = true;
+            wasTargetingCreature = true;
         }
         this.SetTarget(null);
-        if (flag)
+        if (wasTargetingCreature)
         {
             StaticInput.ForceInGameStartFocusOn<Creature>(Game.I.grid.CreatureFocusGroup, null);
         }
@@ -324,7 +324,7 @@ public class RadialBuildingActionMenu : InteractableUIElement
 
     private int ShowOptions()
     {
-        List<SideActionButton> list = new List<SideActionButton>();
+        List<SideActionButton> shownButtons = new List<SideActionButton>();
         int i = 0;
         int buttonCount = this.buttons.Count;
         while (i < buttonCount)
@@ -334,15 +334,15 @@ public class RadialBuildingActionMenu : InteractableUIElement
             sideActionButton.Hide();
             if (sideActionButton.ShowCheck())
             {
-                list.Add(sideActionButton);
+                shownButtons.Add(sideActionButton);
             }
             i++;
         }
-        int shownCount = list.Count;
+        int shownCount = shownButtons.Count;
         int j = 0;
         while (j < shownCount)
         {
-            list[j].Appear();
+            shownButtons[j].Appear();
             j++;
         }
         this.gameObject.SetActiveFast(true);
@@ -350,7 +350,7 @@ public class RadialBuildingActionMenu : InteractableUIElement
         {
             base.StopCoroutine(this.appearCO);
         }
-        this.appearCO = base.StartCoroutine(this.AppearButtonsCO(list));
+        this.appearCO = base.StartCoroutine(this.AppearButtonsCO(shownButtons));
         return shownCount;
     }
 
