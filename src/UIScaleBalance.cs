@@ -484,14 +484,14 @@ public class UIScaleBalance : InteractableUIElement
 
   private void UpdatePredictionsShown()
   {
-    int num = Mathf.Min(this.assignedPredictions.Count, UIScaleBalance.MAX_SHOWN_PREDICTIONS);
-    for (int index = 0; index < num; ++index)
+    int shownCount = Mathf.Min(this.assignedPredictions.Count, UIScaleBalance.MAX_SHOWN_PREDICTIONS);
+    for (int index = 0; index < shownCount; ++index)
     {
       UIPrediction component = this.assignedPredictions[index].transform.GetComponent<UIPrediction>();
       component.Show();
       component.ForceAppear();
     }
-    for (int index = num; index < this.assignedPredictions.Count; ++index)
+    for (int index = shownCount; index < this.assignedPredictions.Count; ++index)
     {
       UIPrediction component = this.assignedPredictions[index].transform.GetComponent<UIPrediction>();
       component.Hide();
