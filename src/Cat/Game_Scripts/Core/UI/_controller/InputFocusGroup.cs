@@ -501,19 +501,19 @@ public class InputFocusGroup<T> : InputFocusGroupNonGeneric where T : MonoBehavi
 			}
 
 			if (leftSide && downSide) {
-				downLeft = b;
-			}
-
-			if (rightSide && downSide) {
-				downRight = b;
-			}
-
-			if (leftSide && upSide) {
 				upLeft = b;
 			}
 
-			if (rightSide && upSide) {
+			if (rightSide && downSide) {
 				upRight = b;
+			}
+
+			if (leftSide && upSide) {
+				downLeft = b;
+			}
+
+			if (rightSide && upSide) {
+				downRight = b;
 			}
 		}
 	}
