@@ -359,6 +359,7 @@ public class InputFocusGroup<T> : InputFocusGroupNonGeneric where T : MonoBehavi
 		}
 
 		if (currentBtn == null) currentBtn = btns.FirstOrDefault(x => x != null);
+		if (currentBtn == null) return;
 
 		T left = null, right = null, up = null, down = null, downRight = null, downLeft = null, upRight = null, upLeft = null;
 		bool leftSet, rightSet, upSet, downSet, downRightSet, downLeftSet, upRightSet, upLeftSet;
