@@ -312,6 +312,7 @@ public abstract class Worker : VillageCreature
         }
 
         specialAction.Building = workingBuilding;
+        StartCoroutine(specialAction.PerformCO(new List<Creature> { this }));
     }
 
     public void CleanRemoveFromCurrentAction(bool pop = true)
