@@ -34,6 +34,10 @@ namespace Age.Exploration {
             public ScaleDefinition def;
             public int value;
         }
+        public class ReturnedCreature {
+            public CreatureDefinition def;
+            public int value;
+        }
         public class PipPair {
             public Pipo pip;
             public bool isDead;
@@ -51,7 +55,7 @@ namespace Age.Exploration {
         public List<PipPair> returnedPips = new List<PipPair>();
         public List<ReturnedResource> returnedResources = new List<ReturnedResource>();
         public List<ReturnedScale> returnedScales = new List<ReturnedScale>();
-        public List<ReturnedResource> returnedCreatures = new List<ReturnedResource>();
+        public List<ReturnedCreature> returnedCreatures = new List<ReturnedCreature>();
         public BuildingPair returnedKnowledge = new BuildingPair();
         public EventPair returnedEvent = new EventPair();
 
@@ -379,8 +383,8 @@ namespace Age.Exploration {
                         });
                         break;
                     case EffectType.CreatureAdd:
-                        returnedResources.Add(new ReturnedResource() {
-                            def = packResult.def as ResourceType,
+                        returnedCreatures.Add(new ReturnedCreature() {
+                            def = packResult.def as CreatureDefinition,
                             value = packResult.value
                         });
                         break;
@@ -414,6 +418,12 @@ namespace Age.Exploration {
 
             foreach (var scaled in returnedScales) {
                 Game.I.scalesHandler.IncreaseFlow(scaled.def, scaled.value);
+            }
+
+            foreach (var creature in returnedCreatures) {
+                for (int n = 0; n < creature.value; n++) {
+                    Game.I.creaturesHandler.SpawnCreature(creature.def);
+                }
             }
 
             for (int i = 0; i < returnedPips.Count; i++) {
