@@ -322,6 +322,14 @@ public class AffinityBuilding_BuildingTrait : BuildingTrait
                     newValue = value;
 
                 break;
+            case AffinityEffectChoice.SingleMalus:
+
+                if (everyNeighborIsMactching)
+                    newValue = value - parameter;
+                else
+                    newValue = value;
+
+                break;
             case AffinityEffectChoice.MultiBonus:
 
                 if (everyNeighborIsMactching)
