@@ -55,7 +55,7 @@ public class AffinityScale_BuildingTrait : BuildingTrait
 				break;
 			case AffinityEffectChoice.SingleBonus:
 				if (everyNeighborIsMactching)
-					newValue = value + bonus;
+					newValue = percent ? value * (1 + bonus * ValuePerUnit) : value + bonus;
                 else
 					newValue = value;
 				break;
