@@ -4,8 +4,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Rules the game's jobs rest on, through the first commit's code: the saved collections over the game and
-// profile save files, the resource pools' reservations, the design sheets' cell parsing and the season calendar.
+// Rules the game's jobs rest on, through the first commit's code: the saved collections over the game and profile
+// save files, a save slot's values, the resource pools' reservations, the design sheets' cell parsing and the season calendar.
 [Collection("Engine")]
 public class RulesTests
 {
@@ -83,6 +83,22 @@ public class RulesTests
         Assert.Equal(5, Assert.Single(eldersBack).Value.reachedMasteryLevel);
         Assert.Equal(new[] { "fire", "", "stone" }, pathsBack);
         Assert.Empty(neverBack);
+        Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public void ASlotWithoutASaveFile_HoldsNoneOfThePreviousSlotsValues()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "tribecode-rules-" + Path.GetRandomFileName());
+        Directory.CreateDirectory(folder);
+        OpenSaves(folder, false);
+        game.saveSystemProfile.SetBool("has_available_data", true);
+        game.saveSystemProfile.Save();
+
+        game.saveSystemProfile.ForceSlotAndLoad(2);
+        Assert.False(game.saveSystemProfile.GetBool("has_available_data"));
+        game.saveSystemProfile.ForceSlotAndLoad(1);
+        Assert.True(game.saveSystemProfile.GetBool("has_available_data"));
         Directory.Delete(folder, true);
     }
 

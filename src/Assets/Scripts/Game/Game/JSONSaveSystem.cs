@@ -58,6 +58,12 @@ public class JSONSaveSystem : ISaveSystem
     public void ForceSlotAndLoad(int slot)
     {
         this.slot = slot;
+        // the new slot holds what its file holds, none of the previous slot's values (a missing or unreadable file: none)
+        intValues.Clear();
+        boolValues.Clear();
+        stringValues.Clear();
+        floatValues.Clear();
+        stringObjectValues.Clear();
         // Since we forced the slot, let's perform one last load. This avoids save non existing.
         try
         {
